@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Threading;
+using SolvoTra.Protocol;
+using Xunit;
+
+namespace SolvoTra.Tests
+{
+	public class ProtocolTests
+	{
+		[Fact]
+		public void DeltaQueueTimesItemsOutInOrderAndNotADequeuedOne()
+		{
+			DeltaQueue<string> queue = new DeltaQueue<string>();
+			List<string> timedOut = new List<string>();
+			CountdownEvent done = new CountdownEvent(2);
+			queue.OnItemTimeOut += (q, item, delta) => { lock (timedOut) timedOut.Add(item.Item); done.Signal(); };
+			try
+			{
+				queue.Enqueue(new DeltaQueueItem<string>("late", 300, false));
+				queue.Enqueue(new DeltaQueueItem<string>("early", 100, false));
+				queue.Enqueue(new DeltaQueueItem<string>("dropped", 200, false));
+				queue.Dequeue("dropped");
+
+				Assert.True(done.Wait(5000));
+				Thread.Sleep(300);
+				Assert.Equal(new[] { "early", "late" }, timedOut);
+			}
+			finally
+			{
+				queue.Dispose();
+			}
+		}
+	}
+}
