@@ -155,6 +155,7 @@ namespace SolvoTra.Stubs.Server
 			Modules.Add(new VersionsModule(this));
 			Modules.Add(new UsersModule(this));
 			Modules.Add(new CommunicationModule(this));
+			Modules.Add(new SharedSessionsModule(this));
 		}
 
 		public void Start(IPAddress address, int port)
