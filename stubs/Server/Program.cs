@@ -5,10 +5,12 @@
 // It was written from the client's callers: each module file answers the requests of one client module
 // with the replies that module's handlers read (../../../shared/notes/protocol.md §2-4).
 //
-// Start: mono SolvoTraServer.exe [-version V] [-login-delay MS] [-user NAME:PASSWORD[:EMAIL]]...
-//   -version      the version the stand-in answers with (default Versions.CurrentVersion: "up to date")
-//   -login-delay  how long a login takes to be answered, as a remote server would (default 1500 ms)
-//   -user         an account that exists from the start (repeatable)
+// Start: mono SolvoTraServer.exe [-version V] [-delay MS] [-user NAME:PASSWORD[:EMAIL]]...
+//   -version  the version the stand-in answers with (default Versions.CurrentVersion: "up to date")
+//   -delay    how long after a connection its first answers come, as from a remote server (default 1500 ms):
+//             the client sends its version check and login before its network window exists, and acts on
+//             their answers only once it does (NetSupport.cs)
+//   -user     an account that exists from the start (repeatable)
 
 using System;
 using System.Collections.Generic;
@@ -31,8 +33,8 @@ namespace SolvoTra.Stubs.Server
 					case "-version":
 						server.Version = args[i + 1];
 						break;
-					case "-login-delay":
-						server.LoginDelay = int.Parse(args[i + 1]);
+					case "-delay":
+						server.Delay = int.Parse(args[i + 1]);
 						break;
 					case "-user":
 						string[] parts = args[i + 1].Split(':');
@@ -51,8 +53,11 @@ namespace SolvoTra.Stubs.Server
 	public class Client
 	{
 		public readonly MSocket Socket;
+		public readonly DateTime Connected = DateTime.Now;
 		public Account Account;
 		public ulong OnlineUserID;
+		/// <summary>Packets held until Server.Delay has passed since Connected; null when none are held.</summary>
+		public List<MPacket> Held;
 
 		public Client(MSocket socket)
 		{
@@ -140,7 +145,7 @@ namespace SolvoTra.Stubs.Server
 	public class Server
 	{
 		public string Version = Versions.CurrentVersion;
-		public int LoginDelay = 1500;
+		public int Delay = 1500;
 		public readonly List<Client> Clients = new List<Client>();
 		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
 		public readonly List<Module> Modules = new List<Module>();
@@ -242,22 +247,44 @@ namespace SolvoTra.Stubs.Server
 				Client c = Clients.Find(x => x.Socket == sender);
 				if (c == null)
 					return;
-				int moduleID = -1;
-				object type = null;
-				try
+				int wait = (int)(c.Connected.AddMilliseconds(Delay) - DateTime.Now).TotalMilliseconds;
+				if (c.Held != null)
+					c.Held.Add(packet);
+				else if (wait > 0)
 				{
-					moduleID = packet.ReadInt();
-					type = packet.Read();
-					Module module = Modules.Find(x => x.ModuleID == moduleID);
-					if (module == null)
-						Log(c + ": no module " + moduleID + " for " + type);
-					else
-						module.Receive(c, type, packet);
+					c.Held = new List<MPacket>();
+					c.Held.Add(packet);
+					Later(wait, delegate
+					{
+						List<MPacket> held = c.Held;
+						c.Held = null;
+						foreach (MPacket p in held)
+							if (Clients.Contains(c))
+								Handle(c, p);
+					});
 				}
-				catch (Exception e)
-				{
-					Log(c + ": module " + moduleID + ", " + type + ": " + e);
-				}
+				else
+					Handle(c, packet);
+			}
+		}
+
+		private void Handle(Client c, MPacket packet)
+		{
+			int moduleID = -1;
+			object type = null;
+			try
+			{
+				moduleID = packet.ReadInt();
+				type = packet.Read();
+				Module module = Modules.Find(x => x.ModuleID == moduleID);
+				if (module == null)
+					Log(c + ": no module " + moduleID + " for " + type);
+				else
+					module.Receive(c, type, packet);
+			}
+			catch (Exception e)
+			{
+				Log(c + ": module " + moduleID + ", " + type + ": " + e);
 			}
 		}
 

@@ -1,6 +1,5 @@
 // Server stand-in: the User module (Protocol.User, ModuleID 1): accounts in memory, login, register,
-// reset password and set password. A login is answered after Server.LoginDelay, as a remote server would:
-// the client sends it before its network window exists and acts on the answer only once it does.
+// reset password and set password.
 
 using System;
 using LorriVio;
@@ -63,9 +62,7 @@ namespace SolvoTra.Stubs.Server
 			switch (type is User.UserMessages ? (User.UserMessages)type : User.UserMessages.MessageUnknown)
 			{
 				case User.UserMessages.Login:
-					string name = packet.ReadString();
-					string password = packet.ReadString();
-					Server.Later(Server.LoginDelay, delegate { Login(c, name, password); });
+					Login(c, packet.ReadString(), packet.ReadString());
 					break;
 				case User.UserMessages.CreateNewAccount:
 					Register(c, packet.ReadString(), packet.ReadString());
@@ -84,8 +81,6 @@ namespace SolvoTra.Stubs.Server
 
 		private void Login(Client c, string name, string password)
 		{
-			if (!Server.Clients.Contains(c))
-				return;
 			Account account;
 			User.LoginResult result = User.LoginResult.Success;
 			if (c.LoggedIn)
