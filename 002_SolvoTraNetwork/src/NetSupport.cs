@@ -475,7 +475,7 @@ namespace SolvoTra.Network
 
                     // Only the Administrator security level enables the admin view, which holds
                     // the log and server-status pages.
-                    m_AssociatedForm.IsAdmin = userinfo.SecurityLevel == SolvoTra.Protocol.User.UserLevels.Administrator;
+                    m_AssociatedForm.IsAdmin = userinfo.SecurityLevel == SolvoTra.Protocol.User.UserLevels.Admin;
 				}
 				// The lobby is joined by the room name "Lobby" with no password.
 				if (m_Configuration.AutoJoinLobby)

@@ -127,9 +127,9 @@ namespace SolvoTra.Network
 			/// </summary>
 			protected override void HandleUserPacket(ulong Identifier, MPacket packet)
 			{
-				// Starts as Invalid so the switch has a defined value even when the read below
+				// Starts as MessageUnknown so the switch has a defined value even when the read below
 				// fails.
-				SessionsDatabase.UserMessages  UserMessage = SessionsDatabase.UserMessages.Invalid;
+				SessionsDatabase.UserMessages  UserMessage = SessionsDatabase.UserMessages.MessageUnknown;
 				try 
 				{
 					UserMessage = (SessionsDatabase.UserMessages)packet.Read(typeof(SessionsDatabase.UserMessages));
@@ -140,7 +140,7 @@ namespace SolvoTra.Network
 					Error(Identifier, "HandleUserPacket", ex.Message);
 				}
 				
-				// If the read above threw, UserMessage is still Invalid, so control reaches the
+				// If the read above threw, UserMessage is still MessageUnknown, so control reaches the
 				// default branch and a second error is reported.
 				switch(UserMessage) 
 				{
@@ -397,13 +397,13 @@ namespace SolvoTra.Network
 			/// </summary>
 			public void SendGetRootDirectory(ulong Identifier)
 			{
-				MPacket packet = GeneratePacket(SessionsDatabase.UserMessages.GetRootDirectory, Identifier);
+				MPacket packet = GeneratePacket(SessionsDatabase.UserMessages.EnumerateRootDirectory, Identifier);
 				Owner.SendPacket(packet);
 			}
 
 			public void SendGetDirectory(ulong Identifier, long DirectoryID)
 			{
-				MPacket packet = GeneratePacket(SessionsDatabase.UserMessages.GetDirectory, Identifier);
+				MPacket packet = GeneratePacket(SessionsDatabase.UserMessages.EnumerateDirectory, Identifier);
 				packet.Write(DirectoryID);
 				Owner.SendPacket(packet);
 			}

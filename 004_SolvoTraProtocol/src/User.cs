@@ -259,7 +259,11 @@ namespace SolvoTra.Protocol
 			YIM,
 			/// <summary>Type and position of electrodes</summary>
 			Electrodes,
-			Comment
+			Comment,
+			/// <summary>Chat room administrator (ChatRoomForm)</summary>
+			IsAdmin,
+			/// <summary>Chat room operator (ChatRoomForm)</summary>
+			IsOperator
 		}
 		protected string m_Username;
 		protected User.UserLevels m_SecurityLevel;

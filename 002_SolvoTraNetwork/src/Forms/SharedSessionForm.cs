@@ -548,11 +548,11 @@ namespace SolvoTra.Network.Forms
 
 			// ConnectionServer takes precedence over Associate for the icon. Image 0 is the plain
 			// user icon.
-			if (User.IsAttributeSet(UserData.UserAttribute.ConnectionServer))
+			if (User.IsAttributeSet(UserData.UserAttribute.StimServer))
 			{
 				newNode.ImageIndex = 1;
 			}
-			else if (User.IsAttributeSet(UserData.UserAttribute.Associate))
+			else if (User.IsAttributeSet(UserData.UserAttribute.StimClient))
 			{
 				newNode.ImageIndex = 2;
 			}
@@ -630,21 +630,21 @@ namespace SolvoTra.Network.Forms
 
 				switch (attr)
 				{
-					case UserInfo.UserAttribute.Other:
+					case UserInfo.UserAttribute.OtherDevice:
 						newChild.Text = "Other Device";
 						if (m_SharedSessionModule.IsMe(((UserInfo)node.Tag).OnlineUserID))
 						{
 							OtherRB.Checked = true;
 						}
 						break;
-					case UserInfo.UserAttribute.ET312:
+					case UserInfo.UserAttribute.ET312Device:
 						newChild.Text = "ET312";
 						if (m_SharedSessionModule.IsMe(((UserInfo)node.Tag).OnlineUserID))
 						{
 							ET312RB.Checked = true;
 						}
 						break;
-					case UserInfo.UserAttribute.StereoStim:
+					case UserInfo.UserAttribute.StereoStimDevice:
 						newChild.Text = "StereoStim";
 						if (m_SharedSessionModule.IsMe(((UserInfo)node.Tag).OnlineUserID))
 						{
@@ -1283,19 +1283,19 @@ namespace SolvoTra.Network.Forms
 			// become child nodes. Anything else resets the icon to the plain user image.
 			switch (attr)
 			{
-				case UserInfo.UserAttribute.Associate:
+				case UserInfo.UserAttribute.StimClient:
 					node.ImageIndex = 2;
 					break;
-				case UserInfo.UserAttribute.ConnectionServer:
+				case UserInfo.UserAttribute.StimServer:
 					node.ImageIndex = 1;
 					break;
-				case UserInfo.UserAttribute.ET312:
-				case UserInfo.UserAttribute.StereoStim:
+				case UserInfo.UserAttribute.ET312Device:
+				case UserInfo.UserAttribute.StereoStimDevice:
 				case UserInfo.UserAttribute.Cam:
 				case UserInfo.UserAttribute.Edging:
 				case UserInfo.UserAttribute.Wired:
 				case UserInfo.UserAttribute.Peaked:
-				case UserInfo.UserAttribute.Other:
+				case UserInfo.UserAttribute.OtherDevice:
 					AddAttribute(node, attr);
 					break;
 				default:
@@ -1345,13 +1345,13 @@ namespace SolvoTra.Network.Forms
 			// attribute not listed, resets to the plain user image.
 			switch (attr)
 			{
-				case UserInfo.UserAttribute.ET312:
-				case UserInfo.UserAttribute.StereoStim:
+				case UserInfo.UserAttribute.ET312Device:
+				case UserInfo.UserAttribute.StereoStimDevice:
 				case UserInfo.UserAttribute.Cam:
 				case UserInfo.UserAttribute.Edging:
 				case UserInfo.UserAttribute.Wired:
 				case UserInfo.UserAttribute.Peaked:
-				case UserInfo.UserAttribute.Other:
+				case UserInfo.UserAttribute.OtherDevice:
 					RemoveAttribute(node, attr);
 					break;
 				default:

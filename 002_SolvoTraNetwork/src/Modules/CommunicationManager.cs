@@ -384,10 +384,10 @@ namespace SolvoTra.Network.Modules
 
 		protected override void HandleUserPacket( ulong Identifier, MPacket packet )
 		{
-			// If the type can't be read, the error is reported and ServerNoop stays as the type;
+			// If the type can't be read, the error is reported and MessageUnknown stays as the type;
 			// the switch has no case for it, so it lands in the default branch and raises a second
 			// error for the same packet.
-			Communication.UserMessages type = Communication.UserMessages.ServerNoop;
+			Communication.UserMessages type = Communication.UserMessages.MessageUnknown;
 
 			try
 			{
@@ -401,50 +401,50 @@ namespace SolvoTra.Network.Modules
 
 			switch( type )
 			{
-				case Communication.UserMessages.ServerAnotherUserJoined:
+				case Communication.UserMessages.AnotherUserJoined:
 					HandleAnotherUserJoined( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerAnotherUserKicked:
+				case Communication.UserMessages.AnotherUserKicked:
 					HandleAnotherUserKicked( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerAnotherUserParted:
+				case Communication.UserMessages.AnotherUserParted:
 					HandleAnotherUserParted( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerChatRoomAdded:
+				case Communication.UserMessages.ChatRoomAdded:
 					HandleChatRoomAdded( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerChatRoomRemoved:
+				case Communication.UserMessages.ChatRoomRemoved:
 					HandleChatRoomRemoved( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerChatRoomUpdated:
+				case Communication.UserMessages.ChatRoomUpdated:
 					HandleChatRoomUpdated( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerChatroomList:
+				case Communication.UserMessages.ChatRoomList:
 					HandleChatroomList( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerJoinResponse:
+				case Communication.UserMessages.JoinResponse:
 					HandleJoinResponse( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerParted:
+				case Communication.UserMessages.Parted:
 					HandleParted( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerKicked:
+				case Communication.UserMessages.Kicked:
 					HandleKicked( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerMessage:
+				case Communication.UserMessages.Message:
 					HandleMessage( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerNotification:
+				case Communication.UserMessages.Notification:
 					HandleNotification( Identifier, packet );
 					break;
 				// Errors go through HandleError, which also cancels any pending SyncJoin.
-				case Communication.UserMessages.ServerError:
+				case Communication.UserMessages.Error:
 					HandleError( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerAnotherUserAttributeAdded:
+				case Communication.UserMessages.AnotherUserAttributeAdded:
 					HandleAnotherUserAttributeAdded( Identifier, packet );
 					break;
-				case Communication.UserMessages.ServerAnotherUserAttributeRemoved:
+				case Communication.UserMessages.AnotherUserAttributeRemoved:
 					HandleAnotherUserAttributeRemoved( Identifier, packet );
 					break;
 				default:
@@ -458,7 +458,7 @@ namespace SolvoTra.Network.Modules
 		{
 			// Same fallback as the user handler: an unreadable type is reported twice, once here
 			// and once by the default branch.
-			Communication.ServiceMessages type = Communication.ServiceMessages.ServerNoop;
+			Communication.ServiceMessages type = Communication.ServiceMessages.MessageUnknown;
 
 			try
 			{
@@ -473,43 +473,43 @@ namespace SolvoTra.Network.Modules
 			switch( type )
 			{
 				// The service error path cancels a pending SyncJoin too.
-				case Communication.ServiceMessages.ServerError:
+				case Communication.ServiceMessages.Error:
 					HandleError( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerAnotherUserAttributeAdded:
+				case Communication.ServiceMessages.AnotherUserAttributeAdded:
 					HandleAnotherUserAttributeAdded( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerAnotherUserAttributeRemoved:
+				case Communication.ServiceMessages.AnotherUserAttributeRemoved:
 					HandleAnotherUserAttributeRemoved( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerAnotherUserJoined:
+				case Communication.ServiceMessages.AnotherUserJoined:
 					HandleAnotherUserJoined( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerAnotherUserKicked:
+				case Communication.ServiceMessages.AnotherUserKicked:
 					HandleAnotherUserKicked( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerAnotherUserParted:
+				case Communication.ServiceMessages.AnotherUserParted:
 					HandleAnotherUserParted( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerChatroomList:
+				case Communication.ServiceMessages.ChatRoomList:
 					HandleChatroomList( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerChatRoomAdded:
+				case Communication.ServiceMessages.ChatRoomAdded:
 					HandleChatRoomAdded( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerChatRoomRemoved:
+				case Communication.ServiceMessages.ChatRoomRemoved:
 					HandleChatRoomRemoved( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerMessage:
+				case Communication.ServiceMessages.Message:
 					HandleMessage( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerNotification:
+				case Communication.ServiceMessages.Notification:
 					HandleNotification( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerJoinResponse:
+				case Communication.ServiceMessages.JoinResponse:
 					HandleJoinResponse( Identifier, packet );
 					break;
-				case Communication.ServiceMessages.ServerParted:
+				case Communication.ServiceMessages.Parted:
 					HandleParted( Identifier, packet );
 					break;
 				default:
@@ -545,8 +545,8 @@ namespace SolvoTra.Network.Modules
 		public void EndSyncOperations()
 		{
 			// Identifier 0 never matches a real SyncJoin identifier, so the waiter always reports
-			// Cancelled rather than a stale result.
-			SyncJoinEvent.Set( 0, Communication.JoinResult.Cancelled );
+			// Undefined rather than a stale result.
+			SyncJoinEvent.Set( 0, Communication.JoinResult.Undefined );
 		}
 
 		/// <summary>
@@ -580,7 +580,7 @@ namespace SolvoTra.Network.Modules
 		public void List( ulong Identifier )
 		{
 			//build the actual packet
-			MPacket packet = GeneratePacket( Communication.UserMessages.ChatroomList, Identifier );
+			MPacket packet = GeneratePacket( Communication.UserMessages.List, Identifier );
 
 			Owner.SendPacket( packet );
 		}
@@ -591,7 +591,7 @@ namespace SolvoTra.Network.Modules
 		public void Join( ulong Identifier, string RoomName, string Password )
 		{
 			//build the first part of the packet
-			MPacket packet = GeneratePacket( Communication.UserMessages.JoinRequest, Identifier );
+			MPacket packet = GeneratePacket( Communication.UserMessages.Join, Identifier );
 			packet.Write( RoomName );
 
 			//write and see if it has a password or not
@@ -628,8 +628,8 @@ namespace SolvoTra.Network.Modules
 				if( SyncJoinEvent.WaitOne( Timeout, false ) )
 				{
 					// Only a result whose identifier matches this call is returned; a signal from
-					// EndSyncOperations carries identifier 0 and Cancelled, so it falls through to
-					// Cancelled here. A nonzero Identifier is needed for the join response to
+					// EndSyncOperations carries identifier 0 and Undefined, so it falls through to
+					// Undefined here. A nonzero Identifier is needed for the join response to
 					// signal this wait at all.
 					if( SyncJoinEvent.Tag is Communication.JoinResult && Identifier == SyncJoinEvent.Identifire )
 					{
@@ -637,7 +637,7 @@ namespace SolvoTra.Network.Modules
 					}
 					else
 					{
-						return Communication.JoinResult.Cancelled;
+						return Communication.JoinResult.Undefined;
 					}
 				}
 				else
@@ -664,7 +664,7 @@ namespace SolvoTra.Network.Modules
 		/// </summary>
 		public void SendMessage( ulong Identifier, string RoomName, ChatMessage Msg )
 		{
-			MPacket packet = GeneratePacket( Communication.UserMessages.UserMessage, Identifier );
+			MPacket packet = GeneratePacket( Communication.UserMessages.SendMessage, Identifier );
 			packet.Write( RoomName );
 			packet.Write( Msg );
 
@@ -681,7 +681,7 @@ namespace SolvoTra.Network.Modules
 		public void CreateRoom( ulong Identifier, string RoomName, string Password )
 		{
 			//make the packet and all
-			MPacket packet = GeneratePacket( Communication.UserMessages.CreateChatRoom, Identifier );
+			MPacket packet = GeneratePacket( Communication.UserMessages.Create, Identifier );
 			packet.Write( RoomName );
 
 			// Same layout as a join request: name, then a flag, then the password only when the
@@ -739,7 +739,7 @@ namespace SolvoTra.Network.Modules
 			finally
 			{
 				// Any server error, whether or not it was about a join, wakes a pending SyncJoin
-				// with Cancelled, so the caller doesn't sit out the full timeout after a failure.
+				// with Undefined, so the caller doesn't sit out the full timeout after a failure.
 				EndSyncOperations();
 			}
 		}
@@ -796,7 +796,7 @@ namespace SolvoTra.Network.Modules
 
 				// Only a successful response carries a room ID, user list and backlog; for any
 				// other result RoomID stays 0 and Users and Messages stay null.
-				if( result == Communication.JoinResult.Success )
+				if( result == Communication.JoinResult.Joined )
 				{
 					RoomID = packet.ReadLong();
 					nUsers = packet.ReadInt();
@@ -838,7 +838,7 @@ namespace SolvoTra.Network.Modules
 				return;
 			}
 			
-			if( result == Communication.JoinResult.Success )
+			if( result == Communication.JoinResult.Joined )
 			{
 				Joined( Identifier, RoomID, Users, Messages );
 			}

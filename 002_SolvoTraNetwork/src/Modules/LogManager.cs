@@ -92,22 +92,22 @@ namespace SolvoTra.Network.Modules
 		/// </summary>
 		protected override void HandleUserPacket (ulong Identifier, MPacket packet)
 		{
-			UserMessages type = UserMessages.AccessDenied;
+			UserMessages type = UserMessages.MessageUnknown;
 			try {type = (UserMessages) packet.Read(typeof(UserMessages));}
 			catch (Exception ex) {Error(Identifier, "HandleUserPacket", ex.Message);}
-			// If the type read fails, type stays AccessDenied, which no case handles, so the
+			// If the type read fails, type stays MessageUnknown, which no case handles, so the
 			// packet falls to default and a second Error is raised after the first.
 			switch (type)
 			{
 				case UserMessages.ServerStatus: HandleServerStatus(Identifier, packet);
 					break;
-				case UserMessages.LoggedSessionsRaw: HandleSessionLog(Identifier, packet);
+				case UserMessages.SessionLog: HandleSessionLog(Identifier, packet);
 					break;
-				case UserMessages.LoggedSessionsParsed: HandleSessions(Identifier, packet);
+				case UserMessages.Sessions: HandleSessions(Identifier, packet);
 					break;
-				case UserMessages.LoggedChatroomsRaw: HandleChatroomLog(Identifier, packet);
+				case UserMessages.ChatroomLog: HandleChatroomLog(Identifier, packet);
 					break;
-				case UserMessages.LoggedChatroomsParsed: HandleChatrooms(Identifier, packet);
+				case UserMessages.Chatrooms: HandleChatrooms(Identifier, packet);
 					break;
 				case UserMessages.Error: HandleError(Identifier, packet);
 					break;
@@ -227,12 +227,12 @@ namespace SolvoTra.Network.Modules
 		/// </summary>
 		public void SendGetSessions(UInt64 Identifier)
 		{
-			MPacket packet = GeneratePacket(UserMessages.GetLoggedSessions, Identifier);
+			MPacket packet = GeneratePacket(UserMessages.GetSessions, Identifier);
 			Owner.SendPacket(packet);
 		}
 		public void SendGetSessionLog(UInt64 Identifier, Int64 ServerActivationsID, Int64 AssociatedItemID)
 		{
-			MPacket packet = GeneratePacket(UserMessages.GetLoggedSessionByID, Identifier);
+			MPacket packet = GeneratePacket(UserMessages.GetSessionLog, Identifier);
 			// The server activation ID is written before the item ID; the pair must stay in this
 			// order to match what the request expects.
 			packet.Write(ServerActivationsID);
@@ -241,12 +241,12 @@ namespace SolvoTra.Network.Modules
 		}
 		public void SendGetChatrooms(UInt64 Identifier)
 		{
-			MPacket packet = GeneratePacket(UserMessages.GetLoggedChatrooms, Identifier);
+			MPacket packet = GeneratePacket(UserMessages.GetChatrooms, Identifier);
 			Owner.SendPacket(packet);
 		}
 		public void SendGetChatroomLog(UInt64 Identifier, Int64 ServerActivationsID, Int64 AssociatedItemID)
 		{
-			MPacket packet = GeneratePacket(UserMessages.GetLoggedChatroomByID, Identifier);
+			MPacket packet = GeneratePacket(UserMessages.GetChatroomLog, Identifier);
 			packet.Write(ServerActivationsID);
 			packet.Write(AssociatedItemID);
 			Owner.SendPacket(packet);

@@ -529,7 +529,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="TrackRate">New track rate</param>
         public void SendRate(ulong Identifier, long SessionID, int TrackRate)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendRate, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.RateTrack, Identifier);
             msg.Write(SessionID);
             msg.Write(TrackRate);
 
@@ -544,7 +544,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Password">Password for the session</param>
         public void CreateSession(ulong Identifier, string SessionName, string Password)
         {
-            MPacket msg = GeneratePacket(UserMessages.CreateSession, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.Create, Identifier);
             msg.Write(SessionName);
 
             // The layout is session name, then a flag, then the password only if the flag is true.
@@ -569,7 +569,7 @@ namespace SolvoTra.Network.Modules
         public void CreateAISession(ulong Identifier, string SessionName, string Password)
         {
             // This uses the same field layout as CreateSession. Only the message type differs.
-            MPacket msg = GeneratePacket(UserMessages.CreateAISession, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.CreateAI, Identifier);
             msg.Write(SessionName);
 
             if ((Password != null) && (Password != ""))
@@ -591,7 +591,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Trk">Track</param>
         public void SendTrack(ulong Identifier, long SessionID, Track Trk)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendTrack, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.TrackLoad, Identifier);
             msg.Write(SessionID);
             // The track serializes itself directly after the session ID, in the form
             // Track.CreateFromPacket reads back.
@@ -610,7 +610,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Channel">Target channel</param>
         public void SendTrackChange(ulong Identifier, long SessionID, object Val, TrackComponent TC, int Channel)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendTrackChange, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.TrackChange, Identifier);
             msg.Write(SessionID);
             // The order is session, component, channel, then value, which matches the read order
             // in HandleTrackChanged.
@@ -676,7 +676,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="State">New state</param>
         public void SendState(ulong Identifier, long SessionID, byte State)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendState, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.ChangeState, Identifier);
             msg.Write(SessionID);
             msg.Write(State);
 
@@ -697,7 +697,7 @@ namespace SolvoTra.Network.Modules
             if(Val == null)
                 Val = (byte)0;
 
-            MPacket msg = GeneratePacket(UserMessages.SendChangeAttribute, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.ChangeAttribute, Identifier);
             msg.Write(SessionID);
             // The fields are written as attribute, then value, then the set or removed flag. The
             // IsSet flag comes last.
@@ -717,7 +717,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="ToUserID">UserID of the acquiring user</param>
         public void SendHandOverControls(ulong Identifier, long SessionID, ulong ToUserID)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendHandOverControls, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.HandOverControls, Identifier);
             msg.Write(SessionID);
             msg.Write(ToUserID);
 
@@ -731,7 +731,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="SessionID">Active SharedSessionID</param>
         public void SendTakeControls(ulong Identifier, long SessionID)
         {
-            MPacket msg = GeneratePacket(UserMessages.SendTakeControls, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.TakeControls, Identifier);
             msg.Write(SessionID);
 
             Owner.SendPacket(msg);
@@ -745,7 +745,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="KickedUserID">UserID of the kicked user</param>
         public void SendKick(ulong Identifier, long SessionID, ulong KickedUserID)
         {
-            MPacket msg = GeneratePacket(UserMessages.Kick, Identifier);
+            MPacket msg = GeneratePacket(UserMessages.KickUser, Identifier);
             msg.Write(SessionID);
             msg.Write(KickedUserID);
 
@@ -787,9 +787,9 @@ namespace SolvoTra.Network.Modules
         /// <param name="packet">Packet to parse</param>
         protected override void HandleUserPacket(ulong Identifier, MPacket packet)
         {
-            // msg stays BadRqst when the type cannot be read, so it falls through to the default
+            // msg stays MessageUnknown when the type cannot be read, so it falls through to the default
             // branch below.
-            UserMessages msg = UserMessages.BadRqst;
+            UserMessages msg = UserMessages.MessageUnknown;
             try
             {
                 // The message type is the first field after the module header, and every handler
@@ -799,7 +799,7 @@ namespace SolvoTra.Network.Modules
             catch (Exception x)
             {
                 // A failed type read is reported here, and the default case reports again for
-                // BadRqst, so one bad packet produces two Error calls.
+                // MessageUnknown, so one bad packet produces two Error calls.
                 Debug.WriteLine(x.Message);
                 Error(Identifier, "HandleUserPacket", x.Message);
             }
@@ -850,7 +850,7 @@ namespace SolvoTra.Network.Modules
                 case UserMessages.Notification:
                     HandleNotification(Identifier, packet);
                     break;
-                case UserMessages.ServerError:
+                case UserMessages.Error:
                     HandleError(Identifier, packet);
                     break;
                 case UserMessages.TrackChanged:
@@ -886,7 +886,7 @@ namespace SolvoTra.Network.Modules
                 case UserMessages.Subject:
                     HandleSubject(Identifier, packet);
                     break;
-                // This branch takes both unknown message types and the BadRqst left by a failed
+                // This branch takes both unknown message types and the MessageUnknown left by a failed
                 // type read.
                 default:
                     Debug.WriteLine("Invalid User Manager Message: " + msg);
@@ -1265,42 +1265,43 @@ namespace SolvoTra.Network.Modules
                 // length-prefixed double array, or a bool.
                 switch (TC)
                 {
-                    case TrackComponent.Carrier:
-                    case TrackComponent.CarrierBeatForget:
-                    case TrackComponent.CarrierContrast:
-                    case TrackComponent.CarrierForget:
-                    case TrackComponent.CarrierFrequency:
-                    case TrackComponent.CarrierIntensity:
-                    case TrackComponent.CarrierLength:
-                    case TrackComponent.CarrierOnsetPhase:
-                    case TrackComponent.CarrierPatchSize:
-                    case TrackComponent.CarrierOrientation:
-                    case TrackComponent.CarrierPattern:
-                    case TrackComponent.CarrierPhase:
-                    case TrackComponent.CarrierPhaseShift:
-                    case TrackComponent.CarrierPosition:
-                    case TrackComponent.CarrierRotation:
-                    case TrackComponent.CarrierSpeed:
-                    case TrackComponent.CarrierSpeedPhase:
-                    case TrackComponent.CarrierSpeedX:
-                    case TrackComponent.CarrierSpeedY:
-                    case TrackComponent.CarrierVelocity:
-                    case TrackComponent.CarrierVlPhase:
-                    case TrackComponent.CarrierWidth:
+                    case TrackComponent.BaseFrequency:
+                    case TrackComponent.BaseFrequency_Change:
+                    case TrackComponent.TOn:
+                    case TrackComponent.TOff:
+                    case TrackComponent.TAtt:
+                    case TrackComponent.TOffset:
+                    case TrackComponent.Volume:
+                    case TrackComponent.Volume_Change:
+                    case TrackComponent.BaseFrequencyModulation_ModulationDepth:
+                    case TrackComponent.BaseFrequencyModulation_ModulationDepth_Change:
+                    case TrackComponent.BaseFrequencyModulation_ModulationFrequency:
+                    case TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change:
+                    case TrackComponent.BaseFrequencyModulation_PhaseShift:
+                    case TrackComponent.PrimaryAmplitudeModulation_ModulationDepth:
+                    case TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change:
+                    case TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency:
+                    case TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change:
+                    case TrackComponent.PrimaryAmplitudeModulation_PhaseShift:
+                    case TrackComponent.SecondaryAmplitudeModulation_ModulationDepth:
+                    case TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change:
+                    case TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency:
+                    case TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change:
+                    case TrackComponent.SecondaryAmplitudeModulation_PhaseShift:
                         val = (double)packet.Read(typeof(double));
                         break;
-                    case TrackComponent.CarrierBaseOrientation:
-                    case TrackComponent.CarrierInitVelocity:
-                    case TrackComponent.CarrierModulation:
-                    case TrackComponent.CarrierSwitch:
+                    case TrackComponent.BaseFrequency_Pattern:
+                    case TrackComponent.BaseFrequencyModulation_Pattern:
+                    case TrackComponent.PrimaryAmplitudeModulation_Pattern:
+                    case TrackComponent.SecondaryAmplitudeModulation_Pattern:
                         // The array length comes first, matching the int that SendTrackChange
                         // writes before an array value.
                         int mlen = (int)packet.Read(typeof(int));
                         val = (double[])packet.Read(typeof(double), mlen);
                         break;                    
-                    case TrackComponent.CarrierColorVector:
-                    case TrackComponent.CarrierMaskType:
-                    case TrackComponent.CarrierSpeedXYBalance:
+                    case TrackComponent.BaseFrequencyModulation_Active:
+                    case TrackComponent.PrimaryAmplitudeModulation_Active:
+                    case TrackComponent.SecondaryAmplitudeModulation_Active:
                         val = (bool)packet.Read(typeof(bool));
                         break;
                     // A component outside these lists throws. The catch below reports that as an

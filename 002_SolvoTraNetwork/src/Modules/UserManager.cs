@@ -119,12 +119,12 @@ namespace SolvoTra.Network.Modules
 
         #region HandlePacket
         /// <summary>
-        /// If reading the message type throws, op keeps the EOO value, which matches no case, so
+        /// If reading the message type throws, op keeps the MessageUnknown value, which matches no case, so
         /// the default branch runs and a second "Invalid" error is reported after the read error.
         /// </summary>
         protected override void HandleUserPacket(ulong Identifier, MPacket packet)
         {
-            UserMessages op = UserMessages.EOO;
+            UserMessages op = UserMessages.MessageUnknown;
             try
             {
                 op = (UserMessages)packet.Read(typeof(UserMessages));
@@ -139,28 +139,28 @@ namespace SolvoTra.Network.Modules
 
             switch (op)
             {
-                case UserMessages.LOGIN_RESPONSE: 
+                case UserMessages.LoginResponse: 
                     HandleLoginResponse(Identifier, packet); 
                     break;
-                case UserMessages.CREATE_NEW_ACCOUNT_RESPONSE: 
+                case UserMessages.CreateNewAccountResponse: 
                     HandleCreateNewAccountResponse(Identifier, packet); 
                     break;
-                case UserMessages.RESET_PASSWORD_RESPONSE: 
+                case UserMessages.ResetPasswordResponse: 
                     HandleResetPasswordResponse(Identifier, packet); 
                     break;
-                case UserMessages.SET_PASSWORD_RESPONSE: 
+                case UserMessages.SetPasswordResponse: 
                     HandleSetPasswordResponse(Identifier, packet); 
                     break;
-                case UserMessages.ERROR: 
+                case UserMessages.Error: 
                     HandleError(Identifier, packet); 
                     break;
-                case UserMessages.ATTRIBUTE_ADDED: 
+                case UserMessages.AttributeAdded: 
                     HandleAttributeAdded(Identifier, packet); 
                     break;
-                case UserMessages.ATTRIBUTE_REMOVED: 
+                case UserMessages.AttributeRemoved: 
                     HandleAttributeRemoved(Identifier, packet); 
                     break;
-                case UserMessages.NOOP: 
+                case UserMessages.NoOp: 
                     HandleNoOp(Identifier, packet); 
                     break;
                 default:
@@ -171,12 +171,12 @@ namespace SolvoTra.Network.Modules
         }
 
         /// <summary>
-        /// The service counterpart of HandleUserPacket. A failed read leaves op as EOO and falls
+        /// The service counterpart of HandleUserPacket. A failed read leaves op as MessageUnknown and falls
         /// through to the default error, just as it does there.
         /// </summary>
         protected override void HandleServicePacket(ulong Identifier, MPacket packet)
         {
-            ServiceMessages op = ServiceMessages.EOO;
+            ServiceMessages op = ServiceMessages.MessageUnknown;
 
             try
             {
@@ -190,19 +190,19 @@ namespace SolvoTra.Network.Modules
 
             switch (op)
             {
-                case ServiceMessages.LOGIN_RESPONSE: 
+                case ServiceMessages.LoginResponse: 
                     HandleLoginResponse(Identifier, packet); 
                     break;
-                case ServiceMessages.ADD_USER_RESPONSE: 
+                case ServiceMessages.ServiceUserAdded: 
                     HandleServiceUserAdded(Identifier, packet); 
                     break;
-                case ServiceMessages.REMOVE_USER_RESPONSE: 
+                case ServiceMessages.ServiceUserRemoved: 
                     HandleServiceUserRemoved(Identifier, packet); 
                     break;
-                case ServiceMessages.ERROR: 
+                case ServiceMessages.Error: 
                     HandleError(Identifier, packet); 
                     break;
-                case ServiceMessages.NOOP: 
+                case ServiceMessages.NoOp: 
                     HandleNoOp(Identifier, packet); 
                     break;
                 default:
@@ -240,9 +240,9 @@ namespace SolvoTra.Network.Modules
             SyncServiceUserAddedEvent.Set(0, null);
             SyncServiceUserRemoveEvent.Set(0, null);
             SyncServiceLoginEvent.Set(0, null);
-            SyncUserLoginEvent.Set(0, LoginResult.UndefinedError);
-            SyncResetPasswordEvent.Set(0, ResetPasswordResult.UndefinedError);
-            SyncSetPasswordEvent.Set(0, SetPasswordResult.UndefinedError);
+            SyncUserLoginEvent.Set(0, LoginResult.Undefined);
+            SyncResetPasswordEvent.Set(0, ResetPasswordResult.Undefined);
+            SyncSetPasswordEvent.Set(0, SetPasswordResult.Undefined);
         }
 
         /// <summary>
@@ -269,14 +269,14 @@ namespace SolvoTra.Network.Modules
                     // Timeout is in milliseconds and is passed to WaitHandle.WaitOne, so -1 waits
                     // without limit.
                     if (SyncUserLoginEvent.WaitOne(Timeout, false) == false)
-                        return LoginResult.Timeout;
+                        return LoginResult.TimedOut;
                     else
                     {
                         // The event is shared by all identifiers, so a reply tagged for another
                         // identifier, or a tag that isn't a LoginResult, is reported as
                         // UndefinedError rather than as this caller's result.
                         if (!(SyncUserLoginEvent.Tag is LoginResult) || Identifier != SyncUserLoginEvent.Identifire)
-                            return LoginResult.UndefinedError;
+                            return LoginResult.Undefined;
 
                         return (LoginResult)SyncUserLoginEvent.Tag;
                     }
@@ -294,7 +294,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Identifier">The User Instance Identifier</param>
         public void Login(ulong Identifier, string Username, string Password)
         {
-            MPacket packet = GeneratePacket(UserMessages.LOGIN, Identifier);
+            MPacket packet = GeneratePacket(UserMessages.Login, Identifier);
             packet.Write(Username);
             packet.Write(Password);
             Owner.SendPacket(packet);
@@ -316,11 +316,11 @@ namespace SolvoTra.Network.Modules
                     Register(Identifier, Username, email);
 
                     if (SyncRegisterEvent.WaitOne(Timeout, false) == false)
-                        return CreateNewAccountResult.Timeout;
+                        return CreateNewAccountResult.TimedOut;
                     else
                     {
                         if (!(SyncRegisterEvent.Tag is CreateNewAccountResult) || Identifier != SyncRegisterEvent.Identifire)
-                            return CreateNewAccountResult.UndefinedError;
+                            return CreateNewAccountResult.Undefined;
 
                         return (CreateNewAccountResult)SyncRegisterEvent.Tag;
                     }
@@ -345,7 +345,7 @@ namespace SolvoTra.Network.Modules
         }
         public void Register(ulong Identifier, string Username, string email)
         {
-            MPacket packet = GeneratePacket(UserMessages.REGISTER, Identifier);
+            MPacket packet = GeneratePacket(UserMessages.CreateNewAccount, Identifier);
             packet.Write(Username);
             packet.Write(email);
             Owner.SendPacket(packet);
@@ -366,11 +366,11 @@ namespace SolvoTra.Network.Modules
                     ResetPassword(Identifier, Username, email);
 
                     if (SyncResetPasswordEvent.WaitOne(Timeout, false) == false)
-                        return ResetPasswordResult.Timeout;
+                        return ResetPasswordResult.TimedOut;
                     else
                     {
                         if (!(SyncResetPasswordEvent.Tag is ResetPasswordResult) || Identifier != SyncResetPasswordEvent.Identifire)
-                            return ResetPasswordResult.UndefinedError;
+                            return ResetPasswordResult.Undefined;
 
                         return (ResetPasswordResult)SyncResetPasswordEvent.Tag;
                     }
@@ -387,7 +387,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Identifier">User identifier</param>
         public void ResetPassword(ulong Identifier, string Username, string email)
         {
-            MPacket packet = GeneratePacket(UserMessages.RESET_PASSWORD, Identifier);
+            MPacket packet = GeneratePacket(UserMessages.ResetPassword, Identifier);
             packet.Write(Username);
             packet.Write(email);
             Owner.SendPacket(packet);
@@ -424,11 +424,11 @@ namespace SolvoTra.Network.Modules
                     SetPassword(Identifier, NewPassword);
 
                     if (SyncSetPasswordEvent.WaitOne(Timeout, false) == false)
-                        return SetPasswordResult.Timeout;
+                        return SetPasswordResult.TimedOut;
                     else
                     {
                         if (!(SyncSetPasswordEvent.Tag is SetPasswordResult) || Identifier != SyncSetPasswordEvent.Identifire)
-                            return SetPasswordResult.UndefinedError;
+                            return SetPasswordResult.Undefined;
 
                         return (SetPasswordResult)SyncSetPasswordEvent.Tag;
                     }
@@ -441,7 +441,7 @@ namespace SolvoTra.Network.Modules
 
         public void SetPassword(ulong Identifier, string NewPassword)
         {
-            MPacket packet = GeneratePacket(UserMessages.SET_PASSWORD, Identifier);
+            MPacket packet = GeneratePacket(UserMessages.SetPassword, Identifier);
             packet.Write(NewPassword);
             Owner.SendPacket(packet);
         }
@@ -467,7 +467,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="Password">Service Password</param>
         public void ServiceLogin(ulong Identifier, string ServicenName, string Password)
         {
-            MPacket packet = GeneratePacket(ServiceMessages.LOGIN, Identifier);
+            MPacket packet = GeneratePacket(ServiceMessages.Login, Identifier);
             packet.Write(ServicenName);
             packet.Write(Password);
             Owner.SendPacket(packet);
@@ -516,7 +516,7 @@ namespace SolvoTra.Network.Modules
         /// <param name="IPAddress">The IP Address of the person who created this service</param>
         public void AddServiceUser(ulong Identifier, ServiceUserTypes SUT, string IPAddress)
         {
-            MPacket packet = GeneratePacket(ServiceMessages.ADD_USER_REQUEST, Identifier);
+            MPacket packet = GeneratePacket(ServiceMessages.AddServiceUser, Identifier);
             packet.Write(SUT);
             packet.Write(IPAddress);
             Owner.SendPacket(packet);
@@ -561,7 +561,7 @@ namespace SolvoTra.Network.Modules
         #region Remove service user
         public void RemoveServiceUser(ulong Identifier, ulong OnlineUserID)
         {
-            MPacket packet = GeneratePacket(ServiceMessages.REMOVE_USER_REQUEST, Identifier);
+            MPacket packet = GeneratePacket(ServiceMessages.RemoveServiceUser, Identifier);
             packet.Write(OnlineUserID);
             Owner.SendPacket(packet);
         }
@@ -658,12 +658,12 @@ namespace SolvoTra.Network.Modules
 
             switch (uLegal)
             {
-                case UsernameLegality.AlreadyRegistered: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username already registered."); break; }
-                case UsernameLegality.AlreadyTaken: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username already taken."); break; }
+                case UsernameLegality.Registered: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username already registered."); break; }
+                case UsernameLegality.Taken: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username already taken."); break; }
                 case UsernameLegality.Banned: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username banned."); break; }
                 case UsernameLegality.TooShort: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username too short."); break; }
                 case UsernameLegality.TooLong: { Error(Identifier, "HandleIllegalUsername", "Registration error - Username too long."); break; }
-                case UsernameLegality.IllegalChar: { Error(Identifier, "HandleIllegalUsername", "Registration error - Start with an illegal character."); break; }
+                case UsernameLegality.StartsWithTilde: { Error(Identifier, "HandleIllegalUsername", "Registration error - Start with an illegal character."); break; }
             }
         }
 
@@ -754,19 +754,19 @@ namespace SolvoTra.Network.Modules
                 case LoginResult.Success: 
                     HandleLoginSuccess(Identifier, packet); 
                     break;
-                case LoginResult.AlreadyLoggedIn: 
+                case LoginResult.AlreadyLoggedin: 
                     Error(Identifier, "HandleLoginResponse", "Login error - Already logged in"); 
                     break;
-                case LoginResult.WrongPassword: 
+                case LoginResult.InvalidPassword: 
                     Error(Identifier, "HandleLoginResponse", "Login error - Invalid password"); 
                     break;
-                case LoginResult.UnknownError: 
+                case LoginResult.InvalidUsername: 
                     Error(Identifier, "HandleLoginResponse", "Login error - Invalid username"); 
                     break;
-                case LoginResult.InvalidService: 
+                case LoginResult.InvalidServiceName: 
                     Error(Identifier, "HandleLoginResponse", "Login error - Invalid service"); 
                     break;
-                case LoginResult.AlreadyLoggedOnOtherLocation: 
+                case LoginResult.LogonOtherLocation: 
                     Error(Identifier, "HandleLoginResponse", "Logged on on another location."); 
                     break;
             }
@@ -815,13 +815,13 @@ namespace SolvoTra.Network.Modules
             // result value.
             switch (result)
             {
-                case CreateNewAccountResult.IllegalUserName: 
+                case CreateNewAccountResult.IllegalUsername: 
                     HandleIllegalUsername(Identifier, packet); 
                     break;
                 case CreateNewAccountResult.InvalidEMail: 
                     Error(Identifier, "HandleCreateNewAccountResponse", "Registration error - Invalid E-Mail."); 
                     break;
-                case CreateNewAccountResult.Success: 
+                case CreateNewAccountResult.UserCreated: 
                     HandleUserCreated(Identifier, packet); 
                     break;
             }
@@ -857,13 +857,13 @@ namespace SolvoTra.Network.Modules
                 case ResetPasswordResult.InvalidEMail: 
                     Error(Identifier, "HandleResetPasswordResponse", "Password reset error - Invalid E-Mail."); 
                     break;
-                case ResetPasswordResult.InvalidUserName: 
+                case ResetPasswordResult.InvalidUsername: 
                     Error(Identifier, "HandleResetPasswordResponse", "Password reset error - Invalid username."); 
                     break;
-                case ResetPasswordResult.Timeout: 
+                case ResetPasswordResult.TimedOut: 
                     Error(Identifier, "HandleResetPasswordResponse", "Password reset error - Timed out."); 
                     break;
-                case ResetPasswordResult.UndefinedError: 
+                case ResetPasswordResult.Undefined: 
                     Error(Identifier, "HandleResetPasswordResponse", "Password reset error - Undefined."); 
                     break;
             }
@@ -889,19 +889,19 @@ namespace SolvoTra.Network.Modules
 
             switch (result)
             {
-                case SetPasswordResult.Success: 
+                case SetPasswordResult.PasswordSet: 
                     PasswordSet(Identifier); 
                     break;
-                case SetPasswordResult.IllegalUserData: 
+                case SetPasswordResult.IllegalPassword: 
                     Error(Identifier, "HandleSetPasswordResponse", "Password reset error - Illegal Password."); 
                     break;
-                case SetPasswordResult.FalsePassword: 
+                case SetPasswordResult.WrongOldPassword: 
                     Error(Identifier, "HandleSetPasswordResponse", "Password reset error - Wrong Old Password."); 
                     break;
-                case SetPasswordResult.Timeout: 
+                case SetPasswordResult.TimedOut: 
                     Error(Identifier, "HandleSetPasswordResponse", "Password reset error - Timed out."); 
                     break;
-                case SetPasswordResult.UndefinedError: 
+                case SetPasswordResult.Undefined: 
                     Error(Identifier, "HandleSetPasswordResponse", "Password reset error - Undefined."); 
                     break;
             }

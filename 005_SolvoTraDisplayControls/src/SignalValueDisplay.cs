@@ -1,0 +1,314 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using SolvoTra.SignalGenerator;
+
+namespace SolvoTra.DisplayControls.DisplayControls
+{
+	/// <summary>
+	/// One row that shows and edits a SignalValue: its value and, chosen from the menu of the small
+	/// button, its change per second, minimum and maximum. Numbers are shown multiplied by Factor;
+	/// user edits are written into the SignalValue and raised in the SignalValue's own units. A
+	/// refresh (UpdateValues, or the SignalValue's own changes while AutoUpdate is on) raises no
+	/// event and writes nothing back.
+	/// </summary>
+	public class SignalValueDisplay : System.Windows.Forms.UserControl
+	{
+		public delegate void SignalValueDisplayChange(SignalValueDisplay sender, double Value);
+
+		public event SignalValueDisplayChange OnValueChanged;
+		public event SignalValueDisplayChange OnChangePerSecondChanged;
+		public event SignalValueDisplayChange OnMinChanged;
+		public event SignalValueDisplayChange OnMaxChanged;
+
+		/// <summary>What the editor currently shows.</summary>
+		private enum EditMode
+		{
+			Value,
+			ChangePerSecond,
+			Min,
+			Max
+		}
+
+		/// <summary>Open end of the ranges that have no bound of their own (display units).</summary>
+		private const double Limit = 1e9;
+
+		private ValidNumericUpDown m_Editor;
+		private Button m_ModeButton;
+		private ContextMenuStrip m_ModeMenu;
+
+		private SignalValue m_Value = null;
+		private EditMode m_Mode = EditMode.Value;
+		private double m_Factor = 1;
+		private bool m_AutoUpdate = true;
+		private bool m_Refreshing = false;
+		private volatile bool m_RefreshPending = false;
+
+		public SignalValueDisplay()
+		{
+			m_Editor = new ValidNumericUpDown();
+			m_Editor.Dock = DockStyle.Fill;
+			m_Editor.ValueChanged += new EventHandler(m_Editor_ValueChanged);
+
+			m_ModeMenu = new ContextMenuStrip();
+			AddModeItem("Value", EditMode.Value);
+			AddModeItem("Change per second", EditMode.ChangePerSecond);
+			AddModeItem("Minimum", EditMode.Min);
+			AddModeItem("Maximum", EditMode.Max);
+
+			m_ModeButton = new Button();
+			m_ModeButton.Text = "...";
+			m_ModeButton.Width = 20;
+			m_ModeButton.Dock = DockStyle.Right;
+			m_ModeButton.Click += new EventHandler(m_ModeButton_Click);
+
+			Controls.Add(m_Editor);
+			Controls.Add(m_ModeButton);
+			Size = new Size(96, 20);
+		}
+
+		#region Properties
+
+		/// <summary>
+		/// The SignalValue shown. Null shows 0 and ignores edits. While AutoUpdate is on, a new value
+		/// is shown at once.
+		/// </summary>
+		public SignalValue Value
+		{
+			get { return m_Value; }
+			set
+			{
+				if (m_Value != null && m_AutoUpdate)
+					m_Value.OnValueChanged -= new SignalValue.ValueChangedDlg(m_Value_OnValueChanged);
+
+				m_Value = value;
+
+				if (m_AutoUpdate)
+				{
+					if (m_Value != null)
+						m_Value.OnValueChanged += new SignalValue.ValueChangedDlg(m_Value_OnValueChanged);
+					UpdateValues();
+				}
+			}
+		}
+
+		/// <summary>
+		/// While true, the display follows its SignalValue by itself; otherwise only UpdateValues
+		/// refreshes it.
+		/// </summary>
+		public bool AutoUpdate
+		{
+			get { return m_AutoUpdate; }
+			set
+			{
+				if (value == m_AutoUpdate)
+					return;
+
+				m_AutoUpdate = value;
+
+				if (m_Value != null)
+				{
+					if (m_AutoUpdate)
+						m_Value.OnValueChanged += new SignalValue.ValueChangedDlg(m_Value_OnValueChanged);
+					else
+						m_Value.OnValueChanged -= new SignalValue.ValueChangedDlg(m_Value_OnValueChanged);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Displayed number = SignalValue x Factor (e.g. 100 shows a 0..1 volume in percent).
+		/// </summary>
+		public double Factor
+		{
+			get { return m_Factor; }
+			set
+			{
+				m_Factor = value;
+				UpdateValues();
+			}
+		}
+
+		public int DecimalPlaces
+		{
+			get { return m_Editor.DecimalPlaces; }
+			set { m_Editor.DecimalPlaces = value; }
+		}
+
+		public decimal Increment
+		{
+			get { return m_Editor.Increment; }
+			set { m_Editor.Increment = value; }
+		}
+
+		/// <summary>The track component this display stands for (a tag for its owner).</summary>
+		public TrackComponent AssociatedTrackComponent { get; set; }
+
+		/// <summary>The channel this display stands for (a tag for its owner).</summary>
+		public int Channel { get; set; }
+
+		#endregion
+
+		/// <summary>
+		/// Pulls the SignalValue's current numbers into the editor. Raises no event.
+		/// </summary>
+		public void UpdateValues()
+		{
+			if (m_Editor == null)
+				return;
+
+			m_Refreshing = true;
+			try
+			{
+				double lo = -Limit, hi = Limit, val = 0;
+
+				if (m_Value != null)
+				{
+					double min = m_Value.Min * m_Factor;
+					double max = m_Value.Max * m_Factor;
+
+					switch (m_Mode)
+					{
+						case EditMode.Value:
+							lo = min; hi = max; val = (double)m_Value * m_Factor;
+							break;
+						case EditMode.ChangePerSecond:
+							val = m_Value.ChangePerSecond * m_Factor;
+							break;
+						case EditMode.Min:
+							hi = max; val = min;
+							break;
+						case EditMode.Max:
+							lo = min; val = max;
+							break;
+					}
+				}
+
+				m_Editor.Minimum = ToDecimal(lo);
+				m_Editor.Maximum = ToDecimal(hi);
+
+				decimal d = ToDecimal(val);
+				if (d < m_Editor.Minimum) d = m_Editor.Minimum;
+				if (d > m_Editor.Maximum) d = m_Editor.Maximum;
+				m_Editor.Value = d;
+			}
+			finally
+			{
+				m_Refreshing = false;
+			}
+		}
+
+		/// <summary>
+		/// A user edit: written into the SignalValue, then raised in SignalValue units.
+		/// </summary>
+		private void m_Editor_ValueChanged(object sender, EventArgs e)
+		{
+			if (m_Refreshing || m_Value == null || m_Factor == 0)
+				return;
+
+			double v = (double)m_Editor.Value / m_Factor;
+
+			switch (m_Mode)
+			{
+				case EditMode.Value:
+					m_Value.Value = v;
+					if (OnValueChanged != null)
+						OnValueChanged(this, v);
+					break;
+				case EditMode.ChangePerSecond:
+					m_Value.ChangePerSecond = v;
+					if (OnChangePerSecondChanged != null)
+						OnChangePerSecondChanged(this, v);
+					break;
+				case EditMode.Min:
+					m_Value.Min = v;
+					if (OnMinChanged != null)
+						OnMinChanged(this, v);
+					break;
+				case EditMode.Max:
+					m_Value.Max = v;
+					if (OnMaxChanged != null)
+						OnMaxChanged(this, v);
+					break;
+			}
+		}
+
+		/// <summary>
+		/// May come from the audio thread at every step: at most one refresh is queued on the UI
+		/// thread at a time.
+		/// </summary>
+		private void m_Value_OnValueChanged(SignalValue sender)
+		{
+			if (m_RefreshPending || !IsHandleCreated || IsDisposed)
+				return;
+
+			m_RefreshPending = true;
+			try
+			{
+				BeginInvoke(new MethodInvoker(AutoRefresh));
+			}
+			catch (InvalidOperationException)
+			{
+				m_RefreshPending = false;
+			}
+		}
+
+		private void AutoRefresh()
+		{
+			m_RefreshPending = false;
+			if (m_AutoUpdate)
+				UpdateValues();
+		}
+
+		private void AddModeItem(string text, EditMode mode)
+		{
+			ToolStripMenuItem item = new ToolStripMenuItem(text);
+			item.Tag = mode;
+			item.Checked = mode == m_Mode;
+			item.Click += new EventHandler(ModeItem_Click);
+			m_ModeMenu.Items.Add(item);
+		}
+
+		private void m_ModeButton_Click(object sender, EventArgs e)
+		{
+			m_ModeMenu.Show(m_ModeButton, new Point(0, m_ModeButton.Height));
+		}
+
+		/// <summary>
+		/// Switches what the editor edits; any field but the value is shown on a tinted editor.
+		/// </summary>
+		private void ModeItem_Click(object sender, EventArgs e)
+		{
+			m_Mode = (EditMode)((ToolStripMenuItem)sender).Tag;
+
+			foreach (ToolStripMenuItem item in m_ModeMenu.Items)
+				item.Checked = (EditMode)item.Tag == m_Mode;
+
+			m_Editor.BackColor = m_Mode == EditMode.Value ? SystemColors.Window : Color.LightYellow;
+			UpdateValues();
+		}
+
+		/// <summary>Non-finite or huge numbers are brought into the editor's range.</summary>
+		private static decimal ToDecimal(double v)
+		{
+			if (double.IsNaN(v))
+				return 0;
+			if (v > Limit)
+				v = Limit;
+			if (v < -Limit)
+				v = -Limit;
+			return (decimal)v;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				if (m_Value != null && m_AutoUpdate)
+					m_Value.OnValueChanged -= new SignalValue.ValueChangedDlg(m_Value_OnValueChanged);
+				m_ModeMenu.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+	}
+}
