@@ -111,7 +111,6 @@ namespace SolvoTra.SignalGenerator
 			// 100 ms matches the tenths of a second the time labels show.
 			m_PlaylistTimer.Interval = 100;
 			m_PlaylistTimer.Tick += new EventHandler(m_PlaylistTimer_Tick);
-			m_TickWatch.Start();
 			m_PlaylistTimer.Enabled = true;
 		}
 
@@ -136,6 +135,8 @@ namespace SolvoTra.SignalGenerator
 		private void m_PlaylistTimer_Tick(object sender, EventArgs e)
 		{
 			// Time is measured between ticks, so a late tick still counts the real time passed.
+			// The watch starts at the first tick: the time before the message loop runs is not
+			// counted.
 			double l_Elapsed = m_TickWatch.Elapsed.TotalSeconds;
 			m_TickWatch.Reset();
 			m_TickWatch.Start();
