@@ -18,14 +18,15 @@ namespace SolvoTra.SignalGenerator
 
         public double[] Calculate(Track Trk)
         {
-            m_Parent.Load(Trk);
             int WaveLength = (int)(Trk.TrackTime * m_Parent.Format.nSamplesPerSec);
             double[] Result = new double[m_Parent.Format.nChannels];
             for (int channel = 0; channel < m_Parent.Format.nChannels; channel++)
             {
                 Result[channel] = 0;
+                m_Parent.Load(Trk);
                 for (int SamplePerSec = 0; SamplePerSec < WaveLength / m_Parent.Format.nChannels; SamplePerSec++)
                 {
+                    m_Parent.StepOnce();
                     Result[channel] += Math.Abs((double)m_Parent.GeneratorInfo[channel]);
                 }
                 Result[channel] = Result[channel] / (WaveLength / m_Parent.Format.nChannels) * 2 / m_Parent.GeneratorInfo[channel].Base_Pattern.Force;

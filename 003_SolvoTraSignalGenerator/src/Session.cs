@@ -63,6 +63,7 @@ namespace SolvoTra.SignalGenerator
 			foreach (Track t in session.m_Tracks)
 			{
 				m_Tracks.Add(new Track(t));
+				((Track)m_Tracks[m_Tracks.Count-1]).TrackName=t.TrackName;
 			}
 		}
 

@@ -109,6 +109,11 @@ namespace SolvoTra.SignalGenerator
 		{
 			Step();
 		}
+
+		internal void StepOnce()
+		{
+			Step();
+		}
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SignalGenerator"/> class.
 		/// </summary>

@@ -258,7 +258,7 @@ namespace SolvoTra.SignalGenerator
 		protected override void Reset()
 		{
 			m_LastStep=0;
-			base.Step();
+			base.Reset();
 		}
 
 		protected override void Step()

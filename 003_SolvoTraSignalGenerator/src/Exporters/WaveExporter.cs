@@ -163,7 +163,7 @@ namespace SolvoTra.SignalGenerator.Exporters
 			m_Writer.Write(wFormatTag);
 			m_Writer.Write(m_WF.nChannels);
 			m_Writer.Write(m_WF.nSamplesPerSec);
-			m_Writer.Write(m_WF.nAvgBytesPerSec);
+			m_Writer.Write(m_WF.nSamplesPerSec * m_WF.nChannels * m_WF.wBitsPerSample / 8);
 			m_Writer.Write(blockAlign);
 			m_Writer.Write(m_WF.wBitsPerSample);
 			// Data chunk header
