@@ -143,8 +143,14 @@ namespace SolvoTra.Tests
 			Assert.Equal(0.4, l_Mgr.TimeUntilEnd);
 			Assert.Equal(0.7, l_Mgr.TotalTime, 9);
 
+			int l_Ticks = 0;
+			l_Mgr.OnTimerTick += (s, t) => l_Ticks++;
 			l_Mgr.TrackTimeEnabled = true;
 			l_Gen.Started();
+			// Time that passes before the message loop runs is not taken off the track.
+			System.Threading.Thread.Sleep(400);
+			Assert.True(PumpUntil(() => l_Ticks > 0));
+			Assert.Empty(l_Tracks);
 			Assert.True(PumpUntil(() => l_Tracks.Count > 0));
 			Assert.Equal(1, l_Mgr.CurrentTrackIndex);
 			Assert.Equal(0.4, l_Gen.TrackTime);
