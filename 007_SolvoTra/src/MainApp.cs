@@ -245,19 +245,19 @@ namespace SolvoTra
             switch (Dev)
             {
                 case SharedSessionForm.StimDevices.ET312:
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312, null, true);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Estim, null, false);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Sonic, null, false);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312Device, null, true);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.StereoStimDevice, null, false);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.OtherDevice, null, false);
                     break;
-                case SharedSessionForm.StimDevices.Estim:
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312, null, false);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Estim, null, true);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Sonic, null, false);
+                case SharedSessionForm.StimDevices.StereoStim:
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312Device, null, false);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.StereoStimDevice, null, true);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.OtherDevice, null, false);
                     break;
-                case SharedSessionForm.StimDevices.Sonic:
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312, null, false);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Estim, null, false);
-                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Sonic, null, true);
+                case SharedSessionForm.StimDevices.Other:
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.ET312Device, null, false);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.StereoStimDevice, null, false);
+                    m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.OtherDevice, null, true);
                     break;                     
             }
         }
@@ -408,92 +408,95 @@ namespace SolvoTra
         {
             switch (TC)
             {
-                case TrackComponent.BaseFrequency_Value:
+                case TrackComponent.BaseFrequency:
                     m_SigGen.GeneratorInfo[Channel].Base_Pattern.Frequency.Value = (double)TrackComponentValue;
                     break;
                 case TrackComponent.BaseFrequency_Pattern:
                     m_SigGen.GeneratorInfo[Channel].Base_Pattern.UpdatePattern((double[])TrackComponentValue);
                     break;
-                case TrackComponent.BaseFrequency_FaderInSecond:
+                case TrackComponent.BaseFrequency_Change:
                     m_SigGen.GeneratorInfo[Channel].Base_Pattern.Frequency.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PState_TOn:
+                case TrackComponent.TOn:
                     m_SigGen.GeneratorInfo[Channel].TState.TOn.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PState_TOff:
+                case TrackComponent.TOff:
                     m_SigGen.GeneratorInfo[Channel].TState.TOff.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PState_TAtt:
+                case TrackComponent.TAtt:
                     m_SigGen.GeneratorInfo[Channel].TState.TAtt.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.Volume_Value:
+                case TrackComponent.TOffset:
+                    m_SigGen.GeneratorInfo[Channel].TState.TOffset.Value = (double)TrackComponentValue;
+                    break;
+                case TrackComponent.Volume:
                     m_SigGen.GeneratorInfo[Channel].Volume.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.Volume_FaderInSecond:
+                case TrackComponent.Volume_Change:
                     m_SigGen.GeneratorInfo[Channel].Volume.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_Active:
+                case TrackComponent.BaseFrequencyModulation_Active:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.Active = (bool)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_Depth_Value:
+                case TrackComponent.BaseFrequencyModulation_ModulationDepth:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.Depth.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_Depth_FaderInSecond:
+                case TrackComponent.BaseFrequencyModulation_ModulationDepth_Change:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.Depth.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_Frequency_Value:
+                case TrackComponent.BaseFrequencyModulation_ModulationFrequency:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.Frequency.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_Frequency_FaderInSecond:
+                case TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.Frequency.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.FrequencyModulation_WagPattern:
+                case TrackComponent.BaseFrequencyModulation_Pattern:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.UpdatePattern((double[])TrackComponentValue);
                     break;
-                case TrackComponent.PrimaryAmplitude_Active:
+                case TrackComponent.PrimaryAmplitudeModulation_Active:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.Active = (bool)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitude_Depth_Value:
+                case TrackComponent.PrimaryAmplitudeModulation_ModulationDepth:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.Depth.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitude_Depth_FaderInSecond:
+                case TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.Depth.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitude_Frequency_Value:
+                case TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.Frequency.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitude_Frequency_FaderInSecond:
+                case TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.Frequency.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitude_WagPattern:
+                case TrackComponent.PrimaryAmplitudeModulation_Pattern:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.UpdatePattern((double[])TrackComponentValue);
                     break;
-                case TrackComponent.SecondaryAmplitude_Active:
+                case TrackComponent.SecondaryAmplitudeModulation_Active:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.Active = (bool)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitude_Depth_Value:
+                case TrackComponent.SecondaryAmplitudeModulation_ModulationDepth:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.Depth.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitude_Depth_FaderInSecond:
+                case TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.Depth.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitude_Frequency_Value:
+                case TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.Frequency.Value = (double)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitude_Frequency_FaderInSecond:
+                case TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.Frequency.ChangePerSecond = (double)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitude_WagPattern:
+                case TrackComponent.SecondaryAmplitudeModulation_Pattern:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.UpdatePattern((double[])TrackComponentValue);
                     break;
 
-                case TrackComponent.FrequencyModulationPhase:
+                case TrackComponent.BaseFrequencyModulation_PhaseShift:
                     m_SigGen.GeneratorInfo[Channel].Frequency_Modulation.PhaseShift = (double)TrackComponentValue;
                     break;
-                case TrackComponent.PrimaryAmplitudePhase:
+                case TrackComponent.PrimaryAmplitudeModulation_PhaseShift:
                     m_SigGen.GeneratorInfo[Channel].Primary_Amplitude.PhaseShift = (double)TrackComponentValue;
                     break;
-                case TrackComponent.SecondaryAmplitudePhase:
+                case TrackComponent.SecondaryAmplitudeModulation_PhaseShift:
                     m_SigGen.GeneratorInfo[Channel].Secondary_Amplitude.PhaseShift = (double)TrackComponentValue;
                     break;
                 default:

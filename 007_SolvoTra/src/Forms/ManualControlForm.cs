@@ -547,7 +547,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_SAM_MD_UD
 			// 
-			this.Left_SAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Seconadary_Amplitude_Modulation_Depth;
+			this.Left_SAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.SecondaryAmplitudeModulation_ModulationDepth;
 			this.Left_SAM_MD_UD.AutoUpdate = true;
 			this.Left_SAM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_SAM_MD_UD.Channel = 0;
@@ -571,7 +571,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_SAM_MF_UD
 			// 
-			this.Left_SAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Seconadary_Amplitude_Modulation_Frequency;
+			this.Left_SAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency;
 			this.Left_SAM_MF_UD.AutoUpdate = true;
 			this.Left_SAM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_SAM_MF_UD.Channel = 0;
@@ -680,7 +680,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_PAM_MD_UD
 			// 
-			this.Left_PAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Primary_Amplitude_Modulation_Depth;
+			this.Left_PAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.PrimaryAmplitudeModulation_ModulationDepth;
 			this.Left_PAM_MD_UD.AutoUpdate = true;
 			this.Left_PAM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_PAM_MD_UD.Channel = 0;
@@ -704,7 +704,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_PAM_MF_UD
 			// 
-			this.Left_PAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Primary_Amplitude_Modulation_Frequency;
+			this.Left_PAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency;
 			this.Left_PAM_MF_UD.AutoUpdate = true;
 			this.Left_PAM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_PAM_MF_UD.Channel = 0;
@@ -813,7 +813,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_BFM_MD_UD
 			// 
-			this.Left_BFM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Frequency_Modulation_Depth;
+			this.Left_BFM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequencyModulation_ModulationDepth;
 			this.Left_BFM_MD_UD.AutoUpdate = true;
 			this.Left_BFM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_BFM_MD_UD.Channel = 0;
@@ -837,7 +837,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_BFM_MF_UD
 			// 
-			this.Left_BFM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Frequency_Modulation_Frequency;
+			this.Left_BFM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequencyModulation_ModulationFrequency;
 			this.Left_BFM_MF_UD.AutoUpdate = true;
 			this.Left_BFM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_BFM_MF_UD.Channel = 0;
@@ -967,7 +967,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_TOffset_UD
 			// 
-			this.Left_TOffset_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Offset;
+			this.Left_TOffset_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOffset;
 			this.Left_TOffset_UD.AutoUpdate = true;
 			this.Left_TOffset_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_TOffset_UD.Channel = 0;
@@ -989,7 +989,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_TAtt_UD
 			// 
-			this.Left_TAtt_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Attenuation;
+			this.Left_TAtt_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TAtt;
 			this.Left_TAtt_UD.AutoUpdate = true;
 			this.Left_TAtt_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_TAtt_UD.Channel = 0;
@@ -1011,7 +1011,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_TOff_UD
 			// 
-			this.Left_TOff_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Off;
+			this.Left_TOff_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOff;
 			this.Left_TOff_UD.AutoUpdate = true;
 			this.Left_TOff_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_TOff_UD.Channel = 0;
@@ -1033,7 +1033,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_TOn_UD
 			// 
-			this.Left_TOn_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_on;
+			this.Left_TOn_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOn;
 			this.Left_TOn_UD.AutoUpdate = true;
 			this.Left_TOn_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_TOn_UD.Channel = 0;
@@ -1085,7 +1085,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_Volume_UD
 			// 
-			this.Left_Volume_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Amplitude;
+			this.Left_Volume_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Volume;
 			this.Left_Volume_UD.AutoUpdate = true;
 			this.Left_Volume_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_Volume_UD.Channel = 0;
@@ -1171,7 +1171,7 @@ namespace SolvoTra.Forms
 			// 
 			// Left_Base_Frequency_UD
 			// 
-			this.Left_Base_Frequency_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Base_Frequency;
+			this.Left_Base_Frequency_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequency;
 			this.Left_Base_Frequency_UD.AutoUpdate = true;
 			this.Left_Base_Frequency_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Left_Base_Frequency_UD.Channel = 0;
@@ -1263,7 +1263,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_SAM_MF_UD
 			// 
-			this.Right_SAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Seconadary_Amplitude_Modulation_Frequency;
+			this.Right_SAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency;
 			this.Right_SAM_MF_UD.AutoUpdate = true;
 			this.Right_SAM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_SAM_MF_UD.Channel = 1;
@@ -1287,7 +1287,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_SAM_MD_UD
 			// 
-			this.Right_SAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Seconadary_Amplitude_Modulation_Depth;
+			this.Right_SAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.SecondaryAmplitudeModulation_ModulationDepth;
 			this.Right_SAM_MD_UD.AutoUpdate = true;
 			this.Right_SAM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_SAM_MD_UD.Channel = 1;
@@ -1396,7 +1396,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_PAM_MF_UD
 			// 
-			this.Right_PAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Primary_Amplitude_Modulation_Frequency;
+			this.Right_PAM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency;
 			this.Right_PAM_MF_UD.AutoUpdate = true;
 			this.Right_PAM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_PAM_MF_UD.Channel = 1;
@@ -1420,7 +1420,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_PAM_MD_UD
 			// 
-			this.Right_PAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Primary_Amplitude_Modulation_Depth;
+			this.Right_PAM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.PrimaryAmplitudeModulation_ModulationDepth;
 			this.Right_PAM_MD_UD.AutoUpdate = true;
 			this.Right_PAM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_PAM_MD_UD.Channel = 1;
@@ -1529,7 +1529,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_BFM_MF_UD
 			// 
-			this.Right_BFM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Frequency_Modulation_Frequency;
+			this.Right_BFM_MF_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequencyModulation_ModulationFrequency;
 			this.Right_BFM_MF_UD.AutoUpdate = true;
 			this.Right_BFM_MF_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_BFM_MF_UD.Channel = 1;
@@ -1553,7 +1553,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_BFM_MD_UD
 			// 
-			this.Right_BFM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Frequency_Modulation_Depth;
+			this.Right_BFM_MD_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequencyModulation_ModulationDepth;
 			this.Right_BFM_MD_UD.AutoUpdate = true;
 			this.Right_BFM_MD_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_BFM_MD_UD.Channel = 1;
@@ -1623,7 +1623,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_Volume_UD
 			// 
-			this.Right_Volume_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Amplitude;
+			this.Right_Volume_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Volume;
 			this.Right_Volume_UD.AutoUpdate = true;
 			this.Right_Volume_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_Volume_UD.Channel = 1;
@@ -1675,7 +1675,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_TOn_UD
 			// 
-			this.Right_TOn_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_on;
+			this.Right_TOn_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOn;
 			this.Right_TOn_UD.AutoUpdate = true;
 			this.Right_TOn_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_TOn_UD.Channel = 1;
@@ -1700,7 +1700,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_TOff_UD
 			// 
-			this.Right_TOff_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Off;
+			this.Right_TOff_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOff;
 			this.Right_TOff_UD.AutoUpdate = true;
 			this.Right_TOff_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_TOff_UD.Channel = 1;
@@ -1722,7 +1722,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_TAtt_UD
 			// 
-			this.Right_TAtt_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Attenuation;
+			this.Right_TAtt_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TAtt;
 			this.Right_TAtt_UD.AutoUpdate = true;
 			this.Right_TAtt_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_TAtt_UD.Channel = 1;
@@ -1744,7 +1744,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_TOffset_UD
 			// 
-			this.Right_TOffset_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Temporal_Pattern_Offset;
+			this.Right_TOffset_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.TOffset;
 			this.Right_TOffset_UD.AutoUpdate = true;
 			this.Right_TOffset_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_TOffset_UD.Channel = 1;
@@ -1787,7 +1787,7 @@ namespace SolvoTra.Forms
 			// 
 			// Right_Base_Frequency_UD
 			// 
-			this.Right_Base_Frequency_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.Base_Frequency;
+			this.Right_Base_Frequency_UD.AssociatedTrackComponent = SolvoTra.SignalGenerator.TrackComponent.BaseFrequency;
 			this.Right_Base_Frequency_UD.AutoUpdate = true;
 			this.Right_Base_Frequency_UD.BackColor = System.Drawing.Color.Transparent;
 			this.Right_Base_Frequency_UD.Channel = 1;
@@ -2458,42 +2458,42 @@ namespace SolvoTra.Forms
 		/// </summary>
 		private void Left_Base_Pattern_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Base_Pattern, 0);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.BaseFrequency_Pattern, 0);
 		}
 
 		private void Left_Frequency_Modulation_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Frequency_Modulation_Pattern, 0);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.BaseFrequencyModulation_Pattern, 0);
 		}
 
 		private void Left_Primary_Amplitude_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Primary_Amplitude_Modulation_Pattern, 0);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.PrimaryAmplitudeModulation_Pattern, 0);
 		}
 
 		private void Left_Secondary_Amplitude_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Seconadary_Amplitude_Modulation_Pattern, 0);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.SecondaryAmplitudeModulation_Pattern, 0);
 		}
 
 		private void Right_Base_Pattern_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Base_Pattern, 1);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.BaseFrequency_Pattern, 1);
 		}
 
 		private void Right_Frequency_Modulation_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Frequency_Modulation_Pattern, 1);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.BaseFrequencyModulation_Pattern, 1);
 		}
 
 		private void Right_Primary_Amplitude_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Primary_Amplitude_Modulation_Pattern, 1);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.PrimaryAmplitudeModulation_Pattern, 1);
 		}
 
 		private void Right_Secondary_Amplitude_OnChangeEvent(SoundPattern sender)
 		{
-			UpdateStimConnectionServer(sender.Pattern, TrackComponent.Seconadary_Amplitude_Modulation_Pattern, 1);
+			UpdateStimConnectionServer(sender.Pattern, TrackComponent.SecondaryAmplitudeModulation_Pattern, 1);
 		}
 
 		/// <summary>
@@ -2514,13 +2514,13 @@ namespace SolvoTra.Forms
 		private void Left_BFM_MF_Change_Reset_BTN_Click(object sender, System.EventArgs e)
 		{
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.Frequency.ChangePerSecond = 0;
-			UpdateStimConnectionServer(0.0, TrackComponent.Frequency_Modulation_Frequency_Change_Per_Second, 0);
+			UpdateStimConnectionServer(0.0, TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change, 0);
 		}
 
 		private void Left_BFM_MD_Change_Reset_BTN_Click(object sender, System.EventArgs e)
 		{
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.Depth.ChangePerSecond = 0;
-			UpdateStimConnectionServer(0.0, TrackComponent.Frequency_Modulation_Depth_Change_Per_Second, 0);
+			UpdateStimConnectionServer(0.0, TrackComponent.BaseFrequencyModulation_ModulationDepth_Change, 0);
 		}
 
 		/// <summary>
@@ -2534,7 +2534,7 @@ namespace SolvoTra.Forms
 			Left_Base_Frequency_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			Left_Base_Frequency_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Frequency_Modulation_IsActive, 0);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.BaseFrequencyModulation_Active, 0);
 		}
 		#endregion
 		#region Primary amplitude modulation events
@@ -2545,7 +2545,7 @@ namespace SolvoTra.Forms
 			Left_Primary_Amplitude_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			Left_Primary_Amplitude_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[0].Primary_Amplitude.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Primary_Amplitude_Modulation_IsActive, 0);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.PrimaryAmplitudeModulation_Active, 0);
 		}
 		#endregion
 		#region Secondary amplitude modulation events
@@ -2556,7 +2556,7 @@ namespace SolvoTra.Forms
 			Left_Secondary_Amplitude_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			Left_Secondary_Amplitude_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[0].Secondary_Amplitude.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Seconadary_Amplitude_Modulation_IsActive, 0);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.SecondaryAmplitudeModulation_Active, 0);
 		}
 		#endregion
 
@@ -2571,7 +2571,7 @@ namespace SolvoTra.Forms
 			Right_Base_Frequency_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			this.Right_Base_Frequency_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[1].Frequency_Modulation.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Frequency_Modulation_IsActive, 1);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.BaseFrequencyModulation_Active, 1);
 		}
 
 		private void Right_PAM_Active_CB_CheckedChanged(object sender, System.EventArgs e)
@@ -2581,7 +2581,7 @@ namespace SolvoTra.Forms
 			Right_Primary_Amplitude_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			this.Right_Primary_Amplitude_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[1].Primary_Amplitude.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Primary_Amplitude_Modulation_IsActive, 1);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.PrimaryAmplitudeModulation_Active, 1);
 		}
 
 		private void Right_SAM_Active_CB_CheckedChanged(object sender, System.EventArgs e)
@@ -2591,7 +2591,7 @@ namespace SolvoTra.Forms
 			Right_Secondary_Amplitude_Modulation_Display.Enabled = ((CheckBox)sender).Checked;
 			this.Right_Secondary_Amplitude_Modulation_ScrollBar.Enabled = ((CheckBox)sender).Checked;
 			m_SigGen.GeneratorInfo[1].Secondary_Amplitude.Active = ((CheckBox)sender).Checked;
-			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.Seconadary_Amplitude_Modulation_IsActive, 1);
+			UpdateStimConnectionServer(((CheckBox)sender).Checked, TrackComponent.SecondaryAmplitudeModulation_Active, 1);
 		}
 		#endregion
 
@@ -2610,42 +2610,42 @@ namespace SolvoTra.Forms
 			// scaling in UpdateAll_Unsafe.
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Frequency_Modulation_Pattern_Shift, 0);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 0);
 		}
 
 		private void Left_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Primary_Amplitude.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Primary_Amplitude_Modulation_Pattern_Shift, 0);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Left_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Secondary_Amplitude.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Seconadary_Amplitude_Modulation_Pattern_Shift, 0);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Right_Base_Frequency_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Frequency_Modulation.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Frequency_Modulation_Pattern_Shift, 1);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 1);
 		}
 
 		private void Right_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Primary_Amplitude.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Primary_Amplitude_Modulation_Pattern_Shift, 1);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 1);
 		}
 
 		private void Right_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Secondary_Amplitude.PhaseShift = PhaseShift;
-			UpdateStimConnectionServer(PhaseShift, TrackComponent.Seconadary_Amplitude_Modulation_Pattern_Shift, 1);
+			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 1);
 		}
 
 		private void SetSawMenuItem_Click(object sender, System.EventArgs e)
@@ -2704,7 +2704,7 @@ namespace SolvoTra.Forms
 		/// </summary>
 		private void Left_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Base_Frequency, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency, 0);
 		}
 
 		private void Left_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2717,17 +2717,17 @@ namespace SolvoTra.Forms
 
 		private void Left_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Base_Frequency_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency_Change, 0);
 		}
 
 		private void Left_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Amplitude, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.Volume, 0);
 		}
 
 		private void Left_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Amplitude_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.Volume_Change, 0);
 		}
 
 		private void Left_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2741,7 +2741,7 @@ namespace SolvoTra.Forms
 
 		private void Left_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_on, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.TOn, 0);
 		}
 
 		private void Left_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2758,82 +2758,82 @@ namespace SolvoTra.Forms
 
 		private void Left_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Off, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.TOff, 0);
 		}
 
 		private void Left_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Attenuation, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.TAtt, 0);
 		}
 
 		private void Left_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Offset, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.TOffset, 0);
 		}
 
 		private void Left_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Frequency, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency, 0);
 		}
 
 		private void Left_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Frequency_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change, 0);
 		}
 
 		private void Left_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Depth, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth, 0);
 		}
 
 		private void Left_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Depth_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth_Change, 0);
 		}
 
 		private void Left_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Frequency, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency, 0);
 		}
 
 		private void Left_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Frequency_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change, 0);
 		}
 
 		private void Left_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Depth, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth, 0);
 		}
 
 		private void Left_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Depth_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change, 0);
 		}
 
 		private void Left_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Frequency, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency, 0);
 		}
 
 		private void Left_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Frequency_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change, 0);
 		}
 
 		private void Left_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Depth, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth, 0);
 		}
 
 		private void Left_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Depth_Change_Per_Second, 0);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change, 0);
 		}
 
 		private void Right_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Base_Frequency, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency, 1);
 		}
 
 		private void Right_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2846,17 +2846,17 @@ namespace SolvoTra.Forms
 
 		private void Right_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Base_Frequency_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency_Change, 1);
 		}
 
 		private void Right_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Amplitude, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.Volume, 1);
 		}
 
 		private void Right_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Amplitude_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.Volume_Change, 1);
 		}
 
 		private void Right_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2870,7 +2870,7 @@ namespace SolvoTra.Forms
 
 		private void Right_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_on, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.TOn, 1);
 		}
 
 		private void Right_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
@@ -2883,77 +2883,77 @@ namespace SolvoTra.Forms
 
 		private void Right_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Off, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.TOff, 1);
 		}
 
 		private void Right_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Attenuation, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.TAtt, 1);
 		}
 
 		private void Right_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Temporal_Pattern_Offset, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.TOffset, 1);
 		}
 
 		private void Right_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Frequency, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency, 1);
 		}
 
 		private void Right_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Frequency_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change, 1);
 		}
 
 		private void Right_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Depth, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth, 1);
 		}
 
 		private void Right_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Frequency_Modulation_Depth_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth_Change, 1);
 		}
 
 		private void Right_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Frequency, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency, 1);
 		}
 
 		private void Right_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Frequency_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change, 1);
 		}
 
 		private void Right_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Depth, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth, 1);
 		}
 
 		private void Right_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Primary_Amplitude_Modulation_Depth_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change, 1);
 		}
 
 		private void Right_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Frequency, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency, 1);
 		}
 
 		private void Right_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Frequency_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change, 1);
 		}
 
 		private void Right_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Depth, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth, 1);
 		}
 
 		private void Right_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
 		{
-			UpdateStimConnectionServer(Value, TrackComponent.Seconadary_Amplitude_Modulation_Depth_Change_Per_Second, 1);
+			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change, 1);
 		}
 	}
 }

@@ -11,6 +11,7 @@ using SolvoTra.SignalGenerator;
 using SolvoTra.DisplayControls;
 
 using SolvoTra.Settings;
+using SolvoTra.Network.Forms;
 using SolvoTra.ExternalDevices;
 
 namespace SolvoTra.Forms
@@ -935,7 +936,7 @@ namespace SolvoTra.Forms
 			QueryForm l_QueryForm = new QueryForm("Tracks name",m_SessionMgr.CurrentTrack.TrackName);
 			if (l_QueryForm.ShowDialog(this)==DialogResult.OK)
 			{
-				m_SessionMgr.CurrentTrack.TrackName = l_QueryForm.Value;
+				m_SessionMgr.CurrentTrack.TrackName = l_QueryForm.Answer;
 				UpdatePlaylist(m_SessionMgr.CurrentTrackIndex);
 			}
 		}
@@ -1052,9 +1053,9 @@ namespace SolvoTra.Forms
 
 		private void PlaylistListView_AfterLabelEdit(object sender, System.Windows.Forms.LabelEditEventArgs e)
 		{
-			// Label is null when the edit is cancelled, and that null is still assigned as the
-			// track name.
-			m_SessionMgr.CurrentTrack.TrackName = e.Label;
+			// Label is null when the edit is cancelled; the name is then kept.
+			if (e.Label != null)
+				m_SessionMgr.CurrentTrack.TrackName = e.Label;
 		}
 	}
 }
