@@ -58,6 +58,9 @@ namespace SolvoTra.DisplayControls.DisplayControls
 
 			m_ModeButton = new Button();
 			m_ModeButton.Text = "...";
+			m_ModeButton.FlatStyle = FlatStyle.Flat;
+			m_ModeButton.Padding = Padding.Empty;
+			m_ModeButton.Font = new Font(FontFamily.GenericSansSerif, 6.5f);
 			m_ModeButton.Width = 20;
 			m_ModeButton.Dock = DockStyle.Right;
 			m_ModeButton.Click += new EventHandler(m_ModeButton_Click);

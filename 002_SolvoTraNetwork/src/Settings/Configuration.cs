@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
 
 namespace SolvoTra.Settings
@@ -111,7 +110,7 @@ namespace SolvoTra.Settings
 			if (!File.Exists(m_Path))
 				return;
 
-			foreach (string line in File.ReadAllLines(m_Path, Encoding.UTF8))
+			foreach (string line in File.ReadAllLines(m_Path))
 			{
 				int eq = line.IndexOf('=');
 				if (eq < 0)
@@ -167,7 +166,7 @@ namespace SolvoTra.Settings
 
 			try
 			{
-				File.WriteAllLines(m_Path, lines, Encoding.UTF8);
+				File.WriteAllLines(m_Path, lines);
 			}
 			catch (Exception e)
 			{
