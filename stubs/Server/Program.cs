@@ -161,6 +161,7 @@ namespace SolvoTra.Stubs.Server
 			Modules.Add(new UsersModule(this));
 			Modules.Add(new CommunicationModule(this));
 			Modules.Add(new SharedSessionsModule(this));
+			Modules.Add(new SessionsDatabaseModule(this));
 		}
 
 		public void Start(IPAddress address, int port)
