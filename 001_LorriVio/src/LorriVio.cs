@@ -186,10 +186,6 @@ namespace LorriVio
 		{
 			m_Socket = sock;
 			ResetSocket();
-			if(m_Socket.Connected)		// Start receiving if connected already.
-			{
-				StartReceiving();
-			}
 		}
 
 		/// <summary>
@@ -412,7 +408,7 @@ namespace LorriVio
 		/// <summary>
 		/// Starts receiving data from the remote host.
 		/// </summary>
-		private void StartReceiving()
+		internal void StartReceiving()
 		{
 			try
 			{
@@ -439,9 +435,9 @@ namespace LorriVio
 					byte[] recBuf	= new byte[recSize];
 					for(int i=0; i < recSize; i++)
 						recBuf[i]	= m_RcvBuffer[i];
+					// handled before the next read, so the reads reach the receiver in order
+					ReceivedWorkItem(recBuf);
 					StartReceiving();
-
-					System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(this.ReceivedWorkItem), recBuf);
 				}
 				// If received length is 0, the other system has initiated a graceful disconnect.
 				else

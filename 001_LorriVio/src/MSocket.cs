@@ -440,8 +440,19 @@ namespace LorriVio
         /// <param name="packet">Packet Object</param>
         protected void Received(MPacket packet)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback(ReceivedWorkItem), packet);
+            lock (m_ReceivedQueue)
+            {
+                // one work item at a time, so handlers run in the order of the packet IDs
+                m_ReceivedQueue.Enqueue(packet);
+                if (m_ReceivedQueue.Count == 1)
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReceivedWorkItem), packet);
+            }
         }
+
+        /// <summary>
+        /// Delivered packets waiting for OnReceived; the head is being handled
+        /// </summary>
+        private Queue m_ReceivedQueue = new Queue();
 
         private void ReceivedWorkItem(object o_packet)
         {
@@ -457,6 +468,12 @@ namespace LorriVio
             catch (System.Exception e)
             {
                 System.Diagnostics.Debug.WriteLine(string.Concat(this, ", Exception -  ", e.Message));
+            }
+            lock (m_ReceivedQueue)
+            {
+                m_ReceivedQueue.Dequeue();
+                if (m_ReceivedQueue.Count > 0)
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReceivedWorkItem), m_ReceivedQueue.Peek());
             }
         }
 
@@ -523,6 +540,8 @@ namespace LorriVio
 			m_Socket=socket;
 			m_ReceivingStream=new MemoryStream();
 			SetSocketEvents();
+			// an accepted socket is connected already, so it resends unacknowledged packets from now on
+			m_PacketsBuffers.OnPacketTimeOut += new MPacketQueues.QueueDlg(OnPacketTimeOut);
 		}
 
 		/// <summary>
@@ -735,6 +754,9 @@ namespace LorriVio
 					}
 					prev=index;
 				}
+				// a read may end after the first byte of the next delimiter: keep that byte
+				if(m_ReceivingStream.Length==0 && received.Length>0 && received[received.Length-1]==Delimiter[0])
+					m_ReceivingStream.WriteByte(Delimiter[0]);
 
 				return (MPacket[])packets.ToArray(typeof(MPacket));
 			}

@@ -102,6 +102,7 @@ namespace LorriVio
 
 			if(NewClientConnectedHandler != null)
 				NewClientConnectedHandler(this,lorrivio);
+			lorrivio.StartReceiving(); // only now, when the owner of the new socket has attached its handlers
 		}
 
 		#endregion
