@@ -241,6 +241,7 @@ namespace SolvoTra.Network
 		Modules.VersionsManager m_VersionModule;
 		Modules.SessionsDatabaseManager m_SessionsDBModule;
 		Modules.LogManager m_LogManager;
+		System.Threading.SynchronizationContext m_UIContext;
 
 		#endregion
 
@@ -248,6 +249,8 @@ namespace SolvoTra.Network
 
 		public void Connect()
 		{
+			// the window is made on the thread that asks to connect: Mono drops what a window made on a socket thread is sent (its menus stay blank)
+			m_UIContext = System.Threading.SynchronizationContext.Current;
 			try
 			{
 				// Dns.GetHostEntry blocks the calling thread until the name resolves or fails.
@@ -293,7 +296,10 @@ namespace SolvoTra.Network
             // m_AssociatedForm.
             Connected();
 
-			CreateAssociatedForm();
+			if (m_UIContext != null)
+				m_UIContext.Send(delegate { CreateAssociatedForm(); }, null);
+			else
+				CreateAssociatedForm();
 		}
 
         private void m_Socket_OnDisconnected(MSocket sender, string Reason)
