@@ -4,6 +4,7 @@
 // the client, because type names travel on the wire. State (accounts, rooms, ...) is kept in memory only.
 // It was written from the client's callers: each module file answers the requests of one client module
 // with the replies that module's handlers read (../../../shared/notes/protocol.md §2-4).
+// It serves a web chat gateway's WebNetSupport on port 17582 too (WebGateway.cs).
 //
 // Start: mono SolvoTraServer.exe [-version V] [-delay MS] [-user NAME:PASSWORD[:EMAIL]]...
 //   -version  the version the stand-in answers with (default Versions.CurrentVersion: "up to date")
@@ -154,6 +155,8 @@ namespace SolvoTra.Stubs.Server
 		private readonly List<Timer> m_Timers = new List<Timer>();
 		private ulong m_LastOnlineUserID;
 		private bool m_Stopped;
+		/// <summary>Port 17582, for a web chat gateway (WebGateway.cs).</summary>
+		public WebGateway Gateway;
 
 		public Server()
 		{
@@ -170,6 +173,7 @@ namespace SolvoTra.Stubs.Server
 			m_Listener.OnNewClientConnected += new MServer.NewClientConnectedDlg(m_Listener_OnNewClientConnected);
 			m_Listener.Activate();
 			Log("SolvoTra server stand-in " + Version + " listening on " + address + ":" + port);
+			Gateway = new WebGateway(this, address, SolvoTra.Protocol.Protocol.DefaultServicesPort);
 		}
 
 		public void Stop()
@@ -178,6 +182,7 @@ namespace SolvoTra.Stubs.Server
 			{
 				m_Stopped = true;
 				m_Listener.Deactivate();
+				Gateway.Stop();
 				foreach (Timer t in m_Timers)
 					t.Dispose();
 				m_Timers.Clear();
@@ -201,6 +206,8 @@ namespace SolvoTra.Stubs.Server
 
 		public void Send(Client c, int moduleID, object type, object[] args)
 		{
+			if (Gateway.Forward(c, moduleID, type, args))
+				return;
 			MPacket packet = new MPacket();
 			packet.Write(moduleID);
 			packet.Write(type);
