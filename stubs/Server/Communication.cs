@@ -144,6 +144,7 @@ namespace SolvoTra.Stubs.Server
 			foreach (Client member in room.Members)
 				Send(member, Communication.UserMessages.AnotherUserJoined, room.RoomID, c.OnlineUserID, c.Data);
 			room.Members.Add(c);
+			LogsModule.Record(Server, ModuleID, room.RoomID, room.Name, c, LogsModule.LineType.Join);
 
 			List<object> args = new List<object>();
 			args.Add(result);
@@ -165,6 +166,7 @@ namespace SolvoTra.Stubs.Server
 		private void Leave(Room room, Client c)
 		{
 			room.Members.Remove(c);
+			LogsModule.Record(Server, ModuleID, room.RoomID, room.Name, c, LogsModule.LineType.Part);
 			Server.Log(c + ": left " + room.Name);
 			if (Server.Clients.Contains(c))
 				Send(c, Communication.UserMessages.Parted, room.RoomID);
@@ -185,6 +187,7 @@ namespace SolvoTra.Stubs.Server
 			msg.CreatingUser = c.Account.Data;
 			msg.UpdateTime();
 			room.History.Add(msg);
+			LogsModule.Record(Server, ModuleID, room.RoomID, room.Name, c, LogsModule.LineType.Message, (msg.DestinationUser != null ? "(to " + msg.DestinationUser.Username + ") " : "") + msg);
 			if (room.History.Count > 50)
 				room.History.RemoveAt(0);
 			Server.Log(c + " in " + room.Name + (msg.DestinationUser != null ? " to " + msg.DestinationUser.Username : "") + ": " + msg);

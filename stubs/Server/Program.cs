@@ -165,6 +165,7 @@ namespace SolvoTra.Stubs.Server
 			Modules.Add(new CommunicationModule(this));
 			Modules.Add(new SharedSessionsModule(this));
 			Modules.Add(new SessionsDatabaseModule(this));
+			Modules.Add(new LogsModule(this));
 		}
 
 		public void Start(IPAddress address, int port)

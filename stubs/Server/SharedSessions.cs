@@ -118,6 +118,7 @@ namespace SolvoTra.Stubs.Server
 					c.Account.Data.State = state;
 					foreach (Client member in s.Members)
 						Send(member, Msg.AnotherUserStateChanged, sid, c.OnlineUserID, state);
+					LogsModule.Changed(Server, c);
 					break;
 				}
 				case Msg.ChangeAttribute:
@@ -132,6 +133,7 @@ namespace SolvoTra.Stubs.Server
 					foreach (Client member in s.Members)
 						Send(member, isSet ? Msg.AnotherUserAttributeAdded : Msg.AnotherUserAttributeRemoved, sid, c.OnlineUserID, attr);
 					Server.Send(c, User.ModuleID, isSet ? User.UserMessages.AttributeAdded : User.UserMessages.AttributeRemoved, new object[] { c.OnlineUserID, attr, val });
+					LogsModule.Changed(Server, c);
 					break;
 				}
 				case Msg.TakeControls:
@@ -285,6 +287,7 @@ namespace SolvoTra.Stubs.Server
 			foreach (Client member in s.Members)
 				Send(member, Msg.AnotherUserJoined, s.SharedSessionID, c.Info);
 			s.Members.Add(c);
+			LogsModule.Record(Server, ModuleID, s.SharedSessionID, s.Name, c, LogsModule.LineType.Join);
 			bool serving = !s.IsAI && s.Serving == null;
 			if (serving)
 				s.Serving = c;
@@ -310,6 +313,7 @@ namespace SolvoTra.Stubs.Server
 		private void Leave(SharedSession s, Client c, bool kicked)
 		{
 			s.Members.Remove(c);
+			LogsModule.Record(Server, ModuleID, s.SharedSessionID, s.Name, c, LogsModule.LineType.Part);
 			if (s.Serving == c)
 				s.Serving = null;
 			Server.Log(c + (kicked ? ": kicked from " : ": left ") + s.Name);
@@ -335,6 +339,7 @@ namespace SolvoTra.Stubs.Server
 			msg.CreatingUser = c.Account.Data;
 			msg.UpdateTime();
 			s.History.Add(msg);
+			LogsModule.Record(Server, ModuleID, s.SharedSessionID, s.Name, c, LogsModule.LineType.Message, (msg.DestinationUser != null ? "(to " + msg.DestinationUser.Username + ") " : "") + msg);
 			if (s.History.Count > 50)
 				s.History.RemoveAt(0);
 			Server.Log(c + " in " + s.Name + (msg.DestinationUser != null ? " to " + msg.DestinationUser.Username : "") + ": " + msg);

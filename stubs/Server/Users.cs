@@ -25,7 +25,7 @@ namespace SolvoTra.Stubs.Server
 
 		public Account(string Username, string Password, string EMail)
 		{
-			Data = new ServerUser(Username, User.UserLevels.User);
+			Data = new ServerUser(Username, string.Equals(Username, LogsModule.Admin, StringComparison.OrdinalIgnoreCase) ? User.UserLevels.Admin : User.UserLevels.User);
 			this.Password = Password;
 			this.EMail = EMail;
 		}
