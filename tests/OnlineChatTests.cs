@@ -118,9 +118,10 @@ namespace SolvoTra.Tests
 			});
 		}
 
+		/// <summary>The Connect menu option, clicked on the main window's thread.</summary>
 		public Desktop Connect()
 		{
-			Net.Connect();
+			m_Online.UI(() => Net.Connect());
 			return this;
 		}
 
