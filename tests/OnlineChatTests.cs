@@ -153,10 +153,10 @@ namespace SolvoTra.Tests
 			return names;
 		}
 
-		/// <summary>Types a line into a room window and presses Enter.</summary>
+		/// <summary>Types a line into a room window and presses Enter, which adds the platform's new line.</summary>
 		public void Type(string room, string text)
 		{
-			m_Online.UI(() => Field<TextBox>(Room(room), "textBox1").Text = text + "\r\n");
+			m_Online.UI(() => Field<TextBox>(Room(room), "textBox1").Text = text + Environment.NewLine);
 		}
 
 		public bool LoggedInAndInLobby()

@@ -301,13 +301,13 @@ namespace SolvoTra.Network.Forms {
 		private void textBox1_TextChanged(Object sender, EventArgs e)
 		{
 			TextBox tb = (TextBox)sender;
-			// Enter in the multiline box inserts CR LF, so its appearance marks a finished line;
-			// everything before and after it, minus the pair, is sent as one message.
-			int i = tb.Text.IndexOf("\r\n");
+			// Enter in the multiline box inserts a new line (CR LF on Windows, LF under Mono), so its
+			// appearance marks a finished line; everything before and after it is sent as one message.
+			int i = tb.Text.IndexOf(Environment.NewLine);
 			if (i == -1) {
 				return;
 			}
-			string text = tb.Text.Remove(i, 2);
+			string text = tb.Text.Remove(i, Environment.NewLine.Length);
 			// Both users are null here, so this is raised through OnMessage to whoever subscribes
 			// rather than sent directly; with no subscriber the typed line is dropped.
 			ChatMessage Msg = new ChatMessage(null, null);
