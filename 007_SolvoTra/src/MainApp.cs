@@ -186,6 +186,18 @@ namespace SolvoTra
 
         #region NetSupport
 
+        /// <summary>
+        /// Socket events come on the socket's threads: what they do to the windows and the generator is done
+        /// on the main window's thread, in the order they came. True when the handler was posted there.
+        /// </summary>
+        private bool PostToWindow(Delegate handler, params object[] args)
+        {
+            if (m_MainForm == null || !m_MainForm.IsHandleCreated || !m_MainForm.InvokeRequired)
+                return false;
+            m_MainForm.BeginInvoke(handler, args);
+            return true;
+        }
+
         private void m_NetSupport_OnFormCreated(NetSupport sender, NetSupportForm form)
         {
             if (m_MainForm != null && m_MainForm.Created)
@@ -194,6 +206,7 @@ namespace SolvoTra
 
         private void SessionMod_OnJoined(SharedSessionsManager sender, ulong Identifier, long SessionID, bool Serving, ArrayList Users, ChatMessage[] Msgs, string Subject, SolvoTra.SignalGenerator.Track Trk, bool Streaming)
         {
+            if (PostToWindow(new SharedSessionsManager.SharedSessionModuleSessionJoinedAction(SessionMod_OnJoined), sender, Identifier, SessionID, Serving, Users, Msgs, Subject, Trk, Streaming)) return;
             if (m_MainForm != null && m_MainForm.Created)
             {
                 SharedSessionData ssd = m_NetSupport.SessionMod.GetSharedSessionData(SessionID);
@@ -269,6 +282,7 @@ namespace SolvoTra
 
         private void ChatMod_OnJoined(CommunicationManager sender, ulong Identifier, long RoomID, ArrayList Users, ChatMessage[] Msgs)
         {
+            if (PostToWindow(new CommunicationManager.ChatRoomModuleJoinRoom(ChatMod_OnJoined), sender, Identifier, RoomID, Users, Msgs)) return;
             if (m_MainForm != null && m_MainForm.Created)
             {
                 ChatRoomForm newCF = new ChatRoomForm(m_NetSupport.ChatMod.GetChatRoomData(RoomID), m_NetSupport.ChatMod, new System.Drawing.Font("Times new roman", 12), System.Drawing.Color.Black, Users, Msgs);
@@ -375,6 +389,7 @@ namespace SolvoTra
 
         private void m_NetSupport_OnDisconnected(NetSupport sender, string Reason)
         {
+            if (PostToWindow(new NetSupport.NetSupportDisconnection(m_NetSupport_OnDisconnected), sender, Reason)) return;
             if (m_MainForm != null && m_MainForm.Created)
             {
                 m_MainForm.Connected = false;
@@ -406,6 +421,7 @@ namespace SolvoTra
 
         private void SessionMod_OnTrackChanged(SharedSessionsManager sender, ulong Identifier, long SessionID, TrackComponent TC, int Channel, object TrackComponentValue)
         {
+            if (PostToWindow(new SharedSessionsManager.SharedSessionModuleTrackChanged(SessionMod_OnTrackChanged), sender, Identifier, SessionID, TC, Channel, TrackComponentValue)) return;
             switch (TC)
             {
                 case TrackComponent.BaseFrequency:
@@ -506,6 +522,7 @@ namespace SolvoTra
 
         private void SessionMod_OnTrackLoaded(SharedSessionsManager sender, ulong Identifier, long SessionID, SignalGenerator.Track Trk)
         {
+            if (PostToWindow(new SharedSessionsManager.SharedSessionModuleTrackLoaded(SessionMod_OnTrackLoaded), sender, Identifier, SessionID, Trk)) return;
             m_SessionManager.NewSession();
             m_SessionManager.CurrentTrack.FromTrack(Trk);
             m_SessionManager.CurrentTrack.TrackName = "Remote controlled";
@@ -514,6 +531,7 @@ namespace SolvoTra
 
         private void SessionMod_OnStreamStarted(SharedSessionsManager sender, ulong Identifier, long SessionID)
         {
+            if (PostToWindow(new SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnStreamStarted), sender, Identifier, SessionID)) return;
             bool TmpStartStream = true;
 
             if (m_Configuration.ConfirmOnlineStreaming)
@@ -527,6 +545,7 @@ namespace SolvoTra
 
         private void SessionMod_OnStreamStopped(SharedSessionsManager sender, ulong Identifier, long SessionID)
         {
+            if (PostToWindow(new SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnStreamStopped), sender, Identifier, SessionID)) return;
             if ((m_NetSupport.SessionMod.ActiveSession == SessionID) &&  m_SigGen.IsStreaming)
                 m_SigGen.StopSoundStream();
         }

@@ -1420,7 +1420,7 @@ namespace SolvoTra.Network.Forms
 
 
 		/// <summary>
-		/// MessageTB is multiline, so Enter inserts "\r\n". Only the first line break is stripped,
+		/// MessageTB is multiline, so Enter inserts a new line (CR LF on Windows, LF under Mono). Only the first line break is stripped,
 		/// and the rest is sent as one message. Clearing the box raises this handler again, but the
 		/// empty text has no line break and returns at once.
 		/// </summary>
@@ -1428,12 +1428,12 @@ namespace SolvoTra.Network.Forms
 		{
 			System.Windows.Forms.TextBox textbox = (System.Windows.Forms.TextBox)sender;
 
-			int enteridx = textbox.Text.IndexOf("\r\n");
+			int enteridx = textbox.Text.IndexOf(Environment.NewLine);
 
 			if (enteridx == -1)
 				return;
 
-			string message = textbox.Text.Remove(enteridx, 2);
+			string message = textbox.Text.Remove(enteridx, Environment.NewLine.Length);
 
 			// No creator or destination: a public message from the local user, in the chosen
 			// colour.
