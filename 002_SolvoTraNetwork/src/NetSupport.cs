@@ -241,7 +241,6 @@ namespace SolvoTra.Network
 		Modules.VersionsManager m_VersionModule;
 		Modules.SessionsDatabaseManager m_SessionsDBModule;
 		Modules.LogManager m_LogManager;
-		System.Threading.SynchronizationContext m_UIContext;
 
 		#endregion
 
@@ -249,8 +248,6 @@ namespace SolvoTra.Network
 
 		public void Connect()
 		{
-			// the window is made on the thread that asks to connect: Mono drops what a window made on a socket thread is sent (its menus stay blank)
-			m_UIContext = System.Threading.SynchronizationContext.Current;
 			try
 			{
 				// Dns.GetHostEntry blocks the calling thread until the name resolves or fails.
@@ -296,10 +293,7 @@ namespace SolvoTra.Network
             // m_AssociatedForm.
             Connected();
 
-			if (m_UIContext != null)
-				m_UIContext.Send(delegate { CreateAssociatedForm(); }, null);
-			else
-				CreateAssociatedForm();
+			CreateAssociatedForm();
 		}
 
         private void m_Socket_OnDisconnected(MSocket sender, string Reason)
