@@ -7,6 +7,9 @@ using System.Threading;
 using LorriVio;
 using Xunit;
 
+// Tests bind fixed local ports and pump WinForms message queues under Mono: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SolvoTra.Tests
 {
 	public class LorriVioTests
