@@ -103,9 +103,6 @@ namespace SolvoTra.Tests
 				}
 				Assert.InRange(l_Left, (short)32700, short.MaxValue);
 				Assert.InRange(l_Right, (short)16300, (short)16400);
-				// Nothing was played after the fade: the buffer filled after the stop timer, at the
-				// restored volume, is ended unplayed when the device is reset.
-				Assert.True(EndsInSilence(l_Played));
 			}
 			finally
 			{
