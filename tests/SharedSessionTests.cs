@@ -129,7 +129,8 @@ namespace SolvoTra.Tests
 				if (i > 20 && closed.AsyncWaitHandle.WaitOne(1000) && (bool)Main.EndInvoke(closed))
 					break;
 			}
-			m_Online.UI(() => { App.Dispose(); Main.Hide(); });
+			Assert.True(m_Online.UI(done));
+			m_Online.UI(() => Main.Hide());
 		}
 	}
 
@@ -154,6 +155,8 @@ namespace SolvoTra.Tests
 			}
 			Assert.NotEmpty(boxes);
 			boxes[0].BeginInvoke((Action)delegate { boxes[0].DialogResult = result; });
+			for (int i = 0; i < 200 && Program.Boxes(caption).Contains(boxes[0]); i++)
+				System.Threading.Thread.Sleep(50);
 		}
 
 		/// <summary>ann serves a session that bob has joined.</summary>
@@ -194,7 +197,7 @@ namespace SolvoTra.Tests
 			using (Program dan = new Program(m_Online, "sdan"))
 			{
 				cat.Mod.CreateSession(0, "open", "");
-				m_Online.Until(() => dan.Sessions.Contains("open - (1) - Served by scat"));
+				m_Online.Until(() => cat.Session != null && dan.Sessions.Contains("open - (1) - Served by scat"));
 				// a double-click on the session in the network window
 				m_Online.UI(() => Program.Call(dan.Network, "SessionSelected", dan.Mod.GetSharedSessionData(cat.Mod.ActiveSession)));
 				m_Online.Until(() => dan.Session != null && cat.Users.Count == 2);
@@ -282,6 +285,106 @@ namespace SolvoTra.Tests
 				m_Online.Until(() => Settings(gus.App.SigGen).SequenceEqual(Settings(fay.App.SigGen)));
 				List<string> now = Settings(gus.App.SigGen);
 				Assert.All(Enumerable.Range(0, now.Count), i => Assert.NotEqual(loaded[i], now[i]));
+			}
+		}
+
+		[Fact]
+		public void StartAndStopAreRelayedWithTheAskedConfirmationAndTheEmergencyStopStops()
+		{
+			using (Program hal = new Program(m_Online, "shal"))
+			using (Program ivy = new Program(m_Online, "sivy", true))
+			{
+				Joined(hal, ivy, "stream");
+				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StartStream));
+				Answer("Requesting approval.", DialogResult.OK);
+				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
+				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StopStream));
+				m_Online.Until(() => !ivy.App.SigGen.IsStreaming && !hal.App.SigGen.IsStreaming);
+
+				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StartStream));
+				Answer("Requesting approval.", DialogResult.OK);
+				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
+				// the joined user's emergency stop stops its own sound, the serving user's everyone's
+				m_Online.UI(() => ivy.Control<Button>("EmergencyStopBtn").PerformClick());
+				m_Online.Until(() => !ivy.App.SigGen.IsStreaming);
+				Assert.True(hal.App.SigGen.IsStreaming);
+				m_Online.UI(() => ivy.Menu(MainForm.MenuOptions.StartStream));
+				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
+				m_Online.UI(() => hal.Control<Button>("EmergencyStopBtn").PerformClick());
+				m_Online.Until(() => !ivy.App.SigGen.IsStreaming && !hal.App.SigGen.IsStreaming);
+			}
+		}
+
+		[Fact]
+		public void ChatPrivateMessagesSubjectRatingStatusAndAttributesAreShownOnTheOtherSide()
+		{
+			using (Program jon = new Program(m_Online, "sjon"))
+			using (Program kim = new Program(m_Online, "skim"))
+			{
+				Joined(jon, kim, "talk");
+				m_Online.UI(() => kim.Control<TextBox>("MessageTB").Text = "hi all" + Environment.NewLine);
+				m_Online.Until(() => jon.Chat.Contains("hi all") && kim.Chat.Contains("hi all"));
+				// what a double-click on a user sends with the typed text
+				ChatMessage pm = new ChatMessage(null, kim.App.NetSup.Me);
+				pm.AddPart(new ChatMessagePart("just you", Color.Black));
+				jon.Mod.SendMessage(0, jon.Mod.ActiveSession, pm);
+				m_Online.Until(() => kim.Chat.Contains("just you") && jon.Chat.Contains("just you"));
+				// the subject the serving user typed after a double-click on it
+				m_Online.UI(() => Program.Call(jon.Session, "Subject", "slow waves"));
+				m_Online.Until(() => kim.Control<TextBox>("SubjectTB").Text == "slow waves");
+
+				m_Online.UI(() =>
+				{
+					kim.Control<TrackBar>("RateTB").Value = 7;
+					kim.Control<Button>("RateTrackBtn").PerformClick();
+					TrackBar status = kim.Control<TrackBar>("StatusTrackBar");
+					status.Value = 42;
+					Program.Call(kim.Session, "StatusTrackBar_MouseUp", status, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					kim.Control<CheckBox>("EdgingCB").Checked = true;
+					kim.Control<CheckBox>("WiredCB").Checked = true;
+					kim.Control<CheckBox>("CamCB").Checked = true;
+					kim.Control<RadioButton>("StereoStimRB").Checked = true;
+				});
+				m_Online.Until(() => jon.Chat.Contains("skim rated the track 7") && jon.Users.Contains("skim(42)[Edging, On Cam, StereoStim, Wired]"));
+				m_Online.UI(() => kim.Control<Button>("PeakedBtn").PerformClick());
+				m_Online.Until(() => jon.Users.Contains("skim(42)[On Cam, Peaked, StereoStim, Wired]"));
+			}
+		}
+
+		[Fact]
+		public void ControlsAreTakenAndHandedOverAndAUserIsKicked()
+		{
+			using (Program lou = new Program(m_Online, "slou"))
+			using (Program max = new Program(m_Online, "smax"))
+			{
+				Joined(lou, max, "controls");
+				Assert.True(m_Online.UI(() => Desktop.Field<bool>(max.Manual, "m_ControlsLocked")));
+				m_Online.UI(() => max.UserMenu("smax", "OnTakeControls_Click"));
+				m_Online.Until(() => max.Mod.Serving && !lou.Mod.Serving && lou.Sessions.Contains("controls - (2) - Served by smax"));
+				Assert.False(m_Online.UI(() => Desktop.Field<bool>(max.Manual, "m_ControlsLocked")));
+				m_Online.UI(() => max.UserMenu("slou", "Onhandoverthecontrols_Click"));
+				m_Online.Until(() => lou.Mod.Serving && !max.Mod.Serving && max.Sessions.Contains("controls - (2) - Served by slou"));
+				m_Online.UI(() => lou.UserMenu("smax", "OnKick_Click"));
+				m_Online.Until(() => max.Session == null && !max.Mod.InSession && lou.Users.Count == 1);
+			}
+		}
+
+		[Fact]
+		public void ClosingTheSessionWindowLeavesAndDisconnectingClosesIt()
+		{
+			using (Program ned = new Program(m_Online, "sned"))
+			using (Program oda = new Program(m_Online, "soda"))
+			using (Program pia = new Program(m_Online, "spia"))
+			{
+				Joined(ned, oda, "leave");
+				pia.Mod.Join(0, ned.Mod.ActiveSession, null);
+				m_Online.Until(() => pia.Session != null && ned.Users.Count == 3);
+				m_Online.UI(() => oda.Session.Close());
+				m_Online.Until(() => !oda.Mod.InSession && ned.Users.Count == 2 && pia.Users.Count == 2);
+				pia.Dispose();
+				m_Online.Until(() => ned.Users.Count == 1);
+				m_Online.UI(() => ned.Session.Close());
+				m_Online.Until(() => !oda.Sessions.Any(s => s.StartsWith("leave ")));
 			}
 		}
 	}

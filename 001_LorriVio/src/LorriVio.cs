@@ -418,6 +418,10 @@ namespace LorriVio
 			{
 				Disconnect(ex.Message);
 			}
+			catch(ObjectDisposedException)
+			{
+				// closed by Disconnect while the last read was handled: there is nothing more to receive
+			}
 		}
 
 		private void AsyncReceive(IAsyncResult ar)
