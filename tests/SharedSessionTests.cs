@@ -114,8 +114,7 @@ namespace SolvoTra.Tests
 				return Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Text == caption).ToList();
 		}
 
-		/// <summary>Disconnects through the menu. The program shows the socket's error on the way, and no window closes
-		/// while a message box is up: its OK is clicked.</summary>
+		/// <summary>Disconnects through the menu: the windows close, with no error box on the way.</summary>
 		public void Dispose()
 		{
 			m_Online.UI(() => Menu(MainForm.MenuOptions.Disconnect));
@@ -123,8 +122,7 @@ namespace SolvoTra.Tests
 			for (int i = 0; i < 300; i++)
 			{
 				System.Threading.Thread.Sleep(50);
-				foreach (Form box in Boxes("Network support"))
-					box.BeginInvoke((Action)delegate { box.DialogResult = DialogResult.OK; });
+				Assert.Empty(Boxes("Network support"));
 				IAsyncResult closed = Main.BeginInvoke(done);
 				if (i > 20 && closed.AsyncWaitHandle.WaitOne(1000) && (bool)Main.EndInvoke(closed))
 					break;

@@ -456,7 +456,9 @@ namespace LorriVio
 			}
 			catch(SocketException ex)
 			{
-				System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(this.ErrorWorkItem), ex.Message);
+				// Mono's answer when Disconnect closes the socket under this read (.NET's is ObjectDisposedException): a plain close
+				if(ex.SocketErrorCode != SocketError.Interrupted)
+					System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(this.ErrorWorkItem), ex.Message);
 			}
 		}
 
