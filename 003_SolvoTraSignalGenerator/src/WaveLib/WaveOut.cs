@@ -60,11 +60,10 @@ namespace SolvoTra.SignalGenerator.WaveLib
 
 		private void ThreadProc()
 		{
-			m_Terminated = false;
 			int BufferByteSize = m_BuffersWaveFormat.nAvgBytesPerSec / 10 * m_Buffer_Length_In_Tenth_Of_A_Seconds;
 			AllocateBuffers(BufferByteSize, m_BufferCount);
 			Initialize(m_Device);
-			while (m_Thread.ThreadState == ThreadState.Background && !m_Terminated)
+			while (m_Thread == Thread.CurrentThread && !m_Terminated)
 			{
 				// Find buffer to fill
 				m_Buffers[m_CurrentBuffer].WaitFor();
@@ -155,14 +154,17 @@ namespace SolvoTra.SignalGenerator.WaveLib
 
 		public bool Streaming
 		{
-			get { return m_Thread != null && m_Thread.ThreadState == ThreadState.Background; }
+			get { return m_Thread != null && m_Thread.IsAlive && !m_Terminated; }
 		}
 
 		public void Start()
 		{
 			if (!Streaming)
 			{
-				m_Thread = new Thread(new ThreadStart(ThreadProc));
+				// A stopped thread may still wait for its last buffer: the new one starts once it has closed its device.
+				Thread l_Stopping = m_Thread;
+				m_Terminated = false;
+				m_Thread = new Thread(() => { if (l_Stopping != null) l_Stopping.Join(); ThreadProc(); });
 				m_Thread.IsBackground = true;
 				m_Thread.Start();
 			}
