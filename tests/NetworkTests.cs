@@ -45,7 +45,7 @@ namespace SolvoTra.Tests
 		{
 			private readonly MServer m_Server;
 			private MSocket m_Accepted;
-			private readonly ManualResetEvent m_Connected = new ManualResetEvent(false);
+			private readonly CountdownEvent m_Connected = new CountdownEvent(2);
 			public readonly BlockingCollection<MPacket> Received = new BlockingCollection<MPacket>();
 			public readonly LoopNetSupport Client = new LoopNetSupport();
 
@@ -56,11 +56,13 @@ namespace SolvoTra.Tests
 				{
 					socket.OnReceived += (sock, p) => Received.Add(p);
 					m_Accepted = socket;
-					m_Connected.Set();
+					m_Connected.Signal();
 				};
+				// MSocket resets its packet IDs in OnConnected, so nothing is sent before it
+				Client.Socket.OnConnected += s => m_Connected.Signal();
 				m_Server.Activate();
 				Assert.True(Client.Socket.Connect(IPAddress.Loopback, port));
-				Assert.True(m_Connected.WaitOne(10000));
+				Assert.True(m_Connected.Wait(10000));
 			}
 
 			public MPacket Next()
