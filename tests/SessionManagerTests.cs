@@ -24,6 +24,26 @@ namespace SolvoTra.Tests
 			return new SessionManager(new SignalGenerator.SignalGenerator(new WaveFormat(8000, 16, 2), 0));
 		}
 
+		// Runs the test on a thread with a window, as the program runs the manager: under Mono, once another thread
+		// has shown a window, a WinForms timer ticks only on a thread that has a window handle.
+		private static void OnWindowThread(Action Test)
+		{
+			Exception l_Failure = null;
+			System.Threading.Thread l_Window = new System.Threading.Thread(() =>
+			{
+				using (Form l_Form = new Form())
+				{
+					IntPtr l_Handle = l_Form.Handle;
+					try { Test(); }
+					catch (Exception e) { l_Failure = e; }
+				}
+			});
+			l_Window.Start();
+			l_Window.Join();
+			if (l_Failure != null)
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(l_Failure).Throw();
+		}
+
 		// Runs the message loop (the playlist and fade timers) until the condition holds.
 		private static bool PumpUntil(Func<bool> Condition)
 		{
@@ -131,6 +151,11 @@ namespace SolvoTra.Tests
 
 		[Fact]
 		public void TimedPlaylistAdvancesAndStopsAtTheEnd()
+		{
+			OnWindowThread(TimedPlaylist);
+		}
+
+		private static void TimedPlaylist()
 		{
 			DeviceLessGenerator l_Gen = new DeviceLessGenerator();
 			SessionManager l_Mgr = new SessionManager(l_Gen);

@@ -132,10 +132,10 @@ namespace SolvoTra.Tests
 				});
 				l_Window.Start();
 				l_Window.Join();
-				Thread.Sleep(300);
+				// after Dispose the device plays at most what it held: three buffers of 100 ms (3200 bytes each)
 				long l_Length = new FileInfo(l_Played).Length;
-				Thread.Sleep(300);
-				Assert.Equal(l_Length, new FileInfo(l_Played).Length);
+				Thread.Sleep(1500);
+				Assert.InRange(new FileInfo(l_Played).Length - l_Length, 0, 3 * 3200);
 			}
 			finally
 			{
