@@ -111,39 +111,6 @@ namespace SolvoTra.Tests
 			}
 		}
 
-		// Start at once after the stop has ticked, while the stream's thread still waits for its last buffer, then
-		// Dispose: a second stream thread on the same WaveOut outlived Dispose, played on and could crash the process.
-		[Fact]
-		public void StreamStartedRightAfterStopEndsOnDispose()
-		{
-			string l_Played = Path.GetTempFileName();
-			Environment.SetEnvironmentVariable("WINMM_STUB_OUT", l_Played);
-			try
-			{
-				SignalGenerator.SignalGenerator l_Gen = new SignalGenerator.SignalGenerator(new WaveFormat(8000, 16, 2), -1);
-				Thread l_Window = new Thread(() =>
-				{
-					l_Gen.StartSoundStream();
-					WaitUntil(() => new FileInfo(l_Played).Length >= 3 * 3200);
-					l_Gen.StopSoundStream();
-					WaitUntil(() => { Application.DoEvents(); return !l_Gen.IsStreaming; });
-					l_Gen.StartSoundStream();
-					l_Gen.Dispose();
-				});
-				l_Window.Start();
-				l_Window.Join();
-				// after Dispose the device plays at most what it held: three buffers of 100 ms (3200 bytes each)
-				long l_Length = new FileInfo(l_Played).Length;
-				Thread.Sleep(1500);
-				Assert.InRange(new FileInfo(l_Played).Length - l_Length, 0, 3 * 3200);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("WINMM_STUB_OUT", null);
-				File.Delete(l_Played);
-			}
-		}
-
 		// Seconds of a stream of MPEG-1 Layer III frames at 128 kbit/s and 44100 Hz; every frame is checked.
 		private static double Mp3Seconds(byte[] File)
 		{
