@@ -329,14 +329,9 @@ namespace SolvoTra.SignalGenerator
 		/// </summary>
 		public void ExportToWave()
 		{
-			SaveFileDialog l_Dialog = new SaveFileDialog();
-			l_Dialog.InitialDirectory = ExportsFolder;
-			l_Dialog.Filter = "Wave files (*.wav)|*.wav";
-			l_Dialog.DefaultExt = "wav";
-			l_Dialog.Title = "Export to WAV (one file per track: name.track.wav)";
-			if (l_Dialog.ShowDialog() != DialogResult.OK)
-				return;
-			m_SigGen.ExportWave(l_Dialog.FileName, m_CurrentSession);
+			string l_File = AskExportFile("wav", "Wave files (*.wav)|*.wav", "WAV");
+			if (l_File != null)
+				m_SigGen.ExportWave(l_File, m_CurrentSession);
 		}
 
 		/// <summary>
@@ -345,14 +340,19 @@ namespace SolvoTra.SignalGenerator
 		/// </summary>
 		public void ExportToMp3()
 		{
+			string l_File = AskExportFile("mp3", "MP3 files (*.mp3)|*.mp3", "MP3");
+			if (l_File != null)
+				m_SigGen.ExportMp3(l_File, m_CurrentSession);
+		}
+
+		private string AskExportFile(string Extension, string Filter, string Format)
+		{
 			SaveFileDialog l_Dialog = new SaveFileDialog();
 			l_Dialog.InitialDirectory = ExportsFolder;
-			l_Dialog.Filter = "MP3 files (*.mp3)|*.mp3";
-			l_Dialog.DefaultExt = "mp3";
-			l_Dialog.Title = "Export to MP3 (one file per track: name.track.mp3)";
-			if (l_Dialog.ShowDialog() != DialogResult.OK)
-				return;
-			m_SigGen.ExportMp3(l_Dialog.FileName, m_CurrentSession);
+			l_Dialog.Filter = Filter;
+			l_Dialog.DefaultExt = Extension;
+			l_Dialog.Title = "Export to " + Format + " (one file per track: name.track." + Extension + ")";
+			return l_Dialog.ShowDialog() == DialogResult.OK ? l_Dialog.FileName : null;
 		}
 
 		/// <summary>

@@ -7,8 +7,8 @@
  *   beEncodeChunk  -> lame_encode_buffer_interleaved (lame_encode_buffer for mono)
  *   beDeinitStream -> lame_encode_flush
  *   beCloseStream  -> lame_close
- * BE_CONFIG keeps lame_enc's own layout (331 bytes, packed to 1 byte), both the BE_CONFIG_MP3 and
- * the BE_CONFIG_LAME form. Sample rate, resample rate, mode, bitrate and the private, CRC,
+ * BE_CONFIG keeps lame_enc's own layout (331 bytes, packed to 1 byte) in the BE_CONFIG_LAME form,
+ * the one the caller sends. Sample rate, resample rate, mode, bitrate and the private, CRC,
  * copyright, original and VBR-header flags are handed on; the VBR, preset and quality fields are
  * not (the caller encodes CBR). A stream handle is a DWORD, so it indexes a table of encoders.
  */
@@ -16,7 +16,6 @@
 #include <pthread.h>
 #include <stdint.h>
 
-#define BE_CONFIG_MP3 0
 #define BE_CONFIG_LAME 256
 #define BE_ERR_SUCCESSFUL 0
 #define BE_ERR_INVALID_FORMAT 1
@@ -29,12 +28,6 @@
 typedef struct {
 	uint32_t dwConfig;
 	union {
-		struct {
-			uint32_t dwSampleRate;
-			uint8_t byMode;
-			uint16_t wBitrate;
-			int32_t bPrivate, bCRC, bCopyright, bOriginal;
-		} mp3;
 		struct {
 			uint32_t dwStructVersion, dwStructSize;
 			uint32_t dwSampleRate, dwReSampleRate;
@@ -49,12 +42,6 @@ typedef struct {
 			uint16_t nQuality;
 			uint8_t btReserved[255 - 4 * sizeof(uint32_t) - sizeof(uint16_t)];
 		} LHV1;
-		struct {
-			uint32_t dwSampleRate;
-			uint8_t byMode;
-			uint16_t wBitrate;
-			uint8_t byEncodingMethod;
-		} aac;
 	} format;
 } BE_CONFIG;
 #pragma pack(pop)
@@ -75,30 +62,19 @@ uint32_t beInitStream(BE_CONFIG *cfg, uint32_t *dwSamples, uint32_t *dwBufferSiz
 	lame_global_flags *gf;
 	uint32_t h;
 	int mode;
-	if (cfg->dwConfig != BE_CONFIG_MP3 && cfg->dwConfig != BE_CONFIG_LAME)
+	if (cfg->dwConfig != BE_CONFIG_LAME)
 		return BE_ERR_INVALID_FORMAT;
 	if (!(gf = lame_init()))
 		return BE_ERR_INVALID_FORMAT_PARAMETERS;
-	lame_set_bWriteVbrTag(gf, 0);
-	if (cfg->dwConfig == BE_CONFIG_MP3) {
-		mode = cfg->format.mp3.byMode;
-		lame_set_in_samplerate(gf, cfg->format.mp3.dwSampleRate);
-		lame_set_brate(gf, cfg->format.mp3.wBitrate);
-		lame_set_extension(gf, cfg->format.mp3.bPrivate);
-		lame_set_error_protection(gf, cfg->format.mp3.bCRC);
-		lame_set_copyright(gf, cfg->format.mp3.bCopyright);
-		lame_set_original(gf, cfg->format.mp3.bOriginal);
-	} else {
-		mode = cfg->format.LHV1.nMode;
-		lame_set_in_samplerate(gf, cfg->format.LHV1.dwSampleRate);
-		lame_set_out_samplerate(gf, cfg->format.LHV1.dwReSampleRate);
-		lame_set_brate(gf, cfg->format.LHV1.dwBitrate);
-		lame_set_extension(gf, cfg->format.LHV1.bPrivate);
-		lame_set_error_protection(gf, cfg->format.LHV1.bCRC);
-		lame_set_copyright(gf, cfg->format.LHV1.bCopyright);
-		lame_set_original(gf, cfg->format.LHV1.bOriginal);
-		lame_set_bWriteVbrTag(gf, cfg->format.LHV1.bWriteVBRHeader);
-	}
+	mode = cfg->format.LHV1.nMode;
+	lame_set_in_samplerate(gf, cfg->format.LHV1.dwSampleRate);
+	lame_set_out_samplerate(gf, cfg->format.LHV1.dwReSampleRate);
+	lame_set_brate(gf, cfg->format.LHV1.dwBitrate);
+	lame_set_extension(gf, cfg->format.LHV1.bPrivate);
+	lame_set_error_protection(gf, cfg->format.LHV1.bCRC);
+	lame_set_copyright(gf, cfg->format.LHV1.bCopyright);
+	lame_set_original(gf, cfg->format.LHV1.bOriginal);
+	lame_set_bWriteVbrTag(gf, cfg->format.LHV1.bWriteVBRHeader);
 	lame_set_num_channels(gf, mode == BE_MP3_MODE_MONO ? 1 : 2);
 	lame_set_mode(gf, (MPEG_mode)mode);
 	if (lame_init_params(gf) < 0) {
