@@ -48,6 +48,8 @@ namespace LorriVio
 		private int m_BytesReceived;
 		private byte[] m_RcvBuffer;
 		private SocketStatus m_SocketStatus;
+		// set by Disconnect: a read that fails after it has met that close, not an error
+		private bool m_Disconnecting;
 		protected Socket m_Socket;
 
 		#endregion
@@ -224,6 +226,7 @@ namespace LorriVio
 		{
 			// Reset status flags
 			m_SocketStatus				= SocketStatus.Ready;
+			m_Disconnecting				= false;
 			// ...and bytes transferred
 			m_BytesSent					= 0;
 			m_BytesReceived				= 0;
@@ -248,6 +251,7 @@ namespace LorriVio
 				if(!m_Socket.Connected)	
 					return;
 
+				m_Disconnecting	= true;
 				// Disable both sending and receiving
 				m_Socket.Shutdown(SocketShutdown.Both);
 				// If Disconnect function was called from other thread than the WorkerThread (to which belongs the Socket)
@@ -456,8 +460,9 @@ namespace LorriVio
 			}
 			catch(SocketException ex)
 			{
-				// Mono's answer when Disconnect closes the socket under this read (.NET's is ObjectDisposedException): a plain close
-				if(ex.SocketErrorCode != SocketError.Interrupted)
+				// Mono's answer when Disconnect closes the socket under this read (.NET's is ObjectDisposedException), Interrupted,
+				// or a reset when unread data was left: a plain close
+				if(!m_Disconnecting && ex.SocketErrorCode != SocketError.Interrupted)
 					System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(this.ErrorWorkItem), ex.Message);
 			}
 		}
