@@ -320,9 +320,6 @@ namespace SolvoTra.Tests
 			using (Program kim = new Program(m_Online, "skim"))
 			{
 				Joined(jon, kim, "talk");
-				// Wide windows, so no chat line wraps: Mono's RichTextBox throws when an append wraps a line
-				// while it holds the focus, which the two programs of this test take from each other.
-				m_Online.UI(() => { jon.Session.Width += 600; kim.Session.Width += 600; });
 				m_Online.UI(() => kim.Control<TextBox>("MessageTB").Text = "hi all" + Environment.NewLine);
 				m_Online.Until(() => jon.Chat.Contains("hi all") && kim.Chat.Contains("hi all"));
 				// what a double-click on a user sends with the typed text

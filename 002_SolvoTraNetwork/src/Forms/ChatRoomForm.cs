@@ -339,12 +339,13 @@ namespace SolvoTra.Network.Forms {
 			if (Text == "") {
 				return;
 			}
-			// Collapsing the selection and moving it to the end makes SelectedText append with the
-			// given colour instead of replacing text.
-			ChatlogRTB.SelectionLength = 0;
-			ChatlogRTB.SelectionStart = ChatlogRTB.Text.Length;
+			// Appended, then coloured: under Mono, SelectedText at the end throws when the line wraps
+			// while the log holds the focus.
+			int start = ChatlogRTB.TextLength;
+			ChatlogRTB.AppendText(Text);
+			ChatlogRTB.Select(start, ChatlogRTB.TextLength - start);
 			ChatlogRTB.SelectionColor = TextColor;
-			ChatlogRTB.SelectedText = Text;
+			ChatlogRTB.Select(ChatlogRTB.TextLength, 0);
 		}
 
 		private void AddNode(UserInfo User)

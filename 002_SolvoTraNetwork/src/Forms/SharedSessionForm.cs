@@ -464,17 +464,18 @@ namespace SolvoTra.Network.Forms
 		}
 
 		/// <summary>
-		/// Appends text to the end of the log in its own colour. An empty collapsed selection at
-		/// the end makes SelectedText insert there instead of replacing anything. An empty string
-		/// is ignored.
+		/// Appends text to the end of the log in its own colour: appended, then coloured (under Mono,
+		/// SelectedText at the end throws when the line wraps while the log holds the focus). An
+		/// empty string is ignored.
 		/// </summary>
 		private void AddText(string Text, System.Drawing.Color TextColor)
 		{
 			if (Text == "") return;
-			ChatlogRTB.SelectionLength = 0;
-			ChatlogRTB.SelectionStart = ChatlogRTB.Text.Length;
+			int start = ChatlogRTB.TextLength;
+			ChatlogRTB.AppendText(Text);
+			ChatlogRTB.Select(start, ChatlogRTB.TextLength - start);
 			ChatlogRTB.SelectionColor = TextColor;
-			ChatlogRTB.SelectedText = Text;
+			ChatlogRTB.Select(ChatlogRTB.TextLength, 0);
 		}
 
 		/// <summary>
