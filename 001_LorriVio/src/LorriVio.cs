@@ -460,9 +460,9 @@ namespace LorriVio
 			}
 			catch(SocketException ex)
 			{
-				// Mono's answer when Disconnect closes the socket under this read (.NET's is ObjectDisposedException), Interrupted,
-				// or a reset when unread data was left: a plain close
-				if(!m_Disconnecting && ex.SocketErrorCode != SocketError.Interrupted)
+				// Mono's answer when Disconnect closes the socket under this read (.NET's is ObjectDisposedException),
+				// Interrupted or, with unread data left, a reset: a plain close
+				if(!m_Disconnecting)
 					System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(this.ErrorWorkItem), ex.Message);
 			}
 		}
