@@ -25,13 +25,13 @@ namespace SolvoTra.Tests
 			m_Online = online;
 		}
 
-		private static TreeView Tree(Program p)
+		private static TreeView Tree(OnlineProgram p)
 		{
 			return Desktop.Field<TreeView>(p.Network, "DirTV");
 		}
 
 		/// <summary>Every directory in the tree, as "Root/a/b" (UI thread).</summary>
-		private static List<string> Dirs(Program p)
+		private static List<string> Dirs(OnlineProgram p)
 		{
 			List<string> dirs = new List<string>();
 			foreach (TreeNode n in Tree(p).Nodes)
@@ -46,7 +46,7 @@ namespace SolvoTra.Tests
 				AddDirs(n, path + "/" + n.Text, dirs);
 		}
 
-		private static TreeNode Node(Program p, string path)
+		private static TreeNode Node(OnlineProgram p, string path)
 		{
 			TreeNode node = Tree(p).Nodes[0];
 			foreach (string name in path.Split('/').Skip(1))
@@ -54,20 +54,20 @@ namespace SolvoTra.Tests
 			return node;
 		}
 
-		private static long ID(Program p, string path)
+		private static long ID(OnlineProgram p, string path)
 		{
 			return ((SDBFile)Node(p, path).Tag).FileID;
 		}
 
 		/// <summary>The sessions listed for the selected directory, as "name, uploader, length, description".</summary>
-		private static List<string> Listed(Program p)
+		private static List<string> Listed(OnlineProgram p)
 		{
 			return Desktop.Field<ListView>(p.Network, "SessionsListView").Items.Cast<ListViewItem>()
 				.Select(i => string.Join(", ", i.Text, i.SubItems[3].Text, i.SubItems[4].Text, i.SubItems[5].Text)).ToList();
 		}
 
 		/// <summary>Selects a listed session, as a click on it does.</summary>
-		private static long Select(Program p, string name)
+		private static long Select(OnlineProgram p, string name)
 		{
 			ListViewItem item = Desktop.Field<ListView>(p.Network, "SessionsListView").Items.Cast<ListViewItem>().Single(i => i.Text == name);
 			item.Selected = true;
@@ -75,7 +75,7 @@ namespace SolvoTra.Tests
 		}
 
 		/// <summary>The user opens the database page and clicks a directory.</summary>
-		private void Open(Program p, string path)
+		private void Open(OnlineProgram p, string path)
 		{
 			m_Online.UI(() =>
 			{
@@ -85,14 +85,14 @@ namespace SolvoTra.Tests
 		}
 
 		/// <summary>A new directory under the root, as Create in the directory menu with the root selected.</summary>
-		private void CreateDir(Program p, long parent, string name)
+		private void CreateDir(OnlineProgram p, long parent, string name)
 		{
 			MethodInfo create = typeof(NetSupportForm).GetMethod("CreateDir", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(long), typeof(string) }, null);
 			m_Online.UI(() => create.Invoke(p.Network, new object[] { parent, name }));
 		}
 
 		/// <summary>A session file dragged from the file manager onto the session list of the open directory.</summary>
-		private void Drop(Program p, string name, double seconds)
+		private void Drop(OnlineProgram p, string name, double seconds)
 		{
 			Session session = new Session(2);
 			session.Session_Name = name;
@@ -103,15 +103,15 @@ namespace SolvoTra.Tests
 			DragEventArgs drag = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
 			m_Online.UI(() =>
 			{
-				Program.Call(p.Network, "SessionsListView_DragEnter", null, drag);
-				Program.Call(p.Network, "SessionsListView_DragDrop", null, drag);
+				OnlineProgram.Call(p.Network, "SessionsListView_DragEnter", null, drag);
+				OnlineProgram.Call(p.Network, "SessionsListView_DragDrop", null, drag);
 			});
 		}
 
 		/// <summary>p logged in, with a directory of its own under the root, open.</summary>
-		private Program WithDir(string user, string dir)
+		private OnlineProgram WithDir(string user, string dir)
 		{
-			Program p = new Program(m_Online, user);
+			OnlineProgram p = new OnlineProgram(m_Online, user);
 			m_Online.Until(() => Dirs(p).Contains("Root/Public"));
 			Open(p, "Root");
 			CreateDir(p, -1, dir);
@@ -122,12 +122,12 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void TheRootComesAtLoginAndADirectoryListsItsSessions()
 		{
-			using (Program ann = WithDir("dbann", "browse"))
+			using (OnlineProgram ann = WithDir("dbann", "browse"))
 			{
 				Drop(ann, "Browsed", 75);
 				m_Online.Until(() => Listed(ann).Count == 1);
 			}
-			using (Program bob = new Program(m_Online, "dbbob"))
+			using (OnlineProgram bob = new OnlineProgram(m_Online, "dbbob"))
 			{
 				m_Online.Until(() => Dirs(bob).Contains("Root/browse"));
 				Open(bob, "Root/browse");
@@ -138,7 +138,7 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void DirectoriesAreCreatedUnderTheRootAndUnderADirectory()
 		{
-			using (Program cat = WithDir("dbcat", "made"))
+			using (OnlineProgram cat = WithDir("dbcat", "made"))
 			{
 				CreateDir(cat, m_Online.UI(() => ID(cat, "Root/made")), "inner");
 				m_Online.Until(() => Dirs(cat).Contains("Root/made/inner") && Tree(cat).SelectedNode != null && Tree(cat).SelectedNode.Text == "inner");
@@ -148,15 +148,15 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ADeletedDirectoryGoesWithWhatItHolds()
 		{
-			using (Program dan = WithDir("dbdan", "gone"))
+			using (OnlineProgram dan = WithDir("dbdan", "gone"))
 			{
 				CreateDir(dan, m_Online.UI(() => ID(dan, "Root/gone")), "sub");
 				m_Online.Until(() => Dirs(dan).Contains("Root/gone/sub"));
 				// Delete in the directory menu, confirmed
-				m_Online.UI(() => Program.Call(dan.Network, "DeleteDir", ID(dan, "Root/gone")));
+				m_Online.UI(() => OnlineProgram.Call(dan.Network, "DeleteDir", ID(dan, "Root/gone")));
 				m_Online.Until(() => !Dirs(dan).Any(d => d.StartsWith("Root/gone")));
 			}
-			using (Program eve = new Program(m_Online, "dbeve"))
+			using (OnlineProgram eve = new OnlineProgram(m_Online, "dbeve"))
 			{
 				m_Online.Until(() => Dirs(eve).Contains("Root/Public"));
 				Assert.DoesNotContain("Root/gone", m_Online.UI(() => Dirs(eve)));
@@ -166,7 +166,7 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ADirectoryMovesIntoAnotherAndBackToTheRoot()
 		{
-			using (Program fay = WithDir("dbfay", "outer"))
+			using (OnlineProgram fay = WithDir("dbfay", "outer"))
 			{
 				CreateDir(fay, -1, "moved");
 				m_Online.Until(() => Dirs(fay).Contains("Root/moved"));
@@ -174,13 +174,13 @@ namespace SolvoTra.Tests
 				m_Online.UI(() =>
 				{
 					Tree(fay).SelectedNode = Node(fay, "Root/moved");
-					Program.Call(fay.Network, "DirectoryCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+					OnlineProgram.Call(fay.Network, "DirectoryCM_Opening", null, new System.ComponentModel.CancelEventArgs());
 					ToolStripComboBox to = Desktop.Field<ToolStripComboBox>(fay.Network, "MoveDirToCBmenuitem");
 					to.SelectedItem = to.Items.Cast<SDBDirectory>().Single(d => d.Name == "outer");
-					Program.Call(fay.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
+					OnlineProgram.Call(fay.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
 				});
 				m_Online.Until(() => Dirs(fay).Contains("Root/outer/moved") && !Dirs(fay).Contains("Root/moved"));
-				m_Online.UI(() => Program.Call(fay.Network, "MoveDir", ID(fay, "Root/outer/moved"), -1L));
+				m_Online.UI(() => OnlineProgram.Call(fay.Network, "MoveDir", ID(fay, "Root/outer/moved"), -1L));
 				m_Online.Until(() => Dirs(fay).Contains("Root/moved") && !Dirs(fay).Contains("Root/outer/moved"));
 			}
 		}
@@ -188,7 +188,7 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ASessionFileDroppedOnThePageIsUploadedIntoTheOpenDirectory()
 		{
-			using (Program gus = WithDir("dbgus", "uploads"))
+			using (OnlineProgram gus = WithDir("dbgus", "uploads"))
 			{
 				Drop(gus, "Dropped", 90);
 				m_Online.Until(() => Listed(gus).Contains("Dropped, dbgus, 00:01:30, Dropped"));
@@ -200,14 +200,14 @@ namespace SolvoTra.Tests
 		{
 			string file = Path.GetDirectoryName(Application.ExecutablePath) + "\\Sessions\\Fetched.SmrtStm2";
 			File.Delete(file);
-			using (Program hal = WithDir("dbhal", "downloads"))
+			using (OnlineProgram hal = WithDir("dbhal", "downloads"))
 			{
 				Drop(hal, "Fetched", 60);
 				m_Online.Until(() => Listed(hal).Count == 1);
 				m_Online.UI(() =>
 				{
 					Select(hal, "Fetched");
-					Program.Call(hal.Network, "DownloadBtn_Click", null, EventArgs.Empty);
+					OnlineProgram.Call(hal.Network, "DownloadBtn_Click", null, EventArgs.Empty);
 				});
 				m_Online.Until(() => File.Exists(file) && Desktop.Field<TextBox>(hal.Network, "LogTB").Text.Contains("Session downloaded: Fetched"));
 				Assert.Equal("Fetched track", Session.Deserialize(File.ReadAllBytes(file))[0].TrackName);
@@ -217,14 +217,14 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void APlayedSessionIsLoadedIntoTheGenerator()
 		{
-			using (Program ivy = WithDir("dbivy", "plays"))
+			using (OnlineProgram ivy = WithDir("dbivy", "plays"))
 			{
 				Drop(ivy, "Played", 42);
 				m_Online.Until(() => Listed(ivy).Count == 1);
 				m_Online.UI(() =>
 				{
 					Select(ivy, "Played");
-					Program.Call(ivy.Network, "PlayBtn_Click", null, EventArgs.Empty);
+					OnlineProgram.Call(ivy.Network, "PlayBtn_Click", null, EventArgs.Empty);
 				});
 				m_Online.Until(() => ivy.App.SessionMgr.CurrentSession.Session_Name == "Played");
 				Assert.Equal("Played track", ivy.App.SessionMgr.CurrentTrack.TrackName);
@@ -235,7 +235,7 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void SessionsAreDeletedAndMovedToAnotherDirectory()
 		{
-			using (Program jon = WithDir("dbjon", "from"))
+			using (OnlineProgram jon = WithDir("dbjon", "from"))
 			{
 				CreateDir(jon, -1, "to");
 				m_Online.Until(() => Dirs(jon).Contains("Root/to"));
@@ -244,16 +244,16 @@ namespace SolvoTra.Tests
 				Drop(jon, "Dropped2", 30);
 				m_Online.Until(() => Listed(jon).Count == 2);
 				// Delete in the session menu, confirmed
-				m_Online.UI(() => Program.Call(jon.Network, "DeleteSession", Select(jon, "Dropped2")));
+				m_Online.UI(() => OnlineProgram.Call(jon.Network, "DeleteSession", Select(jon, "Dropped2")));
 				m_Online.Until(() => Listed(jon).Count == 1);
 				// Move To... in the session menu, then Commit
 				m_Online.UI(() =>
 				{
 					Select(jon, "Kept");
-					Program.Call(jon.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+					OnlineProgram.Call(jon.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
 					ToolStripComboBox to = Desktop.Field<ToolStripComboBox>(jon.Network, "MoveSessionToCBmenuitem");
 					to.SelectedItem = to.Items.Cast<SDBDirectory>().Single(d => d.Name == "to");
-					Program.Call(jon.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
+					OnlineProgram.Call(jon.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
 				});
 				// the client asks for the new directory again
 				m_Online.Until(() => Listed(jon).Count == 0 && ((SDBDirectory)Node(jon, "Root/to").Tag).FilesCount == 1);

@@ -19,13 +19,13 @@ namespace SolvoTra.Tests
 	/// One copy of the program as Main builds it (MainApp and its main window, on the online tests' UI thread),
 	/// connected through its Connect menu option with its own user.
 	/// </summary>
-	public class Program : IDisposable
+	public class OnlineProgram : IDisposable
 	{
 		private readonly OnlineServer m_Online;
 		public MainApp App;
 		public MainForm Main;
 
-		public Program(OnlineServer online, string name, bool confirmStreaming = false)
+		public OnlineProgram(OnlineServer online, string name, bool confirmStreaming = false)
 		{
 			m_Online = online;
 			online.Server.AddAccount(name, name + "pw", "");
@@ -149,16 +149,16 @@ namespace SolvoTra.Tests
 			for (int i = 0; i < 200 && boxes.Count == 0; i++)
 			{
 				System.Threading.Thread.Sleep(50);
-				boxes = Program.Boxes(caption);
+				boxes = OnlineProgram.Boxes(caption);
 			}
 			Assert.NotEmpty(boxes);
 			boxes[0].BeginInvoke((Action)delegate { boxes[0].DialogResult = result; });
-			for (int i = 0; i < 200 && Program.Boxes(caption).Contains(boxes[0]); i++)
+			for (int i = 0; i < 200 && OnlineProgram.Boxes(caption).Contains(boxes[0]); i++)
 				System.Threading.Thread.Sleep(50);
 		}
 
 		/// <summary>ann serves a session that bob has joined.</summary>
-		private void Joined(Program ann, Program bob, string session)
+		private void Joined(OnlineProgram ann, OnlineProgram bob, string session)
 		{
 			ann.Mod.CreateSession(0, session, "");
 			m_Online.Until(() => ann.Session != null && bob.Sessions.Any(s => s.StartsWith(session + " ")));
@@ -169,8 +169,8 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void SessionsAreListedCreatedWithAPasswordAndJoinedAndAWrongPasswordIsRefused()
 		{
-			using (Program ann = new Program(m_Online, "sann"))
-			using (Program bob = new Program(m_Online, "sbob"))
+			using (OnlineProgram ann = new OnlineProgram(m_Online, "sann"))
+			using (OnlineProgram bob = new OnlineProgram(m_Online, "sbob"))
 			{
 				ann.Mod.CreateSession(0, "locked", "key");
 				m_Online.Until(() => ann.Session != null && bob.Sessions.Contains("locked - (1) - Served by sann"));
@@ -191,18 +191,18 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void AnOpenSessionIsJoinedFromTheListAndAnAISessionDrivesItsCreator()
 		{
-			using (Program cat = new Program(m_Online, "scat"))
-			using (Program dan = new Program(m_Online, "sdan"))
+			using (OnlineProgram cat = new OnlineProgram(m_Online, "scat"))
+			using (OnlineProgram dan = new OnlineProgram(m_Online, "sdan"))
 			{
 				cat.Mod.CreateSession(0, "open", "");
 				m_Online.Until(() => cat.Session != null && dan.Sessions.Contains("open - (1) - Served by scat"));
 				// a double-click on the session in the network window
-				m_Online.UI(() => Program.Call(dan.Network, "SessionSelected", dan.Mod.GetSharedSessionData(cat.Mod.ActiveSession)));
+				m_Online.UI(() => OnlineProgram.Call(dan.Network, "SessionSelected", dan.Mod.GetSharedSessionData(cat.Mod.ActiveSession)));
 				m_Online.Until(() => dan.Session != null && cat.Users.Count == 2);
 			}
 			SharedSessionsModule module = m_Online.Server.Modules.OfType<SharedSessionsModule>().Single();
 			module.AIInterval = 200;
-			using (Program eve = new Program(m_Online, "seve"))
+			using (OnlineProgram eve = new OnlineProgram(m_Online, "seve"))
 			{
 				eve.Mod.CreateAISession(0, "robot", "");
 				m_Online.Until(() => eve.Session != null && eve.Sessions.Contains("robot - (1) - Served by AI"));
@@ -242,8 +242,8 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void TheServingUsersTrackAndEachManualControlChangeDriveTheJoinedGenerator()
 		{
-			using (Program fay = new Program(m_Online, "sfay"))
-			using (Program gus = new Program(m_Online, "sgus"))
+			using (OnlineProgram fay = new OnlineProgram(m_Online, "sfay"))
+			using (OnlineProgram gus = new OnlineProgram(m_Online, "sgus"))
 			{
 				Joined(fay, gus, "drive");
 				m_Online.UI(() =>
@@ -289,8 +289,8 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void StartAndStopAreRelayedWithTheAskedConfirmationAndTheEmergencyStopStops()
 		{
-			using (Program hal = new Program(m_Online, "shal"))
-			using (Program ivy = new Program(m_Online, "sivy", true))
+			using (OnlineProgram hal = new OnlineProgram(m_Online, "shal"))
+			using (OnlineProgram ivy = new OnlineProgram(m_Online, "sivy", true))
 			{
 				Joined(hal, ivy, "stream");
 				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StartStream));
@@ -316,8 +316,8 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ChatPrivateMessagesSubjectRatingStatusAndAttributesAreShownOnTheOtherSide()
 		{
-			using (Program jon = new Program(m_Online, "sjon"))
-			using (Program kim = new Program(m_Online, "skim"))
+			using (OnlineProgram jon = new OnlineProgram(m_Online, "sjon"))
+			using (OnlineProgram kim = new OnlineProgram(m_Online, "skim"))
 			{
 				Joined(jon, kim, "talk");
 				m_Online.UI(() => kim.Control<TextBox>("MessageTB").Text = "hi all" + Environment.NewLine);
@@ -328,7 +328,7 @@ namespace SolvoTra.Tests
 				jon.Mod.SendMessage(0, jon.Mod.ActiveSession, pm);
 				m_Online.Until(() => kim.Chat.Contains("just you") && jon.Chat.Contains("just you"));
 				// the subject the serving user typed after a double-click on it
-				m_Online.UI(() => Program.Call(jon.Session, "Subject", "slow waves"));
+				m_Online.UI(() => OnlineProgram.Call(jon.Session, "Subject", "slow waves"));
 				m_Online.Until(() => kim.Control<TextBox>("SubjectTB").Text == "slow waves");
 
 				m_Online.UI(() =>
@@ -337,7 +337,7 @@ namespace SolvoTra.Tests
 					kim.Control<Button>("RateTrackBtn").PerformClick();
 					TrackBar status = kim.Control<TrackBar>("StatusTrackBar");
 					status.Value = 42;
-					Program.Call(kim.Session, "StatusTrackBar_MouseUp", status, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					OnlineProgram.Call(kim.Session, "StatusTrackBar_MouseUp", status, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
 					kim.Control<CheckBox>("EdgingCB").Checked = true;
 					kim.Control<CheckBox>("WiredCB").Checked = true;
 					kim.Control<CheckBox>("CamCB").Checked = true;
@@ -352,8 +352,8 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ControlsAreTakenAndHandedOverAndAUserIsKicked()
 		{
-			using (Program lou = new Program(m_Online, "slou"))
-			using (Program max = new Program(m_Online, "smax"))
+			using (OnlineProgram lou = new OnlineProgram(m_Online, "slou"))
+			using (OnlineProgram max = new OnlineProgram(m_Online, "smax"))
 			{
 				Joined(lou, max, "controls");
 				Assert.True(m_Online.UI(() => Desktop.Field<bool>(max.Manual, "m_ControlsLocked")));
@@ -370,9 +370,9 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ClosingTheSessionWindowLeavesAndDisconnectingClosesIt()
 		{
-			using (Program ned = new Program(m_Online, "sned"))
-			using (Program oda = new Program(m_Online, "soda"))
-			using (Program pia = new Program(m_Online, "spia"))
+			using (OnlineProgram ned = new OnlineProgram(m_Online, "sned"))
+			using (OnlineProgram oda = new OnlineProgram(m_Online, "soda"))
+			using (OnlineProgram pia = new OnlineProgram(m_Online, "spia"))
 			{
 				Joined(ned, oda, "leave");
 				pia.Mod.Join(0, ned.Mod.ActiveSession, null);
