@@ -241,6 +241,7 @@ namespace SolvoTra.Network
 		Modules.VersionsManager m_VersionModule;
 		Modules.SessionsDatabaseManager m_SessionsDBModule;
 		Modules.LogManager m_LogManager;
+		System.Threading.SynchronizationContext m_UIContext;
 
 		#endregion
 
@@ -248,6 +249,9 @@ namespace SolvoTra.Network
 
 		public void Connect()
 		{
+			// The network form is made on the thread that asks to connect: under Mono a form made on a
+			// socket thread never shows its context menus.
+			m_UIContext = System.Threading.SynchronizationContext.Current;
 			try
 			{
 				// Dns.GetHostEntry blocks the calling thread until the name resolves or fails.
@@ -288,12 +292,15 @@ namespace SolvoTra.Network
 		{
 			Debug.WriteLine(this + " - " + sender + ", Connected.");
 
-            // Connected() runs before the form is created. Any module reply that arrives before
-            // CreateAssociatedForm finishes is dropped by the handlers that check
-            // m_AssociatedForm.
+            // Connected() sends the version check and login, then the form is made and shown on the
+            // connecting thread. The socket reads only after this handler returns, so every reply
+            // finds the form created.
             Connected();
 
-			CreateAssociatedForm();
+			if (m_UIContext != null)
+				m_UIContext.Send(delegate { CreateAssociatedForm(); }, null);
+			else
+				CreateAssociatedForm();
 		}
 
         private void m_Socket_OnDisconnected(MSocket sender, string Reason)

@@ -117,6 +117,7 @@ namespace SolvoTra
 
         void SessionsDBModule_OnSessionPlay(SessionsDatabaseManager sender, long SessionID, Session session)
         {
+            if (PostToWindow(new SessionsDatabaseManager.SessionDlg(SessionsDBModule_OnSessionPlay), sender, SessionID, session)) return;
             m_SessionManager.Load(session);
         }
                              
@@ -552,6 +553,7 @@ namespace SolvoTra
 
         private void VersionMod_OnWrongVersion(VersionsManager sender, string Version)
         {
+            if (PostToWindow(new VersionsManager.VersionModuleAction(VersionMod_OnWrongVersion), sender, Version)) return;
             MessageBox.Show(m_MainForm,"You have the wrong version, please download the latest version from the site: www.updates-site.example ", "Version mismatch.", MessageBoxButtons.OK);
         }
 
@@ -681,11 +683,13 @@ namespace SolvoTra
 
         void m_NetSupport_OnRequireToRegister(NetSupport sender)
         {
+            if (PostToWindow(new NetSupport.NetSupportAction(m_NetSupport_OnRequireToRegister), sender)) return;
             m_NetSupport.AuthMod.Register(0);
         }
 
         void m_NetSupport_OnError(NetSupport sender, string Message)
         {
+            if (PostToWindow(new NetSupport.NetSupportExplainedAction(m_NetSupport_OnError), sender, Message)) return;
             MessageBox.Show(Message,"Network support",MessageBoxButtons.OK,MessageBoxIcon.Error);
         }
         #endregion

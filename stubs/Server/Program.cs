@@ -6,11 +6,8 @@
 // with the replies that module's handlers read (../../../shared/notes/protocol.md §2-4).
 // It serves a web chat gateway's WebNetSupport on port 17582 too (WebGateway.cs).
 //
-// Start: mono SolvoTraServer.exe [-version V] [-delay MS] [-user NAME:PASSWORD[:EMAIL]]...
+// Start: mono SolvoTraServer.exe [-version V] [-user NAME:PASSWORD[:EMAIL]]...
 //   -version  the version the stand-in answers with (default Versions.CurrentVersion: "up to date")
-//   -delay    how long after a connection its first answers come, as from a remote server (default 1500 ms):
-//             the client sends its version check and login before its network window exists, and acts on
-//             their answers only once it does (NetSupport.cs)
 //   -user     an account that exists from the start (repeatable)
 
 using System;
@@ -34,9 +31,6 @@ namespace SolvoTra.Stubs.Server
 					case "-version":
 						server.Version = args[i + 1];
 						break;
-					case "-delay":
-						server.Delay = int.Parse(args[i + 1]);
-						break;
 					case "-user":
 						string[] parts = args[i + 1].Split(':');
 						server.AddAccount(parts[0], parts[1], parts.Length > 2 ? parts[2] : "");
@@ -54,11 +48,8 @@ namespace SolvoTra.Stubs.Server
 	public class Client
 	{
 		public readonly MSocket Socket;
-		public readonly DateTime Connected = DateTime.Now;
 		public Account Account;
 		public ulong OnlineUserID;
-		/// <summary>Packets held until Server.Delay has passed since Connected; null when none are held.</summary>
-		public List<MPacket> Held;
 
 		public Client(MSocket socket)
 		{
@@ -146,7 +137,6 @@ namespace SolvoTra.Stubs.Server
 	public class Server
 	{
 		public string Version = Versions.CurrentVersion;
-		public int Delay = 1500;
 		public readonly List<Client> Clients = new List<Client>();
 		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
 		public readonly List<Module> Modules = new List<Module>();
@@ -256,24 +246,7 @@ namespace SolvoTra.Stubs.Server
 				Client c = Clients.Find(x => x.Socket == sender);
 				if (c == null)
 					return;
-				int wait = (int)(c.Connected.AddMilliseconds(Delay) - DateTime.Now).TotalMilliseconds;
-				if (c.Held != null)
-					c.Held.Add(packet);
-				else if (wait > 0)
-				{
-					c.Held = new List<MPacket>();
-					c.Held.Add(packet);
-					Later(wait, delegate
-					{
-						List<MPacket> held = c.Held;
-						c.Held = null;
-						foreach (MPacket p in held)
-							if (Clients.Contains(c))
-								Handle(c, p);
-					});
-				}
-				else
-					Handle(c, packet);
+				Handle(c, packet);
 			}
 		}
 
