@@ -959,6 +959,11 @@ namespace LorriVio
         /// <param name="IsControlPacket">Indicated whether this is a control packet or not</param>
         private void SendPacket(MPacket Packet, bool IsControlPacket)
         {
+            // a packet sent while not connected is dropped, not booked: the next connection starts
+            // with fresh packet IDs and must not carry it
+            if (m_Socket == null || !m_Socket.Connected)
+                return;
+
             // if the packet is a control PacketID is 0
             // otherwise we need to build a valid ID
             if (!IsControlPacket)
