@@ -1022,7 +1022,7 @@ namespace SolvoTra.Network
 
 		private void m_AssociatedForm_OnDirSelected(NetSupportForm sender, long DirID)
 		{
-
+			m_SessionsDBModule.SendGetDirectory(0, DirID);
 		}
 
 		private void m_AssociatedForm_OnDeleteDir(NetSupportForm sender, long DirID)

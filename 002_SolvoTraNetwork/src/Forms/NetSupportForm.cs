@@ -65,6 +65,7 @@ namespace SolvoTra.Network.Forms
         private TreeView DirTV;
         private Label label4;
         private TreeNode m_SharedSessionsTN;
+        private bool m_ReloadingDir;
 		private SolvoTra.DisplayControls.RoundedPanel roundedPanel3;
 
         #region Event declarations
@@ -158,7 +159,7 @@ namespace SolvoTra.Network.Forms
 
         protected void DirSelected( long DirID ) {
             this.RefreshSessions( DirID );
-            if (OnDirSelected != null)
+            if (OnDirSelected != null && !m_ReloadingDir)
                 OnDirSelected( this, DirID );
         }
 
@@ -1327,10 +1328,16 @@ private void InitializeComponent()
             if (ParentNode == null)
                 return;
             // Removes an earlier node with the same ID first, so loading a directory again
-            // replaces it instead of adding a copy.
+            // replaces it instead of adding a copy. The directory selected before stays selected,
+            // and the selection changes made here ask the server for nothing.
+            long SelectedID = DirTV.SelectedNode == null ? 0 : ((SDBFile)DirTV.SelectedNode.Tag).FileID;
+            m_ReloadingDir = true;
             this.UnloadDir_Unsafe(Dir.DirectoryID);
             ParentNode.Nodes.Add(BuildDirNode(Dir));
             ParentNode.Expand();
+            if (this.GetDirNode(SelectedID) != null)
+                DirTV.SelectedNode = this.GetDirNode(SelectedID);
+            m_ReloadingDir = false;
         }
         #endregion
 
