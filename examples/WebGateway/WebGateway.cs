@@ -45,12 +45,14 @@ namespace SolvoTra.Examples
 			lobby.SendMessage(user, new ChatMessage(null, null, new ChatMessagePart("Hello from the web", Color.Black)));
 
 			Console.WriteLine("Waiting for a message from another user in the Lobby...");
+			// the room's history came with the join: only a message after it counts
+			int history = lobby.Messages.Length;
 			for (int seen = 0; ; Thread.Sleep(200))
 			{
 				ChatMessage[] messages = lobby.Messages;
 				for (; seen < messages.Length; seen++)
 					Console.WriteLine((messages[seen].CreatingUser != null ? messages[seen].CreatingUser.Username : "*") + ": " + messages[seen]);
-				if (Array.Exists(messages, m => m.CreatingUser != null && m.CreatingUser.Username != name) || failed.WaitOne(0))
+				if (Array.FindIndex(messages, history, m => m.CreatingUser != null && m.CreatingUser.Username != name) >= 0 || failed.WaitOne(0))
 					break;
 			}
 
