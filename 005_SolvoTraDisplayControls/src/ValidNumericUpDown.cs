@@ -58,17 +58,6 @@ namespace SolvoTra.DisplayControls
 
 
         /// <summary>
-        /// Checks the Validity of the Input whenever the texbox changes.
-        /// </summary>
-        protected override void OnTextBoxTextChanged(object source, System.EventArgs e)
-        {
-            // Validation runs on every keystroke, so the text is checked before the text-changed
-            // handlers see it.
-            base.ValidateEditText();
-            base.OnTextBoxTextChanged(source,e);
-        }
-        
-        /// <summary>
         /// Stores the mouse position for mouse interaction.
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
