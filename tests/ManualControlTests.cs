@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using SolvoTra.DisplayControls;
 using SolvoTra.DisplayControls.DisplayControls;
 using SolvoTra.Forms;
 using Xunit;
@@ -26,6 +27,28 @@ namespace SolvoTra.Tests
 					Program.Call(editor, "OnLeave", EventArgs.Empty);
 				});
 				Assert.Equal(440, p.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value);
+			}
+		}
+
+		[Fact]
+		public void AReopenedManualControlShowsTheLoadedTrack()
+		{
+			using (Program p = new Program())
+			{
+				p.UI(() =>
+				{
+					p.App.SessionMgr.CurrentTrack[0].BFM_Act = true;
+					p.App.SessionMgr.LoadTrack(0);
+					p.Window<ManualControlForm>().Close();
+				});
+				p.Menu(MainForm.MenuOptions.ManualControl);
+				Program.Until(() => p.Window<ManualControlForm>() != null);
+				p.UI(() =>
+				{
+					ManualControlForm manual = p.Window<ManualControlForm>();
+					Assert.True(Program.Field<CheckBox>(manual, "Left_BFM_Active_CB").Checked);
+					Assert.Same(p.App.SigGen.GeneratorInfo[0].Frequency_Modulation, Program.Field<SoundPatternDisplay>(manual, "Left_Base_Frequency_Modulation_Display").DisplayedSoundPattern);
+				});
 			}
 		}
 	}

@@ -2120,7 +2120,8 @@ namespace SolvoTra.Forms
 			{
 				SetSigGenEvents();
 
-				UpdateAll();
+				// Called directly, as for the lock below: before the handle exists UpdateAll skips it.
+				UpdateAll_Unsafe();
 
 				// If sound is already streaming when the form opens, the start handler is called
 				// directly so the display timer runs without waiting for the next start event.
@@ -2299,7 +2300,7 @@ namespace SolvoTra.Forms
 		{
 			// Generator and network events may arrive off the UI thread. Invoke runs the refresh
 			// on the form's thread and blocks until it is done. Before the handle exists the call
-			// is skipped; the constructor does its own first refresh once the handle exists.
+			// is skipped; the constructor does its own first refresh through UpdateAll_Unsafe.
 			if (Created)
 			{
 				Invoke(new SimpleFunction(UpdateAll_Unsafe));
