@@ -35,5 +35,22 @@ namespace SolvoTra.Tests
 				Assert.Equal(0.2, (double)volume, 9);
 			}
 		}
+
+		[Fact]
+		public void ADragInChangePerSecondModeMovesByAStepOfTheValuesRange()
+		{
+			SignalValue volume = new SignalValue(0.0, 1.0, 0.5, 0.0, 1.0, 0.0, false, false, null);
+			using (SignalValueDisplay display = new SignalValueDisplay())
+			{
+				display.Factor = 100;
+				display.Value = volume;
+				Program.Field<ContextMenuStrip>(display, "m_ModeMenu").Items[1].PerformClick();
+				// the user drags the editor 4 pixels up: each pixel is a 400th of -100..100 (%/s)
+				NumericUpDown editor = display.Controls.OfType<NumericUpDown>().Single();
+				Program.Call(editor, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 100, 0));
+				Program.Call(editor, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 5, 96, 0));
+				Assert.Equal(0.02, volume.ChangePerSecond, 9);
+			}
+		}
 	}
 }

@@ -30,7 +30,8 @@ namespace SolvoTra.DisplayControls.DisplayControls
 			Max
 		}
 
-		/// <summary>Open end of the ranges that have no bound of their own (display units).</summary>
+		/// <summary>The open end of the editor's ranges while no SignalValue is shown or its Min meets its
+		/// Max, and the editor's largest number (display units).</summary>
 		private const double Limit = 1e9;
 
 		private ValidNumericUpDown m_Editor;
@@ -169,6 +170,10 @@ namespace SolvoTra.DisplayControls.DisplayControls
 				{
 					double min = m_Value.Min * m_Factor;
 					double max = m_Value.Max * m_Factor;
+					// The other fields reach one span of the value's range beyond its bounds (Limit
+					// once Min meets Max), so a drag (a 400th of the editor's range a pixel) moves
+					// them in useful steps.
+					double span = max > min ? max - min : Limit;
 
 					switch (m_Mode)
 					{
@@ -176,13 +181,13 @@ namespace SolvoTra.DisplayControls.DisplayControls
 							lo = min; hi = max; val = (double)m_Value * m_Factor;
 							break;
 						case EditMode.ChangePerSecond:
-							val = m_Value.ChangePerSecond * m_Factor;
+							lo = -span; hi = span; val = m_Value.ChangePerSecond * m_Factor;
 							break;
 						case EditMode.Min:
-							hi = max; val = min;
+							lo = min - span; hi = max; val = min;
 							break;
 						case EditMode.Max:
-							lo = min; val = max;
+							lo = min; hi = max + span; val = max;
 							break;
 					}
 				}
