@@ -111,6 +111,32 @@ namespace SolvoTra.Tests
 			}
 		}
 
+		[Fact]
+		public void AfterAStopTheReloadedTrackHasNotRun()
+		{
+			SignalGenerator.SignalGenerator l_Gen = new SignalGenerator.SignalGenerator(new WaveFormat(8000, 16, 2), -1);
+			Track l_Track = new Track(2);
+			l_Track[0].Vol = 0.2;
+			l_Track[0].VolC = 0.4 / 3;
+			Assert.True(l_Gen.Load(l_Track));
+			// as the session manager's window does on the stopped event
+			l_Gen.SoundStreamStopped += s => l_Gen.Load(l_Track);
+			Assert.True(l_Gen.StartSoundStream());
+			Thread.Sleep(300);
+			// Stopped on a thread with a message queue, as in the first test.
+			Thread l_Window = new Thread(() =>
+			{
+				Application.DoEvents();
+				l_Gen.StopSoundStream();
+				WaitUntil(() => { Application.DoEvents(); return !l_Gen.IsStreaming; });
+			});
+			l_Window.Start();
+			l_Window.Join();
+			// the stream thread's last buffer ends
+			Thread.Sleep(300);
+			Assert.Equal(0.2, l_Gen.GeneratorInfo[0].Volume.Value, 9);
+		}
+
 		// Seconds of a stream of MPEG-1 Layer III frames at 128 kbit/s and 44100 Hz; every frame is checked.
 		private static double Mp3Seconds(byte[] File)
 		{

@@ -67,6 +67,9 @@ namespace SolvoTra.SignalGenerator.WaveLib
 			{
 				// Find buffer to fill
 				m_Buffers[m_CurrentBuffer].WaitFor();
+				// A stream terminated while waiting fills nothing more: its stopped event may have loaded a track already.
+				if (m_Terminated)
+					break;
 				OnFillBuffer(m_Buffers[m_CurrentBuffer]);
 				m_Buffers[m_CurrentBuffer].Play();
 				m_CurrentBuffer = NextBuffer();
