@@ -10,10 +10,11 @@ namespace SolvoTra.Network.Forms
 	/// </summary>
 	public class PasswordForm : System.Windows.Forms.Form
 	{
-		private RoundedPanel roundedPanel;
-		private TextBox PasswordBox;
-		private Button OkBtn;
-		private Button CancelBtn;
+		private SolvoTra.DisplayControls.RoundedPanel roundedPanel;
+		private System.Windows.Forms.Label PasswordLbl;
+		private System.Windows.Forms.TextBox PasswordBox;
+		private System.Windows.Forms.Button OkBtn;
+		private System.Windows.Forms.Button CancelBtn;
 
 		public PasswordForm()
 		{
@@ -27,56 +28,75 @@ namespace SolvoTra.Network.Forms
 
 		private void InitializeComponent()
 		{
-			roundedPanel = new RoundedPanel();
-			PasswordBox = new TextBox();
-			OkBtn = new Button();
-			CancelBtn = new Button();
-			Label PasswordLbl = new Label();
-			roundedPanel.SuspendLayout();
-			SuspendLayout();
-
-			roundedPanel.Dock = DockStyle.Fill;
-			roundedPanel.PanelColor1 = Color.DodgerBlue;
-			roundedPanel.PanelColor2 = Color.SkyBlue;
-			roundedPanel.Radius = 15;
-			roundedPanel.Controls.Add(PasswordLbl);
-			roundedPanel.Controls.Add(PasswordBox);
-			roundedPanel.Controls.Add(OkBtn);
-			roundedPanel.Controls.Add(CancelBtn);
-
-			PasswordLbl.BackColor = Color.Transparent;
-			PasswordLbl.Location = new Point(10, 13);
-			PasswordLbl.Size = new Size(70, 16);
-			PasswordLbl.Text = "Password";
-			PasswordBox.Location = new Point(85, 10);
-			PasswordBox.Size = new Size(200, 20);
-			PasswordBox.PasswordChar = '*';
-			PasswordBox.TabIndex = 0;
-
-			OkBtn.DialogResult = DialogResult.OK;
-			OkBtn.Location = new Point(149, 40);
-			OkBtn.Size = new Size(65, 23);
-			OkBtn.TabIndex = 1;
-			OkBtn.Text = "OK";
-
-			CancelBtn.DialogResult = DialogResult.Cancel;
-			CancelBtn.Location = new Point(220, 40);
-			CancelBtn.Size = new Size(65, 23);
-			CancelBtn.TabIndex = 2;
-			CancelBtn.Text = "Cancel";
-
-			AcceptButton = OkBtn;
-			CancelButton = CancelBtn;
-			ClientSize = new Size(297, 73);
-			Controls.Add(roundedPanel);
-			FormBorderStyle = FormBorderStyle.FixedToolWindow;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterScreen;
-			Text = "Password";
-			roundedPanel.ResumeLayout(false);
-			ResumeLayout(false);
+			this.roundedPanel = new SolvoTra.DisplayControls.RoundedPanel();
+			this.PasswordLbl = new System.Windows.Forms.Label();
+			this.PasswordBox = new System.Windows.Forms.TextBox();
+			this.OkBtn = new System.Windows.Forms.Button();
+			this.CancelBtn = new System.Windows.Forms.Button();
+			this.roundedPanel.SuspendLayout();
+			this.SuspendLayout();
+			// 
+			// roundedPanel
+			// 
+			this.roundedPanel.Controls.Add(this.PasswordLbl);
+			this.roundedPanel.Controls.Add(this.PasswordBox);
+			this.roundedPanel.Controls.Add(this.OkBtn);
+			this.roundedPanel.Controls.Add(this.CancelBtn);
+			this.roundedPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.roundedPanel.Name = "roundedPanel";
+			this.roundedPanel.PanelColor1 = System.Drawing.Color.DodgerBlue;
+			this.roundedPanel.PanelColor2 = System.Drawing.Color.SkyBlue;
+			this.roundedPanel.Radius = 15;
+			// 
+			// PasswordLbl
+			// 
+			this.PasswordLbl.BackColor = System.Drawing.Color.Transparent;
+			this.PasswordLbl.Location = new System.Drawing.Point(10, 13);
+			this.PasswordLbl.Name = "PasswordLbl";
+			this.PasswordLbl.Size = new System.Drawing.Size(70, 16);
+			this.PasswordLbl.Text = "Password";
+			// 
+			// PasswordBox
+			// 
+			this.PasswordBox.Location = new System.Drawing.Point(85, 10);
+			this.PasswordBox.Name = "PasswordBox";
+			this.PasswordBox.PasswordChar = '*';
+			this.PasswordBox.Size = new System.Drawing.Size(200, 20);
+			this.PasswordBox.TabIndex = 0;
+			// 
+			// OkBtn
+			// 
+			this.OkBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.OkBtn.Location = new System.Drawing.Point(149, 40);
+			this.OkBtn.Name = "OkBtn";
+			this.OkBtn.Size = new System.Drawing.Size(65, 23);
+			this.OkBtn.TabIndex = 1;
+			this.OkBtn.Text = "OK";
+			// 
+			// CancelBtn
+			// 
+			this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.CancelBtn.Location = new System.Drawing.Point(220, 40);
+			this.CancelBtn.Name = "CancelBtn";
+			this.CancelBtn.Size = new System.Drawing.Size(65, 23);
+			this.CancelBtn.TabIndex = 2;
+			this.CancelBtn.Text = "Cancel";
+			// 
+			// PasswordForm
+			// 
+			this.AcceptButton = this.OkBtn;
+			this.CancelButton = this.CancelBtn;
+			this.ClientSize = new System.Drawing.Size(297, 73);
+			this.Controls.Add(this.roundedPanel);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "PasswordForm";
+			this.ShowInTaskbar = false;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "Password";
+			this.roundedPanel.ResumeLayout(false);
+			this.ResumeLayout(false);
 		}
 	}
 }
