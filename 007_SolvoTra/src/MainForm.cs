@@ -24,13 +24,36 @@ namespace SolvoTra
 		private delegate void FormDlg(Form form);
 
 		private System.Windows.Forms.MenuStrip MainMenu;
+		private System.Windows.Forms.ToolStripMenuItem SessionMenu;
+		private System.Windows.Forms.ToolStripMenuItem NewSessionItem;
+		private System.Windows.Forms.ToolStripMenuItem LoadItem;
+		private System.Windows.Forms.ToolStripMenuItem SaveItem;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+		private System.Windows.Forms.ToolStripMenuItem ImportItem;
+		private System.Windows.Forms.ToolStripMenuItem ExportWaveItem;
+		private System.Windows.Forms.ToolStripMenuItem ExportMp3Item;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+		private System.Windows.Forms.ToolStripMenuItem ExitItem;
+		private System.Windows.Forms.ToolStripMenuItem PlayMenu;
+		private System.Windows.Forms.ToolStripMenuItem StartStreamItem;
+		private System.Windows.Forms.ToolStripMenuItem StopStreamItem;
+		private System.Windows.Forms.ToolStripMenuItem NetworkMenu;
 		private System.Windows.Forms.ToolStripMenuItem ConnectItem;
 		private System.Windows.Forms.ToolStripMenuItem DisconnectItem;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
 		private System.Windows.Forms.ToolStripMenuItem RegisterItem;
 		private System.Windows.Forms.ToolStripMenuItem ResetPasswordItem;
 		private System.Windows.Forms.ToolStripMenuItem SetPasswordItem;
-		private System.Windows.Forms.ToolStripMenuItem StartStreamItem;
-		private System.Windows.Forms.ToolStripMenuItem StopStreamItem;
+		private System.Windows.Forms.ToolStripMenuItem DevicesMenu;
+		private System.Windows.Forms.ToolStripMenuItem ET312Item;
+		private System.Windows.Forms.ToolStripMenuItem ToolsMenu;
+		private System.Windows.Forms.ToolStripMenuItem SettingsItem;
+		private System.Windows.Forms.ToolStripMenuItem WindowMenu;
+		private System.Windows.Forms.ToolStripMenuItem ManualControlItem;
+		private System.Windows.Forms.ToolStripMenuItem SessionManagerItem;
+		private System.Windows.Forms.ToolStripMenuItem DebugItem;
+		private System.Windows.Forms.ToolStripMenuItem HelpMenu;
+		private System.Windows.Forms.ToolStripMenuItem AboutItem;
 
 		public MainForm()
 		{
@@ -42,54 +65,265 @@ namespace SolvoTra
 		private void InitializeComponent()
 		{
 			this.MainMenu = new System.Windows.Forms.MenuStrip();
+			this.SessionMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.NewSessionItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.LoadItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.SaveItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+			this.ImportItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.ExportWaveItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.ExportMp3Item = new System.Windows.Forms.ToolStripMenuItem();
+			this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
+			this.ExitItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.PlayMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.StartStreamItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.StopStreamItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.NetworkMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.ConnectItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.DisconnectItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.toolStripSeparator3 = new System.Windows.Forms.ToolStripSeparator();
+			this.RegisterItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.ResetPasswordItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.SetPasswordItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.DevicesMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.ET312Item = new System.Windows.Forms.ToolStripMenuItem();
+			this.ToolsMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.SettingsItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.WindowMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.ManualControlItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.SessionManagerItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.DebugItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.HelpMenu = new System.Windows.Forms.ToolStripMenuItem();
+			this.AboutItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.SuspendLayout();
-
-			ToolStripMenuItem l_Session = new ToolStripMenuItem("&Session");
-			l_Session.DropDownItems.Add(Item("&New session", MenuOptions.NewSession));
-			l_Session.DropDownItems.Add(Item("&Load...", MenuOptions.Load));
-			l_Session.DropDownItems.Add(Item("&Save...", MenuOptions.Save));
-			l_Session.DropDownItems.Add(new ToolStripSeparator());
-			l_Session.DropDownItems.Add(Item("&Import Phaser file...", MenuOptions.Import));
-			l_Session.DropDownItems.Add(Item("Export to &WAV...", MenuOptions.ExportWave));
-			l_Session.DropDownItems.Add(Item("Export to &MP3...", MenuOptions.ExportMp3));
-			l_Session.DropDownItems.Add(new ToolStripSeparator());
-			l_Session.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, new EventHandler(ExitItem_Click)));
-
-			ToolStripMenuItem l_Play = new ToolStripMenuItem("&Play");
-			this.StartStreamItem = Item("&Start", MenuOptions.StartStream);
-			this.StopStreamItem = Item("S&top", MenuOptions.StopStream);
-			l_Play.DropDownItems.Add(this.StartStreamItem);
-			l_Play.DropDownItems.Add(this.StopStreamItem);
-
-			ToolStripMenuItem l_Network = new ToolStripMenuItem("&Network");
-			this.ConnectItem = Item("&Connect", MenuOptions.Connect);
-			this.DisconnectItem = Item("&Disconnect", MenuOptions.Disconnect);
-			this.RegisterItem = Item("&Register...", MenuOptions.Register);
-			this.ResetPasswordItem = Item("Re&set password...", MenuOptions.ResetPassword);
-			this.SetPasswordItem = Item("Set &password...", MenuOptions.SetPassword);
-			l_Network.DropDownItems.Add(this.ConnectItem);
-			l_Network.DropDownItems.Add(this.DisconnectItem);
-			l_Network.DropDownItems.Add(new ToolStripSeparator());
-			l_Network.DropDownItems.Add(this.RegisterItem);
-			l_Network.DropDownItems.Add(this.ResetPasswordItem);
-			l_Network.DropDownItems.Add(this.SetPasswordItem);
-
-			ToolStripMenuItem l_Devices = new ToolStripMenuItem("&Devices");
-			l_Devices.DropDownItems.Add(Item("Connect &ET312", MenuOptions.ET312));
-
-			ToolStripMenuItem l_Tools = new ToolStripMenuItem("&Tools");
-			l_Tools.DropDownItems.Add(Item("&Settings...", MenuOptions.Settings));
-
-			ToolStripMenuItem l_Window = new ToolStripMenuItem("&Window");
-			l_Window.DropDownItems.Add(Item("&Manual control", MenuOptions.ManualControl));
-			l_Window.DropDownItems.Add(Item("&Session manager", MenuOptions.SessionManager));
-			l_Window.DropDownItems.Add(Item("&Debug", MenuOptions.Debug));
-
-			ToolStripMenuItem l_Help = new ToolStripMenuItem("&Help");
-			l_Help.DropDownItems.Add(Item("&About...", MenuOptions.About));
-
-			this.MainMenu.Items.AddRange(new ToolStripItem[] { l_Session, l_Play, l_Network, l_Devices, l_Tools, l_Window, l_Help });
+			// 
+			// MainMenu
+			// 
+			this.MainMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.SessionMenu,
+            this.PlayMenu,
+            this.NetworkMenu,
+            this.DevicesMenu,
+            this.ToolsMenu,
+            this.WindowMenu,
+            this.HelpMenu});
 			this.MainMenu.Name = "MainMenu";
+			// 
+			// SessionMenu
+			// 
+			this.SessionMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.NewSessionItem,
+            this.LoadItem,
+            this.SaveItem,
+            this.toolStripSeparator1,
+            this.ImportItem,
+            this.ExportWaveItem,
+            this.ExportMp3Item,
+            this.toolStripSeparator2,
+            this.ExitItem});
+			this.SessionMenu.Name = "SessionMenu";
+			this.SessionMenu.Text = "&Session";
+			// 
+			// NewSessionItem
+			// 
+			this.NewSessionItem.Name = "NewSessionItem";
+			this.NewSessionItem.Tag = SolvoTra.MainForm.MenuOptions.NewSession;
+			this.NewSessionItem.Text = "&New session";
+			this.NewSessionItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// LoadItem
+			// 
+			this.LoadItem.Name = "LoadItem";
+			this.LoadItem.Tag = SolvoTra.MainForm.MenuOptions.Load;
+			this.LoadItem.Text = "&Load...";
+			this.LoadItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// SaveItem
+			// 
+			this.SaveItem.Name = "SaveItem";
+			this.SaveItem.Tag = SolvoTra.MainForm.MenuOptions.Save;
+			this.SaveItem.Text = "&Save...";
+			this.SaveItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// toolStripSeparator1
+			// 
+			this.toolStripSeparator1.Name = "toolStripSeparator1";
+			// 
+			// ImportItem
+			// 
+			this.ImportItem.Name = "ImportItem";
+			this.ImportItem.Tag = SolvoTra.MainForm.MenuOptions.Import;
+			this.ImportItem.Text = "&Import Phaser file...";
+			this.ImportItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// ExportWaveItem
+			// 
+			this.ExportWaveItem.Name = "ExportWaveItem";
+			this.ExportWaveItem.Tag = SolvoTra.MainForm.MenuOptions.ExportWave;
+			this.ExportWaveItem.Text = "Export to &WAV...";
+			this.ExportWaveItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// ExportMp3Item
+			// 
+			this.ExportMp3Item.Name = "ExportMp3Item";
+			this.ExportMp3Item.Tag = SolvoTra.MainForm.MenuOptions.ExportMp3;
+			this.ExportMp3Item.Text = "Export to &MP3...";
+			this.ExportMp3Item.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// toolStripSeparator2
+			// 
+			this.toolStripSeparator2.Name = "toolStripSeparator2";
+			// 
+			// ExitItem
+			// 
+			this.ExitItem.Name = "ExitItem";
+			this.ExitItem.Text = "E&xit";
+			this.ExitItem.Click += new System.EventHandler(this.ExitItem_Click);
+			// 
+			// PlayMenu
+			// 
+			this.PlayMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.StartStreamItem,
+            this.StopStreamItem});
+			this.PlayMenu.Name = "PlayMenu";
+			this.PlayMenu.Text = "&Play";
+			// 
+			// StartStreamItem
+			// 
+			this.StartStreamItem.Name = "StartStreamItem";
+			this.StartStreamItem.Tag = SolvoTra.MainForm.MenuOptions.StartStream;
+			this.StartStreamItem.Text = "&Start";
+			this.StartStreamItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// StopStreamItem
+			// 
+			this.StopStreamItem.Name = "StopStreamItem";
+			this.StopStreamItem.Tag = SolvoTra.MainForm.MenuOptions.StopStream;
+			this.StopStreamItem.Text = "S&top";
+			this.StopStreamItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// NetworkMenu
+			// 
+			this.NetworkMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.ConnectItem,
+            this.DisconnectItem,
+            this.toolStripSeparator3,
+            this.RegisterItem,
+            this.ResetPasswordItem,
+            this.SetPasswordItem});
+			this.NetworkMenu.Name = "NetworkMenu";
+			this.NetworkMenu.Text = "&Network";
+			// 
+			// ConnectItem
+			// 
+			this.ConnectItem.Name = "ConnectItem";
+			this.ConnectItem.Tag = SolvoTra.MainForm.MenuOptions.Connect;
+			this.ConnectItem.Text = "&Connect";
+			this.ConnectItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// DisconnectItem
+			// 
+			this.DisconnectItem.Name = "DisconnectItem";
+			this.DisconnectItem.Tag = SolvoTra.MainForm.MenuOptions.Disconnect;
+			this.DisconnectItem.Text = "&Disconnect";
+			this.DisconnectItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// toolStripSeparator3
+			// 
+			this.toolStripSeparator3.Name = "toolStripSeparator3";
+			// 
+			// RegisterItem
+			// 
+			this.RegisterItem.Name = "RegisterItem";
+			this.RegisterItem.Tag = SolvoTra.MainForm.MenuOptions.Register;
+			this.RegisterItem.Text = "&Register...";
+			this.RegisterItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// ResetPasswordItem
+			// 
+			this.ResetPasswordItem.Name = "ResetPasswordItem";
+			this.ResetPasswordItem.Tag = SolvoTra.MainForm.MenuOptions.ResetPassword;
+			this.ResetPasswordItem.Text = "Re&set password...";
+			this.ResetPasswordItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// SetPasswordItem
+			// 
+			this.SetPasswordItem.Name = "SetPasswordItem";
+			this.SetPasswordItem.Tag = SolvoTra.MainForm.MenuOptions.SetPassword;
+			this.SetPasswordItem.Text = "Set &password...";
+			this.SetPasswordItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// DevicesMenu
+			// 
+			this.DevicesMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.ET312Item});
+			this.DevicesMenu.Name = "DevicesMenu";
+			this.DevicesMenu.Text = "&Devices";
+			// 
+			// ET312Item
+			// 
+			this.ET312Item.Name = "ET312Item";
+			this.ET312Item.Tag = SolvoTra.MainForm.MenuOptions.ET312;
+			this.ET312Item.Text = "Connect &ET312";
+			this.ET312Item.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// ToolsMenu
+			// 
+			this.ToolsMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.SettingsItem});
+			this.ToolsMenu.Name = "ToolsMenu";
+			this.ToolsMenu.Text = "&Tools";
+			// 
+			// SettingsItem
+			// 
+			this.SettingsItem.Name = "SettingsItem";
+			this.SettingsItem.Tag = SolvoTra.MainForm.MenuOptions.Settings;
+			this.SettingsItem.Text = "&Settings...";
+			this.SettingsItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// WindowMenu
+			// 
+			this.WindowMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.ManualControlItem,
+            this.SessionManagerItem,
+            this.DebugItem});
+			this.WindowMenu.Name = "WindowMenu";
+			this.WindowMenu.Text = "&Window";
+			// 
+			// ManualControlItem
+			// 
+			this.ManualControlItem.Name = "ManualControlItem";
+			this.ManualControlItem.Tag = SolvoTra.MainForm.MenuOptions.ManualControl;
+			this.ManualControlItem.Text = "&Manual control";
+			this.ManualControlItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// SessionManagerItem
+			// 
+			this.SessionManagerItem.Name = "SessionManagerItem";
+			this.SessionManagerItem.Tag = SolvoTra.MainForm.MenuOptions.SessionManager;
+			this.SessionManagerItem.Text = "&Session manager";
+			this.SessionManagerItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// DebugItem
+			// 
+			this.DebugItem.Name = "DebugItem";
+			this.DebugItem.Tag = SolvoTra.MainForm.MenuOptions.Debug;
+			this.DebugItem.Text = "&Debug";
+			this.DebugItem.Click += new System.EventHandler(this.MenuItem_Click);
+			// 
+			// HelpMenu
+			// 
+			this.HelpMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.AboutItem});
+			this.HelpMenu.Name = "HelpMenu";
+			this.HelpMenu.Text = "&Help";
+			// 
+			// AboutItem
+			// 
+			this.AboutItem.Name = "AboutItem";
+			this.AboutItem.Tag = SolvoTra.MainForm.MenuOptions.About;
+			this.AboutItem.Text = "&About...";
+			this.AboutItem.Click += new System.EventHandler(this.MenuItem_Click);
 			// 
 			// MainForm
 			// 
@@ -104,15 +338,8 @@ namespace SolvoTra
 		}
 
 		/// <summary>
-		/// A menu item whose Tag holds the option it raises.
+		/// Each item's Tag holds the option it raises.
 		/// </summary>
-		private ToolStripMenuItem Item(string Text, MenuOptions Option)
-		{
-			ToolStripMenuItem l_Item = new ToolStripMenuItem(Text, null, new EventHandler(MenuItem_Click));
-			l_Item.Tag = Option;
-			return l_Item;
-		}
-
 		private void MenuItem_Click(object sender, EventArgs e)
 		{
 			if (OnMenuOptionClicked != null)
