@@ -14,13 +14,19 @@ namespace SolvoTra.Settings.Forms
 	{
 		private Configuration m_Configuration;
 
+		private System.Windows.Forms.Label ServerLabel;
 		private System.Windows.Forms.TextBox ServerTextBox;
+		private System.Windows.Forms.Label UsernameLabel;
 		private System.Windows.Forms.TextBox UsernameTextBox;
+		private System.Windows.Forms.Label PasswordLabel;
 		private System.Windows.Forms.TextBox PasswordTextBox;
 		private System.Windows.Forms.CheckBox AutoJoinLobbyCheckBox;
 		private System.Windows.Forms.CheckBox ConfirmOnlineStreamingCheckBox;
+		private System.Windows.Forms.Label SampleRateLabel;
 		private System.Windows.Forms.ComboBox SampleRateComboBox;
+		private System.Windows.Forms.Label BitPerSampleLabel;
 		private System.Windows.Forms.ComboBox BitPerSampleComboBox;
+		private System.Windows.Forms.Label DeviceLabel;
 		private System.Windows.Forms.ComboBox DeviceComboBox;
 		private System.Windows.Forms.Label SoundNoteLabel;
 		private System.Windows.Forms.Button OkBtn;
@@ -85,86 +91,140 @@ namespace SolvoTra.Settings.Forms
 			Close();
 		}
 
-		private Label AddLabel(string Text, int Top)
-		{
-			Label l_Label = new Label();
-			l_Label.Location = new System.Drawing.Point(12, Top + 3);
-			l_Label.Size = new System.Drawing.Size(120, 20);
-			l_Label.Text = Text;
-			this.Controls.Add(l_Label);
-			return l_Label;
-		}
-
 		private void InitializeComponent()
 		{
+			this.ServerLabel = new System.Windows.Forms.Label();
 			this.ServerTextBox = new System.Windows.Forms.TextBox();
+			this.UsernameLabel = new System.Windows.Forms.Label();
 			this.UsernameTextBox = new System.Windows.Forms.TextBox();
+			this.PasswordLabel = new System.Windows.Forms.Label();
 			this.PasswordTextBox = new System.Windows.Forms.TextBox();
 			this.AutoJoinLobbyCheckBox = new System.Windows.Forms.CheckBox();
 			this.ConfirmOnlineStreamingCheckBox = new System.Windows.Forms.CheckBox();
+			this.SampleRateLabel = new System.Windows.Forms.Label();
 			this.SampleRateComboBox = new System.Windows.Forms.ComboBox();
+			this.BitPerSampleLabel = new System.Windows.Forms.Label();
 			this.BitPerSampleComboBox = new System.Windows.Forms.ComboBox();
+			this.DeviceLabel = new System.Windows.Forms.Label();
 			this.DeviceComboBox = new System.Windows.Forms.ComboBox();
 			this.SoundNoteLabel = new System.Windows.Forms.Label();
 			this.OkBtn = new System.Windows.Forms.Button();
 			this.CancelBtn = new System.Windows.Forms.Button();
 			this.SuspendLayout();
-
-			AddLabel("Server", 12);
+			// 
+			// ServerLabel
+			// 
+			this.ServerLabel.Location = new System.Drawing.Point(12, 15);
+			this.ServerLabel.Name = "ServerLabel";
+			this.ServerLabel.Size = new System.Drawing.Size(120, 20);
+			this.ServerLabel.Text = "Server";
+			// 
+			// ServerTextBox
+			// 
 			this.ServerTextBox.Location = new System.Drawing.Point(140, 12);
 			this.ServerTextBox.Name = "ServerTextBox";
 			this.ServerTextBox.Size = new System.Drawing.Size(200, 20);
-
-			AddLabel("User name", 40);
+			// 
+			// UsernameLabel
+			// 
+			this.UsernameLabel.Location = new System.Drawing.Point(12, 43);
+			this.UsernameLabel.Name = "UsernameLabel";
+			this.UsernameLabel.Size = new System.Drawing.Size(120, 20);
+			this.UsernameLabel.Text = "User name";
+			// 
+			// UsernameTextBox
+			// 
 			this.UsernameTextBox.Location = new System.Drawing.Point(140, 40);
 			this.UsernameTextBox.Name = "UsernameTextBox";
 			this.UsernameTextBox.Size = new System.Drawing.Size(200, 20);
-
-			AddLabel("Password", 68);
+			// 
+			// PasswordLabel
+			// 
+			this.PasswordLabel.Location = new System.Drawing.Point(12, 71);
+			this.PasswordLabel.Name = "PasswordLabel";
+			this.PasswordLabel.Size = new System.Drawing.Size(120, 20);
+			this.PasswordLabel.Text = "Password";
+			// 
+			// PasswordTextBox
+			// 
 			this.PasswordTextBox.Location = new System.Drawing.Point(140, 68);
 			this.PasswordTextBox.Name = "PasswordTextBox";
 			this.PasswordTextBox.PasswordChar = '*';
 			this.PasswordTextBox.Size = new System.Drawing.Size(200, 20);
-
+			// 
+			// AutoJoinLobbyCheckBox
+			// 
 			this.AutoJoinLobbyCheckBox.Location = new System.Drawing.Point(12, 96);
 			this.AutoJoinLobbyCheckBox.Name = "AutoJoinLobbyCheckBox";
 			this.AutoJoinLobbyCheckBox.Size = new System.Drawing.Size(328, 20);
 			this.AutoJoinLobbyCheckBox.Text = "Join the Lobby when connected";
-
+			// 
+			// ConfirmOnlineStreamingCheckBox
+			// 
 			this.ConfirmOnlineStreamingCheckBox.Location = new System.Drawing.Point(12, 120);
 			this.ConfirmOnlineStreamingCheckBox.Name = "ConfirmOnlineStreamingCheckBox";
 			this.ConfirmOnlineStreamingCheckBox.Size = new System.Drawing.Size(328, 20);
 			this.ConfirmOnlineStreamingCheckBox.Text = "Ask before a shared session starts the sound";
-
-			AddLabel("Sample rate", 152);
+			// 
+			// SampleRateLabel
+			// 
+			this.SampleRateLabel.Location = new System.Drawing.Point(12, 155);
+			this.SampleRateLabel.Name = "SampleRateLabel";
+			this.SampleRateLabel.Size = new System.Drawing.Size(120, 20);
+			this.SampleRateLabel.Text = "Sample rate";
+			// 
+			// SampleRateComboBox
+			// 
 			this.SampleRateComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.SampleRateComboBox.Location = new System.Drawing.Point(140, 152);
 			this.SampleRateComboBox.Name = "SampleRateComboBox";
 			this.SampleRateComboBox.Size = new System.Drawing.Size(200, 21);
-
-			AddLabel("Bits per sample", 180);
+			// 
+			// BitPerSampleLabel
+			// 
+			this.BitPerSampleLabel.Location = new System.Drawing.Point(12, 183);
+			this.BitPerSampleLabel.Name = "BitPerSampleLabel";
+			this.BitPerSampleLabel.Size = new System.Drawing.Size(120, 20);
+			this.BitPerSampleLabel.Text = "Bits per sample";
+			// 
+			// BitPerSampleComboBox
+			// 
 			this.BitPerSampleComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.BitPerSampleComboBox.Location = new System.Drawing.Point(140, 180);
 			this.BitPerSampleComboBox.Name = "BitPerSampleComboBox";
 			this.BitPerSampleComboBox.Size = new System.Drawing.Size(200, 21);
-
-			AddLabel("Device (-1: default)", 208);
+			// 
+			// DeviceLabel
+			// 
+			this.DeviceLabel.Location = new System.Drawing.Point(12, 211);
+			this.DeviceLabel.Name = "DeviceLabel";
+			this.DeviceLabel.Size = new System.Drawing.Size(120, 20);
+			this.DeviceLabel.Text = "Device (-1: default)";
+			// 
+			// DeviceComboBox
+			// 
 			this.DeviceComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.DeviceComboBox.Location = new System.Drawing.Point(140, 208);
 			this.DeviceComboBox.Name = "DeviceComboBox";
 			this.DeviceComboBox.Size = new System.Drawing.Size(200, 21);
-
+			// 
+			// SoundNoteLabel
+			// 
 			this.SoundNoteLabel.Location = new System.Drawing.Point(12, 236);
 			this.SoundNoteLabel.Name = "SoundNoteLabel";
 			this.SoundNoteLabel.Size = new System.Drawing.Size(328, 20);
 			this.SoundNoteLabel.Text = "Sound settings take effect when the program starts again.";
-
+			// 
+			// OkBtn
+			// 
 			this.OkBtn.Location = new System.Drawing.Point(184, 264);
 			this.OkBtn.Name = "OkBtn";
 			this.OkBtn.Size = new System.Drawing.Size(75, 23);
 			this.OkBtn.Text = "OK";
 			this.OkBtn.Click += new System.EventHandler(this.OkBtn_Click);
-
+			// 
+			// CancelBtn
+			// 
 			this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.CancelBtn.Location = new System.Drawing.Point(265, 264);
 			this.CancelBtn.Name = "CancelBtn";
@@ -176,6 +236,12 @@ namespace SolvoTra.Settings.Forms
 			this.AcceptButton = this.OkBtn;
 			this.CancelButton = this.CancelBtn;
 			this.ClientSize = new System.Drawing.Size(352, 299);
+			this.Controls.Add(this.ServerLabel);
+			this.Controls.Add(this.UsernameLabel);
+			this.Controls.Add(this.PasswordLabel);
+			this.Controls.Add(this.SampleRateLabel);
+			this.Controls.Add(this.BitPerSampleLabel);
+			this.Controls.Add(this.DeviceLabel);
 			this.Controls.Add(this.ServerTextBox);
 			this.Controls.Add(this.UsernameTextBox);
 			this.Controls.Add(this.PasswordTextBox);
