@@ -34,9 +34,13 @@ namespace SolvoTra.DisplayControls.DisplayControls
 		/// Max, and the editor's largest number (display units).</summary>
 		private const double Limit = 1e9;
 
-		private ValidNumericUpDown m_Editor;
-		private Button m_ModeButton;
-		private ContextMenuStrip m_ModeMenu;
+		private SolvoTra.DisplayControls.ValidNumericUpDown m_Editor;
+		private System.Windows.Forms.Button m_ModeButton;
+		private System.Windows.Forms.ContextMenuStrip m_ModeMenu;
+		private System.Windows.Forms.ToolStripMenuItem m_ValueItem;
+		private System.Windows.Forms.ToolStripMenuItem m_ChangePerSecondItem;
+		private System.Windows.Forms.ToolStripMenuItem m_MinItem;
+		private System.Windows.Forms.ToolStripMenuItem m_MaxItem;
 
 		private SignalValue m_Value = null;
 		private EditMode m_Mode = EditMode.Value;
@@ -44,31 +48,85 @@ namespace SolvoTra.DisplayControls.DisplayControls
 		private bool m_AutoUpdate = true;
 		private bool m_Refreshing = false;
 		private volatile bool m_RefreshPending = false;
+		private TrackComponent m_AssociatedTrackComponent;
+		private int m_Channel;
 
 		public SignalValueDisplay()
 		{
-			m_Editor = new ValidNumericUpDown();
-			m_Editor.Dock = DockStyle.Fill;
-			m_Editor.ValueChanged += new EventHandler(m_Editor_ValueChanged);
+			InitializeComponent();
+		}
 
-			m_ModeMenu = new ContextMenuStrip();
-			AddModeItem("Value", EditMode.Value);
-			AddModeItem("Change per second", EditMode.ChangePerSecond);
-			AddModeItem("Minimum", EditMode.Min);
-			AddModeItem("Maximum", EditMode.Max);
-
-			m_ModeButton = new Button();
-			m_ModeButton.Text = "...";
-			m_ModeButton.FlatStyle = FlatStyle.Flat;
-			m_ModeButton.Padding = Padding.Empty;
-			m_ModeButton.Font = new Font(FontFamily.GenericSansSerif, 6.5f);
-			m_ModeButton.Width = 20;
-			m_ModeButton.Dock = DockStyle.Right;
-			m_ModeButton.Click += new EventHandler(m_ModeButton_Click);
-
-			Controls.Add(m_Editor);
-			Controls.Add(m_ModeButton);
-			Size = new Size(96, 20);
+		private void InitializeComponent()
+		{
+			this.m_Editor = new SolvoTra.DisplayControls.ValidNumericUpDown();
+			this.m_ModeMenu = new System.Windows.Forms.ContextMenuStrip();
+			this.m_ValueItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.m_ChangePerSecondItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.m_MinItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.m_MaxItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.m_ModeButton = new System.Windows.Forms.Button();
+			// 
+			// m_Editor
+			// 
+			this.m_Editor.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_Editor.Name = "m_Editor";
+			this.m_Editor.ValueChanged += new System.EventHandler(this.m_Editor_ValueChanged);
+			// 
+			// m_ModeMenu
+			// 
+			this.m_ModeMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.m_ValueItem,
+            this.m_ChangePerSecondItem,
+            this.m_MinItem,
+            this.m_MaxItem});
+			this.m_ModeMenu.Name = "m_ModeMenu";
+			// 
+			// m_ValueItem
+			// 
+			this.m_ValueItem.Checked = true;
+			this.m_ValueItem.Name = "m_ValueItem";
+			this.m_ValueItem.Tag = EditMode.Value;
+			this.m_ValueItem.Text = "Value";
+			this.m_ValueItem.Click += new System.EventHandler(this.ModeItem_Click);
+			// 
+			// m_ChangePerSecondItem
+			// 
+			this.m_ChangePerSecondItem.Name = "m_ChangePerSecondItem";
+			this.m_ChangePerSecondItem.Tag = EditMode.ChangePerSecond;
+			this.m_ChangePerSecondItem.Text = "Change per second";
+			this.m_ChangePerSecondItem.Click += new System.EventHandler(this.ModeItem_Click);
+			// 
+			// m_MinItem
+			// 
+			this.m_MinItem.Name = "m_MinItem";
+			this.m_MinItem.Tag = EditMode.Min;
+			this.m_MinItem.Text = "Minimum";
+			this.m_MinItem.Click += new System.EventHandler(this.ModeItem_Click);
+			// 
+			// m_MaxItem
+			// 
+			this.m_MaxItem.Name = "m_MaxItem";
+			this.m_MaxItem.Tag = EditMode.Max;
+			this.m_MaxItem.Text = "Maximum";
+			this.m_MaxItem.Click += new System.EventHandler(this.ModeItem_Click);
+			// 
+			// m_ModeButton
+			// 
+			this.m_ModeButton.Dock = System.Windows.Forms.DockStyle.Right;
+			this.m_ModeButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+			this.m_ModeButton.Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 6.5F);
+			this.m_ModeButton.Name = "m_ModeButton";
+			this.m_ModeButton.Padding = System.Windows.Forms.Padding.Empty;
+			this.m_ModeButton.Text = "...";
+			this.m_ModeButton.Width = 20;
+			this.m_ModeButton.Click += new System.EventHandler(this.m_ModeButton_Click);
+			// 
+			// SignalValueDisplay
+			// 
+			this.Controls.Add(this.m_Editor);
+			this.Controls.Add(this.m_ModeButton);
+			this.Name = "SignalValueDisplay";
+			this.Size = new System.Drawing.Size(96, 20);
 		}
 
 		#region Properties
@@ -146,10 +204,18 @@ namespace SolvoTra.DisplayControls.DisplayControls
 		}
 
 		/// <summary>The track component this display stands for (a tag for its owner).</summary>
-		public TrackComponent AssociatedTrackComponent { get; set; }
+		public TrackComponent AssociatedTrackComponent
+		{
+			get { return m_AssociatedTrackComponent; }
+			set { m_AssociatedTrackComponent = value; }
+		}
 
 		/// <summary>The channel this display stands for (a tag for its owner).</summary>
-		public int Channel { get; set; }
+		public int Channel
+		{
+			get { return m_Channel; }
+			set { m_Channel = value; }
+		}
 
 		#endregion
 
@@ -266,15 +332,6 @@ namespace SolvoTra.DisplayControls.DisplayControls
 			m_RefreshPending = false;
 			if (m_AutoUpdate)
 				UpdateValues();
-		}
-
-		private void AddModeItem(string text, EditMode mode)
-		{
-			ToolStripMenuItem item = new ToolStripMenuItem(text);
-			item.Tag = mode;
-			item.Checked = mode == m_Mode;
-			item.Click += new EventHandler(ModeItem_Click);
-			m_ModeMenu.Items.Add(item);
 		}
 
 		private void m_ModeButton_Click(object sender, EventArgs e)
