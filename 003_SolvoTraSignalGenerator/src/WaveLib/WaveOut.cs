@@ -58,8 +58,10 @@ namespace SolvoTra.SignalGenerator.WaveLib
 
 		private WaveNative.WaveDelegate m_BufferProc = new WaveNative.WaveDelegate(WaveOutBuffer.WaveOutProc);
 
-		private void ThreadProc()
+		private void ThreadProc(object Stopping)
 		{
+			if (Stopping != null)
+				((Thread)Stopping).Join();
 			int BufferByteSize = m_BuffersWaveFormat.nAvgBytesPerSec / 10 * m_Buffer_Length_In_Tenth_Of_A_Seconds;
 			AllocateBuffers(BufferByteSize, m_BufferCount);
 			Initialize(m_Device);
@@ -167,9 +169,9 @@ namespace SolvoTra.SignalGenerator.WaveLib
 				// A stopped thread may still wait for its last buffer: the new one starts once it has closed its device.
 				Thread l_Stopping = m_Thread;
 				m_Terminated = false;
-				m_Thread = new Thread(() => { if (l_Stopping != null) l_Stopping.Join(); ThreadProc(); });
+				m_Thread = new Thread(new ParameterizedThreadStart(ThreadProc));
 				m_Thread.IsBackground = true;
-				m_Thread.Start();
+				m_Thread.Start(l_Stopping);
 			}
 		}
 
