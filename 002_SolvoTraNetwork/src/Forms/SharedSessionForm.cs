@@ -547,7 +547,7 @@ namespace SolvoTra.Network.Forms
 				StatusTrackBar.Value = User.State;
 			}
 
-			// ConnectionServer takes precedence over Associate for the icon. Image 0 is the plain
+			// StimServer takes precedence over StimClient for the icon. Image 0 is the plain
 			// user icon.
 			if (User.IsAttributeSet(UserData.UserAttribute.StimServer))
 			{
@@ -1280,7 +1280,7 @@ namespace SolvoTra.Network.Forms
 				return;
 			}
 
-			// Associate and ConnectionServer only change the icon. Status and device attributes
+			// StimClient and StimServer only change the icon. Status and device attributes
 			// become child nodes. Anything else resets the icon to the plain user image.
 			switch (attr)
 			{

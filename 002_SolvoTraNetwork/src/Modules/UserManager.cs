@@ -274,7 +274,7 @@ namespace SolvoTra.Network.Modules
                     {
                         // The event is shared by all identifiers, so a reply tagged for another
                         // identifier, or a tag that isn't a LoginResult, is reported as
-                        // UndefinedError rather than as this caller's result.
+                        // Undefined rather than as this caller's result.
                         if (!(SyncUserLoginEvent.Tag is LoginResult) || Identifier != SyncUserLoginEvent.Identifire)
                             return LoginResult.Undefined;
 
@@ -630,7 +630,7 @@ namespace SolvoTra.Network.Modules
             finally
             {
                 // EndSyncOperations tags each event with identifier 0. A waiter whose own
-                // identifier is not 0 then fails the identifier check and gets UndefinedError. The
+                // identifier is not 0 then fails the identifier check and gets Undefined. The
                 // service waiters get a null tag instead, so they return false or 0.
                 EndSyncOperations();
             }
@@ -811,7 +811,7 @@ namespace SolvoTra.Network.Modules
                 return;
             }
 
-            // IllegalUserName and Success each read further fields from the same packet after the
+            // IllegalUsername and UserCreated each read further fields from the same packet after the
             // result value.
             switch (result)
             {
