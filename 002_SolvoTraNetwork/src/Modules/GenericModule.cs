@@ -37,11 +37,6 @@ namespace SolvoTra.Network.Modules
 			get { return m_Owner; }
 		}
 
-		public int ModuleID
-		{
-			get { return m_ModuleID; }
-		}
-
 		/// <summary>
 		/// A new packet holding only the ModuleID, which the owners read first (as an int).
 		/// </summary>

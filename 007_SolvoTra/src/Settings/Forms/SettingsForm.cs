@@ -49,15 +49,7 @@ namespace SolvoTra.Settings.Forms
 			SelectValue(BitPerSampleComboBox, new int[] { 8, 16, 32 }, (int)m_Configuration.BitPerSample);
 
 			// -1 is the system's default device; the others are the waveOut device numbers.
-			int l_Count = 0;
-			try
-			{
-				l_Count = WaveOut.DeviceCount;
-			}
-			catch (DllNotFoundException)
-			{
-			}
-			int[] l_Devices = new int[l_Count + 1];
+			int[] l_Devices = new int[WaveOut.DeviceCount + 1];
 			for (int i = 0; i < l_Devices.Length; i++)
 				l_Devices[i] = i - 1;
 			SelectValue(DeviceComboBox, l_Devices, m_Configuration.Device);
