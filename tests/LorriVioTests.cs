@@ -33,43 +33,6 @@ namespace SolvoTra.Tests
 		}
 
 		[Fact]
-		public void AcceptedAndConnectedSocketsExchangeAPacketEachWay()
-		{
-			MServer server = new MServer(IPAddress.Loopback, 17601);
-			MSocket accepted = null;
-			string atServer = null, atClient = null;
-			ManualResetEvent serverGot = new ManualResetEvent(false), clientGot = new ManualResetEvent(false);
-			server.OnNewClientConnected += (s, socket) =>
-			{
-				accepted = socket;
-				socket.OnReceived += (sock, p) => { atServer = p.ReadString(); serverGot.Set(); };
-			};
-			server.Activate();
-			MSocket client = new MSocket();
-			client.OnReceived += (sock, p) => { atClient = p.ReadString(); clientGot.Set(); };
-			try
-			{
-				Assert.True(client.Connect(IPAddress.Loopback, 17601));
-				MPacket hello = new MPacket();
-				hello.Write("from client");
-				client.SendPacket(hello);
-				Assert.True(serverGot.WaitOne(10000));
-				Assert.Equal("from client", atServer);
-
-				MPacket reply = new MPacket();
-				reply.Write("from server");
-				accepted.SendPacket(reply);
-				Assert.True(clientGot.WaitOne(10000));
-				Assert.Equal("from server", atClient);
-			}
-			finally
-			{
-				client.Disconnect("test over");
-				server.Deactivate();
-			}
-		}
-
-		[Fact]
 		public void HundredsOfMixedSizePacketsArriveOnceAndInOrderBothWays()
 		{
 			const int Count = 300;

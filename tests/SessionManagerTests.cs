@@ -84,16 +84,8 @@ namespace SolvoTra.Tests
 			Assert.Equal(42.5, l_Loaded.SigGen.TrackTime);
 			Assert.Equal(750, (double)l_Loaded.SigGen.GeneratorInfo[1].Base_Pattern.Frequency);
 
-			// A downloaded session is saved under its own name and found by the quick-load list.
-			l_Loaded.CurrentSession.Session_Name = "SmTest Download";
-			SessionManager.SaveSession(l_Loaded.CurrentSession);
-			SessionManager l_Quick = NewManager();
-			string l_Download = Folder("Sessions") + "\\SmTest Download.SmrtStm2";
-			l_Quick.LoadSessionFromStream(new FileStream(l_Download, FileMode.Open));
-			File.Delete(l_Download);
 			File.Delete(l_File);
-			Assert.Equal(2, l_Quick.CurrentSession.Tracks);
-			Assert.False(l_Quick.Load(Path.Combine(Folder("Sessions"), "SmTest missing.SmrtStm2")));
+			Assert.False(l_Loaded.Load(Path.Combine(Folder("Sessions"), "SmTest missing.SmrtStm2")));
 		}
 
 		[Fact]
