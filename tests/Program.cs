@@ -30,8 +30,10 @@ namespace SolvoTra.Tests
 				{
 					App = File == null ? new MainApp() : new MainApp(File);
 					Main = Field<MainForm>(App, "m_MainForm");
-					// after MainApp's own Load, which opens Manual Control and Session Manager
-					Main.Load += (s, e) => loaded.Set();
+					// after MainApp's own Load, which opens Manual Control and Session Manager, and once the loop runs:
+					// under Mono, Load comes while the handle is made, before the window knows its thread, and until
+					// then Invoke runs on the caller's thread
+					Main.Load += (s, e) => Main.BeginInvoke((Action)(() => loaded.Set()));
 				}
 				catch (Exception e)
 				{
