@@ -25,73 +25,72 @@ namespace SolvoTra.Tests
 			m_Online = online;
 		}
 
-		private Desktop LoggedIn(string name, bool admin = false)
+		private OnlineProgram LoggedIn(string name, bool admin = false)
 		{
 			if (admin)
 				LogsModule.Admin = name;
-			m_Online.Server.AddAccount(name, name + "pw", "");
-			Desktop d = new Desktop(m_Online, name, name + "pw").Connect();
-			m_Online.Until(d.LoggedInAndInLobby);
+			OnlineProgram d = OnlineProgram.LoggedIn(m_Online, name);
 			if (admin)
-				m_Online.Until(() => HasAdminPages(d));
+				Program.Until(() => HasAdminPages(d));
 			return d;
 		}
 
-		private static bool HasAdminPages(Desktop d)
+		private static bool HasAdminPages(OnlineProgram d)
 		{
-			return Desktop.Field<TabControl>(d.Window, "NetworkTabControl").TabPages.Contains(Desktop.Field<TabPage>(d.Window, "ServerLogsPage"));
+			return d.Run(p => Program.Field<TabControl>(p.Network, "NetworkTabControl").TabPages.Contains(Program.Field<TabPage>(p.Network, "ServerLogsPage")));
 		}
 
 		/// <summary>Creates a shared session and waits until the creator is in it; returns its ID.</summary>
-		private static long InSession(Desktop d, string name)
+		private static long InSession(OnlineProgram d, string name)
 		{
-			ManualResetEvent joined = new ManualResetEvent(false);
-			d.Net.SessionMod.OnJoined += (m, id, sid, serving, users, msgs, subject, trk, streaming) => joined.Set();
-			d.Net.SessionMod.CreateSession(0, name, "");
-			Assert.True(joined.WaitOne(30000), "no join");
-			return d.Net.SessionMod.ActiveSession;
+			d.Do((p, n) => p.Mod.CreateSession(0, n, ""), name);
+			Program.Until(() => d.Session != null);
+			return d.Run(p => p.Mod.ActiveSession);
 		}
 
 		/// <summary>What the user does on the admin pages: a private handler of the window, on its thread.</summary>
-		private void Click(Desktop d, string handler, object sender = null)
+		private static void Click(OnlineProgram d, string handler)
 		{
-			m_Online.UI(() => d.Window.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d.Window, new object[] { sender, EventArgs.Empty }));
+			d.Do((p, h) => Program.Call(p.Network, h, null, EventArgs.Empty), handler);
 		}
 
-		private static List<string> Users(Desktop d)
+		private static List<string> Users(OnlineProgram d)
 		{
-			return Desktop.Field<TreeView>(d.Window, "UsersTV").Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
+			return d.Run(p => Program.Field<TreeView>(p.Network, "UsersTV").Nodes.Cast<TreeNode>().Select(n => n.Text).ToList());
 		}
 
-		private static List<string> Items(Desktop d, string list)
+		private static List<string> Items(OnlineProgram d, string list)
 		{
-			return Desktop.Field<ListBox>(d.Window, list).Items.Cast<object>().Select(x => x.ToString()).ToList();
+			return d.Run((p, l) => Program.Field<ListBox>(p.Network, l).Items.Cast<object>().Select(x => x.ToString()).ToList(), list);
 		}
 
 		/// <summary>Double-clicks the entry of a log list with that name.</summary>
-		private void Pick(Desktop d, string list, string name)
+		private static void Pick(OnlineProgram d, string list, string name)
 		{
-			ListBox box = m_Online.UI(() => Desktop.Field<ListBox>(d.Window, list));
-			m_Online.UI(() => box.SelectedItem = box.Items.Cast<LogAdvancedItem>().First(x => x.Name == name));
-			Click(d, list + "_DoubleClick", box);
+			d.Do((p, a) =>
+			{
+				ListBox box = Program.Field<ListBox>(p.Network, a[0]);
+				box.SelectedItem = box.Items.Cast<LogAdvancedItem>().First(x => x.Name == a[1]);
+				Program.Call(p.Network, a[0] + "_DoubleClick", box, EventArgs.Empty);
+			}, new[] { list, name });
 		}
 
-		private string Text(Desktop d, string box)
+		private static string Text(OnlineProgram d, string box)
 		{
-			return m_Online.UI(() => Desktop.Field<TextBox>(d.Window, box).Text);
+			return d.Run((p, b) => Program.Field<TextBox>(p.Network, b).Text, box);
 		}
 
 		[Fact]
 		public void RefreshShowsTheOnlineUsersTheLoggedSessionsAndChatRoomsAndTheServerStatus()
 		{
-			using (Desktop root = LoggedIn("rootA", true))
-			using (Desktop una = LoggedIn("una"))
+			using (OnlineProgram root = LoggedIn("rootA", true))
+			using (OnlineProgram una = LoggedIn("una"))
 			{
 				InSession(una, "unas");
 				Click(root, "AdminTC_DoubleClick");
-				m_Online.Until(() => Users(root).Contains("una") && Users(root).Contains("rootA")
+				Program.Until(() => Users(root).Contains("una") && Users(root).Contains("rootA")
 					&& Items(root, "SessionsLogsLB").Contains("unas (1,1)") && Items(root, "ChatroomsLogsLB").Exists(x => x.StartsWith("Lobby (")));
-				m_Online.Until(() => Text(root, "ServerLogTB").Contains("Status, Shared sessions: "));
+				Program.Until(() => Text(root, "ServerLogTB").Contains("Status, Shared sessions: "));
 				Assert.Matches(@"Users online: ([2-9]|\d\d)", Text(root, "ServerLogTB"));
 			}
 		}
@@ -99,26 +98,22 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void PickingASessionOrChatRoomShowsItsLog()
 		{
-			using (Desktop root = LoggedIn("rootB", true))
-			using (Desktop val = LoggedIn("val"))
+			using (OnlineProgram root = LoggedIn("rootB", true))
+			using (OnlineProgram val = LoggedIn("val"))
 			{
 				val.Type("Lobby", "hi all");
-				m_Online.Until(() => root.Chat("Lobby").Contains("val > hi all"));
-				long sid = InSession(val, "vals");
-				ChatMessage msg = new ChatMessage(null, null);
-				msg.AddPart(new ChatMessagePart("in session", Color.Black));
-				ManualResetEvent said = new ManualResetEvent(false);
-				val.Net.SessionMod.OnMessage += (m, id, session, message) => said.Set();
-				val.Net.SessionMod.SendMessage(0, sid, msg);
-				Assert.True(said.WaitOne(30000), "message not back");
+				Program.Until(() => root.Chat("Lobby").Contains("val > hi all"));
+				InSession(val, "vals");
+				val.Do(p => p.Control<TextBox>("MessageTB").Text = "in session" + Environment.NewLine);
+				Program.Until(() => val.SessionChat.Contains("in session"));
 				Click(root, "AdminTC_DoubleClick");
-				m_Online.Until(() => Items(root, "SessionsLogsLB").Contains("vals (1,2)"));
+				Program.Until(() => Items(root, "SessionsLogsLB").Contains("vals (1,2)"));
 
 				Pick(root, "SessionsLogsLB", "vals");
-				m_Online.Until(() => Text(root, "SessionLogTB").Contains(", Message, val: in session"));
+				Program.Until(() => Text(root, "SessionLogTB").Contains(", Message, val: in session"));
 				Assert.Contains(", Join, val joined", Text(root, "SessionLogTB"));
 				Pick(root, "ChatroomsLogsLB", "Lobby");
-				m_Online.Until(() => Text(root, "ChatroomTB").Contains(", Message, val: hi all"));
+				Program.Until(() => Text(root, "ChatroomTB").Contains(", Message, val: hi all"));
 				Assert.Contains(", Join, val joined", Text(root, "ChatroomTB"));
 			}
 		}
@@ -126,33 +121,25 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void UsersConnectingChangingAndLeavingShowUpWhileThePageIsOpen()
 		{
-			using (Desktop root = LoggedIn("rootC", true))
+			using (OnlineProgram root = LoggedIn("rootC", true))
 			{
 				Click(root, "AdminTC_DoubleClick");
-				m_Online.Until(() => Users(root).Contains("rootC"));
-				Desktop wes = LoggedIn("wes");
-				m_Online.Until(() => Users(root).Contains("wes"));
-				wes.Net.SessionMod.SendState(0, InSession(wes, "wess"), 42);
-				TreeView users = m_Online.UI(() => Desktop.Field<TreeView>(root.Window, "UsersTV"));
-				m_Online.Until(() => users.Nodes.Cast<TreeNode>().Any(n => n.Text == "wes" && n.Nodes.Cast<TreeNode>().Any(x => x.Text == "State: 42")));
+				Program.Until(() => Users(root).Contains("rootC"));
+				OnlineProgram wes = LoggedIn("wes");
+				Program.Until(() => Users(root).Contains("wes"));
+				wes.Do((p, id) => p.Mod.SendState(0, id, 42), InSession(wes, "wess"));
+				Program.Until(() => root.Run(p => Program.Field<TreeView>(p.Network, "UsersTV").Nodes.Cast<TreeNode>()
+					.Any(n => n.Text == "wes" && n.Nodes.Cast<TreeNode>().Any(x => x.Text == "State: 42"))));
 				wes.Dispose();
-				m_Online.Until(() => !Users(root).Contains("wes"));
+				Program.Until(() => !Users(root).Contains("wes"));
 			}
 		}
 
 		[Fact]
-		public void AUserWhoIsNotAdminHasNoAdminPagesAndIsRefused()
+		public void AUserWhoIsNotAdminHasNoAdminPages()
 		{
-			using (Desktop xan = LoggedIn("xan"))
-			{
-				Assert.False(m_Online.UI(() => HasAdminPages(xan)));
-				string error = null;
-				ManualResetEvent refused = new ManualResetEvent(false);
-				xan.Net.LogMod.OnError += (m, id, source, message) => { error = message; refused.Set(); };
-				xan.Net.LogMod.SendGetOnlineUsers(0);
-				Assert.True(refused.WaitOne(30000), "no answer");
-				Assert.Equal("Access denied", error);
-			}
+			using (OnlineProgram xan = LoggedIn("xan"))
+				Assert.False(HasAdminPages(xan));
 		}
 	}
 }

@@ -93,9 +93,10 @@ namespace SolvoTra.Tests
 			byte[] saved = File.Exists(file) ? File.ReadAllBytes(file) : null;
 			try
 			{
+				int rate;
 				using (Program p = new Program())
 				{
-					int rate = p.App.SigGen.SamplesPerSecond == 22050 ? 48000 : 22050;
+					rate = p.App.SigGen.SamplesPerSecond == 22050 ? 48000 : 22050;
 					p.Menu(MainForm.MenuOptions.Settings);
 					Form settings = null;
 					Program.Until(() => (settings = Program.Dialogs("Settings").FirstOrDefault()) != null);
@@ -105,9 +106,9 @@ namespace SolvoTra.Tests
 						Field<Button>(settings, "OkBtn").PerformClick();
 					});
 					Program.Until(() => !Program.Dialogs("Settings").Any());
-					using (Program next = new Program())
-						Assert.Equal(rate, next.App.SigGen.SamplesPerSecond);
 				}
+				using (Program next = new Program())
+					Assert.Equal(rate, next.App.SigGen.SamplesPerSecond);
 			}
 			finally
 			{
@@ -258,16 +259,26 @@ namespace SolvoTra.Tests
 			}
 		}
 
-		// The playlist's label edit renames the track; a cancelled edit (no label) keeps its name.
+		// The playlist's label edit renames the track.
 		[Fact]
-		public void LabelEditRenamesTheTrackAndACancelledEditKeepsTheName()
+		public void LabelEditRenamesTheTrack()
 		{
 			using (Program p = new Program())
 			{
 				p.UI(() => Program.Call(Playlist(p), "OnAfterLabelEdit", new LabelEditEventArgs(0, "Renamed")));
 				Assert.Equal("Renamed", p.UI(() => p.App.SessionMgr.CurrentTrack.TrackName));
+			}
+		}
+
+		// A cancelled edit (no label) keeps the track's name.
+		[Fact]
+		public void ACancelledLabelEditKeepsTheName()
+		{
+			using (Program p = new Program())
+			{
+				string name = p.UI(() => p.App.SessionMgr.CurrentTrack.TrackName);
 				p.UI(() => Program.Call(Playlist(p), "OnAfterLabelEdit", new LabelEditEventArgs(0)));
-				Assert.Equal("Renamed", p.UI(() => p.App.SessionMgr.CurrentTrack.TrackName));
+				Assert.Equal(name, p.UI(() => p.App.SessionMgr.CurrentTrack.TrackName));
 			}
 		}
 

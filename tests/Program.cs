@@ -5,26 +5,29 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Xunit;
 
 namespace SolvoTra.Tests
 {
 	/// <summary>
 	/// One copy of the program as Main builds it: MainApp and its main window, on a UI thread of its own that runs
-	/// the window's message loop (Application.Run). A copy is hidden at the end, never closed: closing a main window
-	/// exits the message loops of the whole process (Application.Exit), which would close the other copies too.
+	/// the window's message loop (Application.Run). A copy is alone in its application domain, as the program is alone
+	/// in its process: closing its main window ends the message loops of its whole domain (Application.Exit), and
+	/// Mono's WinForms keeps one X connection, one synchronization context and one list of open windows a domain.
+	/// A test of one copy makes it in the tests' domain, one at a time; copies that run together are each started in
+	/// a domain of their own (Start) and reached through remoting.
 	/// </summary>
-	public class Program : IDisposable
+	public class Program : MarshalByRefObject, IDisposable
 	{
 		public MainApp App;
 		public MainForm Main;
+		private Thread m_Thread;
 
 		/// <summary>Starts a copy, with a session file as its argument when File is given.</summary>
 		public Program(string File = null)
 		{
 			ManualResetEvent loaded = new ManualResetEvent(false);
 			Exception failed = null;
-			Thread ui = new Thread(() =>
+			m_Thread = new Thread(() =>
 			{
 				try
 				{
@@ -43,32 +46,44 @@ namespace SolvoTra.Tests
 				}
 				Application.Run(Main);
 			});
-			ui.IsBackground = true;
-			ui.SetApartmentState(ApartmentState.STA);
-			ui.Start();
-			Assert.True(loaded.WaitOne(60000), "the main window did not open");
+			m_Thread.IsBackground = true;
+			m_Thread.SetApartmentState(ApartmentState.STA);
+			m_Thread.Start();
+			if (!loaded.WaitOne(60000))
+				throw new TimeoutException("the main window did not open");
 			if (failed != null)
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failed).Throw();
+		}
+
+		/// <summary>
+		/// Posts f to the copy's UI thread, to run there as a message of its own does: not under the test thread's
+		/// context (xunit's SynchronizationContext would flow into it, and the program takes the current one).
+		/// </summary>
+		public IAsyncResult Post(Delegate f)
+		{
+			using (ExecutionContext.SuppressFlow())
+				return Main.BeginInvoke(f);
 		}
 
 		/// <summary>Runs f on the copy's UI thread.</summary>
 		public T UI<T>(Func<T> f)
 		{
-			return (T)Main.Invoke(f);
+			return Main.InvokeRequired ? (T)Main.EndInvoke(Post(f)) : f();
 		}
 
 		public void UI(Action f)
 		{
-			Main.Invoke(f);
+			UI(() => { f(); return true; });
 		}
 
-		/// <summary>Waits until Condition holds (read on the test's thread; accessors run their reads through UI).</summary>
+		/// <summary>Waits until Condition holds (read on the caller's thread; accessors run their reads through UI).</summary>
 		public static void Until(Func<bool> Condition, int Seconds = 20)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!Condition())
 			{
-				Assert.True(watch.Elapsed.TotalSeconds < Seconds, "timed out");
+				if (watch.Elapsed.TotalSeconds > Seconds)
+					throw new TimeoutException("timed out");
 				Thread.Sleep(50);
 			}
 		}
@@ -76,7 +91,7 @@ namespace SolvoTra.Tests
 		/// <summary>Clicks the main window's menu item that raises Option. Posted: a dialog it opens does not block.</summary>
 		public void Menu(MainForm.MenuOptions Option)
 		{
-			Main.BeginInvoke((Action)delegate
+			Post((Action)delegate
 			{
 				Item(Option).PerformClick();
 			});
@@ -121,18 +136,34 @@ namespace SolvoTra.Tests
 			return Owner.GetType().GetMethod(Name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Owner, Args);
 		}
 
-		/// <summary>Stops the sound, disconnects through the menu and hides the window.</summary>
+		/// <summary>A copy of type T made in an application domain of its own, with the constructor's arguments.</summary>
+		public static T Start<T>(params object[] Args) where T : Program
+		{
+			AppDomain domain = AppDomain.CreateDomain(typeof(T).Name, null, AppDomain.CurrentDomain.SetupInformation);
+			return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName, false, BindingFlags.Default, null, Args, null, null);
+		}
+
+		/// <summary>Lives as long as the copy; remoting would drop it after minutes without a call.</summary>
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		/// <summary>The user quits: Session > Exit closes the main window, and the copy's loop ends.</summary>
 		public virtual void Dispose()
 		{
-			UI(() =>
+			// clicked again while a dialog that just closed still runs its loop, where a click on the disabled main
+			// window is lost
+			for (int i = 0; !m_Thread.Join(i == 0 ? 0 : 1000); i++)
 			{
-				if (App.SigGen.IsStreaming)
-					App.SigGen.StopSoundStream();
-				if (Item(MainForm.MenuOptions.Disconnect).Enabled)
-					Item(MainForm.MenuOptions.Disconnect).PerformClick();
-			});
-			Until(() => UI(() => !App.SigGen.IsStreaming && !App.NetSup.LoggedIn && !Main.MdiChildren.Any(f => f.GetType().Namespace == "SolvoTra.Network.Forms")));
-			UI(() => Main.Hide());
+				if (i == 30)
+					throw new TimeoutException("the program did not end");
+				try
+				{
+					Post((Action)delegate { Field<ToolStripMenuItem>(Main, "ExitItem").PerformClick(); });
+				}
+				catch (InvalidOperationException) { } // the window has gone meanwhile
+			}
 		}
 	}
 }

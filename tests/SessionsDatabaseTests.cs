@@ -25,18 +25,11 @@ namespace SolvoTra.Tests
 			m_Online = online;
 		}
 
+		// In the copy's domain, on its UI thread (through Run and Do):
+
 		private static TreeView Tree(OnlineProgram p)
 		{
-			return Desktop.Field<TreeView>(p.Network, "DirTV");
-		}
-
-		/// <summary>Every directory in the tree, as "Root/a/b" (UI thread).</summary>
-		private static List<string> Dirs(OnlineProgram p)
-		{
-			List<string> dirs = new List<string>();
-			foreach (TreeNode n in Tree(p).Nodes)
-				AddDirs(n, n.Text, dirs);
-			return dirs;
+			return Program.Field<TreeView>(p.Network, "DirTV");
 		}
 
 		private static void AddDirs(TreeNode node, string path, List<string> dirs)
@@ -59,40 +52,62 @@ namespace SolvoTra.Tests
 			return ((SDBFile)Node(p, path).Tag).FileID;
 		}
 
-		/// <summary>The sessions listed for the selected directory, as "name, uploader, length, description".</summary>
-		private static List<string> Listed(OnlineProgram p)
-		{
-			return Desktop.Field<ListView>(p.Network, "SessionsListView").Items.Cast<ListViewItem>()
-				.Select(i => string.Join(", ", i.Text, i.SubItems[3].Text, i.SubItems[4].Text, i.SubItems[5].Text)).ToList();
-		}
-
 		/// <summary>Selects a listed session, as a click on it does.</summary>
 		private static long Select(OnlineProgram p, string name)
 		{
-			ListViewItem item = Desktop.Field<ListView>(p.Network, "SessionsListView").Items.Cast<ListViewItem>().Single(i => i.Text == name);
+			ListViewItem item = Program.Field<ListView>(p.Network, "SessionsListView").Items.Cast<ListViewItem>().Single(i => i.Text == name);
 			item.Selected = true;
 			return ((SDBFile)item.Tag).FileID;
 		}
 
-		/// <summary>The user opens the database page and clicks a directory.</summary>
-		private void Open(OnlineProgram p, string path)
+		// From the test:
+
+		/// <summary>Every directory in the tree, as "Root/a/b".</summary>
+		private static List<string> Dirs(OnlineProgram p)
 		{
-			m_Online.UI(() =>
+			return p.Run(x =>
 			{
-				Desktop.Field<TabControl>(p.Network, "NetworkTabControl").SelectedTab = Desktop.Field<TabPage>(p.Network, "SessionDB");
-				Tree(p).SelectedNode = Node(p, path);
+				List<string> dirs = new List<string>();
+				foreach (TreeNode n in Tree(x).Nodes)
+					AddDirs(n, n.Text, dirs);
+				return dirs;
 			});
 		}
 
-		/// <summary>A new directory under the root, as Create in the directory menu with the root selected.</summary>
-		private void CreateDir(OnlineProgram p, long parent, string name)
+		private static string Selected(OnlineProgram p)
 		{
-			MethodInfo create = typeof(NetSupportForm).GetMethod("CreateDir", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(long), typeof(string) }, null);
-			m_Online.UI(() => create.Invoke(p.Network, new object[] { parent, name }));
+			return p.Run(x => Tree(x).SelectedNode == null ? null : Tree(x).SelectedNode.Text);
 		}
 
-		/// <summary>A session file dragged from the file manager onto the session list of the open directory.</summary>
-		private void Drop(OnlineProgram p, string name, double seconds)
+		/// <summary>The sessions listed for the selected directory, as "name, uploader, length, description".</summary>
+		private static List<string> Listed(OnlineProgram p)
+		{
+			return p.Run(x => Program.Field<ListView>(x.Network, "SessionsListView").Items.Cast<ListViewItem>()
+				.Select(i => string.Join(", ", i.Text, i.SubItems[3].Text, i.SubItems[4].Text, i.SubItems[5].Text)).ToList());
+		}
+
+		/// <summary>The user opens the database page and clicks a directory.</summary>
+		private static void Open(OnlineProgram p, string path)
+		{
+			p.Do((x, a) =>
+			{
+				Program.Field<TabControl>(x.Network, "NetworkTabControl").SelectedTab = Program.Field<TabPage>(x.Network, "SessionDB");
+				Tree(x).SelectedNode = Node(x, a);
+			}, path);
+		}
+
+		/// <summary>A new directory under the root (parent -1) or under another, as Create in the directory menu.</summary>
+		private static void CreateDir(OnlineProgram p, string parent, string name)
+		{
+			p.Do((x, a) =>
+			{
+				MethodInfo create = typeof(NetSupportForm).GetMethod("CreateDir", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(long), typeof(string) }, null);
+				create.Invoke(x.Network, new object[] { a[0] == "Root" ? -1L : ID(x, a[0]), a[1] });
+			}, new[] { parent, name });
+		}
+
+		/// <summary>A session file, as the program saves it.</summary>
+		private static string SessionFile(string name, double seconds)
 		{
 			Session session = new Session(2);
 			session.Session_Name = name;
@@ -100,48 +115,49 @@ namespace SolvoTra.Tests
 			session[0].TrackTime = seconds;
 			string file = Path.Combine(Path.GetTempPath(), name + ".SmrtStm2");
 			File.WriteAllBytes(file, session.Serialize());
-			DragEventArgs drag = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
-			m_Online.UI(() =>
+			return file;
+		}
+
+		/// <summary>A session file dragged from the file manager onto the session list of the open directory.</summary>
+		private static void Drop(OnlineProgram p, string name, double seconds)
+		{
+			p.Do((x, file) =>
 			{
-				OnlineProgram.Call(p.Network, "SessionsListView_DragEnter", null, drag);
-				OnlineProgram.Call(p.Network, "SessionsListView_DragDrop", null, drag);
-			});
+				DragEventArgs drag = new DragEventArgs(new DataObject("FileNameW", new[] { file }), 0, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+				Program.Call(x.Network, "SessionsListView_DragEnter", null, drag);
+				Program.Call(x.Network, "SessionsListView_DragDrop", null, drag);
+			}, SessionFile(name, seconds));
+		}
+
+		/// <summary>The Upload button, then the session file typed into its file dialog and Open.</summary>
+		private static void Upload(OnlineProgram p, string name, double seconds)
+		{
+			p.Do(x => x.Post((Action)delegate { Program.Field<Button>(x.Network, "UploadBtn").PerformClick(); }));
+			p.ChooseFile("Upload a evlelor session", SessionFile(name, seconds));
 		}
 
 		/// <summary>p logged in, with a directory of its own under the root, open.</summary>
 		private OnlineProgram WithDir(string user, string dir)
 		{
-			OnlineProgram p = new OnlineProgram(m_Online, user);
-			m_Online.Until(() => Dirs(p).Contains("Root/Public"));
+			OnlineProgram p = OnlineProgram.LoggedIn(m_Online, user);
+			Program.Until(() => Dirs(p).Contains("Root/Public"));
 			Open(p, "Root");
-			CreateDir(p, -1, dir);
-			m_Online.Until(() => Dirs(p).Contains("Root/" + dir) && Tree(p).SelectedNode != null && Tree(p).SelectedNode.Text == dir);
+			CreateDir(p, "Root", dir);
+			Program.Until(() => Dirs(p).Contains("Root/" + dir) && Selected(p) == dir);
 			return p;
 		}
 
 		[Fact]
-		public void TheRootComesAtLoginAndADirectoryListsItsSessions()
+		public void TheRootComesAtLoginAndASelectedDirectoryShowsWhatAnotherUserUploaded()
 		{
 			using (OnlineProgram ann = WithDir("dbann", "browse"))
+			using (OnlineProgram bob = OnlineProgram.LoggedIn(m_Online, "dbbob"))
 			{
-				Drop(ann, "Browsed", 75);
-				m_Online.Until(() => Listed(ann).Count == 1);
-			}
-			using (OnlineProgram bob = new OnlineProgram(m_Online, "dbbob"))
-			{
-				m_Online.Until(() => Dirs(bob).Contains("Root/browse"));
+				Program.Until(() => Dirs(bob).Contains("Root/browse"));
+				Upload(ann, "Browsed", 75);
+				Program.Until(() => Listed(ann).Count == 1);
 				Open(bob, "Root/browse");
-				Assert.Equal(new[] { "Browsed, dbann, 00:01:15, Browsed" }, m_Online.UI(() => Listed(bob)));
-			}
-		}
-
-		[Fact]
-		public void DirectoriesAreCreatedUnderTheRootAndUnderADirectory()
-		{
-			using (OnlineProgram cat = WithDir("dbcat", "made"))
-			{
-				CreateDir(cat, m_Online.UI(() => ID(cat, "Root/made")), "inner");
-				m_Online.Until(() => Dirs(cat).Contains("Root/made/inner") && Tree(cat).SelectedNode != null && Tree(cat).SelectedNode.Text == "inner");
+				Program.Until(() => Listed(bob).SequenceEqual(new[] { "Browsed, dbann, 00:01:15, Browsed" }));
 			}
 		}
 
@@ -150,16 +166,16 @@ namespace SolvoTra.Tests
 		{
 			using (OnlineProgram dan = WithDir("dbdan", "gone"))
 			{
-				CreateDir(dan, m_Online.UI(() => ID(dan, "Root/gone")), "sub");
-				m_Online.Until(() => Dirs(dan).Contains("Root/gone/sub"));
+				CreateDir(dan, "Root/gone", "sub");
+				Program.Until(() => Dirs(dan).Contains("Root/gone/sub"));
 				// Delete in the directory menu, confirmed
-				m_Online.UI(() => OnlineProgram.Call(dan.Network, "DeleteDir", ID(dan, "Root/gone")));
-				m_Online.Until(() => !Dirs(dan).Any(d => d.StartsWith("Root/gone")));
+				dan.Do(x => Program.Call(x.Network, "DeleteDir", ID(x, "Root/gone")));
+				Program.Until(() => !Dirs(dan).Any(d => d.StartsWith("Root/gone")));
 			}
-			using (OnlineProgram eve = new OnlineProgram(m_Online, "dbeve"))
+			using (OnlineProgram eve = OnlineProgram.LoggedIn(m_Online, "dbeve"))
 			{
-				m_Online.Until(() => Dirs(eve).Contains("Root/Public"));
-				Assert.DoesNotContain("Root/gone", m_Online.UI(() => Dirs(eve)));
+				Program.Until(() => Dirs(eve).Contains("Root/Public"));
+				Assert.DoesNotContain("Root/gone", Dirs(eve));
 			}
 		}
 
@@ -168,30 +184,20 @@ namespace SolvoTra.Tests
 		{
 			using (OnlineProgram fay = WithDir("dbfay", "outer"))
 			{
-				CreateDir(fay, -1, "moved");
-				m_Online.Until(() => Dirs(fay).Contains("Root/moved"));
+				CreateDir(fay, "Root", "moved");
+				Program.Until(() => Dirs(fay).Contains("Root/moved"));
 				// Move To... in the directory menu, then Commit
-				m_Online.UI(() =>
+				fay.Do(x =>
 				{
-					Tree(fay).SelectedNode = Node(fay, "Root/moved");
-					OnlineProgram.Call(fay.Network, "DirectoryCM_Opening", null, new System.ComponentModel.CancelEventArgs());
-					ToolStripComboBox to = Desktop.Field<ToolStripComboBox>(fay.Network, "MoveDirToCBmenuitem");
+					Tree(x).SelectedNode = Node(x, "Root/moved");
+					Program.Call(x.Network, "DirectoryCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+					ToolStripComboBox to = Program.Field<ToolStripComboBox>(x.Network, "MoveDirToCBmenuitem");
 					to.SelectedItem = to.Items.Cast<SDBDirectory>().Single(d => d.Name == "outer");
-					OnlineProgram.Call(fay.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
+					Program.Call(x.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
 				});
-				m_Online.Until(() => Dirs(fay).Contains("Root/outer/moved") && !Dirs(fay).Contains("Root/moved"));
-				m_Online.UI(() => OnlineProgram.Call(fay.Network, "MoveDir", ID(fay, "Root/outer/moved"), -1L));
-				m_Online.Until(() => Dirs(fay).Contains("Root/moved") && !Dirs(fay).Contains("Root/outer/moved"));
-			}
-		}
-
-		[Fact]
-		public void ASessionFileDroppedOnThePageIsUploadedIntoTheOpenDirectory()
-		{
-			using (OnlineProgram gus = WithDir("dbgus", "uploads"))
-			{
-				Drop(gus, "Dropped", 90);
-				m_Online.Until(() => Listed(gus).Contains("Dropped, dbgus, 00:01:30, Dropped"));
+				Program.Until(() => Dirs(fay).Contains("Root/outer/moved") && !Dirs(fay).Contains("Root/moved"));
+				fay.Do(x => Program.Call(x.Network, "MoveDir", ID(x, "Root/outer/moved"), -1L));
+				Program.Until(() => Dirs(fay).Contains("Root/moved") && !Dirs(fay).Contains("Root/outer/moved"));
 			}
 		}
 
@@ -203,13 +209,13 @@ namespace SolvoTra.Tests
 			using (OnlineProgram hal = WithDir("dbhal", "downloads"))
 			{
 				Drop(hal, "Fetched", 60);
-				m_Online.Until(() => Listed(hal).Count == 1);
-				m_Online.UI(() =>
+				Program.Until(() => Listed(hal).Count == 1);
+				hal.Do(x =>
 				{
-					Select(hal, "Fetched");
-					OnlineProgram.Call(hal.Network, "DownloadBtn_Click", null, EventArgs.Empty);
+					Select(x, "Fetched");
+					Program.Call(x.Network, "DownloadBtn_Click", null, EventArgs.Empty);
 				});
-				m_Online.Until(() => File.Exists(file) && Desktop.Field<TextBox>(hal.Network, "LogTB").Text.Contains("Session downloaded: Fetched"));
+				Program.Until(() => File.Exists(file) && hal.Log.Contains("Session downloaded: Fetched"));
 				Assert.Equal("Fetched track", Session.Deserialize(File.ReadAllBytes(file))[0].TrackName);
 			}
 		}
@@ -220,15 +226,15 @@ namespace SolvoTra.Tests
 			using (OnlineProgram ivy = WithDir("dbivy", "plays"))
 			{
 				Drop(ivy, "Played", 42);
-				m_Online.Until(() => Listed(ivy).Count == 1);
-				m_Online.UI(() =>
+				Program.Until(() => Listed(ivy).Count == 1);
+				ivy.Do(x =>
 				{
-					Select(ivy, "Played");
-					OnlineProgram.Call(ivy.Network, "PlayBtn_Click", null, EventArgs.Empty);
+					Select(x, "Played");
+					Program.Call(x.Network, "PlayBtn_Click", null, EventArgs.Empty);
 				});
-				m_Online.Until(() => ivy.App.SessionMgr.CurrentSession.Session_Name == "Played");
-				Assert.Equal("Played track", ivy.App.SessionMgr.CurrentTrack.TrackName);
-				Assert.Equal(42, ivy.App.SigGen.TrackTime);
+				Program.Until(() => ivy.Run(x => x.App.SessionMgr.CurrentSession.Session_Name) == "Played");
+				Assert.Equal("Played track", ivy.Run(x => x.App.SessionMgr.CurrentTrack.TrackName));
+				Assert.Equal(42, ivy.Run(x => x.App.SigGen.TrackTime));
 			}
 		}
 
@@ -237,28 +243,28 @@ namespace SolvoTra.Tests
 		{
 			using (OnlineProgram jon = WithDir("dbjon", "from"))
 			{
-				CreateDir(jon, -1, "to");
-				m_Online.Until(() => Dirs(jon).Contains("Root/to"));
+				CreateDir(jon, "Root", "to");
+				Program.Until(() => Dirs(jon).Contains("Root/to"));
 				Open(jon, "Root/from");
 				Drop(jon, "Kept", 30);
 				Drop(jon, "Dropped2", 30);
-				m_Online.Until(() => Listed(jon).Count == 2);
+				Program.Until(() => Listed(jon).Count == 2);
 				// Delete in the session menu, confirmed
-				m_Online.UI(() => OnlineProgram.Call(jon.Network, "DeleteSession", Select(jon, "Dropped2")));
-				m_Online.Until(() => Listed(jon).Count == 1);
+				jon.Do(x => Program.Call(x.Network, "DeleteSession", Select(x, "Dropped2")));
+				Program.Until(() => Listed(jon).Count == 1);
 				// Move To... in the session menu, then Commit
-				m_Online.UI(() =>
+				jon.Do(x =>
 				{
-					Select(jon, "Kept");
-					OnlineProgram.Call(jon.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
-					ToolStripComboBox to = Desktop.Field<ToolStripComboBox>(jon.Network, "MoveSessionToCBmenuitem");
+					Select(x, "Kept");
+					Program.Call(x.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+					ToolStripComboBox to = Program.Field<ToolStripComboBox>(x.Network, "MoveSessionToCBmenuitem");
 					to.SelectedItem = to.Items.Cast<SDBDirectory>().Single(d => d.Name == "to");
-					OnlineProgram.Call(jon.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
+					Program.Call(x.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
 				});
 				// the client asks for the new directory again
-				m_Online.Until(() => Listed(jon).Count == 0 && ((SDBDirectory)Node(jon, "Root/to").Tag).FilesCount == 1);
+				Program.Until(() => Listed(jon).Count == 0 && jon.Run(x => ((SDBDirectory)Node(x, "Root/to").Tag).FilesCount) == 1);
 				Open(jon, "Root/to");
-				m_Online.Until(() => Listed(jon).SequenceEqual(new[] { "Kept, dbjon, 00:00:30, Kept" }));
+				Program.Until(() => Listed(jon).SequenceEqual(new[] { "Kept, dbjon, 00:00:30, Kept" }));
 			}
 		}
 	}

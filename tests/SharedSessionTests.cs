@@ -15,123 +15,6 @@ using Xunit;
 
 namespace SolvoTra.Tests
 {
-	/// <summary>
-	/// One copy of the program as Main builds it (MainApp and its main window, on the online tests' UI thread),
-	/// connected through its Connect menu option with its own user.
-	/// </summary>
-	public class OnlineProgram : IDisposable
-	{
-		private readonly OnlineServer m_Online;
-		public MainApp App;
-		public MainForm Main;
-
-		public OnlineProgram(OnlineServer online, string name, bool confirmStreaming = false)
-		{
-			m_Online = online;
-			online.Server.AddAccount(name, name + "pw", "");
-			online.UI(() =>
-			{
-				App = new MainApp();
-				App.Config.Username = name;
-				App.Config.Password = name + "pw";
-				App.Config.ConfirmOnlineStreaming = confirmStreaming;
-				Main = Desktop.Field<MainForm>(App, "m_MainForm");
-				Main.Show();
-				Menu(MainForm.MenuOptions.Connect);
-			});
-			online.Until(() => App.NetSup.LoggedIn && Network != null);
-		}
-
-		public SharedSessionsManager Mod
-		{
-			get { return App.NetSup.SessionMod; }
-		}
-
-		public static object Call(object owner, string name, params object[] args)
-		{
-			return owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args);
-		}
-
-		public void Menu(MainForm.MenuOptions option)
-		{
-			Call(App, "m_MainForm_OnMenuOptionClicked", Main, option);
-		}
-
-		/// <summary>The open windows inside the main window (UI thread).</summary>
-		public NetSupportForm Network
-		{
-			get { return Main.MdiChildren.OfType<NetSupportForm>().FirstOrDefault(); }
-		}
-
-		public SharedSessionForm Session
-		{
-			get { return Main.MdiChildren.OfType<SharedSessionForm>().FirstOrDefault(); }
-		}
-
-		public ManualControlForm Manual
-		{
-			get { return Main.MdiChildren.OfType<ManualControlForm>().Single(); }
-		}
-
-		/// <summary>The network window's shared sessions, as listed (UI thread).</summary>
-		public List<string> Sessions
-		{
-			get { return Desktop.Field<TreeNode>(Network, "m_SharedSessionsTN").Nodes.Cast<TreeNode>().Select(n => n.Text).ToList(); }
-		}
-
-		public T Control<T>(string name)
-		{
-			return Desktop.Field<T>(Session, name);
-		}
-
-		/// <summary>The session window's users, each as "name(state)[attribute, ...]" (UI thread).</summary>
-		public List<string> Users
-		{
-			get
-			{
-				return Control<TreeView>("UsersTV").Nodes.Cast<TreeNode>()
-					.Select(n => n.Text + "[" + string.Join(", ", n.Nodes.Cast<TreeNode>().Select(c => c.Text)) + "]").ToList();
-			}
-		}
-
-		public string Chat
-		{
-			get { return Control<RichTextBox>("ChatlogRTB").Text; }
-		}
-
-		/// <summary>Selects a user in the session window's list, then clicks a menu item's handler.</summary>
-		public void UserMenu(string user, string handler)
-		{
-			TreeView users = Control<TreeView>("UsersTV");
-			users.SelectedNode = users.Nodes.Cast<TreeNode>().First(n => n.Text.StartsWith(user + "("));
-			Call(Session, handler, null, EventArgs.Empty);
-		}
-
-		/// <summary>Open message boxes with this caption, whichever thread shows them.</summary>
-		public static List<Form> Boxes(string caption)
-		{
-			lock (Application.OpenForms)
-				return Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Text == caption).ToList();
-		}
-
-		/// <summary>Disconnects through the menu: the windows close, with no error box on the way.</summary>
-		public void Dispose()
-		{
-			m_Online.UI(() => Menu(MainForm.MenuOptions.Disconnect));
-			Func<bool> done = () => !App.NetSup.LoggedIn && Session == null;
-			for (int i = 0; i < 300; i++)
-			{
-				System.Threading.Thread.Sleep(50);
-				Assert.Empty(Boxes("Network support"));
-				IAsyncResult closed = Main.BeginInvoke(done);
-				if (i > 20 && closed.AsyncWaitHandle.WaitOne(1000) && (bool)Main.EndInvoke(closed))
-					break;
-			}
-			Assert.True(m_Online.UI(done));
-			m_Online.UI(() => Main.Hide());
-		}
-	}
-
 	[Collection("Online")]
 	public class SharedSessionTests
 	{
@@ -142,73 +25,58 @@ namespace SolvoTra.Tests
 			m_Online = online;
 		}
 
-		/// <summary>Answers the message box the client shows with this caption.</summary>
-		private void Answer(string caption, DialogResult result)
-		{
-			List<Form> boxes = new List<Form>();
-			for (int i = 0; i < 200 && boxes.Count == 0; i++)
-			{
-				System.Threading.Thread.Sleep(50);
-				boxes = OnlineProgram.Boxes(caption);
-			}
-			Assert.NotEmpty(boxes);
-			boxes[0].BeginInvoke((Action)delegate { boxes[0].DialogResult = result; });
-			for (int i = 0; i < 200 && OnlineProgram.Boxes(caption).Contains(boxes[0]); i++)
-				System.Threading.Thread.Sleep(50);
-		}
-
 		/// <summary>ann serves a session that bob has joined.</summary>
-		private void Joined(OnlineProgram ann, OnlineProgram bob, string session)
+		private static void Joined(OnlineProgram ann, OnlineProgram bob, string session)
 		{
-			ann.Mod.CreateSession(0, session, "");
-			m_Online.Until(() => ann.Session != null && bob.Sessions.Any(s => s.StartsWith(session + " ")));
-			bob.Mod.Join(0, ann.Mod.ActiveSession, null);
-			m_Online.Until(() => bob.Session != null && ann.Users.Count == 2);
+			ann.Do((p, name) => p.Mod.CreateSession(0, name, ""), session);
+			Program.Until(() => ann.Session != null && bob.Sessions.Any(s => s.StartsWith(session + " ")));
+			bob.Do((p, id) => p.Mod.Join(0, id, null), ann.ActiveSession);
+			Program.Until(() => bob.Session != null && ann.Users.Count == 2);
 		}
 
 		[Fact]
 		public void SessionsAreListedCreatedWithAPasswordAndJoinedAndAWrongPasswordIsRefused()
 		{
-			using (OnlineProgram ann = new OnlineProgram(m_Online, "sann"))
-			using (OnlineProgram bob = new OnlineProgram(m_Online, "sbob"))
+			using (OnlineProgram ann = OnlineProgram.LoggedIn(m_Online, "sann"))
+			using (OnlineProgram bob = OnlineProgram.LoggedIn(m_Online, "sbob"))
 			{
-				ann.Mod.CreateSession(0, "locked", "key");
-				m_Online.Until(() => ann.Session != null && bob.Sessions.Contains("locked - (1) - Served by sann"));
-				long id = ann.Mod.ActiveSession;
-				Assert.True(ann.Mod.Serving);
-				Assert.True(bob.Mod.GetSharedSessionData(id).PasswordNeeded);
+				ann.Do(p => p.Mod.CreateSession(0, "locked", "key"));
+				Program.Until(() => ann.Session != null && bob.Sessions.Contains("locked - (1) - Served by sann"));
+				long id = ann.ActiveSession;
+				Assert.True(ann.Serving);
+				Assert.True(bob.Run((p, i) => p.Mod.GetSharedSessionData(i).PasswordNeeded, id));
 
-				bob.Mod.Join(0, id, "nokey");
-				Answer("Shared Session Module", DialogResult.OK);
-				bob.Mod.Join(0, id, "key");
-				m_Online.Until(() => bob.Session != null && ann.Users.Contains("sbob(0)[]") && ann.Sessions.Contains("locked - (2) - Served by sann"));
-				Assert.False(bob.Mod.Serving);
-				Assert.Equal(new[] { "sann(0)[]", "sbob(0)[]" }, m_Online.UI(() => bob.Users));
-				Assert.Equal("Session - locked", m_Online.UI(() => bob.Session.Text));
+				bob.Do((p, i) => p.Mod.Join(0, i, "nokey"), id);
+				bob.Reply("Shared Session Module", DialogResult.OK);
+				bob.Do((p, i) => p.Mod.Join(0, i, "key"), id);
+				Program.Until(() => bob.Session != null && ann.Users.Contains("sbob(0)[]") && ann.Sessions.Contains("locked - (2) - Served by sann"));
+				Assert.False(bob.Serving);
+				Assert.Equal(new[] { "sann(0)[]", "sbob(0)[]" }, bob.Users);
+				Assert.Equal("Session - locked", bob.Run(p => p.Session.Text));
 			}
 		}
 
 		[Fact]
 		public void AnOpenSessionIsJoinedFromTheListAndAnAISessionDrivesItsCreator()
 		{
-			using (OnlineProgram cat = new OnlineProgram(m_Online, "scat"))
-			using (OnlineProgram dan = new OnlineProgram(m_Online, "sdan"))
+			using (OnlineProgram cat = OnlineProgram.LoggedIn(m_Online, "scat"))
+			using (OnlineProgram dan = OnlineProgram.LoggedIn(m_Online, "sdan"))
 			{
-				cat.Mod.CreateSession(0, "open", "");
-				m_Online.Until(() => cat.Session != null && dan.Sessions.Contains("open - (1) - Served by scat"));
+				cat.Do(p => p.Mod.CreateSession(0, "open", ""));
+				Program.Until(() => cat.Session != null && dan.Sessions.Contains("open - (1) - Served by scat"));
 				// a double-click on the session in the network window
-				m_Online.UI(() => OnlineProgram.Call(dan.Network, "SessionSelected", dan.Mod.GetSharedSessionData(cat.Mod.ActiveSession)));
-				m_Online.Until(() => dan.Session != null && cat.Users.Count == 2);
+				dan.Do((p, id) => Program.Call(p.Network, "SessionSelected", p.Mod.GetSharedSessionData(id)), cat.ActiveSession);
+				Program.Until(() => dan.Session != null && cat.Users.Count == 2);
 			}
 			SharedSessionsModule module = m_Online.Server.Modules.OfType<SharedSessionsModule>().Single();
 			module.AIInterval = 200;
-			using (OnlineProgram eve = new OnlineProgram(m_Online, "seve"))
+			using (OnlineProgram eve = OnlineProgram.LoggedIn(m_Online, "seve"))
 			{
-				eve.Mod.CreateAISession(0, "robot", "");
-				m_Online.Until(() => eve.Session != null && eve.Sessions.Contains("robot - (1) - Served by AI"));
-				Assert.False(eve.Mod.Serving);
-				Assert.Equal("Remote controlled", eve.App.SessionMgr.CurrentTrack.TrackName);
-				m_Online.Until(() => eve.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value != 600);
+				eve.Do(p => p.Mod.CreateAISession(0, "robot", ""));
+				Program.Until(() => eve.Session != null && eve.Sessions.Contains("robot - (1) - Served by AI"));
+				Assert.False(eve.Serving);
+				Assert.Equal("Remote controlled", eve.Run(p => p.App.SessionMgr.CurrentTrack.TrackName));
+				Program.Until(() => eve.Run(p => p.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value) != 600);
 			}
 			module.AIInterval = 3000;
 		}
@@ -242,46 +110,46 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void TheServingUsersTrackAndEachManualControlChangeDriveTheJoinedGenerator()
 		{
-			using (OnlineProgram fay = new OnlineProgram(m_Online, "sfay"))
-			using (OnlineProgram gus = new OnlineProgram(m_Online, "sgus"))
+			using (OnlineProgram fay = OnlineProgram.LoggedIn(m_Online, "sfay"))
+			using (OnlineProgram gus = OnlineProgram.LoggedIn(m_Online, "sgus"))
 			{
 				Joined(fay, gus, "drive");
-				m_Online.UI(() =>
+				fay.Do(p =>
 				{
-					fay.App.SessionMgr.CurrentTrack[0].BF = 321;
-					fay.App.SessionMgr.CurrentTrack[1].TOff = 0.7;
-					fay.App.SessionMgr.LoadTrack(0);
+					p.App.SessionMgr.CurrentTrack[0].BF = 321;
+					p.App.SessionMgr.CurrentTrack[1].TOff = 0.7;
+					p.App.SessionMgr.LoadTrack(0);
 				});
-				m_Online.Until(() => gus.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value == 321 && gus.App.SigGen.GeneratorInfo[1].TState.TOff.Value == 0.7);
-				Assert.Equal("Remote controlled", gus.App.SessionMgr.CurrentTrack.TrackName);
-				List<string> loaded = Settings(gus.App.SigGen);
+				Program.Until(() => gus.Run(p => p.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value == 321 && p.App.SigGen.GeneratorInfo[1].TState.TOff.Value == 0.7));
+				Assert.Equal("Remote controlled", gus.Run(p => p.App.SessionMgr.CurrentTrack.TrackName));
+				List<string> loaded = gus.Run(p => Settings(p.App.SigGen));
 
 				// what the user types or clicks into every control of Manual Control
-				m_Online.UI(() =>
+				fay.Do(f =>
 				{
-					foreach (SignalValueDisplay display in All<SignalValueDisplay>(fay.Manual))
+					foreach (SignalValueDisplay display in All<SignalValueDisplay>(f.Manual))
 					{
-						NumericUpDown editor = Desktop.Field<NumericUpDown>(display, "m_Editor");
+						NumericUpDown editor = Program.Field<NumericUpDown>(display, "m_Editor");
 						editor.Value = Math.Round(editor.Minimum + (editor.Maximum - editor.Minimum) * 0.3m, editor.DecimalPlaces);
 						TrackComponent change;
 						if (!Enum.TryParse(display.AssociatedTrackComponent + "_Change", out change))
 							continue;
-						ToolStripItemCollection modes = Desktop.Field<ContextMenuStrip>(display, "m_ModeMenu").Items;
+						ToolStripItemCollection modes = Program.Field<ContextMenuStrip>(display, "m_ModeMenu").Items;
 						modes[1].PerformClick();
 						editor.Value = 0.5m;
 						modes[0].PerformClick();
 					}
-					foreach (CheckBox active in All<CheckBox>(fay.Manual).Where(c => c.Name.EndsWith("_Active_CB")))
+					foreach (CheckBox active in All<CheckBox>(f.Manual).Where(c => c.Name.EndsWith("_Active_CB")))
 						active.Checked = !active.Checked;
-					foreach (HScrollBar phase in All<HScrollBar>(fay.Manual))
+					foreach (HScrollBar phase in All<HScrollBar>(f.Manual))
 						phase.Value = 25;
-					foreach (GeneratorInformation info in fay.App.SigGen.GeneratorInfo)
+					foreach (GeneratorInformation info in f.App.SigGen.GeneratorInfo)
 						foreach (SoundPattern p in new[] { info.Base_Pattern, info.Frequency_Modulation, info.Primary_Amplitude, info.Secondary_Amplitude })
 							p.SetAsSaw();
 				});
-				Assert.Contains(TrackComponent.TOffset, m_Online.UI(() => All<SignalValueDisplay>(fay.Manual).Select(d => d.AssociatedTrackComponent).ToList()));
-				m_Online.Until(() => Settings(gus.App.SigGen).SequenceEqual(Settings(fay.App.SigGen)));
-				List<string> now = Settings(gus.App.SigGen);
+				Assert.Contains(TrackComponent.TOffset, fay.Run(p => All<SignalValueDisplay>(p.Manual).Select(d => d.AssociatedTrackComponent).ToList()));
+				Program.Until(() => gus.Run(p => Settings(p.App.SigGen)).SequenceEqual(fay.Run(p => Settings(p.App.SigGen))));
+				List<string> now = gus.Run(p => Settings(p.App.SigGen));
 				Assert.All(Enumerable.Range(0, now.Count), i => Assert.NotEqual(loaded[i], now[i]));
 			}
 		}
@@ -289,100 +157,103 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void StartAndStopAreRelayedWithTheAskedConfirmationAndTheEmergencyStopStops()
 		{
-			using (OnlineProgram hal = new OnlineProgram(m_Online, "shal"))
-			using (OnlineProgram ivy = new OnlineProgram(m_Online, "sivy", true))
+			using (OnlineProgram hal = OnlineProgram.LoggedIn(m_Online, "shal"))
+			using (OnlineProgram ivy = OnlineProgram.LoggedIn(m_Online, "sivy", true))
 			{
 				Joined(hal, ivy, "stream");
-				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StartStream));
-				Answer("Requesting approval.", DialogResult.OK);
-				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
-				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StopStream));
-				m_Online.Until(() => !ivy.App.SigGen.IsStreaming && !hal.App.SigGen.IsStreaming);
+				hal.Menu(MainForm.MenuOptions.StartStream);
+				ivy.Reply("Requesting approval.", DialogResult.OK);
+				Program.Until(() => ivy.Streaming);
+				hal.Menu(MainForm.MenuOptions.StopStream);
+				Program.Until(() => !ivy.Streaming && !hal.Streaming);
 
-				m_Online.UI(() => hal.Menu(MainForm.MenuOptions.StartStream));
-				Answer("Requesting approval.", DialogResult.OK);
-				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
+				hal.Menu(MainForm.MenuOptions.StartStream);
+				ivy.Reply("Requesting approval.", DialogResult.OK);
+				Program.Until(() => ivy.Streaming);
 				// the joined user's emergency stop stops its own sound, the serving user's everyone's
-				m_Online.UI(() => ivy.Control<Button>("EmergencyStopBtn").PerformClick());
-				m_Online.Until(() => !ivy.App.SigGen.IsStreaming);
-				Assert.True(hal.App.SigGen.IsStreaming);
-				m_Online.UI(() => ivy.Menu(MainForm.MenuOptions.StartStream));
-				m_Online.Until(() => ivy.App.SigGen.IsStreaming);
-				m_Online.UI(() => hal.Control<Button>("EmergencyStopBtn").PerformClick());
-				m_Online.Until(() => !ivy.App.SigGen.IsStreaming && !hal.App.SigGen.IsStreaming);
+				ivy.Do(p => p.Control<Button>("EmergencyStopBtn").PerformClick());
+				Program.Until(() => !ivy.Streaming);
+				Assert.True(hal.Streaming);
+				ivy.Menu(MainForm.MenuOptions.StartStream);
+				Program.Until(() => ivy.Streaming);
+				hal.Do(p => p.Control<Button>("EmergencyStopBtn").PerformClick());
+				Program.Until(() => !ivy.Streaming && !hal.Streaming);
 			}
 		}
 
 		[Fact]
 		public void ChatPrivateMessagesSubjectRatingStatusAndAttributesAreShownOnTheOtherSide()
 		{
-			using (OnlineProgram jon = new OnlineProgram(m_Online, "sjon"))
-			using (OnlineProgram kim = new OnlineProgram(m_Online, "skim"))
+			using (OnlineProgram jon = OnlineProgram.LoggedIn(m_Online, "sjon"))
+			using (OnlineProgram kim = OnlineProgram.LoggedIn(m_Online, "skim"))
 			{
 				Joined(jon, kim, "talk");
-				m_Online.UI(() => kim.Control<TextBox>("MessageTB").Text = "hi all" + Environment.NewLine);
-				m_Online.Until(() => jon.Chat.Contains("hi all") && kim.Chat.Contains("hi all"));
+				kim.Do(p => p.Control<TextBox>("MessageTB").Text = "hi all" + Environment.NewLine);
+				Program.Until(() => jon.SessionChat.Contains("hi all") && kim.SessionChat.Contains("hi all"));
 				// what a double-click on a user sends with the typed text
-				ChatMessage pm = new ChatMessage(null, kim.App.NetSup.Me);
-				pm.AddPart(new ChatMessagePart("just you", Color.Black));
-				jon.Mod.SendMessage(0, jon.Mod.ActiveSession, pm);
-				m_Online.Until(() => kim.Chat.Contains("just you") && jon.Chat.Contains("just you"));
-				// the subject the serving user typed after a double-click on it
-				m_Online.UI(() => OnlineProgram.Call(jon.Session, "Subject", "slow waves"));
-				m_Online.Until(() => kim.Control<TextBox>("SubjectTB").Text == "slow waves");
-
-				m_Online.UI(() =>
+				jon.Do((p, to) =>
 				{
-					kim.Control<TrackBar>("RateTB").Value = 7;
-					kim.Control<Button>("RateTrackBtn").PerformClick();
-					TrackBar status = kim.Control<TrackBar>("StatusTrackBar");
+					ChatMessage pm = new ChatMessage(null, to);
+					pm.AddPart(new ChatMessagePart("just you", Color.Black));
+					p.Mod.SendMessage(0, p.Mod.ActiveSession, pm);
+				}, kim.Run(p => p.App.NetSup.Me));
+				Program.Until(() => kim.SessionChat.Contains("just you") && jon.SessionChat.Contains("just you"));
+				// the subject the serving user typed after a double-click on it
+				jon.Do(p => Program.Call(p.Session, "Subject", "slow waves"));
+				Program.Until(() => kim.Run(p => p.Control<TextBox>("SubjectTB").Text) == "slow waves");
+
+				kim.Do(p =>
+				{
+					p.Control<TrackBar>("RateTB").Value = 7;
+					p.Control<Button>("RateTrackBtn").PerformClick();
+					TrackBar status = p.Control<TrackBar>("StatusTrackBar");
 					status.Value = 42;
-					OnlineProgram.Call(kim.Session, "StatusTrackBar_MouseUp", status, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-					kim.Control<CheckBox>("EdgingCB").Checked = true;
-					kim.Control<CheckBox>("WiredCB").Checked = true;
-					kim.Control<CheckBox>("CamCB").Checked = true;
-					kim.Control<RadioButton>("StereoStimRB").Checked = true;
+					Program.Call(p.Session, "StatusTrackBar_MouseUp", status, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					p.Control<CheckBox>("EdgingCB").Checked = true;
+					p.Control<CheckBox>("WiredCB").Checked = true;
+					p.Control<CheckBox>("CamCB").Checked = true;
+					p.Control<RadioButton>("StereoStimRB").Checked = true;
 				});
-				m_Online.Until(() => jon.Chat.Contains("skim rated the track 7") && jon.Users.Contains("skim(42)[Edging, On Cam, StereoStim, Wired]"));
-				m_Online.UI(() => kim.Control<Button>("PeakedBtn").PerformClick());
-				m_Online.Until(() => jon.Users.Contains("skim(42)[On Cam, Peaked, StereoStim, Wired]"));
+				Program.Until(() => jon.SessionChat.Contains("skim rated the track 7") && jon.Users.Contains("skim(42)[Edging, On Cam, StereoStim, Wired]"));
+				kim.Do(p => p.Control<Button>("PeakedBtn").PerformClick());
+				Program.Until(() => jon.Users.Contains("skim(42)[On Cam, Peaked, StereoStim, Wired]"));
 			}
 		}
 
 		[Fact]
 		public void ControlsAreTakenAndHandedOverAndAUserIsKicked()
 		{
-			using (OnlineProgram lou = new OnlineProgram(m_Online, "slou"))
-			using (OnlineProgram max = new OnlineProgram(m_Online, "smax"))
+			using (OnlineProgram lou = OnlineProgram.LoggedIn(m_Online, "slou"))
+			using (OnlineProgram max = OnlineProgram.LoggedIn(m_Online, "smax"))
 			{
 				Joined(lou, max, "controls");
-				Assert.True(m_Online.UI(() => Desktop.Field<bool>(max.Manual, "m_ControlsLocked")));
-				m_Online.UI(() => max.UserMenu("smax", "OnTakeControls_Click"));
-				m_Online.Until(() => max.Mod.Serving && !lou.Mod.Serving && lou.Sessions.Contains("controls - (2) - Served by smax"));
-				Assert.False(m_Online.UI(() => Desktop.Field<bool>(max.Manual, "m_ControlsLocked")));
-				m_Online.UI(() => max.UserMenu("slou", "Onhandoverthecontrols_Click"));
-				m_Online.Until(() => lou.Mod.Serving && !max.Mod.Serving && max.Sessions.Contains("controls - (2) - Served by slou"));
-				m_Online.UI(() => lou.UserMenu("smax", "OnKick_Click"));
-				m_Online.Until(() => max.Session == null && !max.Mod.InSession && lou.Users.Count == 1);
+				Assert.True(max.Run(p => Program.Field<bool>(p.Manual, "m_ControlsLocked")));
+				max.UserMenu("smax", "OnTakeControls_Click");
+				Program.Until(() => max.Serving && !lou.Serving && lou.Sessions.Contains("controls - (2) - Served by smax"));
+				Assert.False(max.Run(p => Program.Field<bool>(p.Manual, "m_ControlsLocked")));
+				max.UserMenu("slou", "Onhandoverthecontrols_Click");
+				Program.Until(() => lou.Serving && !max.Serving && max.Sessions.Contains("controls - (2) - Served by slou"));
+				lou.UserMenu("smax", "OnKick_Click");
+				Program.Until(() => max.Session == null && !max.InSession && lou.Users.Count == 1);
 			}
 		}
 
 		[Fact]
 		public void ClosingTheSessionWindowLeavesAndDisconnectingClosesIt()
 		{
-			using (OnlineProgram ned = new OnlineProgram(m_Online, "sned"))
-			using (OnlineProgram oda = new OnlineProgram(m_Online, "soda"))
-			using (OnlineProgram pia = new OnlineProgram(m_Online, "spia"))
+			using (OnlineProgram ned = OnlineProgram.LoggedIn(m_Online, "sned"))
+			using (OnlineProgram oda = OnlineProgram.LoggedIn(m_Online, "soda"))
+			using (OnlineProgram pia = OnlineProgram.LoggedIn(m_Online, "spia"))
 			{
 				Joined(ned, oda, "leave");
-				pia.Mod.Join(0, ned.Mod.ActiveSession, null);
-				m_Online.Until(() => pia.Session != null && ned.Users.Count == 3);
-				m_Online.UI(() => oda.Session.Close());
-				m_Online.Until(() => !oda.Mod.InSession && ned.Users.Count == 2 && pia.Users.Count == 2);
+				pia.Do((p, id) => p.Mod.Join(0, id, null), ned.ActiveSession);
+				Program.Until(() => pia.Session != null && ned.Users.Count == 3);
+				oda.Do(p => p.Session.Close());
+				Program.Until(() => !oda.InSession && ned.Users.Count == 2 && pia.Users.Count == 2);
 				pia.Dispose();
-				m_Online.Until(() => ned.Users.Count == 1);
-				m_Online.UI(() => ned.Session.Close());
-				m_Online.Until(() => !oda.Sessions.Any(s => s.StartsWith("leave ")));
+				Program.Until(() => ned.Users.Count == 1);
+				ned.Do(p => p.Session.Close());
+				Program.Until(() => !oda.Sessions.Any(s => s.StartsWith("leave ")));
 			}
 		}
 	}
