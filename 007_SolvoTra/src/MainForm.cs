@@ -397,8 +397,8 @@ namespace SolvoTra
 		}
 
 		/// <summary>
-		/// Shows the form as a child of this window. Called from socket threads too (network,
-		/// chat room and shared session windows), so the work is posted to the window's thread.
+		/// Shows the form as a child of this window, on the window's thread: a call from another
+		/// thread is posted there.
 		/// </summary>
 		public void AddForm(Form form)
 		{
