@@ -21,6 +21,7 @@ namespace SolvoTra.Tests
 		public MainApp App;
 		public MainForm Main;
 		private Thread m_Thread;
+		private List<IAsyncResult> m_Clicks = new List<IAsyncResult>();
 
 		/// <summary>Starts a copy, with a session file as its argument when File is given.</summary>
 		public Program(string File = null)
@@ -91,10 +92,10 @@ namespace SolvoTra.Tests
 		/// <summary>Clicks the main window's menu item that raises Option. Posted: a dialog it opens does not block.</summary>
 		public void Menu(MainForm.MenuOptions Option)
 		{
-			Post((Action)delegate
+			m_Clicks.Add(Post((Action)delegate
 			{
 				Item(Option).PerformClick();
-			});
+			}));
 		}
 
 		/// <summary>The main window's menu item that raises Option (UI thread).</summary>
@@ -152,6 +153,10 @@ namespace SolvoTra.Tests
 		/// <summary>The user quits: Session > Exit closes the main window, and the copy's loop ends.</summary>
 		public virtual void Dispose()
 		{
+			// a dialog's loop that has not yet returned would take the quit that closing the main window posts, and the
+			// copy's own loop would never end
+			foreach (IAsyncResult click in m_Clicks)
+				click.AsyncWaitHandle.WaitOne(10000);
 			// clicked again while a dialog that just closed still runs its loop, where a click on the disabled main
 			// window is lost
 			for (int i = 0; !m_Thread.Join(i == 0 ? 0 : 1000); i++)
