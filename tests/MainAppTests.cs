@@ -296,12 +296,15 @@ namespace SolvoTra.Tests
 			}
 		}
 
-		// Clicking a pattern display, then a shape in its menu, gives the generator that shape.
+		// Clicking a pattern display, then a shape in its menu, gives the generator that shape; no track takes it
+		// before Commit, not even the one the playing track was copied from.
 		[Fact]
-		public void PatternMenuGivesTheClickedDisplayItsShape()
+		public void PatternMenuGivesTheGeneratorItsShapeAndNoTrack()
 		{
 			using (Program p = new Program())
 			{
+				Click(p, "AddTrackBTN");
+				Assert.Equal(1, p.UI(() => p.App.SessionMgr.CurrentTrackIndex));
 				SoundPatternDisplay display = Field<SoundPatternDisplay>(p.Window<ManualControlForm>(), "Left_Base_Pattern_Display");
 				p.UI(() =>
 				{
@@ -312,6 +315,8 @@ namespace SolvoTra.Tests
 				// the default sine is at 0.71 there
 				Assert.Equal(1, pattern[pattern.Length / 8]);
 				Assert.Equal(-1, pattern[pattern.Length * 5 / 8]);
+				Assert.Equal(Math.Sin(Math.PI / 4), p.UI(() => p.App.SessionMgr.CurrentSession[0][0].BF_Pattern[pattern.Length / 8]), 9);
+				Assert.Equal(Math.Sin(Math.PI / 4), p.UI(() => p.App.SessionMgr.CurrentSession[1][0].BF_Pattern[pattern.Length / 8]), 9);
 			}
 		}
 	}

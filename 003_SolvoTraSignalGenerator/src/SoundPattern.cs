@@ -139,13 +139,13 @@ namespace SolvoTra.SignalGenerator
 		public void UpdatePattern(double[] Pattern,double Max_Depth)
 		{
 			m_Depth.Max=Max_Depth;
-			m_SoundPattern=Pattern;
+			m_SoundPattern=(double[])Pattern.Clone();
 			OnChange(this);
 		}
 
 		public void UpdatePattern(double[] Pattern)
 		{
-			m_SoundPattern=Pattern;
+			m_SoundPattern=(double[])Pattern.Clone();
 			OnChange(this);
 		}
 		public bool LoadFromFile()

@@ -53,7 +53,7 @@ namespace SolvoTra.SignalGenerator
 		{
 		}
 		/// <summary>
-		/// Copies field by field; the pattern arrays are shared by reference, not copied.
+		/// Copies field by field.
 		/// </summary>
 		public SubTrack(SubTrack source)
 		{
