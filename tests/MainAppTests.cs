@@ -319,5 +319,34 @@ namespace SolvoTra.Tests
 				Assert.Equal(Math.Sin(Math.PI / 4), p.UI(() => p.App.SessionMgr.CurrentSession[1][0].BF_Pattern[pattern.Length / 8]), 9);
 			}
 		}
+
+		// Session Manager closed and opened again from the Window menu shows the playing track, which plays on as it was.
+		[Fact]
+		public void AReopenedSessionManagerKeepsThePlayingTrack()
+		{
+			using (Program p = new Program())
+			{
+				Session session = new Session(2);
+				session.AddTrack(0, 1);
+				session[1][0].BF = 750;
+				session[1].TrackTime = 60;
+				p.UI(() => p.App.SessionMgr.Load(session));
+				p.UI(() => Playlist(p).Items[1].Selected = true);
+				p.Menu(MainForm.MenuOptions.StartStream);
+				p.UI(() =>
+				{
+					p.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency.Value = 800;
+					p.App.SessionMgr.TimeLeft = 30;
+					p.Window<SessionManagerForm>().Close();
+				});
+				p.Menu(MainForm.MenuOptions.SessionManager);
+				Program.Until(() => p.Window<SessionManagerForm>() != null);
+				Assert.Equal(1, p.UI(() => p.App.SessionMgr.CurrentTrackIndex));
+				Assert.Equal(1, p.UI(() => Playlist(p).SelectedItems[0].Index));
+				Assert.Equal(800, p.UI(() => (double)p.App.SigGen.GeneratorInfo[0].Base_Pattern.Frequency));
+				Assert.Equal(60, p.UI(() => Field<ValidNumericUpDown>(p.Window<SessionManagerForm>(), "TrackTimeUD").Value));
+				Assert.Equal(30, p.UI(() => p.App.SessionMgr.TimeLeft));
+			}
+		}
 	}
 }

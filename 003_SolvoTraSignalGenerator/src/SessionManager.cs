@@ -97,15 +97,14 @@ namespace SolvoTra.SignalGenerator
 		}
 
 		/// <summary>
-		/// Creates the manager with a new one-track session. It must be created on the UI thread:
-		/// the playlist timer ticks on the thread that created it.
+		/// Creates the manager with a new one-track session, loaded into the generator. It must be
+		/// created on the UI thread: the playlist timer ticks on the thread that created it.
 		/// </summary>
 		public SessionManager(SignalGenerator sigGen)
 		{
 			m_SigGen = sigGen;
 			m_CurrentSession = new Session(m_SigGen.Channels);
-			m_CurrentTrackIndex = 0;
-			m_TimeLeft = CurrentTrack.TrackTime;
+			LoadTrack(0);
 
 			m_PlaylistTimer = new System.Windows.Forms.Timer();
 			// 100 ms matches the tenths of a second the time labels show.

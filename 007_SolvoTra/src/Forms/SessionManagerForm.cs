@@ -75,7 +75,7 @@ namespace SolvoTra.Forms
 			PlaylistEnablecheckBox.Checked = m_SessionMgr.TrackTimeEnabled;
 
 			CreateFSW();
-			UpdatePlaylist(0);
+			UpdatePlaylist(m_SessionMgr.CurrentTrackIndex);
 
 			m_SessionMgr.OnTimerTick += new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
 			m_SessionMgr.OnTrackChaned += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
@@ -89,6 +89,11 @@ namespace SolvoTra.Forms
 			// call is used instead of the Invoke wrapper.
 			SigGen_SoundStreamStartedStopped_Unsafe(m_SessionMgr.SigGen);
 
+			// The Track Time box shows the loaded track's time. Setting it restarts the countdown,
+			// so the time left is kept.
+			double l_TimeLeft = m_SessionMgr.TimeLeft;
+			TrackTimeUD.Value = (decimal)m_SessionMgr.SigGen.TrackTime;
+			m_SessionMgr.TimeLeft = l_TimeLeft;
 			UpdateTotalSessionTime();
 			UpdateTimes(m_SessionMgr.TimeLeft);
 
@@ -967,10 +972,11 @@ namespace SolvoTra.Forms
 
 		private void PlaylistListView_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if (PlaylistListView.SelectedItems.Count>0)
+			if (PlaylistListView.SelectedItems.Count>0 && PlaylistListView.SelectedItems[0].Index!=m_SessionMgr.CurrentTrackIndex)
 			{
 				// Every selection change loads that track into the manager, including selections
-				// made by code in UpdatePlaylist and SelectTrack.
+				// made by code in UpdatePlaylist and SelectTrack; the track already loaded is not
+				// loaded again, so it plays on as it is.
 				m_SessionMgr.LoadTrack(PlaylistListView.SelectedItems[0].Index);
 			}
 		}
