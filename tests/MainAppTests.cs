@@ -85,6 +85,25 @@ namespace SolvoTra.Tests
 			}
 		}
 
+		// Trace written on another thread (as the sound and socket threads do) while the window's thread writes too.
+		[Fact]
+		public void DebugWindowTakesTraceFromTwoThreadsAtOnce()
+		{
+			using (Program p = new Program())
+			{
+				DebugForm debug = null;
+				p.Menu(MainForm.MenuOptions.Debug);
+				Program.Until(() => (debug = p.Window<DebugForm>()) != null);
+				Action write = () => { for (int i = 0; i < 200; i++) Trace.WriteLine("MainAppTests line " + i); };
+				System.Threading.Thread other = new System.Threading.Thread(() => write());
+				other.Start();
+				IAsyncResult ui = p.Post(write);
+				Assert.True(other.Join(20000) && ui.AsyncWaitHandle.WaitOne(20000), "the writers hang");
+				Assert.Equal(400, p.UI(() => Field<RichTextBox>(debug, "DebugBox").Lines.Count(l => l.StartsWith("MainAppTests line "))));
+				p.UI(() => debug.Close());
+			}
+		}
+
 		// OK writes SolvoTra.settings beside the program, and the next start plays at the sample rate chosen.
 		[Fact]
 		public void SettingsOkWritesTheSettingsFileThatTheNextStartReads()

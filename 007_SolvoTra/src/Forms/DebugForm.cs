@@ -65,9 +65,10 @@ namespace SolvoTra.Forms
 
 		private void DV_OnDebug(string text)
 		{
-			// Trace events can arrive on any thread, so the append is marshalled to the UI thread;
-			// Invoke blocks the writer until the text is appended.
-			this.Invoke(new DebugViewer.DebugMessageDlg(DV_OnDebug_Unsafe), new object[]{text});
+			// Trace events can arrive on any thread, so the append is marshalled to the UI thread.
+			// BeginInvoke does not wait for it: the writer holds the trace lock, which the UI thread
+			// may be waiting for to write trace of its own.
+			this.BeginInvoke(new DebugViewer.DebugMessageDlg(DV_OnDebug_Unsafe), new object[]{text});
 		}
 
 
