@@ -51,5 +51,18 @@ namespace SolvoTra.Tests
 				});
 			}
 		}
+
+		[Fact]
+		public void AManualControlSetWithNoGeneratorTakesATrackChange()
+		{
+			using (Program p = new Program())
+			{
+				p.UI(() =>
+				{
+					p.Window<ManualControlForm>().SigGen = null;
+					p.App.SessionMgr.LoadTrack(0);
+				});
+			}
+		}
 	}
 }

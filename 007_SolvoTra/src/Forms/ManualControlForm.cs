@@ -2301,7 +2301,8 @@ namespace SolvoTra.Forms
 			// Generator and network events may arrive off the UI thread. Invoke runs the refresh
 			// on the form's thread and blocks until it is done. Before the handle exists the call
 			// is skipped; the constructor does its own first refresh through UpdateAll_Unsafe.
-			if (Created)
+			// With no generator there is nothing to show, and the controls keep what they show.
+			if (Created && m_SigGen != null)
 			{
 				Invoke(new SimpleFunction(UpdateAll_Unsafe));
 			}
