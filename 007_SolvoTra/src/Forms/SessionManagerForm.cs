@@ -174,6 +174,11 @@ namespace SolvoTra.Forms
 				{
 					components.Dispose();
 				}
+				// The watcher's events would otherwise go on calling Invoke on the closed window.
+				if(FSW != null)
+				{
+					FSW.Dispose();
+				}
 				// Removing a newly created delegate works because delegate equality compares
 				// target and method. The network and generator-changed subscriptions are not
 				// removed here.
