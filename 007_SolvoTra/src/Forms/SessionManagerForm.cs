@@ -30,6 +30,7 @@ namespace SolvoTra.Forms
 		private System.Windows.Forms.Button AddTrackBTN;
 		private System.Windows.Forms.CheckBox PlaylistEnablecheckBox;
 		private SolvoTra.SignalGenerator.SessionManager m_SessionMgr = null;
+		private SolvoTra.SignalGenerator.SignalGenerator m_SigGen = null;
 		private SolvoTra.DisplayControls.RoundedPanel roundedPanel1;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.Label TimeLeftLabel;
@@ -80,6 +81,7 @@ namespace SolvoTra.Forms
 			m_SessionMgr.OnTimerTick += new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
 			m_SessionMgr.OnTrackChaned += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
 			m_SessionMgr.OnSessionChanged += new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
+			m_SigGen = m_SessionMgr.SigGen;
 			m_SessionMgr.SigGen.SoundStreamStarted +=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
 			m_SessionMgr.SigGen.SoundStreamStopped +=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
 			
@@ -154,13 +156,18 @@ namespace SolvoTra.Forms
 
 		private void m_SessionMgr_OnSignalGeneratorChanged(SessionManager sender)
 		{
+			// The stream events move from the generator they were bound to onto the new one.
+			m_SigGen.SoundStreamStarted -=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+			m_SigGen.SoundStreamStopped -=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+			m_SigGen = sender.SigGen;
+			m_SigGen.SoundStreamStarted +=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+			m_SigGen.SoundStreamStopped +=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+
 			// Events can fire before the handle exists or after it is gone; Invoke would throw
 			// then, so the event is dropped.
 			if (!Created)
 				return;
 
-			// The generator is replaced here, but the stream events stay subscribed on the
-			// generator taken in the constructor.
 			Invoke(new SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped_Unsafe),new object[]{sender.SigGen});
 		}
 		/// <summary>
@@ -180,11 +187,11 @@ namespace SolvoTra.Forms
 					FSW.Dispose();
 				}
 				// Removing a newly created delegate works because delegate equality compares
-				// target and method. The network and generator-changed subscriptions are not
-				// removed here.
+				// target and method. The network subscriptions are not removed here.
 				m_SessionMgr.OnTimerTick -= new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
 				m_SessionMgr.OnTrackChaned -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
 				m_SessionMgr.OnSessionChanged -= new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
+				m_SessionMgr.OnSignalGeneratorChanged -= new SessionManager.SessionManagerEvent_Delegate(m_SessionMgr_OnSignalGeneratorChanged);
 				m_SessionMgr.SigGen.SoundStreamStarted -=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
 				m_SessionMgr.SigGen.SoundStreamStopped -=new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
 			}
