@@ -533,7 +533,7 @@ namespace SolvoTra
         private void SessionMod_OnStreamStarted(SharedSessionsManager sender, ulong Identifier, long SessionID)
         {
             if (PostToWindow(new SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnStreamStarted), sender, Identifier, SessionID)) return;
-            bool TmpStartStream = true;
+            bool TmpStartStream = (m_NetSupport.SessionMod.ActiveSession == SessionID) && !m_SigGen.IsStreaming;
 
             if (m_Configuration.ConfirmOnlineStreaming)
             {
