@@ -642,6 +642,7 @@ namespace SolvoTra
                 case MainForm.MenuOptions.Settings:
                     SettingsForm frm = new SettingsForm(this.Config);
                     frm.ShowDialog(m_MainForm);
+                    frm.Dispose();
                     break;              
                 case MainForm.MenuOptions.Debug:
                     SetDebugForm();
@@ -661,6 +662,7 @@ namespace SolvoTra
                 case MainForm.MenuOptions.About:
                     AboutForm af = new AboutForm();
                     af.ShowDialog(m_MainForm);
+                    af.Dispose();
                     break;
                 case MainForm.MenuOptions.StartStream:
                     m_SigGen.StartSoundStream();
