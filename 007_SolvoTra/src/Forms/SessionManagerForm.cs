@@ -22,6 +22,7 @@ namespace SolvoTra.Forms
 	public class SessionManagerForm : System.Windows.Forms.Form
 	{
 		private bool m_ControlsLocked =false;
+		private bool m_PlaylistEnabled =false;
 		private System.Windows.Forms.Button UpdateTrackBTN;
 		private System.Windows.Forms.Button MoveDownTrackBTN;
 		private System.Windows.Forms.Button MoveUpTrackBTN;
@@ -903,10 +904,16 @@ namespace SolvoTra.Forms
 
 		private void LockControls(bool IsLocked)
 		{		
-			// Locking also turns the playlist option off, and unlocking turns it back on. This
-			// raises CheckedChanged, which pushes the value into the session manager and the +10
-			// button.
-			PlaylistEnablecheckBox.Checked = !IsLocked;
+			// Locking also turns the playlist option off, and unlocking gives back what the user had
+			// set before the lock. This raises CheckedChanged, which pushes the value into the
+			// session manager and the +10 button. Only a change of the lock touches the option (the
+			// playlist panel is enabled while unlocked).
+			if (IsLocked == roundedPanel1.Enabled)
+			{
+				if (IsLocked)
+					m_PlaylistEnabled = PlaylistEnablecheckBox.Checked;
+				PlaylistEnablecheckBox.Checked = !IsLocked && m_PlaylistEnabled;
+			}
 
 			// Only the playlist panel and the quick-load panel are disabled; the Start and Stop
 			// panel stays usable while locked.
