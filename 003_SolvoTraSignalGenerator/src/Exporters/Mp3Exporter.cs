@@ -173,10 +173,7 @@ namespace SolvoTra.SignalGenerator.Exporters
                     {
                         short SetVal = (short)m_Parent.GeneratorInfo[c];
 
-                        byte[] tmp = new byte[2];
-                        IntPtr ptrData = 
-							System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(tmp, 0);
-                        System.Runtime.InteropServices.Marshal.WriteInt16(ptrData, SetVal);
+                        byte[] tmp = BitConverter.GetBytes(SetVal);
                         
 						Write(tmp, 0, 2);
 					}
