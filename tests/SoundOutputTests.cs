@@ -137,6 +137,16 @@ namespace SolvoTra.Tests
 			Assert.Equal(0.2, l_Gen.GeneratorInfo[0].Volume.Value, 9);
 		}
 
+		[Fact]
+		public void ADeviceThatCannotBeOpenedIsNotFed()
+		{
+			// Device 3 is not there (the stand-in has one), as a device kept in the settings may be gone since.
+			SignalGenerator.SignalGenerator l_Gen = new SignalGenerator.SignalGenerator(new WaveFormat(8000, 16, 2), 3);
+			l_Gen.StartSoundStream();
+			Thread.Sleep(500);
+			Assert.Equal(0UL, l_Gen.StepCount);
+		}
+
 		// Seconds of a stream of MPEG-1 Layer III frames at 128 kbit/s and 44100 Hz; every frame is checked.
 		private static double Mp3Seconds(byte[] File)
 		{

@@ -10,6 +10,9 @@
  * variable WINMM_STUB_OUT names a file as the device is opened, each buffer the device plays is
  * appended to it (raw PCM).
  *
+ * It has one device, 0 (-1 is the default device, WAVE_MAPPER): opening another number fails with
+ * MMSYSERR_BADDEVICEID, as winmm's waveOutOpen does for a device that is not there.
+ *
  * The caller's WAVEHDR lives inside a managed object that may move once the call returns, so the
  * device keeps its own copy of the header and marks and returns that copy.
  */
@@ -21,6 +24,7 @@
 #include <time.h>
 
 #define MMSYSERR_NOERROR 0
+#define MMSYSERR_BADDEVICEID 2
 #define MMSYSERR_INVALHANDLE 5
 #define MMSYSERR_INVALPARAM 11
 #define MM_WOM_DONE 0x3BD
@@ -143,6 +147,8 @@ int waveOutOpen(void **hWaveOut, int uDeviceID, WAVEFORMAT *lpFormat, WaveDelega
 	Device *d;
 	if (!hWaveOut || !lpFormat || !lpFormat->nAvgBytesPerSec)
 		return MMSYSERR_INVALPARAM;
+	if (uDeviceID < -1 || uDeviceID >= waveOutGetNumDevs())
+		return MMSYSERR_BADDEVICEID;
 	d = calloc(1, sizeof(Device));
 	pthread_mutex_init(&d->mu, NULL);
 	pthread_cond_init(&d->cv, NULL);

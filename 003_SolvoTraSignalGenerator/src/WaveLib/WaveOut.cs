@@ -64,7 +64,9 @@ namespace SolvoTra.SignalGenerator.WaveLib
 				((Thread)Stopping).Join();
 			int BufferByteSize = m_BuffersWaveFormat.nAvgBytesPerSec / 10 * m_Buffer_Length_In_Tenth_Of_A_Seconds;
 			AllocateBuffers(BufferByteSize, m_BufferCount);
-			Initialize(m_Device);
+			// A device that cannot be opened, or a buffer it cannot prepare, plays nothing: the thread closes what it opened and ends.
+			if (!Initialize(m_Device))
+				m_Terminated = true;
 			while (m_Thread == Thread.CurrentThread && !m_Terminated)
 			{
 				// Find buffer to fill
