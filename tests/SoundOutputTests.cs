@@ -147,6 +147,16 @@ namespace SolvoTra.Tests
 			Assert.Equal(0UL, l_Gen.StepCount);
 		}
 
+		[Fact]
+		public void ADeviceDisposedWhilePlayingIsClosed()
+		{
+			WaveOut l_Out = new WaveOut(-1, new WaveFormat(8000, 16, 2), 1, 3);
+			l_Out.Start();
+			Assert.True(WaitUntil(() => l_Out.Handle != IntPtr.Zero));
+			l_Out.Dispose();
+			Assert.Equal(IntPtr.Zero, l_Out.Handle);
+		}
+
 		// Seconds of a stream of MPEG-1 Layer III frames at 128 kbit/s and 44100 Hz; every frame is checked.
 		private static double Mp3Seconds(byte[] File)
 		{

@@ -67,21 +67,28 @@ namespace SolvoTra.SignalGenerator.WaveLib
 			// A device that cannot be opened, or a buffer it cannot prepare, plays nothing: the thread closes what it opened and ends.
 			if (!Initialize(m_Device))
 				m_Terminated = true;
-			while (m_Thread == Thread.CurrentThread && !m_Terminated)
+			try
 			{
-				// Find buffer to fill
-				m_Buffers[m_CurrentBuffer].WaitFor();
-				// A stream terminated while waiting fills nothing more: its stopped event may have loaded a track already.
-				if (m_Terminated)
-					break;
-				OnFillBuffer(m_Buffers[m_CurrentBuffer]);
-				m_Buffers[m_CurrentBuffer].Play();
-				m_CurrentBuffer = NextBuffer();
+				while (m_Thread == Thread.CurrentThread && !m_Terminated)
+				{
+					// Find buffer to fill
+					m_Buffers[m_CurrentBuffer].WaitFor();
+					// A stream terminated while waiting fills nothing more: its stopped event may have loaded a track already.
+					if (m_Terminated)
+						break;
+					OnFillBuffer(m_Buffers[m_CurrentBuffer]);
+					m_Buffers[m_CurrentBuffer].Play();
+					m_CurrentBuffer = NextBuffer();
+				}
 			}
-			WaveNative.waveOutReset(m_WaveOut);
-			WaveNative.waveOutClose(m_WaveOut);
-			FreeBuffers();
-			m_WaveOut = IntPtr.Zero;
+			finally
+			{
+				// Also when Dispose aborts the thread: the device is closed and the buffers freed.
+				WaveNative.waveOutReset(m_WaveOut);
+				WaveNative.waveOutClose(m_WaveOut);
+				FreeBuffers();
+				m_WaveOut = IntPtr.Zero;
+			}
 			Debug.WriteLine("Waveout thread - Ending.");
 		}
 
