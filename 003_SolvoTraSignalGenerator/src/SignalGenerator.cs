@@ -179,9 +179,9 @@ namespace SolvoTra.SignalGenerator
 		/// </summary>
 		~SignalGenerator()
 		{
-			// The finalizer calls the same Dispose, so the device and the ET312 controller are
-			// released even when Dispose is never called.
-			Dispose();
+			// Releases nothing: the device has a finalizer of its own, and the stop timer and the
+			// ET312 controller (the one every generator shares, the exporters' copies too) are
+			// managed objects that only Dispose touches.
 		}
 
 
