@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using SolvoTra.SignalGenerator;
@@ -103,7 +104,11 @@ namespace SolvoTra.Tests
 				"Main->Duration of Cycle=10", "Main->Number of Cycles=1", "[EOF]" });
 			SessionManager l_Mgr = NewManager();
 
-			Assert.True(l_Mgr.ImportPhaser(l_File));
+			// under a culture with a decimal comma: the file's numbers keep their decimal point
+			CultureInfo l_Culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { Assert.True(l_Mgr.ImportPhaser(l_File)); }
+			finally { System.Threading.Thread.CurrentThread.CurrentCulture = l_Culture; }
 			File.Delete(l_File);
 			Session l_Session = l_Mgr.CurrentSession;
 			Assert.Equal(2, l_Session.Tracks);
@@ -113,6 +118,7 @@ namespace SolvoTra.Tests
 			Assert.Equal(650, l_Session[0][1].BF);
 			Assert.True(l_Session[0][1].PAM_Act);
 			Assert.Equal(0.5, l_Session[0][1].PAM_PS);
+			Assert.Equal(0.5, l_Session[0][1].PAM_MF);
 			Assert.Equal(0.005, l_Session[0][0].VolC, 9);
 			Assert.Equal(0.1, l_Session[1][0].TOn);
 			Assert.Equal(-1, l_Session[1][0].BF_Pattern[270], 9);

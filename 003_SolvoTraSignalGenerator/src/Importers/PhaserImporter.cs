@@ -20,7 +20,8 @@ namespace SolvoTra.SignalGenerator.Importers
 			if (str == "")
 				return 0.0;
 			else
-				return double.Parse(str);
+				// Phaser files write a decimal point, whatever the culture the program runs under.
+				return double.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public Session Import(string SessionName, string Username)
