@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Xml;
 using SolvoTra.SignalGenerator;
 using SolvoTra.SignalGenerator.Exporters;
 using SolvoTra.SignalGenerator.WaveLib;
@@ -117,6 +119,29 @@ namespace SolvoTra.Tests
 			s.Gen.Save(t);
 			Assert.Equal(0.5, t[0].TAtt);
 			Assert.Equal(1, t[0].Vol);
+		}
+
+		[Fact]
+		public void TrackXmlSavedUnderACommaCultureLoadsUnderAPointCulture()
+		{
+			Track t = Tone(1000.5, 0.25);
+			t.TrackTime = 2.5;
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Track loaded;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				XmlNode node = t.GetNode();
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+				loaded = new Track(node);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(2.5, loaded.TrackTime);
+			Assert.Equal(1000.5, loaded[0].BF);
+			Assert.Equal(0.25, loaded[0].Vol);
 		}
 
 		[Fact]

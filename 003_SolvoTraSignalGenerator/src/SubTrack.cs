@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 
@@ -92,70 +93,70 @@ namespace SolvoTra.SignalGenerator
 		}
 		/// <summary>
 		/// A missing element keeps the field default; a present element must carry a V attribute,
-		/// and values are parsed with the current culture.
+		/// and values are parsed with the invariant culture (a decimal point), as GetNode writes them.
 		/// </summary>
 		public SubTrack(System.Xml.XmlNode node)
 		{
 			if(null != node["BF"])
-				BF = Double.Parse(node["BF"].Attributes["V"].InnerText);
+				BF = Double.Parse(node["BF"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			// A missing pattern element yields the default sine pattern.
 			BF_Pattern = LoadPattern(node["BF_Pattern"]);
 			if(null != node["BFC"])
-				BFC = Double.Parse(node["BFC"].Attributes["V"].InnerText);
+				BFC = Double.Parse(node["BFC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 
 			if(null != node["TAtt"])
-				TAtt = Double.Parse(node["TAtt"].Attributes["V"].InnerText);
+				TAtt = Double.Parse(node["TAtt"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["TOff"])
-				TOff = Double.Parse(node["TOff"].Attributes["V"].InnerText);
+				TOff = Double.Parse(node["TOff"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["TOn"])
-				TOn = Double.Parse(node["TOn"].Attributes["V"].InnerText);
+				TOn = Double.Parse(node["TOn"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 
 			if(null != node["Vol"])
-				Vol = Double.Parse(node["Vol"].Attributes["V"].InnerText);
+				Vol = Double.Parse(node["Vol"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["VolC"])
-				VolC = Double.Parse(node["VolC"].Attributes["V"].InnerText);
+				VolC = Double.Parse(node["VolC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 
 			if(null != node["BFM_Act"])
 				BFM_Act = Boolean.Parse(node["BFM_Act"].Attributes["V"].InnerText);
 			if(null != node["BFM_MD"])
-				BFM_MD = Double.Parse(node["BFM_MD"].Attributes["V"].InnerText);
+				BFM_MD = Double.Parse(node["BFM_MD"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["BFM_MDC"])
-				BFM_MDC = Double.Parse(node["BFM_MDC"].Attributes["V"].InnerText);
+				BFM_MDC = Double.Parse(node["BFM_MDC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["BFM_MF"])
-				BFM_MF = Double.Parse(node["BFM_MF"].Attributes["V"].InnerText);
+				BFM_MF = Double.Parse(node["BFM_MF"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["BFM_MFC"])
-				BFM_MFC = Double.Parse(node["BFM_MFC"].Attributes["V"].InnerText);
+				BFM_MFC = Double.Parse(node["BFM_MFC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			BFM_Pattern = LoadPattern(node["BFM_Pattern"]);
 			if(null != node["BFM_PS"])
-				BFM_PS = Double.Parse(node["BFM_PS"].Attributes["V"].InnerText);
+				BFM_PS = Double.Parse(node["BFM_PS"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 
 			if(null != node["PAM_Act"])
 				PAM_Act = Boolean.Parse(node["PAM_Act"].Attributes["V"].InnerText);
 			if(null != node["PAM_MD"])
-				PAM_MD = Double.Parse(node["PAM_MD"].Attributes["V"].InnerText);
+				PAM_MD = Double.Parse(node["PAM_MD"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["PAM_MDC"])
-				PAM_MDC = Double.Parse(node["PAM_MDC"].Attributes["V"].InnerText);
+				PAM_MDC = Double.Parse(node["PAM_MDC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["PAM_MF"])
-				PAM_MF = Double.Parse(node["PAM_MF"].Attributes["V"].InnerText);
+				PAM_MF = Double.Parse(node["PAM_MF"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["PAM_MFC"])
-				PAM_MFC = Double.Parse(node["PAM_MFC"].Attributes["V"].InnerText);
+				PAM_MFC = Double.Parse(node["PAM_MFC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			PAM_Pattern = LoadPattern(node["PAM_Pattern"]);
 			if(null != node["PAM_PS"])
-				PAM_PS = Double.Parse(node["PAM_PS"].Attributes["V"].InnerText);
+				PAM_PS = Double.Parse(node["PAM_PS"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 
 			if(null != node["SAM_Act"])
 				SAM_Act = Boolean.Parse(node["SAM_Act"].Attributes["V"].InnerText);
 			if(null != node["SAM_MD"])
-				SAM_MD = Double.Parse(node["SAM_MD"].Attributes["V"].InnerText);
+				SAM_MD = Double.Parse(node["SAM_MD"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["SAM_MDC"])
-				SAM_MDC = Double.Parse(node["SAM_MDC"].Attributes["V"].InnerText);
+				SAM_MDC = Double.Parse(node["SAM_MDC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["SAM_MF"])
-				SAM_MF = Double.Parse(node["SAM_MF"].Attributes["V"].InnerText);
+				SAM_MF = Double.Parse(node["SAM_MF"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			if(null != node["SAM_MFC"])
-				SAM_MFC = Double.Parse(node["SAM_MFC"].Attributes["V"].InnerText);
+				SAM_MFC = Double.Parse(node["SAM_MFC"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 			SAM_Pattern = LoadPattern(node["SAM_Pattern"]);
 			if(null != node["SAM_PS"])
-				SAM_PS = Double.Parse(node["SAM_PS"].Attributes["V"].InnerText);
+				SAM_PS = Double.Parse(node["SAM_PS"].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -216,7 +217,7 @@ namespace SolvoTra.SignalGenerator
 				for(ushort q=0; q<node.ChildNodes.Count; q++)
 				{
 					p1[int.Parse(node.ChildNodes[q].Attributes["I"].InnerText)] = 
-						double.Parse(node.ChildNodes[q].Attributes["V"].InnerText);
+						double.Parse(node.ChildNodes[q].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 				}
 				return p1;
 			}
@@ -287,7 +288,7 @@ namespace SolvoTra.SignalGenerator
 							
 								idx.InnerText = q.ToString();
 								idx = node.Attributes.Append(doc.CreateAttribute("V"));
-								idx.InnerText = Pattern_Value[q].ToString();
+								idx.InnerText = Pattern_Value[q].ToString(CultureInfo.InvariantCulture);
 							}
 						}
 					}
@@ -313,32 +314,33 @@ namespace SolvoTra.SignalGenerator
 			{
 				node = nd.AppendChild(doc.CreateElement("TOn"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				// Written with the current culture, matching the Double.Parse used when loading.
-				attr.InnerText = TOn.ToString();
+				// Written with the invariant culture, matching the Double.Parse used when loading, so a
+				// track saved under one culture loads under another.
+				attr.InnerText = TOn.ToString(CultureInfo.InvariantCulture);
 			}
 			if(TOff != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("TOff"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = TOff.ToString();
+				attr.InnerText = TOff.ToString(CultureInfo.InvariantCulture);
 			}
 			if(TAtt != 0.1)
 			{
 				node = nd.AppendChild(doc.CreateElement("TAtt"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = TAtt.ToString();
+				attr.InnerText = TAtt.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BF != 600)
 			{
 				node = nd.AppendChild(doc.CreateElement("BF"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BF.ToString();
+				attr.InnerText = BF.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BFC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("BFC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFC.ToString();
+				attr.InnerText = BFC.ToString(CultureInfo.InvariantCulture);
 			}
 			XmlNode p1node = PatternNode("BF_Pattern", BF_Pattern);
 			if(null != p1node)
@@ -351,13 +353,13 @@ namespace SolvoTra.SignalGenerator
 			{
 				node = nd.AppendChild(doc.CreateElement("Vol"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = Vol.ToString();
+				attr.InnerText = Vol.ToString(CultureInfo.InvariantCulture);
 			}
 			if(VolC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("VolC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = VolC.ToString();
+				attr.InnerText = VolC.ToString(CultureInfo.InvariantCulture);
 			}
 			// Activation flags are written only when true; an absent flag loads as false.
 			if(BFM_Act)
@@ -375,31 +377,31 @@ namespace SolvoTra.SignalGenerator
 			{
 				node = nd.AppendChild(doc.CreateElement("BFM_MF"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFM_MF.ToString();
+				attr.InnerText = BFM_MF.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BFM_MFC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("BFM_MFC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFM_MFC.ToString();
+				attr.InnerText = BFM_MFC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BFM_MD != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("BFM_MD"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFM_MD.ToString();
+				attr.InnerText = BFM_MD.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BFM_MDC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("BFM_MDC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFM_MDC.ToString();
+				attr.InnerText = BFM_MDC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(BFM_PS != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("BFM_PS"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = BFM_PS.ToString();
+				attr.InnerText = BFM_PS.ToString(CultureInfo.InvariantCulture);
 			}
 			if(PAM_Act)
 			{
@@ -416,31 +418,31 @@ namespace SolvoTra.SignalGenerator
 			{
 				node = nd.AppendChild(doc.CreateElement("PAM_MF"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = PAM_MF.ToString();
+				attr.InnerText = PAM_MF.ToString(CultureInfo.InvariantCulture);
 			}
 			if(PAM_MFC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("PAM_MFC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = PAM_MFC.ToString();
+				attr.InnerText = PAM_MFC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(PAM_MD != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("PAM_MD"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = PAM_MD.ToString();
+				attr.InnerText = PAM_MD.ToString(CultureInfo.InvariantCulture);
 			}
 			if(PAM_MDC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("PAM_MDC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = PAM_MDC.ToString();
+				attr.InnerText = PAM_MDC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(PAM_PS != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("PAM_PS"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = PAM_PS.ToString();
+				attr.InnerText = PAM_PS.ToString(CultureInfo.InvariantCulture);
 			}
 			if(SAM_Act)
 			{
@@ -457,31 +459,31 @@ namespace SolvoTra.SignalGenerator
 			{
 				node = nd.AppendChild(doc.CreateElement("SAM_MF"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = SAM_MF.ToString();
+				attr.InnerText = SAM_MF.ToString(CultureInfo.InvariantCulture);
 			}
 			if(SAM_MFC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("SAM_MFC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = SAM_MFC.ToString();
+				attr.InnerText = SAM_MFC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(SAM_MD != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("SAM_MD"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = SAM_MD.ToString();
+				attr.InnerText = SAM_MD.ToString(CultureInfo.InvariantCulture);
 			}
 			if(SAM_MDC != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("SAM_MDC"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = SAM_MDC.ToString();
+				attr.InnerText = SAM_MDC.ToString(CultureInfo.InvariantCulture);
 			}
 			if(SAM_PS != 0.0)
 			{
 				node = nd.AppendChild(doc.CreateElement("SAM_PS"));
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
-				attr.InnerText = SAM_PS.ToString();
+				attr.InnerText = SAM_PS.ToString(CultureInfo.InvariantCulture);
 			}
 			return nd;
 		}

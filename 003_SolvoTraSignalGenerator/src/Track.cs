@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -61,7 +62,7 @@ namespace SolvoTra.SignalGenerator
         public Track(XmlNode node)
         {
             m_TrackName = node.Attributes["Name"].InnerText;
-            m_TrackTime = Double.Parse(node.Attributes["Time"].InnerText);
+            m_TrackTime = Double.Parse(node.Attributes["Time"].InnerText, CultureInfo.InvariantCulture);
             m_SubTracks = new SubTrack[node["Subtracks"].ChildNodes.Count];
             for (int i = 0; i < node["Subtracks"].ChildNodes.Count; i++)
                 m_SubTracks[i] = new SubTrack(node["Subtracks"].ChildNodes[i]);
@@ -348,7 +349,7 @@ namespace SolvoTra.SignalGenerator
             XmlDocument doc = new XmlDocument();
             XmlNode node = doc.CreateElement("Track");
             node.Attributes.Append(doc.CreateAttribute("Name")).InnerText = this.TrackName;
-            node.Attributes.Append(doc.CreateAttribute("Time")).InnerText = this.TrackTime.ToString();
+            node.Attributes.Append(doc.CreateAttribute("Time")).InnerText = this.TrackTime.ToString(CultureInfo.InvariantCulture);
             XmlNode subTracksNode = node.AppendChild(doc.CreateElement("Subtracks"));
             subTracksNode.Attributes.Append(doc.CreateAttribute("Length")).InnerText = this.m_SubTracks.Length.ToString();
             for(int i = 0; i < this.m_SubTracks.Length; i++)
