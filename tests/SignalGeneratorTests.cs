@@ -61,6 +61,11 @@ namespace SolvoTra.Tests
 			Assert.Equal(0.5, at[705], 6);
 			Assert.Equal(0, at[710]);
 			Assert.Equal(0, (short)s[0]);
+			// A TOffset of 0.2 s starts the cycle that far in: the fade-in is half done at step 50.
+			s.Gen.Load(t);
+			gate.TOffset.Value = 0.2;
+			s.Steps(50);
+			Assert.Equal(0.5, (double)gate, 6);
 		}
 
 		[Fact]

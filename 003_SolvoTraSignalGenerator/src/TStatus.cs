@@ -79,8 +79,9 @@ namespace SolvoTra.SignalGenerator
             if (TOff <= 0 || TOn <= 0)
                 return 1.0;
             
-            // Steps past the last full cycle are wrapped back to the start of the cycle.
-            uint StepInDefinition = (uint)(StepCount % TotalSteps);
+            // Steps past the last full cycle are wrapped back to the start of the cycle; TOffset
+            // shifts the cycle, which then runs that many seconds ahead.
+            uint StepInDefinition = (uint)((StepCount + (ulong)Math.Round(TOffset * SamplesPerSecond)) % TotalSteps);
 
             //Off period
             if (StepInDefinition < TOffSteps)
