@@ -147,6 +147,8 @@ namespace SolvoTra.Tests
 			Assert.Equal(2.5, loaded.TrackTime);
 			Assert.Equal(1000.5, loaded[0].BF);
 			Assert.Equal(0.25, loaded[0].Vol);
+			// A sub-track without patterns saves, and loads with the default sine.
+			Assert.Equal(360, new SubTrack(new SubTrack().GetNode()).BF_Pattern.Length);
 		}
 
 		[Fact]

@@ -225,10 +225,13 @@ namespace SolvoTra.SignalGenerator
 
 		/// <summary>
 		/// Returns null when the pattern equals the built-in sine, so the element is left out and
-		/// LoadPattern rebuilds the sine on load.
+		/// LoadPattern rebuilds the sine on load. A sub-track without the pattern (made by the
+		/// parameterless constructor, or loaded with an unknown pattern type) saves so too.
 		/// </summary>
 		private System.Xml.XmlNode PatternNode(string PatternName, double[] Pattern_Value)
 		{
+			if(null == Pattern_Value)
+				return null;
 			SoundPattern sp;
 			XmlDocument doc = new XmlDocument();
 			XmlNode nd = doc.CreateElement(PatternName);
