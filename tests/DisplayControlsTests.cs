@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using SolvoTra.DisplayControls;
 using SolvoTra.DisplayControls.DisplayControls;
 using SolvoTra.SignalGenerator;
 using Xunit;
@@ -33,6 +34,17 @@ namespace SolvoTra.Tests
 				Assert.Equal(20m, editor.Value);
 				Assert.Equal(1, count);
 				Assert.Equal(0.2, (double)volume, 9);
+			}
+		}
+
+		[Fact]
+		public void AResizedPatternDisplayReleasesTheBuffersOfItsOldSize()
+		{
+			using (SoundPatternDisplay display = new SoundPatternDisplay())
+			{
+				System.Drawing.Image old = Program.Field<System.Drawing.Image>(display, "OffScreenImage");
+				display.Size = new System.Drawing.Size(200, 90);
+				Assert.Throws<System.ArgumentException>(() => old.Width);
 			}
 		}
 

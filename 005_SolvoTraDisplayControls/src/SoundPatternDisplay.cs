@@ -228,7 +228,15 @@ namespace SolvoTra.DisplayControls
         {
             ControlRect = new Rectangle(0, 0, Width-1, Height-1);
             
-            // Both buffers match the current size; they are rebuilt on every resize.
+            // Both buffers match the current size; they are rebuilt on every resize, and those of
+            // the old size released.
+            if (OffScreenImage != null)
+            {
+                gOffScreen.Dispose();
+                OffScreenImage.Dispose();
+                gOffScreen2.Dispose();
+                OffScreenImage2.Dispose();
+            }
             OffScreenImage = new Bitmap(Width, Height);
             gOffScreen = Graphics.FromImage(OffScreenImage);
                 
