@@ -366,6 +366,10 @@ namespace SolvoTra.SignalGenerator
 				lock(m_GeneratorInfo)
 				{
 				}
+				// A start while a stop fades ends that stop first, so its timer tick does not stop
+				// the new stream.
+				if(StopBufferTimer.Enabled)
+					StopApplicationSoundBuffer(StopBufferTimer, EventArgs.Empty);
 				// Calling this again while already streaming does not restart the device, but it
 				// still returns true.
 				if(!IsStreaming)
