@@ -394,6 +394,9 @@ namespace SolvoTra.SignalGenerator
 		{
 			if(m_Waveout != null && !m_Waveout.Disposed)
 			{
+				// A stop already fading keeps the volumes it saved before the fade.
+				if(StopBufferTimer.Enabled)
+					return true;
 				//Fade out the sound before stoping.
 				m_Prev_Volume = new double[Channels];
 				for(int i=0; i<Channels; ++i)
