@@ -601,10 +601,11 @@ namespace SolvoTra.SignalGenerator
 			if(!m_Disposed)
 			{
 				// This starts the fade, but the device is disposed on the next line, before the
-				// timer tick that would stop it.
+				// timer tick that would stop it; the timer goes with it, so that tick never comes.
 				StopSoundStream();
 
 				m_Waveout.Dispose();
+				StopBufferTimer.Dispose();
 				
 				SoundStreamStarted = null;
 				SoundStreamStopped = null;
