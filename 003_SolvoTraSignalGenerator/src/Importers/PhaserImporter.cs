@@ -40,7 +40,9 @@ namespace SolvoTra.SignalGenerator.Importers
 			while (reader.Peek() > -1)
 				StreamArray.Add(reader.ReadLine());
 
-			if ((string)StreamArray[3] != "Phaser 3.0.010820" &&
+			// The version is the fourth line; a shorter file is no Phaser file either.
+			if (StreamArray.Count < 4 ||
+				(string)StreamArray[3] != "Phaser 3.0.010820" &&
 				(string)StreamArray[3] != "Phaser 3.0.010420 [RC 2]" &&
 				(string)StreamArray[3] != "Phaser 3.0.020202" &&
 				(string)StreamArray[3] != "Phaser 3.0.001212 [RC 1]" &&
