@@ -144,6 +144,8 @@ namespace SolvoTra.SignalGenerator.WaveLib
 			{
 				WaveNative.waveOutUnprepareHeader(m_AssociatedDevice, ref m_Header, Marshal.SizeOf(m_Header));
 				m_HeaderHandle.Free();
+				// Also the handle in dwUser that the callback finds this buffer by, so it can be collected.
+				((GCHandle)m_Header.dwUser).Free();
 				m_Header.lpData = IntPtr.Zero;
 			}
 
