@@ -153,6 +153,7 @@ namespace SolvoTra.SignalGenerator.WaveLib
 			{
 				m_HeaderDataHandle.Free();
 			}
+			m_PlayEvent.Close();
 			
 			GC.SuppressFinalize(this);
 		}
