@@ -287,6 +287,7 @@ namespace SolvoTra.DisplayControls
                 Pen myPen = new Pen(m_IndicatorColor, 2);
                 int indX = GetIndicatorX();
                 gOffScreen.DrawLine(myPen, indX, 3, indX, Height-4);
+                myPen.Dispose();
             }
 			
             e.Graphics.DrawImage(OffScreenImage, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, GraphicsUnit.Pixel);
