@@ -193,6 +193,7 @@ namespace SolvoTra.DisplayControls
                     
                 for (int i = 1; i < cols; i++)
                     gOffScreen2.DrawLine(gridPen, 2, (int)(Math.Round(i*dy)), Width-3, (int)(Math.Round(i*dy)));
+                gridPen.Dispose();
             }
 
           
@@ -215,6 +216,7 @@ namespace SolvoTra.DisplayControls
                 gOffScreen2.DrawLine(myPen, (int)i, prevY, i+1, curY);
                 prevY = curY;
             }
+            myPen.Dispose();
         }
 
         private int GetIndicatorX()
