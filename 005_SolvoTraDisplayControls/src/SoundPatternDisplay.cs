@@ -155,13 +155,11 @@ namespace SolvoTra.DisplayControls
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             SetStyle(ControlStyles.DoubleBuffer, true);
             // The buffers made in SetDimensions need a pattern, so one must exist before the first
-            // resize.
+            // resize, and be the sine already, which the buffer drawn then shows.
             m_SoundPattern = new SoundPattern(null, 360, 0, 0.100);
+            m_SoundPattern.SetAsSine();
             
             InitializeComponent();
-
-
-            m_SoundPattern.SetAsSine();
            
         }
 
