@@ -197,12 +197,13 @@ namespace SolvoTra.ExternalDevices
                 return false;
 
             // One DataReceived signal can arrive before the full reply, so if too few bytes are
-            // buffered the event is reset and one more signal is awaited.
+            // buffered the event is reset and one more signal is awaited, unless the rest came
+            // before the reset (its signal is gone then).
             if (m_SerialPort.BytesToRead < Response.Length)
             {
                 m_Response.Reset();
 
-                if (!m_Response.WaitOne(Timeout, false))
+                if (m_SerialPort.BytesToRead < Response.Length && !m_Response.WaitOne(Timeout, false))
                     return false;
             }
 
