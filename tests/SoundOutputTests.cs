@@ -137,6 +137,26 @@ namespace SolvoTra.Tests
 			Assert.Equal(0.2, l_Gen.GeneratorInfo[0].Volume.Value, 9);
 		}
 
+		[Fact]
+		public void ADeviceThatCannotBeOpenedIsNotFed()
+		{
+			// Device 3 is not there (the stand-in has one), as a device kept in the settings may be gone since.
+			SignalGenerator.SignalGenerator l_Gen = new SignalGenerator.SignalGenerator(new WaveFormat(8000, 16, 2), 3);
+			l_Gen.StartSoundStream();
+			Thread.Sleep(500);
+			Assert.Equal(0UL, l_Gen.StepCount);
+		}
+
+		[Fact]
+		public void ADeviceDisposedWhilePlayingIsClosed()
+		{
+			WaveOut l_Out = new WaveOut(-1, new WaveFormat(8000, 16, 2), 1, 3);
+			l_Out.Start();
+			Assert.True(WaitUntil(() => l_Out.Handle != IntPtr.Zero));
+			l_Out.Dispose();
+			Assert.Equal(IntPtr.Zero, l_Out.Handle);
+		}
+
 		// Seconds of a stream of MPEG-1 Layer III frames at 128 kbit/s and 44100 Hz; every frame is checked.
 		private static double Mp3Seconds(byte[] File)
 		{

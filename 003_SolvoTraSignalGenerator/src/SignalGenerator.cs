@@ -179,9 +179,9 @@ namespace SolvoTra.SignalGenerator
 		/// </summary>
 		~SignalGenerator()
 		{
-			// The finalizer calls the same Dispose, so the device and the ET312 controller are
-			// released even when Dispose is never called.
-			Dispose();
+			// Releases nothing: the device has a finalizer of its own, and the stop timer and the
+			// ET312 controller (the one every generator shares, the exporters' copies too) are
+			// managed objects that only Dispose touches.
 		}
 
 
@@ -366,6 +366,10 @@ namespace SolvoTra.SignalGenerator
 				lock(m_GeneratorInfo)
 				{
 				}
+				// A start while a stop fades ends that stop first, so its timer tick does not stop
+				// the new stream.
+				if(StopBufferTimer.Enabled)
+					StopApplicationSoundBuffer(StopBufferTimer, EventArgs.Empty);
 				// Calling this again while already streaming does not restart the device, but it
 				// still returns true.
 				if(!IsStreaming)
@@ -390,6 +394,9 @@ namespace SolvoTra.SignalGenerator
 		{
 			if(m_Waveout != null && !m_Waveout.Disposed)
 			{
+				// A stop already fading keeps the volumes it saved before the fade.
+				if(StopBufferTimer.Enabled)
+					return true;
 				//Fade out the sound before stoping.
 				m_Prev_Volume = new double[Channels];
 				for(int i=0; i<Channels; ++i)
@@ -594,10 +601,11 @@ namespace SolvoTra.SignalGenerator
 			if(!m_Disposed)
 			{
 				// This starts the fade, but the device is disposed on the next line, before the
-				// timer tick that would stop it.
+				// timer tick that would stop it; the timer goes with it, so that tick never comes.
 				StopSoundStream();
 
 				m_Waveout.Dispose();
+				StopBufferTimer.Dispose();
 				
 				SoundStreamStarted = null;
 				SoundStreamStopped = null;

@@ -155,13 +155,11 @@ namespace SolvoTra.DisplayControls
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             SetStyle(ControlStyles.DoubleBuffer, true);
             // The buffers made in SetDimensions need a pattern, so one must exist before the first
-            // resize.
+            // resize, and be the sine already, which the buffer drawn then shows.
             m_SoundPattern = new SoundPattern(null, 360, 0, 0.100);
+            m_SoundPattern.SetAsSine();
             
             InitializeComponent();
-
-
-            m_SoundPattern.SetAsSine();
            
         }
 
@@ -193,6 +191,7 @@ namespace SolvoTra.DisplayControls
                     
                 for (int i = 1; i < cols; i++)
                     gOffScreen2.DrawLine(gridPen, 2, (int)(Math.Round(i*dy)), Width-3, (int)(Math.Round(i*dy)));
+                gridPen.Dispose();
             }
 
           
@@ -215,6 +214,7 @@ namespace SolvoTra.DisplayControls
                 gOffScreen2.DrawLine(myPen, (int)i, prevY, i+1, curY);
                 prevY = curY;
             }
+            myPen.Dispose();
         }
 
         private int GetIndicatorX()
@@ -228,7 +228,15 @@ namespace SolvoTra.DisplayControls
         {
             ControlRect = new Rectangle(0, 0, Width-1, Height-1);
             
-            // Both buffers match the current size; they are rebuilt on every resize.
+            // Both buffers match the current size; they are rebuilt on every resize, and those of
+            // the old size released.
+            if (OffScreenImage != null)
+            {
+                gOffScreen.Dispose();
+                OffScreenImage.Dispose();
+                gOffScreen2.Dispose();
+                OffScreenImage2.Dispose();
+            }
             OffScreenImage = new Bitmap(Width, Height);
             gOffScreen = Graphics.FromImage(OffScreenImage);
                 
@@ -279,6 +287,7 @@ namespace SolvoTra.DisplayControls
                 Pen myPen = new Pen(m_IndicatorColor, 2);
                 int indX = GetIndicatorX();
                 gOffScreen.DrawLine(myPen, indX, 3, indX, Height-4);
+                myPen.Dispose();
             }
 			
             e.Graphics.DrawImage(OffScreenImage, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, GraphicsUnit.Pixel);
