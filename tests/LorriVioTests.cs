@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading;
 using LorriVio;
 using Xunit;
@@ -15,13 +16,14 @@ namespace SolvoTra.Tests
 	public class LorriVioTests
 	{
 		[Fact]
-		public void PacketReadsTypedValuesBackInOrderAndRefusesTheWrongType()
+		public void PacketReadsTypedValuesBackInOrderAndRefusesWrongAndForeignTypes()
 		{
 			MPacket packet = new MPacket();
 			packet.Write(7);
 			packet.Write("text");
 			packet.Write(2.5);
 			packet.Write(new byte[] { 1, 2, 3 });
+			packet.Write(new Version(1, 0)); // a type no packet carries
 			MPacket received = new MPacket(packet.ToArray(true), true, 1);
 
 			Assert.Equal(7, received.ReadInt());
@@ -30,6 +32,7 @@ namespace SolvoTra.Tests
 			Assert.Equal(2.5, received.ReadDouble());
 			Assert.Throws<ArgumentException>(() => received.Read(typeof(byte), 2));
 			Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])received.Read(typeof(byte), 3));
+			Assert.Throws<SerializationException>(() => received.Read());
 		}
 
 		[Fact]

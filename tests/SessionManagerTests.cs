@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using SolvoTra.SignalGenerator;
 using SolvoTra.SignalGenerator.WaveLib;
@@ -86,6 +87,10 @@ namespace SolvoTra.Tests
 
 			File.Delete(l_File);
 			Assert.False(l_Loaded.Load(Path.Combine(Folder("Sessions"), "SmTest missing.SmrtStm2")));
+
+			Session l_Foreign = new Session(2);
+			l_Foreign.m_Tracks.Add(new Version(1, 0)); // a type no session file holds
+			Assert.Throws<SerializationException>(() => Session.Deserialize(l_Foreign.Serialize()));
 		}
 
 		[Fact]

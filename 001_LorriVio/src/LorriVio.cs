@@ -604,6 +604,7 @@ namespace LorriVio
 			m_Mode						= Mode.None;
 			m_PacketData				= new MemoryStream();
 			m_Formatter					= new BinaryFormatter();
+			m_Formatter.Binder			= new MPacketBinder();
 		}
 
 		/// <summary>
@@ -644,6 +645,7 @@ namespace LorriVio
 			m_PacketID					= p_PacketID;
 			m_Mode						= Mode.None;
 			m_Formatter					= new BinaryFormatter();
+			m_Formatter.Binder			= new MPacketBinder();
 			if(!Compressed)
 			{
 				m_PacketData			= new MemoryStream(m_RawData);
@@ -1046,6 +1048,32 @@ namespace LorriVio
 		#endregion IComparable Members
 	}
 
+	/// <summary>
+	/// Binds only the types that packets and session files carry: those of LorriVio, SolvoTraProtocol and
+	/// SolvoTraSignalGenerator, primitives, enums, strings, dates, arrays of these and the ArrayList and Hashtable
+	/// that hold them; any other type is refused with a SerializationException
+	/// </summary>
+	public sealed class MPacketBinder : SerializationBinder
+	{
+		private static readonly string[] m_Assemblies = { "LorriVio", "SolvoTraProtocol", "SolvoTraSignalGenerator" };
 
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName, false);
+			if(type == null || !IsAllowed(type))
+				throw new SerializationException("Type not allowed: " + typeName);
+			return type;
+		}
 
+		private static bool IsAllowed(Type type)
+		{
+			while(type.IsArray)
+				type = type.GetElementType();
+			return Array.IndexOf(m_Assemblies, type.Assembly.GetName().Name) >= 0 ||
+				type.IsPrimitive || type.IsEnum ||
+				type == typeof(string) || type == typeof(decimal) ||
+				type == typeof(DateTime) || type == typeof(TimeSpan) ||
+				type == typeof(ArrayList) || type == typeof(Hashtable);
+		}
+	}
 }

@@ -115,6 +115,7 @@ namespace SolvoTra.SignalGenerator
 			try
 			{
 				BinaryFormatter bf=new BinaryFormatter();
+				bf.Binder=new LorriVio.MPacketBinder();
 				Session o=(Session)bf.Deserialize(str);
 				return o;
 			}
