@@ -81,6 +81,12 @@ namespace LorriVio
 			{
 				socket = listener.EndAccept(ar);
 			}
+			catch(SocketException)
+			{
+				// the client reset its connection before the accept completed: go on accepting the others
+				listener.BeginAccept(new AsyncCallback(ASyncAccept),listener);
+				return;
+			}
 			catch(System.Exception)
 			{
 				return;
