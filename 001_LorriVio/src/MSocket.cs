@@ -904,8 +904,10 @@ namespace LorriVio
 		{
 			MemoryStream stream=new MemoryStream();
 				
-            byte[] invdata = InsertDelimiterInvalidators(Packet.ToArray(true));
-			byte[] invlen = InsertDelimiterInvalidators(IntToByteArray(invdata.Length));
+            byte[] data = Packet.ToArray(true);
+            byte[] invdata = InsertDelimiterInvalidators(data);
+			// the length of the data as the receiver finds it, once the invalidators are removed
+			byte[] invlen = InsertDelimiterInvalidators(IntToByteArray(data.Length));
 			byte[] invid = InsertDelimiterInvalidators(LongToByteArray(Packet.PacketID));
 			stream.Write(Delimiter,0,Delimiter.Length);
 			stream.Write(invid,0,invid.Length);
