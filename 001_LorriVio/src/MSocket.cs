@@ -662,7 +662,7 @@ namespace LorriVio
 		/// <returns>Byte array without the invalidators</returns>
 		private byte[] RemoveDelimiterInvalidators(byte[] Data)
 		{
-			MemoryStream res = new MemoryStream(Data);
+			MemoryStream res = new MemoryStream(Data.Length);
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
