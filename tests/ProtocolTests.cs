@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using SolvoTra.Protocol;
@@ -29,6 +30,14 @@ namespace SolvoTra.Tests
 			{
 				queue.Dispose();
 			}
+		}
+
+		[Fact]
+		public void AUserInfoFindsAnEqualOneAsAHashtableKey()
+		{
+			Hashtable users = new Hashtable();
+			users[new UserInfo(7, new UserInfo())] = "seven";
+			Assert.Equal("seven", users[new UserInfo(7, new UserInfo())]);
 		}
 	}
 }

@@ -65,12 +65,11 @@ namespace SolvoTra.Protocol
 				return false;
 		}
 		/// <summary>
-		/// The hash comes from the base and not from OnlineUserID. Equal objects can therefore hash
-		/// differently, which matters for hashtable keys.
+		/// The hash comes from OnlineUserID, as equality does, so equal objects find each other as hashtable keys.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return m_OnlineUserID.GetHashCode();
 		}
 	}
 }
