@@ -33,6 +33,24 @@ namespace SolvoTra.Tests
 		}
 
 		[Fact]
+		public void DeltaQueueDequeuesWhileItsThreadRequeuesAnItem()
+		{
+			DeltaQueue<string> queue = new DeltaQueue<string>();
+			try
+			{
+				for(int i = 0; i < 50; i++)
+					queue.Enqueue(new DeltaQueueItem<string>("waiting " + i, 60000, false));
+				queue.Enqueue(new DeltaQueueItem<string>("ticking", 1, true));
+				for(int i = 0; i < 100000; i++)
+					queue.Dequeue("absent");
+			}
+			finally
+			{
+				queue.Dispose();
+			}
+		}
+
+		[Fact]
 		public void AUserInfoFindsAnEqualOneAsAHashtableKey()
 		{
 			Hashtable users = new Hashtable();

@@ -287,8 +287,11 @@ namespace SolvoTra.Protocol
 		}
 		public void Dequeue(ItemType Item)
 		{
-			DeltaQueueItem<ItemType> NextItem = this[Item];
+			DeltaQueueItem<ItemType> NextItem;
 			int index;
+
+			// looked up under the lock: the worker thread removes and reinserts items meanwhile
+			lock(m_ItemsQueue) {	NextItem = this[Item];  }
 
 			if(NextItem != null)
 			{
