@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using SolvoTra.Protocol;
 using Xunit;
@@ -25,6 +26,29 @@ namespace SolvoTra.Tests
 				Assert.True(done.Wait(5000));
 				Thread.Sleep(300);
 				Assert.Equal(new[] { "early", "late" }, timedOut);
+			}
+			finally
+			{
+				queue.Dispose();
+			}
+		}
+
+		[Fact]
+		public void DeltaQueueTimesAnItemEnqueuedDuringAWaitFromItsEnqueue()
+		{
+			DeltaQueue<string> queue = new DeltaQueue<string>();
+			Stopwatch watch = new Stopwatch();
+			long shortAt = -1;
+			ManualResetEvent shortDone = new ManualResetEvent(false);
+			queue.OnItemTimeOut += (q, item, delta) => { if(item.Item == "short") { shortAt = watch.ElapsedMilliseconds; shortDone.Set(); } };
+			try
+			{
+				queue.Enqueue(new DeltaQueueItem<string>("long", 1000, false));
+				Thread.Sleep(600);
+				watch.Start();
+				queue.Enqueue(new DeltaQueueItem<string>("short", 300, false));
+				Assert.True(shortDone.WaitOne(5000));
+				Assert.InRange(shortAt, 250, 700);
 			}
 			finally
 			{

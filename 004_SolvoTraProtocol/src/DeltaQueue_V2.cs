@@ -87,6 +87,8 @@ namespace SolvoTra.Protocol
 		private Thread m_Thread;
 		private AutoResetEvent m_QueueNotEmpty;
 		private ArrayList m_ItemsQueue;
+		// when the head's delta was last counted down, by the worker or by Enqueue
+		private DateTime m_Time;
 		#endregion
 
 		#region Event Decleration
@@ -173,18 +175,10 @@ namespace SolvoTra.Protocol
 						dtime = item.TimeDelta >= 0 ? item.TimeDelta : 0;
 					}
 				}
-				DateTime time = DateTime.Now;
 
-				// Woken early means the real elapsed time is used. A timeout means the full head
-				// delta has passed.
-				if(m_QueueNotEmpty.WaitOne(dtime, true))
-				{
-					total_dtime = (int)(DateTime.Now - time).TotalMilliseconds;
-				}
-				else
-				{
-					total_dtime = dtime;
-				}
+				// Woken early or not, the real time elapsed since the head was last counted down is
+				// used; Enqueue counts it down too before it places a new item.
+				m_QueueNotEmpty.WaitOne(dtime, true);
 
 				if(m_Terminated)
 					break;
@@ -193,6 +187,8 @@ namespace SolvoTra.Protocol
 				{
 					if(m_ItemsQueue.Count == 0)
 						continue;
+					total_dtime = (int)(DateTime.Now - m_Time).TotalMilliseconds;
+					m_Time = DateTime.Now;
 
 					// Expires every leading item whose delta fits in the elapsed time. The first
 					// one that does not fit has its delta reduced by the time remaining, which
@@ -281,6 +277,11 @@ namespace SolvoTra.Protocol
 				if(this[NewItem.Item] != null)
 					return;
 
+				// the time the worker has waited so far is taken from the head first, so that the new
+				// item's delta counts from now
+				if(m_ItemsQueue.Count > 0)
+					((DeltaQueueItem<ItemType>)m_ItemsQueue[0]).TimeDelta -= (int)(DateTime.Now - m_Time).TotalMilliseconds;
+				m_Time = DateTime.Now;
 				UnsafeEnqueue(NewItem);
 			}
 			m_QueueNotEmpty.Set();
