@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -101,6 +102,51 @@ namespace SolvoTra.Tests
 			{
 				client.Disconnect("test over");
 				server.Deactivate();
+			}
+		}
+
+		[Fact]
+		public void AnUnacknowledgedPacketIsResentAfterItsTimeoutWhileLaterOnesAreSent()
+		{
+			Socket listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			listener.Bind(new IPEndPoint(IPAddress.Loopback, 17613));
+			listener.Listen(1); // a peer that acknowledges nothing
+			MSocket client = new MSocket();
+			ManualResetEvent connected = new ManualResetEvent(false), resent = new ManualResetEvent(false);
+			Socket peer = null;
+			Stopwatch watch = new Stopwatch();
+			long resentAt = -1;
+			int firstSends = 0;
+			client.OnConnected += sock => connected.Set();
+			client.OnSending += (sock, p) =>
+			{
+				if(p.PacketID == 1 && Interlocked.Increment(ref firstSends) == 2)
+				{
+					resentAt = watch.ElapsedMilliseconds;
+					resent.Set();
+				}
+			};
+			try
+			{
+				client.Connect(IPAddress.Loopback, 17613);
+				Assert.True(connected.WaitOne(5000));
+				peer = listener.Accept();
+				watch.Start();
+				for(int i = 0; i < 5; i++)
+				{
+					MPacket packet = new MPacket();
+					packet.Write(i);
+					client.SendPacket(packet);
+					Thread.Sleep(300);
+				}
+				Assert.True(resent.WaitOne(5000));
+				Assert.InRange(resentAt, 1900, 2500); // the packet timeout is 2 s
+			}
+			finally
+			{
+				client.Disconnect("test over");
+				peer?.Close();
+				listener.Close();
 			}
 		}
 

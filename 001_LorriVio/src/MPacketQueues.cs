@@ -17,6 +17,7 @@ namespace LorriVio
 		private ArrayList m_SocketList;
 		private AutoResetEvent m_SentQueueNotEmpty;
 		private ArrayList m_SentPacketsBuffer; // MSentQueueItem
+		private DateTime m_Charged; // when the head's TimeDelta was last counted down
 		private static MPacketQueues m_Queue; 
 		
 		/// <summary>
@@ -150,6 +151,12 @@ namespace LorriVio
 			if(NewItem.Socket.SocketID == -1)
 				return;
 
+			// The time since the head was last counted down is taken from it first, so the new item's
+			// due time counts from now.
+			if(m_SentPacketsBuffer.Count > 0)
+				((MSentQueueItem)m_SentPacketsBuffer[0]).TimeDelta -= (int)(DateTime.Now - m_Charged).TotalMilliseconds;
+			m_Charged = DateTime.Now;
+
 			int DeltaTime = 0;
 			int Index = 0;
 			int m = 0;
@@ -235,12 +242,11 @@ namespace LorriVio
 						if(m_SentPacketsBuffer.Count > 0)
 						{
 							MSentQueueItem item = (MSentQueueItem)m_SentPacketsBuffer[0];
-							WaitForMsec = item.TimeDelta;
+							WaitForMsec = Math.Max(item.TimeDelta, 0);
 						}
 					}
 					//wait
-					if(m_SentQueueNotEmpty.WaitOne(WaitForMsec , true))
-						WaitForMsec = m_ThreadInterval;
+					m_SentQueueNotEmpty.WaitOne(WaitForMsec , true);
 					if(m_Terminated)
 						break;
 				}
@@ -250,10 +256,10 @@ namespace LorriVio
 					if(m_SentPacketsBuffer.Count == 0)
 						continue;
 
-					// When the wait was cut short by a Set, WaitForMsec was reset to
-					// m_ThreadInterval, so that interval is the time charged against the head of
-					// the queue.
-					int DeltaTime = WaitForMsec;
+					// The real time since the head was last counted down is charged against it,
+					// whether the wait was cut short by a Set or not, the sleep below included.
+					int DeltaTime = (int)(DateTime.Now - m_Charged).TotalMilliseconds;
+					m_Charged = DateTime.Now;
 					while(DeltaTime >= 0 && m_SentPacketsBuffer.Count > 0)
 					{
 						MSentQueueItem item = (MSentQueueItem)m_SentPacketsBuffer[0];
