@@ -70,6 +70,7 @@ namespace SolvoTra.Tests
 				acceptedReady.Set();
 			};
 			server.Activate();
+			Assert.True(server.Active);
 			MSocket client = new MSocket();
 			client.OnReceived += Collect(atClient, clientDone);
 			client.OnConnected += sock => connected.Set();

@@ -27,6 +27,11 @@ namespace LorriVio
         /// </summary>
 		protected Socket m_Socket;
 
+		/// <summary>
+		/// Set by Activate, cleared by Deactivate: a listening socket is never Connected
+		/// </summary>
+		private bool m_Active;
+
 		#endregion
 
 		#region events
@@ -120,6 +125,7 @@ namespace LorriVio
 		{
 			m_Socket.Listen(100);
 			m_Socket.BeginAccept(new AsyncCallback(ASyncAccept),m_Socket);
+			m_Active = true;
 		}
 
 		/// <summary>
@@ -127,6 +133,7 @@ namespace LorriVio
 		/// </summary>
 		public void Deactivate()
 		{
+			m_Active = false;
 			m_Socket.Close();
 		}
 
@@ -137,7 +144,7 @@ namespace LorriVio
 		{
 			get
 			{
-				return m_Socket.Connected;
+				return m_Active;
 			}
 		}
 
@@ -151,6 +158,7 @@ namespace LorriVio
 			if(m_Socket == null)
 				return;
 
+			m_Active = false;
 			if(m_Socket.Connected)
 				m_Socket.Shutdown(SocketShutdown.Both);
 
