@@ -404,7 +404,8 @@ namespace LorriVio
 				return;
 			}
 
-			m_BytesSent		+= sentbytes;
+			// sends complete on pool threads at the same time: the count is added atomically
+			Interlocked.Add(ref m_BytesSent, sentbytes);
 			if(OnSent	!= null)
 				OnSent(this, sentbytes);
 		}
