@@ -47,9 +47,11 @@ namespace LorriVio
 		/// Gets the sent queue. there is only one queue per program
 		/// </summary>
 		/// <returns>returns a sent queue</returns>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static MPacketQueues GetQueue(MSocket socket)
 		{
-			// One instance is shared by every socket; each call also registers the given socket.
+			// One instance is shared by every socket, made once as calls are synchronized; each call also
+			// registers the given socket.
 			if(m_Queue == null)
 				m_Queue = new MPacketQueues(socket);
 			m_Queue.AddSocket(socket);
