@@ -1266,6 +1266,7 @@ namespace LorriVio
 			UnsetSocketEvents();
 			if(m_ReceivingStream!=null)
 				m_ReceivingStream.Close();
+			GC.SuppressFinalize(this);
 		}
 
 		#endregion
