@@ -1264,6 +1264,10 @@ namespace LorriVio
 		{
 			Disposing();
 			UnsetSocketEvents();
+			// the queue no longer resends for this socket, and its connection is closed
+			if(m_PacketsBuffers!=null)
+				m_PacketsBuffers.OnPacketTimeOut -= new MPacketQueues.QueueDlg(OnPacketTimeOut);
+			m_Socket.Dispose();
 			if(m_ReceivingStream!=null)
 				m_ReceivingStream.Close();
 			GC.SuppressFinalize(this);
