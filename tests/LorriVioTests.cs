@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading;
 using LorriVio;
 using Xunit;
@@ -15,13 +17,14 @@ namespace SolvoTra.Tests
 	public class LorriVioTests
 	{
 		[Fact]
-		public void PacketReadsTypedValuesBackInOrderAndRefusesTheWrongType()
+		public void PacketReadsTypedValuesBackInOrderAndRefusesWrongAndForeignTypes()
 		{
 			MPacket packet = new MPacket();
 			packet.Write(7);
 			packet.Write("text");
 			packet.Write(2.5);
 			packet.Write(new byte[] { 1, 2, 3 });
+			packet.Write(new Version(1, 0)); // a type no packet carries
 			MPacket received = new MPacket(packet.ToArray(true), true, 1);
 
 			Assert.Equal(7, received.ReadInt());
@@ -30,6 +33,7 @@ namespace SolvoTra.Tests
 			Assert.Equal(2.5, received.ReadDouble());
 			Assert.Throws<ArgumentException>(() => received.Read(typeof(byte), 2));
 			Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])received.Read(typeof(byte), 3));
+			Assert.Throws<SerializationException>(() => received.Read());
 		}
 
 		[Fact]
@@ -66,6 +70,7 @@ namespace SolvoTra.Tests
 				acceptedReady.Set();
 			};
 			server.Activate();
+			Assert.True(server.Active);
 			MSocket client = new MSocket();
 			client.OnReceived += Collect(atClient, clientDone);
 			client.OnConnected += sock => connected.Set();
@@ -98,6 +103,51 @@ namespace SolvoTra.Tests
 			{
 				client.Disconnect("test over");
 				server.Deactivate();
+			}
+		}
+
+		[Fact]
+		public void AnUnacknowledgedPacketIsResentAfterItsTimeoutWhileLaterOnesAreSent()
+		{
+			Socket listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			listener.Bind(new IPEndPoint(IPAddress.Loopback, 17613));
+			listener.Listen(1); // a peer that acknowledges nothing
+			MSocket client = new MSocket();
+			ManualResetEvent connected = new ManualResetEvent(false), resent = new ManualResetEvent(false);
+			Socket peer = null;
+			Stopwatch watch = new Stopwatch();
+			long resentAt = -1;
+			int firstSends = 0;
+			client.OnConnected += sock => connected.Set();
+			client.OnSending += (sock, p) =>
+			{
+				if(p.PacketID == 1 && Interlocked.Increment(ref firstSends) == 2)
+				{
+					resentAt = watch.ElapsedMilliseconds;
+					resent.Set();
+				}
+			};
+			try
+			{
+				client.Connect(IPAddress.Loopback, 17613);
+				Assert.True(connected.WaitOne(5000));
+				peer = listener.Accept();
+				watch.Start();
+				for(int i = 0; i < 5; i++)
+				{
+					MPacket packet = new MPacket();
+					packet.Write(i);
+					client.SendPacket(packet);
+					Thread.Sleep(300);
+				}
+				Assert.True(resent.WaitOne(5000));
+				Assert.InRange(resentAt, 1900, 2500); // the packet timeout is 2 s
+			}
+			finally
+			{
+				client.Disconnect("test over");
+				peer?.Close();
+				listener.Close();
 			}
 		}
 

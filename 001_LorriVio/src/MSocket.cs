@@ -662,7 +662,7 @@ namespace LorriVio
 		/// <returns>Byte array without the invalidators</returns>
 		private byte[] RemoveDelimiterInvalidators(byte[] Data)
 		{
-			MemoryStream res = new MemoryStream(Data);
+			MemoryStream res = new MemoryStream(Data.Length);
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
@@ -904,8 +904,10 @@ namespace LorriVio
 		{
 			MemoryStream stream=new MemoryStream();
 				
-            byte[] invdata = InsertDelimiterInvalidators(Packet.ToArray(true));
-			byte[] invlen = InsertDelimiterInvalidators(IntToByteArray(invdata.Length));
+            byte[] data = Packet.ToArray(true);
+            byte[] invdata = InsertDelimiterInvalidators(data);
+			// the length of the data as the receiver finds it, once the invalidators are removed
+			byte[] invlen = InsertDelimiterInvalidators(IntToByteArray(data.Length));
 			byte[] invid = InsertDelimiterInvalidators(LongToByteArray(Packet.PacketID));
 			stream.Write(Delimiter,0,Delimiter.Length);
 			stream.Write(invid,0,invid.Length);
@@ -1262,8 +1264,13 @@ namespace LorriVio
 		{
 			Disposing();
 			UnsetSocketEvents();
+			// the queue no longer resends for this socket, and its connection is closed
+			if(m_PacketsBuffers!=null)
+				m_PacketsBuffers.OnPacketTimeOut -= new MPacketQueues.QueueDlg(OnPacketTimeOut);
+			m_Socket.Dispose();
 			if(m_ReceivingStream!=null)
 				m_ReceivingStream.Close();
+			GC.SuppressFinalize(this);
 		}
 
 		#endregion

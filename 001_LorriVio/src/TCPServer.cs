@@ -27,6 +27,11 @@ namespace LorriVio
         /// </summary>
 		protected Socket m_Socket;
 
+		/// <summary>
+		/// Set by Activate, cleared by Deactivate: a listening socket is never Connected
+		/// </summary>
+		private bool m_Active;
+
 		#endregion
 
 		#region events
@@ -81,6 +86,12 @@ namespace LorriVio
 			{
 				socket = listener.EndAccept(ar);
 			}
+			catch(SocketException)
+			{
+				// the client reset its connection before the accept completed: go on accepting the others
+				listener.BeginAccept(new AsyncCallback(ASyncAccept),listener);
+				return;
+			}
 			catch(System.Exception)
 			{
 				return;
@@ -114,6 +125,7 @@ namespace LorriVio
 		{
 			m_Socket.Listen(100);
 			m_Socket.BeginAccept(new AsyncCallback(ASyncAccept),m_Socket);
+			m_Active = true;
 		}
 
 		/// <summary>
@@ -121,6 +133,7 @@ namespace LorriVio
 		/// </summary>
 		public void Deactivate()
 		{
+			m_Active = false;
 			m_Socket.Close();
 		}
 
@@ -131,7 +144,7 @@ namespace LorriVio
 		{
 			get
 			{
-				return m_Socket.Connected;
+				return m_Active;
 			}
 		}
 
@@ -145,6 +158,7 @@ namespace LorriVio
 			if(m_Socket == null)
 				return;
 
+			m_Active = false;
 			if(m_Socket.Connected)
 				m_Socket.Shutdown(SocketShutdown.Both);
 
