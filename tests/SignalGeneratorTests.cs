@@ -127,23 +127,27 @@ namespace SolvoTra.Tests
 		}
 
 		[Fact]
-		public void TrackXmlSavedUnderACommaCultureLoadsUnderAPointCulture()
+		public void SessionXmlSavedUnderACommaCultureLoadsUnderAPointCulture()
 		{
 			Track t = Tone(1000.5, 0.25);
 			t.TrackTime = 2.5;
+			Session s = new Session(t);
+			s.Creation_DateTime = new DateTime(2026, 12, 24, 18, 30, 0);
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Track loaded;
+			Session session;
 			try
 			{
 				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-				XmlNode node = t.GetNode();
+				XmlNode node = s.GetNode();
 				Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-				loaded = new Track(node);
+				session = new Session(node);
 			}
 			finally
 			{
 				Thread.CurrentThread.CurrentCulture = culture;
 			}
+			Assert.Equal(s.Creation_DateTime, session.Creation_DateTime);
+			Track loaded = session[0];
 			Assert.Equal(2.5, loaded.TrackTime);
 			Assert.Equal(1000.5, loaded[0].BF);
 			Assert.Equal(0.25, loaded[0].Vol);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
@@ -75,9 +76,9 @@ namespace SolvoTra.SignalGenerator
 		{
 			Session_Name=node["Session"].Attributes["Name"].InnerText;
 			Creator_Username=node["Session"].Attributes["Creator"].InnerText;
-			Creation_DateTime=DateTime.Parse(node["Session"].Attributes["Creation"].InnerText);
+			Creation_DateTime=DateTime.Parse(node["Session"].Attributes["Creation"].InnerText,CultureInfo.InvariantCulture);
 			
-			Modification_DateTime=DateTime.Parse(node["Session"].Attributes["Modification"].InnerText);
+			Modification_DateTime=DateTime.Parse(node["Session"].Attributes["Modification"].InnerText,CultureInfo.InvariantCulture);
 			
 			m_Channels=int.Parse(node["Session"].Attributes["Channels"].InnerText);
 			
@@ -292,8 +293,8 @@ namespace SolvoTra.SignalGenerator
 			XmlNode Session=doc.AppendChild(doc.CreateElement("Session"));
 			Session.Attributes.Append(doc.CreateAttribute("Name")).InnerText=Session_Name;
 			Session.Attributes.Append(doc.CreateAttribute("Creator")).InnerText=Creator_Username;
-			Session.Attributes.Append(doc.CreateAttribute("Creation")).InnerText=Creation_DateTime.ToString();
-			Session.Attributes.Append(doc.CreateAttribute("Modification")).InnerText=Modification_DateTime.ToString();
+			Session.Attributes.Append(doc.CreateAttribute("Creation")).InnerText=Creation_DateTime.ToString(CultureInfo.InvariantCulture);
+			Session.Attributes.Append(doc.CreateAttribute("Modification")).InnerText=Modification_DateTime.ToString(CultureInfo.InvariantCulture);
 			Session.Attributes.Append(doc.CreateAttribute("Channels")).InnerText=m_Channels.ToString();
 			
 			XmlNode Tracks=Session.AppendChild(doc.CreateElement("Tracks"));
