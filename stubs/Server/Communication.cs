@@ -1,6 +1,7 @@
 // Server stand-in: the chat module (Protocol.Communication, ModuleID 2): rooms in memory, with a "Lobby"
 // from the start. The client looks a room up in what a ChatRoomList or ChatRoomAdded filled, so those
 // are sent before any reply that names the room. Rooms are addressed by name in requests, by ID in replies.
+// The client sends no kick: "/kick NAME" said in a room by its creator or the admin kicks that member.
 
 using System.Collections.Generic;
 using LorriVio;
@@ -25,6 +26,11 @@ namespace SolvoTra.Stubs.Server
 		{
 			UsersCount = Members.Count;
 			return new ChatRoomData(this);
+		}
+
+		public ulong OperatorID
+		{
+			get { return m_Operator; }
 		}
 	}
 
@@ -72,7 +78,7 @@ namespace SolvoTra.Stubs.Server
 				{
 					Room room = Find(packet.ReadString());
 					if (room != null && room.Members.Contains(c))
-						Leave(room, c);
+						Leave(room, c, false);
 					break;
 				}
 				case Communication.UserMessages.SendMessage:
@@ -93,7 +99,7 @@ namespace SolvoTra.Stubs.Server
 		{
 			foreach (Room room in Rooms)
 				if (room.Members.Contains(c))
-					Leave(room, c);
+					Leave(room, c, false);
 		}
 
 		private Room Find(string name)
@@ -162,16 +168,16 @@ namespace SolvoTra.Stubs.Server
 			SendToAll(Communication.UserMessages.ChatRoomUpdated, room.Data());
 		}
 
-		/// <summary>Empty rooms stay: a ChatRoomRemoved handled before the Parted would break the leaver's client.</summary>
-		private void Leave(Room room, Client c)
+		/// <summary>Part or kick. Empty rooms stay: a ChatRoomRemoved handled before the Parted would break the leaver's client.</summary>
+		private void Leave(Room room, Client c, bool kicked)
 		{
 			room.Members.Remove(c);
 			LogsModule.Record(Server, ModuleID, room.RoomID, room.Name, c, LogsModule.LineType.Part);
-			Server.Log(c + ": left " + room.Name);
+			Server.Log(c + (kicked ? ": kicked from " : ": left ") + room.Name);
 			if (Server.Clients.Contains(c))
-				Send(c, Communication.UserMessages.Parted, room.RoomID);
+				Send(c, kicked ? Communication.UserMessages.Kicked : Communication.UserMessages.Parted, room.RoomID);
 			foreach (Client member in room.Members)
-				Send(member, Communication.UserMessages.AnotherUserParted, room.RoomID, c.OnlineUserID);
+				Send(member, kicked ? Communication.UserMessages.AnotherUserKicked : Communication.UserMessages.AnotherUserParted, room.RoomID, c.OnlineUserID);
 			SendToAll(Communication.UserMessages.ChatRoomUpdated, room.Data());
 		}
 
@@ -182,6 +188,13 @@ namespace SolvoTra.Stubs.Server
 			if (room == null || !room.Members.Contains(c))
 			{
 				Send(c, Communication.UserMessages.Error, "Not in that room");
+				return;
+			}
+			string text = msg.ToString();
+			Client victim = room.Members.Find(x => "/kick " + x.Account.Username == text);
+			if (victim != null && (room.OperatorID == c.OnlineUserID || c.Account.Data.SecurityLevel == User.UserLevels.Admin))
+			{
+				Leave(room, victim, true);
 				return;
 			}
 			msg.CreatingUser = c.Account.Data;
