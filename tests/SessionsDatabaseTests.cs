@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using SolvoTra.Network.Forms;
 using SolvoTra.Protocol;
 using SolvoTra.SignalGenerator;
+using SolvoTra.Stubs.Server;
 using Xunit;
 
 namespace SolvoTra.Tests
@@ -235,6 +236,42 @@ namespace SolvoTra.Tests
 				Program.Until(() => ivy.Run(x => x.App.SessionMgr.CurrentSession.Session_Name) == "Played");
 				Assert.Equal("Played track", ivy.Run(x => x.App.SessionMgr.CurrentTrack.TrackName));
 				Assert.Equal(42, ivy.Run(x => x.App.SigGen.TrackTime));
+			}
+		}
+
+		[Fact]
+		public void WithPublicTheOnlyDirectoryASessionsMoveHasNoTargetAndCommitLeavesTheSession()
+		{
+			DbDirectory root = m_Online.Server.Modules.OfType<SessionsDatabaseModule>().Single().Root;
+			List<DbDirectory> others;
+			lock (m_Online.Server)
+			{
+				others = root.Directories.FindAll(d => d.Name != "Public");
+				root.Directories.RemoveAll(others.Contains);
+			}
+			try
+			{
+				using (OnlineProgram kim = OnlineProgram.LoggedIn(m_Online, "dbkim"))
+				{
+					Program.Until(() => Dirs(kim).SequenceEqual(new[] { "Root", "Root/Public" }));
+					Open(kim, "Root/Public");
+					Drop(kim, "Unmoved", 20);
+					Program.Until(() => Listed(kim).Contains("Unmoved, dbkim, 00:00:20, Unmoved"));
+					// Move To... in the session menu offers no directory; Commit
+					Assert.Equal(0, kim.Run(x =>
+					{
+						Select(x, "Unmoved");
+						Program.Call(x.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+						Program.Call(x.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
+						return Program.Field<ToolStripComboBox>(x.Network, "MoveSessionToCBmenuitem").Items.Count;
+					}));
+					Assert.Contains("Unmoved, dbkim, 00:00:20, Unmoved", Listed(kim));
+				}
+			}
+			finally
+			{
+				lock (m_Online.Server)
+					root.Directories.AddRange(others);
 			}
 		}
 

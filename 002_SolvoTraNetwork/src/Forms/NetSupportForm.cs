@@ -1642,12 +1642,12 @@ private void InitializeComponent()
         }
 
         /// <summary>
-        /// Every selected session goes to the same target. SelectedItem is null if the combo box
-        /// was left empty, and the cast then throws.
+        /// Every selected session goes to the same target. The combo box is empty when no other
+        /// directory than the open one exists below the root; nothing is moved then.
         /// </summary>
         private void commitMoveSessionMI_Click(object sender, EventArgs e) {
             foreach (ListViewItem item in SessionsListView.SelectedItems) {
-                if (item.Tag is SDBFile)
+                if (item.Tag is SDBFile && this.MoveSessionToCBmenuitem.SelectedItem != null)
                     this.MoveSession(((SDBFile)item.Tag).FileID,
                         ((SDBFile)this.MoveSessionToCBmenuitem.SelectedItem).FileID);
             }
