@@ -85,6 +85,14 @@ namespace SolvoTra.Tests
 				eve.Reply("Authentication Module", DialogResult.OK);
 				Assert.Contains("Login error - Invalid password", eve.Log);
 				Assert.False(eve.Run(p => p.App.NetSup.LoggedIn));
+				// another user's attribute change, told to every connection, then the rooms list: still connected
+				lock (m_Online.Server)
+					foreach (SolvoTra.Stubs.Server.Client c in m_Online.Server.Clients.FindAll(c => !c.LoggedIn))
+					{
+						m_Online.Server.Send(c, User.ModuleID, User.UserMessages.AttributeAdded, new object[] { 99UL, UserData.UserAttribute.Cam, true });
+						m_Online.Server.Send(c, Communication.ModuleID, Communication.UserMessages.ChatRoomList, new object[] { 0 });
+					}
+				Program.Until(() => eve.Log.Contains("Refreshing Chatrooms list"));
 			}
 			using (OnlineProgram eve = OnlineProgram.Connecting("eve", ""))
 			{

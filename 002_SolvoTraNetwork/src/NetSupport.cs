@@ -149,11 +149,12 @@ namespace SolvoTra.Network
 
 		/// <summary>
 		/// Attribute changes are broadcast for any online user. Only those whose OnlineUserID
-		/// matches the logged-in user change m_UserInfo.
+		/// matches the logged-in user change m_UserInfo; before login and after a disconnect none
+		/// does.
 		/// </summary>
 		private void m_AuthenticationModule_OnAttributeRemoved(Modules.UserManager sender, ulong Identifier, ulong OnlineUserID, UserData.UserAttribute Attr, object val)
 		{
-			if (m_UserInfo.OnlineUserID == OnlineUserID)
+			if (IsMe(OnlineUserID))
 			{
                 m_UserInfo.RemoveAttribute(Attr);
 			}
@@ -162,7 +163,7 @@ namespace SolvoTra.Network
 
 		private void m_AuthenticationModule_OnAttributeAdded(Modules.UserManager sender, ulong Identifier, ulong OnlineUserID, UserData.UserAttribute Attr, object val)
 		{
-			if (m_UserInfo.OnlineUserID == OnlineUserID)
+			if (IsMe(OnlineUserID))
 			{
 				m_UserInfo.AddAttribute(Attr, val);
 			}
