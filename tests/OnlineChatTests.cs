@@ -86,12 +86,8 @@ namespace SolvoTra.Tests
 				Assert.Contains("Login error - Invalid password", eve.Log);
 				Assert.False(eve.Run(p => p.App.NetSup.LoggedIn));
 				// another user's attribute change, told to every connection, then the rooms list: still connected
-				lock (m_Online.Server)
-					foreach (SolvoTra.Stubs.Server.Client c in m_Online.Server.Clients.FindAll(c => !c.LoggedIn))
-					{
-						m_Online.Server.Send(c, User.ModuleID, User.UserMessages.AttributeAdded, new object[] { 99UL, UserData.UserAttribute.Cam, true });
-						m_Online.Server.Send(c, Communication.ModuleID, Communication.UserMessages.ChatRoomList, new object[] { 0 });
-					}
+				m_Online.Tell(null, User.ModuleID, User.UserMessages.AttributeAdded, 99UL, UserData.UserAttribute.Cam, true);
+				m_Online.Tell(null, Communication.ModuleID, Communication.UserMessages.ChatRoomList, 0);
 				Program.Until(() => eve.Log.Contains("Refreshing Chatrooms list"));
 			}
 			using (OnlineProgram eve = OnlineProgram.Connecting("eve", ""))
@@ -162,6 +158,11 @@ namespace SolvoTra.Tests
 				Program.Until(() => kim.Members("Lobby").Contains("lou") && lou.Members("Lobby").Contains("kim"));
 				lou.Do(p => p.Room("Lobby").Close());
 				Program.Until(() => !kim.Members("Lobby").Contains("lou"));
+				// the part told once more
+				m_Online.Tell("kim", Communication.ModuleID, Communication.UserMessages.AnotherUserParted,
+					kim.Run(p => Array.Find(p.App.NetSup.ChatMod.ChatRooms, r => r.Name == "Lobby").RoomID), m_Online.OnlineUserID("lou"));
+				kim.Type("Lobby", "still in");
+				Program.Until(() => kim.Chat("Lobby").Contains("kim > still in"));
 			}
 		}
 

@@ -26,6 +26,20 @@ namespace SolvoTra.Tests
 		{
 			Server.Stop();
 		}
+
+		/// <summary>Sends a message as the stand-in's modules do, to the connection of User (null: to each one not logged in).</summary>
+		public void Tell(string User, int ModuleID, object Type, params object[] Args)
+		{
+			lock (Server)
+				foreach (SolvoTra.Stubs.Server.Client c in Server.Clients.FindAll(c => User == null ? !c.LoggedIn : c.LoggedIn && c.Account.Username == User))
+					Server.Send(c, ModuleID, Type, Args);
+		}
+
+		public ulong OnlineUserID(string User)
+		{
+			lock (Server)
+				return Server.Clients.Find(c => c.LoggedIn && c.Account.Username == User).OnlineUserID;
+		}
 	}
 
 	[CollectionDefinition("Online")]

@@ -250,6 +250,8 @@ namespace SolvoTra.Tests
 				Program.Until(() => pia.Session != null && ned.Users.Count == 3);
 				oda.Do(p => p.Session.Close());
 				Program.Until(() => !oda.InSession && ned.Users.Count == 2 && pia.Users.Count == 2);
+				// a kick of the user who has left, told after the part
+				m_Online.Tell("sned", SharedSessions.ModuleID, SharedSessions.UserMessages.AnotherUserKicked, ned.ActiveSession, m_Online.OnlineUserID("soda"));
 				pia.Dispose();
 				Program.Until(() => ned.Users.Count == 1);
 				ned.Do(p => p.Session.Close());

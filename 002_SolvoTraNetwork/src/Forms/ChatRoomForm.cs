@@ -375,7 +375,11 @@ namespace SolvoTra.Network.Forms {
 		private void RemoveNode(ulong OnlineUserID)
 		{
 			TreeNode tn = GetUserNode(OnlineUserID);
-			UsersTV.Nodes.Remove(tn);
+			// A user not listed (a part told twice, or a part for a user whose join came before
+			// this window was made) leaves the list as it is.
+			if (tn != null) {
+				UsersTV.Nodes.Remove(tn);
+			}
 		}
 
 		private void ChatRoomForm_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e)

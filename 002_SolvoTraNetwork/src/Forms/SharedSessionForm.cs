@@ -573,10 +573,17 @@ namespace SolvoTra.Network.Forms
 			}
 		}
 
+		/// <summary>
+		/// A user not listed (a kick told after the part, or a part for a user whose join came
+		/// before this window was made) leaves the list as it is.
+		/// </summary>
 		private void RemoveNode(ulong OnlineUserID)
 		{
 			TreeNode NodeToRemove = GetSessionUserNode(OnlineUserID);
-			UsersTV.Nodes.Remove(NodeToRemove);
+			if (NodeToRemove != null)
+			{
+				UsersTV.Nodes.Remove(NodeToRemove);
+			}
 		}
 
 		private TreeNode GetUserNode(ulong OnlineUserID)
