@@ -124,6 +124,25 @@ namespace SolvoTra.Tests
 		}
 
 		[Fact]
+		public void AUserKickedFromOneRoomStaysInTheOthers()
+		{
+			using (OnlineProgram ida = OnlineProgram.LoggedIn(m_Online, "ida"))
+			using (OnlineProgram joe = OnlineProgram.LoggedIn(m_Online, "joe"))
+			{
+				ida.Do(p => p.App.NetSup.ChatMod.CreateRoom(0, "games", ""));
+				Program.Until(() => ida.Room("games") != null);
+				joe.Do(p => p.App.NetSup.ChatMod.Join(0, "games", null));
+				Program.Until(() => ida.Members("games").Contains("joe"));
+				// the stand-in's kick, said by the room's creator
+				ida.Type("games", "/kick joe");
+				Program.Until(() => joe.Room("games") == null && !ida.Members("games").Contains("joe"));
+				Assert.NotNull(joe.Room("Lobby"));
+				joe.Type("Lobby", "still in");
+				Program.Until(() => ida.Chat("Lobby").Contains("joe > still in"));
+			}
+		}
+
+		[Fact]
 		public void MessagesAreSeenByBothAndPrivateOnesOnlyByTheTwo()
 		{
 			using (OnlineProgram hal = OnlineProgram.LoggedIn(m_Online, "hal"))

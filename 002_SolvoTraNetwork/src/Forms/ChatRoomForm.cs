@@ -487,10 +487,12 @@ namespace SolvoTra.Network.Forms {
 
 		private void Safe_m_ChatModule_OnKicked(CommunicationManager sender, ulong Identifier, long RoomID)
 		{
-			// Kicked is handled whatever the RoomID, and the flag must be set before Close so the
+			// Only a kick from this room closes it, and the flag must be set before Close so the
 			// Closing handler does not send a part.
-			m_Kicked = true;
-			this.Close();
+			if (RoomID == m_AssociatedRoom.RoomID) {
+				m_Kicked = true;
+				this.Close();
+			}
 		}
 
 		private void Safe_m_ChatModule_OnAnotherUserAttributeAdded(CommunicationManager sender, ulong Identifier, long RoomID, ulong OnlineUserID, UserData.UserAttribute attr, object val)
