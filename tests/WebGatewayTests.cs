@@ -70,5 +70,25 @@ namespace SolvoTra.Tests
 				dan.Dispose();
 			}
 		}
+
+		[Fact]
+		public void TheBlockingServiceLoginReturnsTrueForTheAccountsPassword()
+		{
+			m_Online.Server.AddAccount("gate", "gatepw", "");
+			WebNetSupport web = new WebNetSupport();
+			ManualResetEvent connected = new ManualResetEvent(false);
+			web.OnConnected += s => connected.Set();
+			try
+			{
+				web.Connect("127.0.0.1");
+				Assert.True(connected.WaitOne(Timeout));
+				Assert.True(web.AuthMod.SyncServiceLogin(0, "gate", "gatepw", 10000));
+				Assert.True(web.LoggedIn);
+			}
+			finally
+			{
+				web.Disconnect("test over");
+			}
+		}
 	}
 }

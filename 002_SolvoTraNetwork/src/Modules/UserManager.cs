@@ -773,8 +773,11 @@ namespace SolvoTra.Network.Modules
 
             // The event is set for every readable result, failures included. On Success,
             // HandleLoginSuccess has already raised OnLoggedIn by this point, so subscribers run
-            // before SyncLogin returns.
+            // before SyncLogin returns. The reply to a service login also ends SyncServiceLogin's
+            // wait, with true for Success.
             SyncUserLoginEvent.Set(Identifier, lResult);
+            if (Owner.GetPacketHandlerType(Identifier) == PacketHandlerType.Service)
+                SyncServiceLoginEvent.Set(Identifier, lResult == LoginResult.Success);
         }
 
         private void HandleLoginSuccess(ulong Identifier, MPacket packet)
