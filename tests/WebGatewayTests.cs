@@ -72,18 +72,35 @@ namespace SolvoTra.Tests
 		}
 
 		[Fact]
-		public void TheBlockingServiceLoginReturnsTrueForTheAccountsPassword()
+		public void TheBlockingServiceLoginAndAddUserReturnTheirOwnReplies()
 		{
 			m_Online.Server.AddAccount("gate", "gatepw", "");
 			WebNetSupport web = new WebNetSupport();
-			ManualResetEvent connected = new ManualResetEvent(false);
+			AutoResetEvent connected = new AutoResetEvent(false), disconnected = new AutoResetEvent(false), added = new AutoResetEvent(false);
+			ulong late = 0;
 			web.OnConnected += s => connected.Set();
+			web.OnDisconnected += (s, reason) => disconnected.Set();
+			web.AuthMod.OnServiceUserAdded += (m, id, user) => { late = late == 0 ? user : late; added.Set(); };
 			try
 			{
 				web.Connect("127.0.0.1");
 				Assert.True(connected.WaitOne(Timeout));
 				Assert.True(web.AuthMod.SyncServiceLogin(0, "gate", "gatepw", 10000));
 				Assert.True(web.LoggedIn);
+
+				// an add that gave up at once, whose reply comes afterwards, and the next add
+				web.AuthMod.SyncAddServiceUser(0, User.ServiceUserTypes.TempWebUser, "10.1.2.3", 0);
+				Assert.True(added.WaitOne(Timeout));
+				ulong next = web.AuthMod.SyncAddServiceUser(0, User.ServiceUserTypes.TempWebUser, "10.1.2.4", Timeout);
+				Assert.NotEqual(0UL, next);
+				Assert.NotEqual(late, next);
+
+				// a login after a disconnect and a connect
+				web.Disconnect("again");
+				Assert.True(disconnected.WaitOne(Timeout));
+				web.Connect("127.0.0.1");
+				Assert.True(connected.WaitOne(Timeout));
+				Assert.True(web.AuthMod.SyncServiceLogin(0, "gate", "gatepw", 10000));
 			}
 			finally
 			{

@@ -481,11 +481,14 @@ namespace SolvoTra.Network.Modules
         /// <param name="Password">Service Password</param>
         public bool SyncServiceLogin(ulong Identifier, string ServicenName, string Password, int Timeout)
         {
-            // No Reset happens here either. The waiter returns true only when the tag is the bool
-            // true.
+            // Reset before sending, so a signal left by an earlier reply or by EndSyncOperations
+            // (an error, a disconnect) can't end this wait at once. The waiter returns true only
+            // when the tag is the bool true.
             lock (SyncServiceLoginEvent)
                 try
                 {
+                    SyncServiceLoginEvent.Reset();
+
                     ServiceLogin(Identifier, ServicenName, Password);
 
                     if (SyncServiceLoginEvent.WaitOne(Timeout, false) == false)
@@ -530,12 +533,14 @@ namespace SolvoTra.Network.Modules
         /// <param name="IPAddress">The IP Address of the person who created this service</param>
         public ulong SyncAddServiceUser(ulong Identifier, ServiceUserTypes SUT, string IPAddress, int Timeout)
         {
-            // No Reset happens before sending here, so a signal still pending from an earlier
-            // reply or from EndSyncOperations can end this wait at once.
+            // Reset before sending, so a signal still pending from an earlier reply (of a call
+            // that timed out) or from EndSyncOperations can't end this wait at once.
             lock (SyncServiceUserAddedEvent)
 
                 try
                 {
+                    SyncServiceUserAddedEvent.Reset();
+
                     AddServiceUser(Identifier, SUT, IPAddress);
 
                     // A result of 0 covers both timeout and a tag that isn't a ulong, so callers
