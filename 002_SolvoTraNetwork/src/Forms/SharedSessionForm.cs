@@ -1803,11 +1803,16 @@ namespace SolvoTra.Network.Forms
 		}
 
 		/// <summary>
-		/// Not filtered by SessionID. m_Kicked must be set before Close so that Closing skips Part.
+		/// Only a kick from this window's session closes it. m_Kicked must be set before Close so
+		/// that Closing skips Part.
 		/// </summary>
 		private void m_SharedSessionModule_OnKicked_Unsafe(SharedSessionsManager sender, ulong Identifier, long SessionID)
 		{
 			if (!Created)
+			{
+				return;
+			}
+			if (SessionID != m_AssociatedSession.SharedSessionID)
 			{
 				return;
 			}
