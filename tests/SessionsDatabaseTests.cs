@@ -107,6 +107,20 @@ namespace SolvoTra.Tests
 			}, new[] { parent, name });
 		}
 
+		/// <summary>The effect that a drag of the directory at From shows over the directory at Onto.</summary>
+		private static DragDropEffects DragOver(OnlineProgram p, string From, string Onto)
+		{
+			return p.Run((x, a) =>
+			{
+				TreeNode onto = Node(x, a[1]);
+				onto.EnsureVisible();
+				System.Drawing.Point at = Tree(x).PointToScreen(new System.Drawing.Point(onto.Bounds.X + 2, onto.Bounds.Y + 2));
+				DragEventArgs drag = new DragEventArgs(new DataObject(new SDBFile[] { (SDBFile)Node(x, a[0]).Tag }), 0, at.X, at.Y, DragDropEffects.Move, DragDropEffects.None);
+				Program.Call(x.Network, "DirTV_DragOver", Tree(x), drag);
+				return drag.Effect;
+			}, new[] { From, Onto });
+		}
+
 		/// <summary>A session file, as the program saves it.</summary>
 		private static string SessionFile(string name, double seconds)
 		{
@@ -197,6 +211,10 @@ namespace SolvoTra.Tests
 					Program.Call(x.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
 				});
 				Program.Until(() => Dirs(fay).Contains("Root/outer/moved") && !Dirs(fay).Contains("Root/moved"));
+				// dragged: a directory onto its own subdirectory and the root are refused, as the menu offers neither
+				Assert.Equal(DragDropEffects.Move, DragOver(fay, "Root/outer/moved", "Root"));
+				Assert.Equal(DragDropEffects.None, DragOver(fay, "Root/outer", "Root/outer/moved"));
+				Assert.Equal(DragDropEffects.None, DragOver(fay, "Root", "Root/outer"));
 				fay.Do(x => Program.Call(x.Network, "MoveDir", ID(x, "Root/outer/moved"), -1L));
 				Program.Until(() => Dirs(fay).Contains("Root/moved") && !Dirs(fay).Contains("Root/outer/moved"));
 			}

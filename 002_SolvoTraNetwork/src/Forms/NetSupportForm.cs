@@ -1959,7 +1959,8 @@ private void InitializeComponent()
 
         /// <summary>
         /// Allows only a Move of SDBFile arrays onto a node that holds a directory, so shell file
-        /// drops are refused here.
+        /// drops are refused here. As in the directory menu, the root is not moved, nor a
+        /// directory into itself or one of its subdirectories.
         /// </summary>
         private void DirTV_DragOver(object sender, DragEventArgs e) {
             e.Effect = DragDropEffects.None;
@@ -1968,6 +1969,10 @@ private void InitializeComponent()
             TreeNode node = DirTV.GetNodeAt(DirTV.PointToClient(new Point(e.X, e.Y)));
             if (node == null || !(node.Tag is SDBDirectory))
                 return;
+            foreach (SDBFile f in (SDBFile[])e.Data.GetData(typeof(SDBFile[])))
+                for (TreeNode n = node; f is SDBDirectory && n != null; n = n.Parent)
+                    if (f.FileID <= 0 || ((SDBFile)n.Tag).FileID == f.FileID)
+                        return;
             e.Effect = DragDropEffects.Move;
         }
 
