@@ -250,6 +250,8 @@ namespace SolvoTra.Tests
 				Program.Until(() => pia.Session != null && ned.Users.Count == 3);
 				oda.Do(p => p.Session.Close());
 				Program.Until(() => !oda.InSession && ned.Users.Count == 2 && pia.Users.Count == 2);
+				// the closed window no longer hangs on the manager's events
+				Assert.Null(oda.Run(p => Program.Field<Delegate>(p.Mod, "OnAnotherUserStateChanged")));
 				// a kick of the user who has left, told after the part
 				m_Online.Tell("sned", SharedSessions.ModuleID, SharedSessions.UserMessages.AnotherUserKicked, ned.ActiveSession, m_Online.OnlineUserID("soda"));
 				pia.Dispose();

@@ -460,6 +460,7 @@ namespace SolvoTra.Network.Forms
 			m_SharedSessionModule.OnKicked -= new SharedSessionsManager.SharedSessionModuleSessionAction(m_SharedSessionModule_OnKicked);
 			m_SharedSessionModule.OnAnotherUserAttributeAdded -= new SharedSessionsManager.SharedSessionModuleAttributeAction(m_SharedSessionModule_OnAnotherUserAttributeAdded);
 			m_SharedSessionModule.OnAnotherUserAttributeRemoved -= new SharedSessionsManager.SharedSessionModuleAttributeAction(m_SharedSessionModule_OnAnotherUserAttributeRemoved);
+			m_SharedSessionModule.OnAnotherUserStateChanged -= new SharedSessionsManager.SharedSessionModuleStateAction(m_SharedSessionModule_OnAnotherUserStateChanged);
 			m_SharedSessionModule.OnSubjectChanged -= new SharedSessionsManager.SharedSessionModuleSubjectAction(m_SharedSessionModule_OnSubjectChanged);
 		}
 
