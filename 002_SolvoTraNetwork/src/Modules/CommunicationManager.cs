@@ -203,8 +203,11 @@ namespace SolvoTra.Network.Modules
 		protected void ChatRoomList( ulong Identifier, ArrayList ChatRooms )
 		{
 			//update the chat room list
-			m_ChatRooms.Clear();
-			m_ChatRooms.AddRange( ChatRooms );
+			lock( m_ChatRooms )
+			{
+				m_ChatRooms.Clear();
+				m_ChatRooms.AddRange( ChatRooms );
+			}
 
 			//do notifications
 			if( OnChatRoomList != null )
@@ -299,7 +302,10 @@ namespace SolvoTra.Network.Modules
 		{
 			// Added without a duplicate check; a room announced twice appears twice in the cache,
 			// and GetChatRoomData returns the first copy.
-			m_ChatRooms.Add( Room );
+			lock( m_ChatRooms )
+			{
+				m_ChatRooms.Add( Room );
+			}
 			if( OnChatRoomAdded != null )
 			{
 				OnChatRoomAdded( this, Identifier, Room );
@@ -321,7 +327,10 @@ namespace SolvoTra.Network.Modules
 				{
 					OnChatRoomRemoved( this, Identifier, RoomID );
 				}
-				m_ChatRooms.Remove( Room );
+				lock( m_ChatRooms )
+				{
+					m_ChatRooms.Remove( Room );
+				}
 			}
 		}
 
@@ -335,8 +344,12 @@ namespace SolvoTra.Network.Modules
 
 			if( OldRoom != null )
 			{
-				m_ChatRooms.Remove( OldRoom );
-				m_ChatRooms.Add( Room );
+				// Under the lock, so a lookup on another thread never finds the room missing.
+				lock( m_ChatRooms )
+				{
+					m_ChatRooms.Remove( OldRoom );
+					m_ChatRooms.Add( Room );
+				}
 
 				if( OnChatRoomUpdated != null )
 				{
@@ -532,10 +545,13 @@ namespace SolvoTra.Network.Modules
 			// ChatRoomData objects themselves are shared.
 			get
 			{
-				ChatRoomData[] rooms = new ChatRoomData[ m_ChatRooms.Count ];
-				m_ChatRooms.CopyTo( rooms );
+				lock( m_ChatRooms )
+				{
+					ChatRoomData[] rooms = new ChatRoomData[ m_ChatRooms.Count ];
+					m_ChatRooms.CopyTo( rooms );
 
-				return rooms;
+					return rooms;
+				}
 			}
 		}
 
@@ -707,12 +723,16 @@ namespace SolvoTra.Network.Modules
 		/// <returns>The specified ChatRoomData structure or null if the chat room isn't known or doesn't exist.</returns>
 		public ChatRoomData GetChatRoomData( long RoomID )
 		{
-			// Linear search; with duplicate IDs the earliest entry wins.
-			foreach( ChatRoomData Room in m_ChatRooms )
+			// Linear search; with duplicate IDs the earliest entry wins. The list is changed by the
+			// receiving thread while windows look rooms up on theirs, so both take its lock.
+			lock( m_ChatRooms )
 			{
-				if( Room.RoomID == RoomID )
+				foreach( ChatRoomData Room in m_ChatRooms )
 				{
-					return Room;
+					if( Room.RoomID == RoomID )
+					{
+						return Room;
+					}
 				}
 			}
 
