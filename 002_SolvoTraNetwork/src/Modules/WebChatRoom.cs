@@ -202,6 +202,9 @@ namespace SolvoTra.Network.Modules
 			m_Owner.OnAnotherUserParted -= new CommunicationManager.ChatRoomModuleUserAction(m_Owner_OnAnotherUserParted);
 			m_Owner.OnMessage -= new CommunicationManager.ChatRoomModuleMessageAction(m_Owner_OnMessage);
 			m_Owner.OnNotification -= new CommunicationManager.ChatRoomModuleMessageAction(m_Owner_OnNotification);
+			// A member's timer still running no longer parts the member from this room.
+			foreach(WebChatroomUserInfo wui in m_Users)
+				wui.OnTimedOut -= new WebChatroomUserInfo.TimedOutEventHandlerDlg(wui_OnTimedOut);
 		}
 
 		public void SendMessage(ulong pIdentifier, ChatMessage pMsg)
