@@ -337,13 +337,16 @@ namespace SolvoTra.Network {
 		}
 
 		/// <summary>
-		/// Removes the room from the list without calling Dispose, so its handlers stay subscribed
-		/// to the chat module until the finalizer runs.
+		/// Removes the room from the list and disposes it, so its handlers leave the chat module.
 		/// </summary>
 		private void m_ChatModule_OnParted(CommunicationManager sender, ulong Identifier, long RoomID)
 		{
 			WebChatRoom wcr;
-			if((wcr = this.GetWebChatRoom(RoomID)) != null) this.m_ChatRooms.Remove(wcr);
+			if((wcr = this.GetWebChatRoom(RoomID)) != null)
+			{
+				this.m_ChatRooms.Remove(wcr);
+				wcr.Dispose();
+			}
 		}
 
 		#endregion
