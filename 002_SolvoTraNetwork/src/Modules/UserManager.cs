@@ -243,6 +243,7 @@ namespace SolvoTra.Network.Modules
             SyncUserLoginEvent.Set(0, LoginResult.Undefined);
             SyncResetPasswordEvent.Set(0, ResetPasswordResult.Undefined);
             SyncSetPasswordEvent.Set(0, SetPasswordResult.Undefined);
+            SyncRegisterEvent.Set(0, CreateNewAccountResult.Undefined);
         }
 
         /// <summary>
