@@ -598,6 +598,7 @@ namespace SolvoTra.Network
 			((NetSupportForm)sender).OnRefreshRoomsListClick -= m_AssociatedForm_OnRefreshRoomsListClick;
 			((NetSupportForm)sender).OnRefreshSessionsClick -= m_AssociatedForm_OnRefreshSessionsClick;
 			((NetSupportForm)sender).OnCreateSessionClick -= m_AssociatedForm_OnCreateSessionClick;
+			((NetSupportForm)sender).OnCreateAISessionClick -= m_AssociatedForm_OnCreateAISessionClick;
 			((NetSupportForm)sender).OnSessionSelected -= m_AssociatedForm_OnSessionSelected;
 			((NetSupportForm)sender).OnRefreshRequest -= m_AssociatedForm_OnRefreshRequest;
 
