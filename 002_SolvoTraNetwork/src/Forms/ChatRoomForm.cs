@@ -503,14 +503,13 @@ namespace SolvoTra.Network.Forms {
 				switch (attr) {
 					case UserData.UserAttribute.IsAdmin:
 						// Image indices follow the image list: 0 plain user, 1 admin, 2 operator;
-						// any other attribute resets the icon to plain.
+						// any other attribute leaves the icon as it is.
 						tn.ImageIndex = 1;
 						break;
 					case UserData.UserAttribute.IsOperator:
 						tn.ImageIndex = 2;
 						break;
 					default:
-						tn.ImageIndex = 0;
 						break;
 				}
 				tn.SelectedImageIndex = tn.ImageIndex;
