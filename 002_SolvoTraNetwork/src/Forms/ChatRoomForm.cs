@@ -499,6 +499,7 @@ namespace SolvoTra.Network.Forms {
 		{
 			if (RoomID == m_AssociatedRoom.RoomID) {
 				TreeNode tn = GetUserNode(OnlineUserID);
+				((UserInfo)tn.Tag).AddAttribute(attr, val);
 
 				switch (attr) {
 					case UserData.UserAttribute.IsAdmin:
@@ -520,10 +521,11 @@ namespace SolvoTra.Network.Forms {
 		{
 			if (RoomID == m_AssociatedRoom.RoomID) {
 				TreeNode tn = GetUserNode(OnlineUserID);
+				((UserInfo)tn.Tag).RemoveAttribute(attr);
 
-				// Removing any attribute drops the icon back to plain, even if the user still
-				// holds another role.
-				tn.ImageIndex = 0;
+				// The icon shows the role the user still holds, admin before operator, as when the
+				// node is made.
+				tn.ImageIndex = ((UserInfo)tn.Tag).IsAttributeSet(UserData.UserAttribute.IsAdmin) ? 1 : ((UserInfo)tn.Tag).IsAttributeSet(UserData.UserAttribute.IsOperator) ? 2 : 0;
 				tn.SelectedImageIndex = tn.ImageIndex;
 			}
 		}
