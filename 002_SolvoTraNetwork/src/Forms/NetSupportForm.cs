@@ -1379,8 +1379,8 @@ private void InitializeComponent()
         }
         
         /// <summary>
-        /// The list is refreshed even when the parent directory is not loaded. In that case it is
-        /// simply cleared.
+        /// The list is refreshed only when it shows the parent directory, the one selected in the
+        /// tree.
         /// </summary>
         private void RemoveSession_Unsafe(long ParentDirectoryID, long SessionID) {
             TreeNode DirNode = this.GetDirNode(ParentDirectoryID);
@@ -1389,7 +1389,8 @@ private void InitializeComponent()
                 SDBDirectory Dir = (SDBDirectory)DirNode.Tag;
                 Dir.RemoveFile(SessionID);
             }
-            RefreshSessions(ParentDirectoryID);
+            if (DirNode != null && DirTV.SelectedNode == DirNode)
+                RefreshSessions(ParentDirectoryID);
         }
 
         /// <summary>
