@@ -609,11 +609,12 @@ namespace SolvoTra.Network.Forms {
 			}
 			if (UsersTV.SelectedNode.Tag is UserInfo) {
 				// The current input text is offered as the default private message.
-				QueryForm qf = new QueryForm("Private message to " + ((UserInfo)UsersTV.SelectedNode.Tag).Username, textBox1.Text);
-				if (qf.ShowDialog() == DialogResult.OK) {
-					ChatMessage Msg = new ChatMessage(null, (UserInfo)UsersTV.SelectedNode.Tag);
-					Msg.AddPart(new ChatMessagePart(qf.Answer, m_SentColor));
-					m_ChatModule.SendMessage(0, m_AssociatedRoom.Name, Msg);
+				using (QueryForm qf = new QueryForm("Private message to " + ((UserInfo)UsersTV.SelectedNode.Tag).Username, textBox1.Text)) {
+					if (qf.ShowDialog() == DialogResult.OK) {
+						ChatMessage Msg = new ChatMessage(null, (UserInfo)UsersTV.SelectedNode.Tag);
+						Msg.AddPart(new ChatMessagePart(qf.Answer, m_SentColor));
+						m_ChatModule.SendMessage(0, m_AssociatedRoom.Name, Msg);
+					}
 				}
 			}
 		}
