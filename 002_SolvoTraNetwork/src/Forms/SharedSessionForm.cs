@@ -723,7 +723,8 @@ namespace SolvoTra.Network.Forms
 					UnlinkEvents();
 				}
 
-				if (components != null && Created)
+				// The handle is gone once the window has closed, so Created is not asked here.
+				if (components != null)
 				{
 					components.Dispose();
 				}
