@@ -339,10 +339,11 @@ namespace SolvoTra.Network.Modules
         public void Register(ulong Identifier)
         {
             // The dialog is modal. Nothing is sent unless the user confirms with OK.
-            RegistrationForm regform = new RegistrationForm();
-
-            if (regform.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                Register(Identifier, regform.Username, regform.EMail);
+            using (RegistrationForm regform = new RegistrationForm())
+            {
+                if (regform.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    Register(Identifier, regform.Username, regform.EMail);
+            }
         }
         public void Register(ulong Identifier, string Username, string email)
         {
