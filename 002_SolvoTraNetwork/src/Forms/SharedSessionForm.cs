@@ -1650,8 +1650,16 @@ namespace SolvoTra.Network.Forms
 			Wired(((System.Windows.Forms.CheckBox)sender).Checked);
 		}
 
+		/// <summary>
+		/// Switching devices raises this for the button unchecked too; only the checked one is
+		/// reported.
+		/// </summary>
 		private void Device_CheckedChanged(object sender, System.EventArgs e)
 		{
+			if (!((System.Windows.Forms.RadioButton)sender).Checked)
+			{
+				return;
+			}
 			if ((System.Windows.Forms.RadioButton)sender == ET312RB)
 			{
 				DeviceChanged(StimDevices.ET312);
