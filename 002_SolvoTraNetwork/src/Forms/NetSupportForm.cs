@@ -1536,9 +1536,9 @@ private void InitializeComponent()
         }
 
         /// <summary>
-        /// Any failure here, such as a cancelled read or an unreadable file, is only written to the
-        /// debug output. The session is uploaded into the selected directory, with the session's
-        /// own name passed as its description.
+        /// When the chosen file cannot be read as a session, the error is shown in a message box
+        /// and written to the debug output. The session is uploaded into the selected directory,
+        /// with the session's own name passed as its description.
         /// </summary>
         private void UploadBtn_Click(object sender, EventArgs e) {
             try {
@@ -1559,6 +1559,7 @@ private void InitializeComponent()
             }
             catch (Exception ex) {
                 Debug.WriteLine(ex.Message);
+                MessageBox.Show(ex.Message, "Upload", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
         #endregion
