@@ -85,6 +85,10 @@ namespace SolvoTra.Tests
 				eve.Reply("Authentication Module", DialogResult.OK);
 				Assert.Contains("Login error - Invalid password", eve.Log);
 				Assert.False(eve.Run(p => p.App.NetSup.LoggedIn));
+				// another user's attribute change, told to every connection, then the rooms list: still connected
+				m_Online.Tell(null, User.ModuleID, User.UserMessages.AttributeAdded, 99UL, UserData.UserAttribute.Cam, true);
+				m_Online.Tell(null, Communication.ModuleID, Communication.UserMessages.ChatRoomList, 0);
+				Program.Until(() => eve.Log.Contains("Refreshing Chatrooms list"));
 			}
 			using (OnlineProgram eve = OnlineProgram.Connecting("eve", ""))
 			{
@@ -116,6 +120,25 @@ namespace SolvoTra.Tests
 					p.App.NetSup.ChatMod.Join(0, "open", null);
 				});
 				Program.Until(() => gus.Room("open") != null && gus.Room("closed") != null);
+			}
+		}
+
+		[Fact]
+		public void AUserKickedFromOneRoomStaysInTheOthers()
+		{
+			using (OnlineProgram ida = OnlineProgram.LoggedIn(m_Online, "ida"))
+			using (OnlineProgram joe = OnlineProgram.LoggedIn(m_Online, "joe"))
+			{
+				ida.Do(p => p.App.NetSup.ChatMod.CreateRoom(0, "games", ""));
+				Program.Until(() => ida.Room("games") != null);
+				joe.Do(p => p.App.NetSup.ChatMod.Join(0, "games", null));
+				Program.Until(() => ida.Members("games").Contains("joe"));
+				// the stand-in's kick, said by the room's creator
+				ida.Type("games", "/kick joe");
+				Program.Until(() => joe.Room("games") == null && !ida.Members("games").Contains("joe"));
+				Assert.NotNull(joe.Room("Lobby"));
+				joe.Type("Lobby", "still in");
+				Program.Until(() => ida.Chat("Lobby").Contains("joe > still in"));
 			}
 		}
 
@@ -154,6 +177,11 @@ namespace SolvoTra.Tests
 				Program.Until(() => kim.Members("Lobby").Contains("lou") && lou.Members("Lobby").Contains("kim"));
 				lou.Do(p => p.Room("Lobby").Close());
 				Program.Until(() => !kim.Members("Lobby").Contains("lou"));
+				// the part told once more
+				m_Online.Tell("kim", Communication.ModuleID, Communication.UserMessages.AnotherUserParted,
+					kim.Run(p => Array.Find(p.App.NetSup.ChatMod.ChatRooms, r => r.Name == "Lobby").RoomID), m_Online.OnlineUserID("lou"));
+				kim.Type("Lobby", "still in");
+				Program.Until(() => kim.Chat("Lobby").Contains("kim > still in"));
 			}
 		}
 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using SolvoTra.Network.Forms;
 using SolvoTra.Protocol;
 using SolvoTra.SignalGenerator;
+using SolvoTra.Stubs.Server;
 using Xunit;
 
 namespace SolvoTra.Tests
@@ -106,6 +107,20 @@ namespace SolvoTra.Tests
 			}, new[] { parent, name });
 		}
 
+		/// <summary>The effect that a drag of the directory at From shows over the directory at Onto.</summary>
+		private static DragDropEffects DragOver(OnlineProgram p, string From, string Onto)
+		{
+			return p.Run((x, a) =>
+			{
+				TreeNode onto = Node(x, a[1]);
+				onto.EnsureVisible();
+				System.Drawing.Point at = Tree(x).PointToScreen(new System.Drawing.Point(onto.Bounds.X + 2, onto.Bounds.Y + 2));
+				DragEventArgs drag = new DragEventArgs(new DataObject(new SDBFile[] { (SDBFile)Node(x, a[0]).Tag }), 0, at.X, at.Y, DragDropEffects.Move, DragDropEffects.None);
+				Program.Call(x.Network, "DirTV_DragOver", Tree(x), drag);
+				return drag.Effect;
+			}, new[] { From, Onto });
+		}
+
 		/// <summary>A session file, as the program saves it.</summary>
 		private static string SessionFile(string name, double seconds)
 		{
@@ -196,6 +211,10 @@ namespace SolvoTra.Tests
 					Program.Call(x.Network, "commitMoveDirMI_Click", null, EventArgs.Empty);
 				});
 				Program.Until(() => Dirs(fay).Contains("Root/outer/moved") && !Dirs(fay).Contains("Root/moved"));
+				// dragged: a directory onto its own subdirectory and the root are refused, as the menu offers neither
+				Assert.Equal(DragDropEffects.Move, DragOver(fay, "Root/outer/moved", "Root"));
+				Assert.Equal(DragDropEffects.None, DragOver(fay, "Root/outer", "Root/outer/moved"));
+				Assert.Equal(DragDropEffects.None, DragOver(fay, "Root", "Root/outer"));
 				fay.Do(x => Program.Call(x.Network, "MoveDir", ID(x, "Root/outer/moved"), -1L));
 				Program.Until(() => Dirs(fay).Contains("Root/moved") && !Dirs(fay).Contains("Root/outer/moved"));
 			}
@@ -235,6 +254,42 @@ namespace SolvoTra.Tests
 				Program.Until(() => ivy.Run(x => x.App.SessionMgr.CurrentSession.Session_Name) == "Played");
 				Assert.Equal("Played track", ivy.Run(x => x.App.SessionMgr.CurrentTrack.TrackName));
 				Assert.Equal(42, ivy.Run(x => x.App.SigGen.TrackTime));
+			}
+		}
+
+		[Fact]
+		public void WithPublicTheOnlyDirectoryASessionsMoveHasNoTargetAndCommitLeavesTheSession()
+		{
+			DbDirectory root = m_Online.Server.Modules.OfType<SessionsDatabaseModule>().Single().Root;
+			List<DbDirectory> others;
+			lock (m_Online.Server)
+			{
+				others = root.Directories.FindAll(d => d.Name != "Public");
+				root.Directories.RemoveAll(others.Contains);
+			}
+			try
+			{
+				using (OnlineProgram kim = OnlineProgram.LoggedIn(m_Online, "dbkim"))
+				{
+					Program.Until(() => Dirs(kim).SequenceEqual(new[] { "Root", "Root/Public" }));
+					Open(kim, "Root/Public");
+					Drop(kim, "Unmoved", 20);
+					Program.Until(() => Listed(kim).Contains("Unmoved, dbkim, 00:00:20, Unmoved"));
+					// Move To... in the session menu offers no directory; Commit
+					Assert.Equal(0, kim.Run(x =>
+					{
+						Select(x, "Unmoved");
+						Program.Call(x.Network, "SessionCM_Opening", null, new System.ComponentModel.CancelEventArgs());
+						Program.Call(x.Network, "commitMoveSessionMI_Click", null, EventArgs.Empty);
+						return Program.Field<ToolStripComboBox>(x.Network, "MoveSessionToCBmenuitem").Items.Count;
+					}));
+					Assert.Contains("Unmoved, dbkim, 00:00:20, Unmoved", Listed(kim));
+				}
+			}
+			finally
+			{
+				lock (m_Online.Server)
+					root.Directories.AddRange(others);
 			}
 		}
 

@@ -375,7 +375,11 @@ namespace SolvoTra.Network.Forms {
 		private void RemoveNode(ulong OnlineUserID)
 		{
 			TreeNode tn = GetUserNode(OnlineUserID);
-			UsersTV.Nodes.Remove(tn);
+			// A user not listed (a part told twice, or a part for a user whose join came before
+			// this window was made) leaves the list as it is.
+			if (tn != null) {
+				UsersTV.Nodes.Remove(tn);
+			}
 		}
 
 		private void ChatRoomForm_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e)
@@ -483,28 +487,30 @@ namespace SolvoTra.Network.Forms {
 
 		private void Safe_m_ChatModule_OnKicked(CommunicationManager sender, ulong Identifier, long RoomID)
 		{
-			// Kicked is handled whatever the RoomID, and the flag must be set before Close so the
+			// Only a kick from this room closes it, and the flag must be set before Close so the
 			// Closing handler does not send a part.
-			m_Kicked = true;
-			this.Close();
+			if (RoomID == m_AssociatedRoom.RoomID) {
+				m_Kicked = true;
+				this.Close();
+			}
 		}
 
 		private void Safe_m_ChatModule_OnAnotherUserAttributeAdded(CommunicationManager sender, ulong Identifier, long RoomID, ulong OnlineUserID, UserData.UserAttribute attr, object val)
 		{
 			if (RoomID == m_AssociatedRoom.RoomID) {
 				TreeNode tn = GetUserNode(OnlineUserID);
+				((UserInfo)tn.Tag).AddAttribute(attr, val);
 
 				switch (attr) {
 					case UserData.UserAttribute.IsAdmin:
 						// Image indices follow the image list: 0 plain user, 1 admin, 2 operator;
-						// any other attribute resets the icon to plain.
+						// any other attribute leaves the icon as it is.
 						tn.ImageIndex = 1;
 						break;
 					case UserData.UserAttribute.IsOperator:
 						tn.ImageIndex = 2;
 						break;
 					default:
-						tn.ImageIndex = 0;
 						break;
 				}
 				tn.SelectedImageIndex = tn.ImageIndex;
@@ -515,10 +521,11 @@ namespace SolvoTra.Network.Forms {
 		{
 			if (RoomID == m_AssociatedRoom.RoomID) {
 				TreeNode tn = GetUserNode(OnlineUserID);
+				((UserInfo)tn.Tag).RemoveAttribute(attr);
 
-				// Removing any attribute drops the icon back to plain, even if the user still
-				// holds another role.
-				tn.ImageIndex = 0;
+				// The icon shows the role the user still holds, admin before operator, as when the
+				// node is made.
+				tn.ImageIndex = ((UserInfo)tn.Tag).IsAttributeSet(UserData.UserAttribute.IsAdmin) ? 1 : ((UserInfo)tn.Tag).IsAttributeSet(UserData.UserAttribute.IsOperator) ? 2 : 0;
 				tn.SelectedImageIndex = tn.ImageIndex;
 			}
 		}
@@ -602,11 +609,12 @@ namespace SolvoTra.Network.Forms {
 			}
 			if (UsersTV.SelectedNode.Tag is UserInfo) {
 				// The current input text is offered as the default private message.
-				QueryForm qf = new QueryForm("Private message to " + ((UserInfo)UsersTV.SelectedNode.Tag).Username, textBox1.Text);
-				if (qf.ShowDialog() == DialogResult.OK) {
-					ChatMessage Msg = new ChatMessage(null, (UserInfo)UsersTV.SelectedNode.Tag);
-					Msg.AddPart(new ChatMessagePart(qf.Answer, m_SentColor));
-					m_ChatModule.SendMessage(0, m_AssociatedRoom.Name, Msg);
+				using (QueryForm qf = new QueryForm("Private message to " + ((UserInfo)UsersTV.SelectedNode.Tag).Username, textBox1.Text)) {
+					if (qf.ShowDialog() == DialogResult.OK) {
+						ChatMessage Msg = new ChatMessage(null, (UserInfo)UsersTV.SelectedNode.Tag);
+						Msg.AddPart(new ChatMessagePart(qf.Answer, m_SentColor));
+						m_ChatModule.SendMessage(0, m_AssociatedRoom.Name, Msg);
+					}
 				}
 			}
 		}

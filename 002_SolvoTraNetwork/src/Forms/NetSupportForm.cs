@@ -1379,8 +1379,8 @@ private void InitializeComponent()
         }
         
         /// <summary>
-        /// The list is refreshed even when the parent directory is not loaded. In that case it is
-        /// simply cleared.
+        /// The list is refreshed only when it shows the parent directory, the one selected in the
+        /// tree.
         /// </summary>
         private void RemoveSession_Unsafe(long ParentDirectoryID, long SessionID) {
             TreeNode DirNode = this.GetDirNode(ParentDirectoryID);
@@ -1389,7 +1389,8 @@ private void InitializeComponent()
                 SDBDirectory Dir = (SDBDirectory)DirNode.Tag;
                 Dir.RemoveFile(SessionID);
             }
-            RefreshSessions(ParentDirectoryID);
+            if (DirNode != null && DirTV.SelectedNode == DirNode)
+                RefreshSessions(ParentDirectoryID);
         }
 
         /// <summary>
@@ -1535,9 +1536,9 @@ private void InitializeComponent()
         }
 
         /// <summary>
-        /// Any failure here, such as a cancelled read or an unreadable file, is only written to the
-        /// debug output. The session is uploaded into the selected directory, with the session's
-        /// own name passed as its description.
+        /// When the chosen file cannot be read as a session, the error is shown in a message box
+        /// and written to the debug output. The session is uploaded into the selected directory,
+        /// with the session's own name passed as its description.
         /// </summary>
         private void UploadBtn_Click(object sender, EventArgs e) {
             try {
@@ -1558,6 +1559,7 @@ private void InitializeComponent()
             }
             catch (Exception ex) {
                 Debug.WriteLine(ex.Message);
+                MessageBox.Show(ex.Message, "Upload", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
         #endregion
@@ -1642,12 +1644,12 @@ private void InitializeComponent()
         }
 
         /// <summary>
-        /// Every selected session goes to the same target. SelectedItem is null if the combo box
-        /// was left empty, and the cast then throws.
+        /// Every selected session goes to the same target. The combo box is empty when no other
+        /// directory than the open one exists below the root; nothing is moved then.
         /// </summary>
         private void commitMoveSessionMI_Click(object sender, EventArgs e) {
             foreach (ListViewItem item in SessionsListView.SelectedItems) {
-                if (item.Tag is SDBFile)
+                if (item.Tag is SDBFile && this.MoveSessionToCBmenuitem.SelectedItem != null)
                     this.MoveSession(((SDBFile)item.Tag).FileID,
                         ((SDBFile)this.MoveSessionToCBmenuitem.SelectedItem).FileID);
             }
@@ -1959,7 +1961,8 @@ private void InitializeComponent()
 
         /// <summary>
         /// Allows only a Move of SDBFile arrays onto a node that holds a directory, so shell file
-        /// drops are refused here.
+        /// drops are refused here. As in the directory menu, the root is not moved, nor a
+        /// directory into itself or one of its subdirectories.
         /// </summary>
         private void DirTV_DragOver(object sender, DragEventArgs e) {
             e.Effect = DragDropEffects.None;
@@ -1968,6 +1971,10 @@ private void InitializeComponent()
             TreeNode node = DirTV.GetNodeAt(DirTV.PointToClient(new Point(e.X, e.Y)));
             if (node == null || !(node.Tag is SDBDirectory))
                 return;
+            foreach (SDBFile f in (SDBFile[])e.Data.GetData(typeof(SDBFile[])))
+                for (TreeNode n = node; f is SDBDirectory && n != null; n = n.Parent)
+                    if (f.FileID <= 0 || ((SDBFile)n.Tag).FileID == f.FileID)
+                        return;
             e.Effect = DragDropEffects.Move;
         }
 

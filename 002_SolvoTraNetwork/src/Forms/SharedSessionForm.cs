@@ -460,6 +460,7 @@ namespace SolvoTra.Network.Forms
 			m_SharedSessionModule.OnKicked -= new SharedSessionsManager.SharedSessionModuleSessionAction(m_SharedSessionModule_OnKicked);
 			m_SharedSessionModule.OnAnotherUserAttributeAdded -= new SharedSessionsManager.SharedSessionModuleAttributeAction(m_SharedSessionModule_OnAnotherUserAttributeAdded);
 			m_SharedSessionModule.OnAnotherUserAttributeRemoved -= new SharedSessionsManager.SharedSessionModuleAttributeAction(m_SharedSessionModule_OnAnotherUserAttributeRemoved);
+			m_SharedSessionModule.OnAnotherUserStateChanged -= new SharedSessionsManager.SharedSessionModuleStateAction(m_SharedSessionModule_OnAnotherUserStateChanged);
 			m_SharedSessionModule.OnSubjectChanged -= new SharedSessionsManager.SharedSessionModuleSubjectAction(m_SharedSessionModule_OnSubjectChanged);
 		}
 
@@ -573,10 +574,17 @@ namespace SolvoTra.Network.Forms
 			}
 		}
 
+		/// <summary>
+		/// A user not listed (a kick told after the part, or a part for a user whose join came
+		/// before this window was made) leaves the list as it is.
+		/// </summary>
 		private void RemoveNode(ulong OnlineUserID)
 		{
 			TreeNode NodeToRemove = GetSessionUserNode(OnlineUserID);
-			UsersTV.Nodes.Remove(NodeToRemove);
+			if (NodeToRemove != null)
+			{
+				UsersTV.Nodes.Remove(NodeToRemove);
+			}
 		}
 
 		private TreeNode GetUserNode(ulong OnlineUserID)
@@ -715,7 +723,8 @@ namespace SolvoTra.Network.Forms
 					UnlinkEvents();
 				}
 
-				if (components != null && Created)
+				// The handle is gone once the window has closed, so Created is not asked here.
+				if (components != null)
 				{
 					components.Dispose();
 				}
@@ -1641,8 +1650,16 @@ namespace SolvoTra.Network.Forms
 			Wired(((System.Windows.Forms.CheckBox)sender).Checked);
 		}
 
+		/// <summary>
+		/// Switching devices raises this for the button unchecked too; only the checked one is
+		/// reported.
+		/// </summary>
 		private void Device_CheckedChanged(object sender, System.EventArgs e)
 		{
+			if (!((System.Windows.Forms.RadioButton)sender).Checked)
+			{
+				return;
+			}
 			if ((System.Windows.Forms.RadioButton)sender == ET312RB)
 			{
 				DeviceChanged(StimDevices.ET312);
@@ -1796,11 +1813,16 @@ namespace SolvoTra.Network.Forms
 		}
 
 		/// <summary>
-		/// Not filtered by SessionID. m_Kicked must be set before Close so that Closing skips Part.
+		/// Only a kick from this window's session closes it. m_Kicked must be set before Close so
+		/// that Closing skips Part.
 		/// </summary>
 		private void m_SharedSessionModule_OnKicked_Unsafe(SharedSessionsManager sender, ulong Identifier, long SessionID)
 		{
 			if (!Created)
+			{
+				return;
+			}
+			if (SessionID != m_AssociatedSession.SharedSessionID)
 			{
 				return;
 			}

@@ -243,6 +243,7 @@ namespace SolvoTra.Network.Modules
             SyncUserLoginEvent.Set(0, LoginResult.Undefined);
             SyncResetPasswordEvent.Set(0, ResetPasswordResult.Undefined);
             SyncSetPasswordEvent.Set(0, SetPasswordResult.Undefined);
+            SyncRegisterEvent.Set(0, CreateNewAccountResult.Undefined);
         }
 
         /// <summary>
@@ -338,10 +339,11 @@ namespace SolvoTra.Network.Modules
         public void Register(ulong Identifier)
         {
             // The dialog is modal. Nothing is sent unless the user confirms with OK.
-            RegistrationForm regform = new RegistrationForm();
-
-            if (regform.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                Register(Identifier, regform.Username, regform.EMail);
+            using (RegistrationForm regform = new RegistrationForm())
+            {
+                if (regform.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    Register(Identifier, regform.Username, regform.EMail);
+            }
         }
         public void Register(ulong Identifier, string Username, string email)
         {
@@ -481,11 +483,14 @@ namespace SolvoTra.Network.Modules
         /// <param name="Password">Service Password</param>
         public bool SyncServiceLogin(ulong Identifier, string ServicenName, string Password, int Timeout)
         {
-            // No Reset happens here either. The waiter returns true only when the tag is the bool
-            // true.
+            // Reset before sending, so a signal left by an earlier reply or by EndSyncOperations
+            // (an error, a disconnect) can't end this wait at once. The waiter returns true only
+            // when the tag is the bool true.
             lock (SyncServiceLoginEvent)
                 try
                 {
+                    SyncServiceLoginEvent.Reset();
+
                     ServiceLogin(Identifier, ServicenName, Password);
 
                     if (SyncServiceLoginEvent.WaitOne(Timeout, false) == false)
@@ -530,12 +535,14 @@ namespace SolvoTra.Network.Modules
         /// <param name="IPAddress">The IP Address of the person who created this service</param>
         public ulong SyncAddServiceUser(ulong Identifier, ServiceUserTypes SUT, string IPAddress, int Timeout)
         {
-            // No Reset happens before sending here, so a signal still pending from an earlier
-            // reply or from EndSyncOperations can end this wait at once.
+            // Reset before sending, so a signal still pending from an earlier reply (of a call
+            // that timed out) or from EndSyncOperations can't end this wait at once.
             lock (SyncServiceUserAddedEvent)
 
                 try
                 {
+                    SyncServiceUserAddedEvent.Reset();
+
                     AddServiceUser(Identifier, SUT, IPAddress);
 
                     // A result of 0 covers both timeout and a tag that isn't a ulong, so callers
@@ -773,8 +780,11 @@ namespace SolvoTra.Network.Modules
 
             // The event is set for every readable result, failures included. On Success,
             // HandleLoginSuccess has already raised OnLoggedIn by this point, so subscribers run
-            // before SyncLogin returns.
+            // before SyncLogin returns. The reply to a service login also ends SyncServiceLogin's
+            // wait, with true for Success.
             SyncUserLoginEvent.Set(Identifier, lResult);
+            if (Owner.GetPacketHandlerType(Identifier) == PacketHandlerType.Service)
+                SyncServiceLoginEvent.Set(Identifier, lResult == LoginResult.Success);
         }
 
         private void HandleLoginSuccess(ulong Identifier, MPacket packet)
