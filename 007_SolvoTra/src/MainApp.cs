@@ -537,7 +537,7 @@ namespace SolvoTra
 
             if (m_Configuration.ConfirmOnlineStreaming)
             {
-                TmpStartStream = (m_NetSupport.SessionMod.ActiveSession == SessionID) && !m_SigGen.IsStreaming && MessageBox.Show(m_MainForm,"The remote session started, would you like to start ?", "Requesting approval.", MessageBoxButtons.OKCancel) == DialogResult.OK;
+                TmpStartStream = TmpStartStream && MessageBox.Show(m_MainForm,"The remote session started, would you like to start ?", "Requesting approval.", MessageBoxButtons.OKCancel) == DialogResult.OK;
             }
 
             if (TmpStartStream)
