@@ -328,4 +328,4 @@ namespace SolvoTra.Protocol
 	}//DeltaQueue
 
 
-}//DeltaQueue_V2
+}//namespace
