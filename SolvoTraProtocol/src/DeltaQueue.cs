@@ -195,23 +195,23 @@ namespace SolvoTra.Protocol
 					// ends the loop.
 					while((total_dtime >= 0)  &&  (m_ItemsQueue.Count > 0))
 					{
-						DeltaQueueItem<ItemType> item2 = (DeltaQueueItem<ItemType>)m_ItemsQueue[0];
-						if(item2.TimeDelta <= total_dtime)
+						DeltaQueueItem<ItemType> head = (DeltaQueueItem<ItemType>)m_ItemsQueue[0];
+						if(head.TimeDelta <= total_dtime)
 						{
 							m_ItemsQueue.RemoveAt(0);
-							item2.TimedOut();
+							head.TimedOut();
 							// Reports the total time since enqueue as TimeoutCounter * TimeOut.
 							// For example, a 500 ms item on its 3rd expiry reports 1500.
-							ItemTimeOut(item2, item2.TimeoutCounter* item2.TimeOut);
-							total_dtime -= item2.TimeDelta;
+							ItemTimeOut(head, head.TimeoutCounter* head.TimeOut);
+							total_dtime -= head.TimeDelta;
 
 							// Requeued items get a fresh full TimeOut measured from now.
-							if(item2.ReinsertOnTimeOut)
-								UnsafeEnqueue(item2);
+							if(head.ReinsertOnTimeOut)
+								UnsafeEnqueue(head);
 						}
 						else
 						{
-							item2.TimeDelta -= total_dtime;
+							head.TimeDelta -= total_dtime;
 							total_dtime = -1;
 						}
 					}//while total_dtime
@@ -226,27 +226,27 @@ namespace SolvoTra.Protocol
 		/// </summary>
 		private void UnsafeEnqueue(DeltaQueueItem<ItemType> NewItem)
 		{		//Must be called within a lock(m_ItemsQueue) {  } block
-			int num1 = 0;
+			int deltaSum = 0;
 			int index = 0;
 
 			for(int i=0; i < m_ItemsQueue.Count; i++)
 			{
 				DeltaQueueItem<ItemType> item = (DeltaQueueItem<ItemType>) m_ItemsQueue[i];
 
-				if(NewItem.TimeOut < num1 + item.TimeDelta)
+				if(NewItem.TimeOut < deltaSum + item.TimeDelta)
 					break;
 
-				num1 += item.TimeDelta;
+				deltaSum += item.TimeDelta;
 				index = i + 1;
 			}
 		
-			NewItem.TimeDelta = NewItem.TimeOut - num1;
+			NewItem.TimeDelta = NewItem.TimeOut - deltaSum;
 			if(m_ItemsQueue.Count > 0)
 			{
 				if(index != m_ItemsQueue.Count)
 				{
-					DeltaQueueItem<ItemType> item2 = (DeltaQueueItem<ItemType>) m_ItemsQueue[index];
-					item2.TimeDelta -= NewItem.TimeDelta;
+					DeltaQueueItem<ItemType> successor = (DeltaQueueItem<ItemType>) m_ItemsQueue[index];
+					successor.TimeDelta -= NewItem.TimeDelta;
 				}
 			}
 			m_ItemsQueue.Insert(index, NewItem);
