@@ -11,7 +11,7 @@ namespace SolvoTra.Protocol.Log
 		private long m_NumOfUsers;
 		private long m_NumOfLines;
 
-		public long MyProperty{get{return m_NumOfLines;}}
+		public long NumOfLines{get{return m_NumOfLines;}}
 		public long NumOfUsers{get{return m_NumOfUsers;}}
 		public string Name{get{return m_Name;}}
 		public long ServerActivationsID{get{return m_ServerActivationsID;}}
