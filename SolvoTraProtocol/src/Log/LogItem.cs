@@ -31,7 +31,7 @@ namespace SolvoTra.Protocol.Log
 			public string UserName{get{return m_UserName;}}
 			public long UserID{get{return m_UserID;}}
 			public long OnlineUserID{get{return m_OnlineUserID;}}
-			public long AssciatedItemID{get{return m_AssciatedItemID;}}
+			public long AssociatedItemID{get{return m_AssciatedItemID;}}
 			public long ServerActivationsID{get{return m_ServerActivationsID;}}
 			public DateTime LineDateTime{get{return m_LineDateTime;}}
 		#endregion
@@ -48,7 +48,7 @@ namespace SolvoTra.Protocol.Log
 		/// Constructor
 		/// </summary>
 		public LogItem(DateTime p_LineDateTime, long p_ModuleID, string p_ModuleName, string p_Line, long p_LineType, string p_LineTypeDesc,
-							long p_UserID, string p_UserName, long p_OnlineUserID, long p_AssciatedItemID, long p_ServerActivationsID)
+							long p_UserID, string p_UserName, long p_OnlineUserID, long p_AssociatedItemID, long p_ServerActivationsID)
 		{
 			m_LineDateTime = p_LineDateTime;
 			m_ModuleID = p_ModuleID;
@@ -57,7 +57,7 @@ namespace SolvoTra.Protocol.Log
 			m_LineTypeDesc = p_LineTypeDesc;
 			m_UserID = p_UserID;
 			m_OnlineUserID = p_OnlineUserID;
-			m_AssciatedItemID = p_AssciatedItemID;
+			m_AssciatedItemID = p_AssociatedItemID;
 			m_ServerActivationsID = p_ServerActivationsID;
 			m_ModuleName = p_ModuleName;
 			m_UserName = p_UserName;
