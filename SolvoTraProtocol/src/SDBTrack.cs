@@ -50,7 +50,7 @@ namespace SolvoTra.Protocol
 		{
 			get {return m_Force;}
 		}
-		public int PossitionInSession
+		public int PositionInSession
 		{
 			get {return m_PossitionInSession;}
 		}
@@ -60,7 +60,7 @@ namespace SolvoTra.Protocol
 			return Name;
 		}
 
-		public SDBTrack(string p_TrackName, long p_TrackID, long p_Size, double p_Length, string p_Hash, long p_SessionID, double p_Force, int p_PossitionInSession)
+		public SDBTrack(string p_TrackName, long p_TrackID, long p_Size, double p_Length, string p_Hash, long p_SessionID, double p_Force, int p_PositionInSession)
 		{
 			m_TrackName		= p_TrackName;
 			m_TrackID		= p_TrackID;
@@ -69,7 +69,7 @@ namespace SolvoTra.Protocol
 			m_Hash			= p_Hash;
 			m_SessionID		= p_SessionID;
 			m_Force			= p_Force;
-			m_PossitionInSession   = p_PossitionInSession;
+			m_PossitionInSession   = p_PositionInSession;
 		}
 	}
 }
