@@ -63,18 +63,18 @@ namespace SolvoTra.Protocol
 			NATedIPs.Sort();
 			String winner = "";
 			int hI = -1;
-			String curruser = "";
+			String currentIP = "";
 			int curI = 0;
 			foreach(string ip in NATedIPs)
 			{
-				if(curruser != ip)
+				if(currentIP != ip)
 				{
 					if(curI > hI)
 					{
-						winner = curruser;
+						winner = currentIP;
 						hI = curI;
 					}
-					curruser = ip;
+					currentIP = ip;
 					curI = 1;
 				}
 				else
@@ -84,7 +84,7 @@ namespace SolvoTra.Protocol
 			}
 			if(curI > hI)
 			{
-				winner = curruser;
+				winner = currentIP;
 				hI = curI;
 			}
 			//return the winner
