@@ -66,11 +66,11 @@ namespace SolvoTra.Protocol
 		public bool RemoveFile(long FileID)
 		{
 			SDBFile file = null;
-			foreach(SDBFile file1 in m_Files)
+			foreach(SDBFile entry in m_Files)
 			{
-				if(file1.FileID == FileID)
+				if(entry.FileID == FileID)
 				{
-					file = file1;
+					file = entry;
 					break;
 				}
 			}
