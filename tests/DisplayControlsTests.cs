@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
 using SolvoTra.DisplayControls;
-using SolvoTra.DisplayControls.DisplayControls;
 using SolvoTra.SignalGenerator;
 using Xunit;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using SolvoTra.DisplayControls;
-using SolvoTra.DisplayControls.DisplayControls;
 using SolvoTra.Forms;
 using SolvoTra.Protocol;
 using SolvoTra.Settings;

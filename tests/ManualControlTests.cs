@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using SolvoTra.DisplayControls;
-using SolvoTra.DisplayControls.DisplayControls;
 using SolvoTra.Forms;
 using Xunit;
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using SolvoTra.DisplayControls.DisplayControls;
+using SolvoTra.DisplayControls;
 using SolvoTra.Forms;
 using SolvoTra.Network.Forms;
 using SolvoTra.Network.Modules;

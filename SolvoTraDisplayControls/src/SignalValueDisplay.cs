@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using SolvoTra.SignalGenerator;
 
-namespace SolvoTra.DisplayControls.DisplayControls
+namespace SolvoTra.DisplayControls
 {
 	/// <summary>
 	/// One row that shows and edits a SignalValue: its value and, chosen from the menu of the small

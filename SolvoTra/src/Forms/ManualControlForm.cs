@@ -5,7 +5,7 @@ using SolvoTra.Settings;
 using SolvoTra.Network.Modules;
 using SolvoTra.SignalGenerator;
 using SolvoTra.Network;
-using SolvoTra.DisplayControls.DisplayControls;
+using SolvoTra.DisplayControls;
 
 namespace SolvoTra.Forms
 {
@@ -188,8 +188,8 @@ namespace SolvoTra.Forms
 			this.uniPolarToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.sawToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.roundedPanel6 = new SolvoTra.DisplayControls.RoundedPanel();
-			this.Left_SAM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_SAM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_SAM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_SAM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.Left_Secondary_Amplitude_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
 			this.Left_Secondary_Amplitude_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Left_SAM_Active_CB = new System.Windows.Forms.CheckBox();
@@ -197,8 +197,8 @@ namespace SolvoTra.Forms
 			this.label21 = new System.Windows.Forms.Label();
 			this.label23 = new System.Windows.Forms.Label();
 			this.roundedPanel4 = new SolvoTra.DisplayControls.RoundedPanel();
-			this.Left_PAM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_PAM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_PAM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_PAM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.Left_Primary_Amplitude_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
 			this.Left_Primary_Amplitude_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Left_PAM_Active_CB = new System.Windows.Forms.CheckBox();
@@ -206,8 +206,8 @@ namespace SolvoTra.Forms
 			this.label8 = new System.Windows.Forms.Label();
 			this.label13 = new System.Windows.Forms.Label();
 			this.roundedPanel7 = new SolvoTra.DisplayControls.RoundedPanel();
-			this.Left_BFM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_BFM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_BFM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_BFM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.Left_Base_Frequency_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
 			this.Left_Base_Frequency_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Left_BFM_Active_CB = new System.Windows.Forms.CheckBox();
@@ -216,29 +216,29 @@ namespace SolvoTra.Forms
 			this.label20 = new System.Windows.Forms.Label();
 			this.Left_Base_Pattern_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.roundedPanel3 = new SolvoTra.DisplayControls.RoundedPanel();
-			this.Left_TOffset_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_TAtt_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_TOff_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Left_TOn_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_TOffset_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_TAtt_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_TOff_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Left_TOn_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.label11 = new System.Windows.Forms.Label();
 			this.label10 = new System.Windows.Forms.Label();
 			this.label3 = new System.Windows.Forms.Label();
-			this.Left_Volume_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_Volume_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.label5 = new System.Windows.Forms.Label();
 			this.label4 = new System.Windows.Forms.Label();
 			this.label1 = new System.Windows.Forms.Label();
 			this.roundedPanel1 = new SolvoTra.DisplayControls.RoundedPanel();
 			this.label12 = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();
-			this.Left_Base_Frequency_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Left_Base_Frequency_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.label19 = new System.Windows.Forms.Label();
 			this.label17 = new System.Windows.Forms.Label();
 			this.label15 = new System.Windows.Forms.Label();
 			this.Right_SAM_Active_CB = new System.Windows.Forms.CheckBox();
 			this.Right_Secondary_Amplitude_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Right_Secondary_Amplitude_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
-			this.Right_SAM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_SAM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_SAM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_SAM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.roundedPanel5 = new SolvoTra.DisplayControls.RoundedPanel();
 			this.label25 = new System.Windows.Forms.Label();
 			this.label24 = new System.Windows.Forms.Label();
@@ -246,8 +246,8 @@ namespace SolvoTra.Forms
 			this.Right_PAM_Active_CB = new System.Windows.Forms.CheckBox();
 			this.Right_Primary_Amplitude_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Right_Primary_Amplitude_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
-			this.Right_PAM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_PAM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_PAM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_PAM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.roundedPanel8 = new SolvoTra.DisplayControls.RoundedPanel();
 			this.label28 = new System.Windows.Forms.Label();
 			this.label27 = new System.Windows.Forms.Label();
@@ -255,22 +255,22 @@ namespace SolvoTra.Forms
 			this.Right_BFM_Active_CB = new System.Windows.Forms.CheckBox();
 			this.Right_Base_Frequency_Modulation_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.Right_Base_Frequency_Modulation_ScrollBar = new System.Windows.Forms.HScrollBar();
-			this.Right_BFM_MF_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_BFM_MD_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_BFM_MF_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_BFM_MD_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.roundedPanel9 = new SolvoTra.DisplayControls.RoundedPanel();
 			this.label34 = new System.Windows.Forms.Label();
 			this.label33 = new System.Windows.Forms.Label();
 			this.label32 = new System.Windows.Forms.Label();
-			this.Right_Volume_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_Volume_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.label31 = new System.Windows.Forms.Label();
 			this.label30 = new System.Windows.Forms.Label();
 			this.label29 = new System.Windows.Forms.Label();
-			this.Right_TOn_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_TOff_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_TAtt_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
-			this.Right_TOffset_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_TOn_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_TOff_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_TAtt_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
+			this.Right_TOffset_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.roundedPanel10 = new SolvoTra.DisplayControls.RoundedPanel();
-			this.Right_Base_Frequency_UD = new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay();
+			this.Right_Base_Frequency_UD = new SolvoTra.DisplayControls.SignalValueDisplay();
 			this.label9 = new System.Windows.Forms.Label();
 			this.Right_Base_Pattern_Display = new SolvoTra.DisplayControls.SoundPatternDisplay();
 			this.label7 = new System.Windows.Forms.Label();
@@ -566,8 +566,8 @@ namespace SolvoTra.Forms
 			this.Left_SAM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_SAM_MD_UD.TabIndex = 58;
 			this.Left_SAM_MD_UD.Value = null;
-			this.Left_SAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MD_UD_OnValueChanged);
-			this.Left_SAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MD_UD_OnChangePerSecondChanged);
+			this.Left_SAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MD_UD_OnValueChanged);
+			this.Left_SAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// Left_SAM_MF_UD
 			// 
@@ -590,8 +590,8 @@ namespace SolvoTra.Forms
 			this.Left_SAM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_SAM_MF_UD.TabIndex = 57;
 			this.Left_SAM_MF_UD.Value = null;
-			this.Left_SAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MF_UD_OnValueChanged);
-			this.Left_SAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MF_UD_OnChangePerSecondChanged);
+			this.Left_SAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MF_UD_OnValueChanged);
+			this.Left_SAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_SAM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Left_Secondary_Amplitude_Modulation_ScrollBar
 			// 
@@ -699,8 +699,8 @@ namespace SolvoTra.Forms
 			this.Left_PAM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_PAM_MD_UD.TabIndex = 57;
 			this.Left_PAM_MD_UD.Value = null;
-			this.Left_PAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MD_UD_OnValueChanged);
-			this.Left_PAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MD_UD_OnChangePerSecondChanged);
+			this.Left_PAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MD_UD_OnValueChanged);
+			this.Left_PAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// Left_PAM_MF_UD
 			// 
@@ -723,8 +723,8 @@ namespace SolvoTra.Forms
 			this.Left_PAM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_PAM_MF_UD.TabIndex = 56;
 			this.Left_PAM_MF_UD.Value = null;
-			this.Left_PAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MF_UD_OnValueChanged);
-			this.Left_PAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MF_UD_OnChangePerSecondChanged);
+			this.Left_PAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MF_UD_OnValueChanged);
+			this.Left_PAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_PAM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Left_Primary_Amplitude_Modulation_ScrollBar
 			// 
@@ -832,8 +832,8 @@ namespace SolvoTra.Forms
 			this.Left_BFM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_BFM_MD_UD.TabIndex = 56;
 			this.Left_BFM_MD_UD.Value = null;
-			this.Left_BFM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MD_UD_OnValueChanged);
-			this.Left_BFM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MD_UD_OnChangePerSecondChanged);
+			this.Left_BFM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MD_UD_OnValueChanged);
+			this.Left_BFM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// Left_BFM_MF_UD
 			// 
@@ -856,8 +856,8 @@ namespace SolvoTra.Forms
 			this.Left_BFM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_BFM_MF_UD.TabIndex = 55;
 			this.Left_BFM_MF_UD.Value = null;
-			this.Left_BFM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MF_UD_OnValueChanged);
-			this.Left_BFM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MF_UD_OnChangePerSecondChanged);
+			this.Left_BFM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MF_UD_OnValueChanged);
+			this.Left_BFM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_BFM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Left_Base_Frequency_Modulation_ScrollBar
 			// 
@@ -985,7 +985,7 @@ namespace SolvoTra.Forms
 			this.Left_TOffset_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_TOffset_UD.TabIndex = 43;
 			this.Left_TOffset_UD.Value = null;
-			this.Left_TOffset_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOffset_UD_OnValueChanged);
+			this.Left_TOffset_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOffset_UD_OnValueChanged);
 			// 
 			// Left_TAtt_UD
 			// 
@@ -1007,7 +1007,7 @@ namespace SolvoTra.Forms
 			this.Left_TAtt_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_TAtt_UD.TabIndex = 42;
 			this.Left_TAtt_UD.Value = null;
-			this.Left_TAtt_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TAtt_UD_OnValueChanged);
+			this.Left_TAtt_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TAtt_UD_OnValueChanged);
 			// 
 			// Left_TOff_UD
 			// 
@@ -1029,7 +1029,7 @@ namespace SolvoTra.Forms
 			this.Left_TOff_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_TOff_UD.TabIndex = 41;
 			this.Left_TOff_UD.Value = null;
-			this.Left_TOff_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOff_UD_OnValueChanged);
+			this.Left_TOff_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOff_UD_OnValueChanged);
 			// 
 			// Left_TOn_UD
 			// 
@@ -1051,10 +1051,10 @@ namespace SolvoTra.Forms
 			this.Left_TOn_UD.Size = new System.Drawing.Size(96, 20);
 			this.Left_TOn_UD.TabIndex = 40;
 			this.Left_TOn_UD.Value = null;
-			this.Left_TOn_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnMaxChanged);
-			this.Left_TOn_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnMinChanged);
-			this.Left_TOn_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnValueChanged);
-			this.Left_TOn_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnChangePerSecondChanged);
+			this.Left_TOn_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnMaxChanged);
+			this.Left_TOn_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnMinChanged);
+			this.Left_TOn_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnValueChanged);
+			this.Left_TOn_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_TOn_UD_OnChangePerSecondChanged);
 			// 
 			// label11
 			// 
@@ -1103,10 +1103,10 @@ namespace SolvoTra.Forms
 			this.Left_Volume_UD.Size = new System.Drawing.Size(107, 20);
 			this.Left_Volume_UD.TabIndex = 39;
 			this.Left_Volume_UD.Value = null;
-			this.Left_Volume_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnMaxChanged);
-			this.Left_Volume_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnMinChanged);
-			this.Left_Volume_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnValueChanged);
-			this.Left_Volume_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnChangePerSecondChanged);
+			this.Left_Volume_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnMaxChanged);
+			this.Left_Volume_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnMinChanged);
+			this.Left_Volume_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnValueChanged);
+			this.Left_Volume_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Volume_UD_OnChangePerSecondChanged);
 			// 
 			// label5
 			// 
@@ -1189,10 +1189,10 @@ namespace SolvoTra.Forms
 			this.Left_Base_Frequency_UD.Size = new System.Drawing.Size(107, 20);
 			this.Left_Base_Frequency_UD.TabIndex = 38;
 			this.Left_Base_Frequency_UD.Value = null;
-			this.Left_Base_Frequency_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnMaxChanged);
-			this.Left_Base_Frequency_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnMinChanged);
-			this.Left_Base_Frequency_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnValueChanged);
-			this.Left_Base_Frequency_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnChangePerSecondChanged);
+			this.Left_Base_Frequency_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnMaxChanged);
+			this.Left_Base_Frequency_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnMinChanged);
+			this.Left_Base_Frequency_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnValueChanged);
+			this.Left_Base_Frequency_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Left_Base_Frequency_UD_OnChangePerSecondChanged);
 			// 
 			// label19
 			// 
@@ -1282,8 +1282,8 @@ namespace SolvoTra.Forms
 			this.Right_SAM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_SAM_MF_UD.TabIndex = 57;
 			this.Right_SAM_MF_UD.Value = null;
-			this.Right_SAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MF_UD_OnValueChanged);
-			this.Right_SAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MF_UD_OnChangePerSecondChanged);
+			this.Right_SAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MF_UD_OnValueChanged);
+			this.Right_SAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Right_SAM_MD_UD
 			// 
@@ -1306,8 +1306,8 @@ namespace SolvoTra.Forms
 			this.Right_SAM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_SAM_MD_UD.TabIndex = 58;
 			this.Right_SAM_MD_UD.Value = null;
-			this.Right_SAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MD_UD_OnValueChanged);
-			this.Right_SAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MD_UD_OnChangePerSecondChanged);
+			this.Right_SAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MD_UD_OnValueChanged);
+			this.Right_SAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_SAM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// roundedPanel5
 			// 
@@ -1415,8 +1415,8 @@ namespace SolvoTra.Forms
 			this.Right_PAM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_PAM_MF_UD.TabIndex = 56;
 			this.Right_PAM_MF_UD.Value = null;
-			this.Right_PAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MF_UD_OnValueChanged);
-			this.Right_PAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MF_UD_OnChangePerSecondChanged);
+			this.Right_PAM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MF_UD_OnValueChanged);
+			this.Right_PAM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Right_PAM_MD_UD
 			// 
@@ -1439,8 +1439,8 @@ namespace SolvoTra.Forms
 			this.Right_PAM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_PAM_MD_UD.TabIndex = 57;
 			this.Right_PAM_MD_UD.Value = null;
-			this.Right_PAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MD_UD_OnValueChanged);
-			this.Right_PAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MD_UD_OnChangePerSecondChanged);
+			this.Right_PAM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MD_UD_OnValueChanged);
+			this.Right_PAM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_PAM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// roundedPanel8
 			// 
@@ -1548,8 +1548,8 @@ namespace SolvoTra.Forms
 			this.Right_BFM_MF_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_BFM_MF_UD.TabIndex = 55;
 			this.Right_BFM_MF_UD.Value = null;
-			this.Right_BFM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MF_UD_OnValueChanged);
-			this.Right_BFM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MF_UD_OnChangePerSecondChanged);
+			this.Right_BFM_MF_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MF_UD_OnValueChanged);
+			this.Right_BFM_MF_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MF_UD_OnChangePerSecondChanged);
 			// 
 			// Right_BFM_MD_UD
 			// 
@@ -1572,8 +1572,8 @@ namespace SolvoTra.Forms
 			this.Right_BFM_MD_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_BFM_MD_UD.TabIndex = 56;
 			this.Right_BFM_MD_UD.Value = null;
-			this.Right_BFM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MD_UD_OnValueChanged);
-			this.Right_BFM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MD_UD_OnChangePerSecondChanged);
+			this.Right_BFM_MD_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MD_UD_OnValueChanged);
+			this.Right_BFM_MD_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_BFM_MD_UD_OnChangePerSecondChanged);
 			// 
 			// roundedPanel9
 			// 
@@ -1641,10 +1641,10 @@ namespace SolvoTra.Forms
 			this.Right_Volume_UD.Size = new System.Drawing.Size(107, 20);
 			this.Right_Volume_UD.TabIndex = 39;
 			this.Right_Volume_UD.Value = null;
-			this.Right_Volume_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnMaxChanged);
-			this.Right_Volume_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnMinChanged);
-			this.Right_Volume_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnValueChanged);
-			this.Right_Volume_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnChangePerSecondChanged);
+			this.Right_Volume_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnMaxChanged);
+			this.Right_Volume_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnMinChanged);
+			this.Right_Volume_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnValueChanged);
+			this.Right_Volume_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Volume_UD_OnChangePerSecondChanged);
 			// 
 			// label31
 			// 
@@ -1693,10 +1693,10 @@ namespace SolvoTra.Forms
 			this.Right_TOn_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_TOn_UD.TabIndex = 40;
 			this.Right_TOn_UD.Value = null;
-			this.Right_TOn_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnMaxChanged);
-			this.Right_TOn_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnMaxChanged);
-			this.Right_TOn_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnValueChanged);
-			this.Right_TOn_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnChangePerSecondChanged);
+			this.Right_TOn_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnMaxChanged);
+			this.Right_TOn_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnMaxChanged);
+			this.Right_TOn_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnValueChanged);
+			this.Right_TOn_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOn_UD_OnChangePerSecondChanged);
 			// 
 			// Right_TOff_UD
 			// 
@@ -1718,7 +1718,7 @@ namespace SolvoTra.Forms
 			this.Right_TOff_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_TOff_UD.TabIndex = 41;
 			this.Right_TOff_UD.Value = null;
-			this.Right_TOff_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOff_UD_OnValueChanged);
+			this.Right_TOff_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOff_UD_OnValueChanged);
 			// 
 			// Right_TAtt_UD
 			// 
@@ -1740,7 +1740,7 @@ namespace SolvoTra.Forms
 			this.Right_TAtt_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_TAtt_UD.TabIndex = 42;
 			this.Right_TAtt_UD.Value = null;
-			this.Right_TAtt_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TAtt_UD_OnValueChanged);
+			this.Right_TAtt_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TAtt_UD_OnValueChanged);
 			// 
 			// Right_TOffset_UD
 			// 
@@ -1762,7 +1762,7 @@ namespace SolvoTra.Forms
 			this.Right_TOffset_UD.Size = new System.Drawing.Size(96, 20);
 			this.Right_TOffset_UD.TabIndex = 43;
 			this.Right_TOffset_UD.Value = null;
-			this.Right_TOffset_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOffset_UD_OnValueChanged);
+			this.Right_TOffset_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_TOffset_UD_OnValueChanged);
 			// 
 			// roundedPanel10
 			// 
@@ -1805,10 +1805,10 @@ namespace SolvoTra.Forms
 			this.Right_Base_Frequency_UD.Size = new System.Drawing.Size(107, 20);
 			this.Right_Base_Frequency_UD.TabIndex = 38;
 			this.Right_Base_Frequency_UD.Value = null;
-			this.Right_Base_Frequency_UD.OnMaxChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnMaxChanged);
-			this.Right_Base_Frequency_UD.OnMinChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnMinChanged);
-			this.Right_Base_Frequency_UD.OnValueChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnValueChanged);
-			this.Right_Base_Frequency_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnChangePerSecondChanged);
+			this.Right_Base_Frequency_UD.OnMaxChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnMaxChanged);
+			this.Right_Base_Frequency_UD.OnMinChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnMinChanged);
+			this.Right_Base_Frequency_UD.OnValueChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnValueChanged);
+			this.Right_Base_Frequency_UD.OnChangePerSecondChanged += new SolvoTra.DisplayControls.SignalValueDisplay.SignalValueDisplayChange(this.Right_Base_Frequency_UD_OnChangePerSecondChanged);
 			// 
 			// label9
 			// 
@@ -2704,256 +2704,256 @@ namespace SolvoTra.Forms
 		/// Each value handler relays the new value with its component and channel. Min and max
 		/// changes are not relayed, and the TOn rate handlers relay nothing.
 		/// </summary>
-		private void Left_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency, 0);
 		}
 
-		private void Left_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_Base_Frequency_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Base_Frequency_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency_Change, 0);
 		}
 
-		private void Left_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.Volume, 0);
 		}
 
-		private void Left_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.Volume_Change, 0);
 		}
 
-		private void Left_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			
 		}
 
-		private void Left_Volume_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_Volume_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOn, 0);
 		}
 
-		private void Left_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_TOn_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOn_UD_OnMinChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_TOn_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOn_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Left_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOff, 0);
 		}
 
-		private void Left_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TAtt, 0);
 		}
 
-		private void Left_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOffset, 0);
 		}
 
-		private void Left_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency, 0);
 		}
 
-		private void Left_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change, 0);
 		}
 
-		private void Left_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth, 0);
 		}
 
-		private void Left_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth_Change, 0);
 		}
 
-		private void Left_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency, 0);
 		}
 
-		private void Left_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change, 0);
 		}
 
-		private void Left_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth, 0);
 		}
 
-		private void Left_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change, 0);
 		}
 
-		private void Left_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency, 0);
 		}
 
-		private void Left_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change, 0);
 		}
 
-		private void Left_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth, 0);
 		}
 
-		private void Left_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Left_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change, 0);
 		}
 
-		private void Right_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Base_Frequency_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency, 1);
 		}
 
-		private void Right_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Base_Frequency_UD_OnMinChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Right_Base_Frequency_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Base_Frequency_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Right_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Base_Frequency_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequency_Change, 1);
 		}
 
-		private void Right_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Volume_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.Volume, 1);
 		}
 
-		private void Right_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Volume_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.Volume_Change, 1);
 		}
 
-		private void Right_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Volume_UD_OnMinChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			
 		}
 
-		private void Right_Volume_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_Volume_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Right_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TOn_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOn, 1);
 		}
 
-		private void Right_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TOn_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Right_TOn_UD_OnMaxChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TOn_UD_OnMaxChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 		}
 
-		private void Right_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TOff_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOff, 1);
 		}
 
-		private void Right_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TAtt_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TAtt, 1);
 		}
 
-		private void Right_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_TOffset_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.TOffset, 1);
 		}
 
-		private void Right_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_BFM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency, 1);
 		}
 
-		private void Right_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_BFM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationFrequency_Change, 1);
 		}
 
-		private void Right_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_BFM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth, 1);
 		}
 
-		private void Right_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_BFM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.BaseFrequencyModulation_ModulationDepth_Change, 1);
 		}
 
-		private void Right_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_PAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency, 1);
 		}
 
-		private void Right_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_PAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationFrequency_Change, 1);
 		}
 
-		private void Right_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_PAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth, 1);
 		}
 
-		private void Right_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_PAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.PrimaryAmplitudeModulation_ModulationDepth_Change, 1);
 		}
 
-		private void Right_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_SAM_MF_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency, 1);
 		}
 
-		private void Right_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_SAM_MF_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationFrequency_Change, 1);
 		}
 
-		private void Right_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_SAM_MD_UD_OnValueChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth, 1);
 		}
 
-		private void Right_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.DisplayControls.SignalValueDisplay sender, double Value)
+		private void Right_SAM_MD_UD_OnChangePerSecondChanged(SolvoTra.DisplayControls.SignalValueDisplay sender, double Value)
 		{
 			UpdateStimConnectionServer(Value, TrackComponent.SecondaryAmplitudeModulation_ModulationDepth_Change, 1);
 		}
