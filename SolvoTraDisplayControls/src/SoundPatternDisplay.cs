@@ -176,20 +176,19 @@ namespace SolvoTra.DisplayControls
 
             if (m_DrawColorGrid)
             {
-                Int32 rows = 20;
-                Int32 cols = 10;
-                // Despite the names, rows sets the vertical line count (20 columns wide) and cols
-                // the horizontal lines (10 bands high); the lines start at 1 so the edges get no
-                // line.
-                double dx = (double)Width/(double)rows;
-                double dy = (double)Height/(double)cols;
+                Int32 columns = 20;
+                Int32 rows = 10;
+                // columns sets the vertical line count (20 columns wide) and rows the horizontal
+                // lines (10 bands high); the lines start at 1 so the edges get no line.
+                double dx = (double)Width/(double)columns;
+                double dy = (double)Height/(double)rows;
 
                 Pen gridPen = new Pen(m_GridColor);          
 
-                for (int i = 1; i < rows; i++)
+                for (int i = 1; i < columns; i++)
                     gOffScreen2.DrawLine(gridPen, (int)(Math.Round(i*dx)), 2, (int)(Math.Round(i*dx)), Height-3);
                     
-                for (int i = 1; i < cols; i++)
+                for (int i = 1; i < rows; i++)
                     gOffScreen2.DrawLine(gridPen, 2, (int)(Math.Round(i*dy)), Width-3, (int)(Math.Round(i*dy)));
                 gridPen.Dispose();
             }
