@@ -210,7 +210,7 @@ namespace SolvoTra.DisplayControls
                 // The sample index is truncated, not rounded; i stays below Width-5, so i*dxp
                 // stays below PatternLength.
                 Int32 curY = 3 + (Int32)(Math.Round(((Height-9)/2)*(1 - m_SoundPattern[(UInt16)(i*dxp)])));
-                gOffScreen2.DrawLine(myPen, (int)i, prevY, i+1, curY);
+                gOffScreen2.DrawLine(myPen, i, prevY, i+1, curY);
                 prevY = curY;
             }
             myPen.Dispose();
@@ -220,7 +220,7 @@ namespace SolvoTra.DisplayControls
         {
             // Maps 0..100 percent to x from 1 to Width-6, keeping the two-pixel line inside the
             // border.
-            return (Int32)(Math.Round((double)(Width-7)*(m_Indicator/100.0)))+1;
+            return (Int32)(Math.Round((Width-7)*(m_Indicator/100.0)))+1;
         }
 
         private void SetDimensions()
