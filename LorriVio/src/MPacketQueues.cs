@@ -121,7 +121,7 @@ namespace LorriVio
 			m_Thread.Name = "Sent queue thread";
 			m_Thread.Start();
 		}}
-		private void RemovSocket(MSocket socket)
+		private void RemoveSocket(MSocket socket)
 		{
 		lock(m_SocketList)
 		{
@@ -382,12 +382,12 @@ namespace LorriVio
 
 		private void socket_OnDisconnected(MSocket sender, string Reason)
 		{
-			this.RemovSocket(sender);
+			this.RemoveSocket(sender);
 		}
 
 		private void socket_OnDisposing(MSocket sender)
 		{
-			this.RemovSocket(sender);
+			this.RemoveSocket(sender);
 		}
 		#endregion event methods
 	}
