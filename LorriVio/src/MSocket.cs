@@ -499,7 +499,7 @@ namespace LorriVio
 		/// <summary>
 		/// Delimiter Invalidator byte
 		/// </summary>
-		private static readonly byte DelimiterInvlidator = 0xaa;
+		private static readonly byte DelimiterInvalidator = 0xaa;
 									
 						
 									
@@ -647,8 +647,8 @@ namespace LorriVio
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
-				if((Data[i]==Delimiter[0] && i+1< Data.Length) && (Data[i+1]==Delimiter[1] || Data[i+1]==DelimiterInvlidator))
-					res.WriteByte(DelimiterInvlidator);
+				if((Data[i]==Delimiter[0] && i+1< Data.Length) && (Data[i+1]==Delimiter[1] || Data[i+1]==DelimiterInvalidator))
+					res.WriteByte(DelimiterInvalidator);
 			}
 
 			return(res.ToArray());
@@ -666,7 +666,7 @@ namespace LorriVio
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
-				if(Data[i]==Delimiter[0] && i+1< Data.Length && Data[i+1]==DelimiterInvlidator)
+				if(Data[i]==Delimiter[0] && i+1< Data.Length && Data[i+1]==DelimiterInvalidator)
 					i++;
 			}
 			return(res.ToArray());
