@@ -772,15 +772,15 @@ namespace LorriVio
 		private bool ParseRawPacket(byte[] RawPacket, out MPacket packet)
 		{
 			packet=null;
-			byte[]removedlalz = RemoveDelimiterInvalidators(RawPacket);
-			if(removedlalz.Length<14)
+			byte[]withoutInvalidators = RemoveDelimiterInvalidators(RawPacket);
+			if(withoutInvalidators.Length<14)
 				return(false);
-			long packetid=ByteArrayToLong(CopyByteArray(removedlalz,2,8));
-			int length=ByteArrayToInt(CopyByteArray(removedlalz,10,4));
-			if(length<0 || length>removedlalz.Length-(2+8+4))
+			long packetid=ByteArrayToLong(CopyByteArray(withoutInvalidators,2,8));
+			int length=ByteArrayToInt(CopyByteArray(withoutInvalidators,10,4));
+			if(length<0 || length>withoutInvalidators.Length-(2+8+4))
 				return(false);
 
-			byte[] pkt=CopyByteArray(removedlalz,14,length);
+			byte[] pkt=CopyByteArray(withoutInvalidators,14,length);
 			packet=new MPacket(pkt,true,packetid);
 
 			if(packet.Length==0)
