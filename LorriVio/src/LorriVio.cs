@@ -638,10 +638,10 @@ namespace LorriVio
 		/// <summary>
 		/// Initializes data from a byte array
 		/// </summary>
-		/// <param name="m_RawData">Byte array of data</param>
+		/// <param name="p_RawData">Byte array of data</param>
 		/// <param name="Compressed">Indicates whether the data is compressed or not</param>
 		/// <param name="p_PacketID">Identifier to assign to this packet</param>
-		public MPacket(byte[] m_RawData, bool Compressed, long p_PacketID)
+		public MPacket(byte[] p_RawData, bool Compressed, long p_PacketID)
 		{
 			m_PacketID					= p_PacketID;
 			m_Mode						= Mode.None;
@@ -649,11 +649,11 @@ namespace LorriVio
 			m_Formatter.Binder			= new MPacketBinder();
 			if(!Compressed)
 			{
-				m_PacketData			= new MemoryStream(m_RawData);
+				m_PacketData			= new MemoryStream(p_RawData);
 			}
 			else
 			{
-				m_PacketData			= Decompress(new MemoryStream(m_RawData));
+				m_PacketData			= Decompress(new MemoryStream(p_RawData));
 			}
 		}
 
