@@ -468,9 +468,9 @@ namespace LorriVio
 			}
 		}
 
-		private void ReceivedWorkItem(object o_recieved)
+		private void ReceivedWorkItem(object o_received)
 		{
-			byte[] received		= (byte[])o_recieved;
+			byte[] received		= (byte[])o_received;
 			m_BytesReceived		+= received.Length;
 			if(OnReceived	!= null)
 				OnReceived(this, received);
