@@ -295,7 +295,7 @@ namespace LorriVio
 				
 				try
 				{
-					m_Socket.BeginConnect(new IPEndPoint(ipa, port), new AsyncCallback(this.AsyncConnect), (object)this.m_Socket);
+					m_Socket.BeginConnect(new IPEndPoint(ipa, port), new AsyncCallback(this.AsyncConnect), this.m_Socket);
 				}
 				catch(ObjectDisposedException)
 				{
@@ -362,7 +362,7 @@ namespace LorriVio
 
 			try
 			{
-				m_Socket.BeginSend(tosend, 0, tosend.Length, SocketFlags.None, new AsyncCallback(this.AsyncSend), (object)m_Socket);
+				m_Socket.BeginSend(tosend, 0, tosend.Length, SocketFlags.None, new AsyncCallback(this.AsyncSend), m_Socket);
 			}
 			catch(SocketException ex)
 			{
@@ -417,7 +417,7 @@ namespace LorriVio
 		{
 			try
 			{
-				m_Socket.BeginReceive(m_RcvBuffer, 0, m_RcvBuffer.Length, SocketFlags.None, new AsyncCallback(this.AsyncReceive), (object)m_Socket);
+				m_Socket.BeginReceive(m_RcvBuffer, 0, m_RcvBuffer.Length, SocketFlags.None, new AsyncCallback(this.AsyncReceive), m_Socket);
 			}
 			catch(SocketException ex)
 			{
