@@ -75,7 +75,7 @@ namespace LorriVio
 		/// Invokes asynchronous accept
 		/// </summary>
 		/// <param name="ar">The Asynchronous state of the accept</param>
-		private void ASyncAccept(IAsyncResult ar)
+		private void AsyncAccept(IAsyncResult ar)
 		{
 			Socket listener = (Socket)ar.AsyncState;
 
@@ -89,7 +89,7 @@ namespace LorriVio
 			catch(SocketException)
 			{
 				// the client reset its connection before the accept completed: go on accepting the others
-				listener.BeginAccept(new AsyncCallback(ASyncAccept),listener);
+				listener.BeginAccept(new AsyncCallback(AsyncAccept),listener);
 				return;
 			}
 			catch(System.Exception)
@@ -97,7 +97,7 @@ namespace LorriVio
 				return;
 			}
 
-			listener.BeginAccept(new AsyncCallback(ASyncAccept),listener);
+			listener.BeginAccept(new AsyncCallback(AsyncAccept),listener);
 
 			ThreadPool.QueueUserWorkItem(new WaitCallback(NewClientConnectedWorkItem),socket);
 		}
@@ -124,7 +124,7 @@ namespace LorriVio
 		public void Activate()
 		{
 			m_Socket.Listen(100);
-			m_Socket.BeginAccept(new AsyncCallback(ASyncAccept),m_Socket);
+			m_Socket.BeginAccept(new AsyncCallback(AsyncAccept),m_Socket);
 			m_Active = true;
 		}
 
