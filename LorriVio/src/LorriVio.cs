@@ -295,7 +295,7 @@ namespace LorriVio
 				
 				try
 				{
-					m_Socket.BeginConnect(new IPEndPoint(ipa, port), new AsyncCallback(this.AsyncConnect), (object)this.m_Socket);
+					m_Socket.BeginConnect(new IPEndPoint(ipa, port), new AsyncCallback(this.AsyncConnect), this.m_Socket);
 				}
 				catch(ObjectDisposedException)
 				{
@@ -362,7 +362,7 @@ namespace LorriVio
 
 			try
 			{
-				m_Socket.BeginSend(tosend, 0, tosend.Length, SocketFlags.None, new AsyncCallback(this.AsyncSend), (object)m_Socket);
+				m_Socket.BeginSend(tosend, 0, tosend.Length, SocketFlags.None, new AsyncCallback(this.AsyncSend), m_Socket);
 			}
 			catch(SocketException ex)
 			{
@@ -417,7 +417,7 @@ namespace LorriVio
 		{
 			try
 			{
-				m_Socket.BeginReceive(m_RcvBuffer, 0, m_RcvBuffer.Length, SocketFlags.None, new AsyncCallback(this.AsyncReceive), (object)m_Socket);
+				m_Socket.BeginReceive(m_RcvBuffer, 0, m_RcvBuffer.Length, SocketFlags.None, new AsyncCallback(this.AsyncReceive), m_Socket);
 			}
 			catch(SocketException ex)
 			{
@@ -468,9 +468,9 @@ namespace LorriVio
 			}
 		}
 
-		private void ReceivedWorkItem(object o_recieved)
+		private void ReceivedWorkItem(object o_received)
 		{
-			byte[] received		= (byte[])o_recieved;
+			byte[] received		= (byte[])o_received;
 			m_BytesReceived		+= received.Length;
 			if(OnReceived	!= null)
 				OnReceived(this, received);
@@ -638,10 +638,10 @@ namespace LorriVio
 		/// <summary>
 		/// Initializes data from a byte array
 		/// </summary>
-		/// <param name="m_RawData">Byte array of data</param>
+		/// <param name="p_RawData">Byte array of data</param>
 		/// <param name="Compressed">Indicates whether the data is compressed or not</param>
 		/// <param name="p_PacketID">Identifier to assign to this packet</param>
-		public MPacket(byte[] m_RawData, bool Compressed, long p_PacketID)
+		public MPacket(byte[] p_RawData, bool Compressed, long p_PacketID)
 		{
 			m_PacketID					= p_PacketID;
 			m_Mode						= Mode.None;
@@ -649,11 +649,11 @@ namespace LorriVio
 			m_Formatter.Binder			= new MPacketBinder();
 			if(!Compressed)
 			{
-				m_PacketData			= new MemoryStream(m_RawData);
+				m_PacketData			= new MemoryStream(p_RawData);
 			}
 			else
 			{
-				m_PacketData			= Decompress(new MemoryStream(m_RawData));
+				m_PacketData			= Decompress(new MemoryStream(p_RawData));
 			}
 		}
 

@@ -499,7 +499,7 @@ namespace LorriVio
 		/// <summary>
 		/// Delimiter Invalidator byte
 		/// </summary>
-		private static readonly byte DelimiterInvlidator = 0xaa;
+		private static readonly byte DelimiterInvalidator = 0xaa;
 									
 						
 									
@@ -647,8 +647,8 @@ namespace LorriVio
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
-				if((Data[i]==Delimiter[0] && i+1< Data.Length) && (Data[i+1]==Delimiter[1] || Data[i+1]==DelimiterInvlidator))
-					res.WriteByte(DelimiterInvlidator);
+				if((Data[i]==Delimiter[0] && i+1< Data.Length) && (Data[i+1]==Delimiter[1] || Data[i+1]==DelimiterInvalidator))
+					res.WriteByte(DelimiterInvalidator);
 			}
 
 			return(res.ToArray());
@@ -666,7 +666,7 @@ namespace LorriVio
 			for(int i=0;i < Data.Length;i++)
 			{
 				res.WriteByte(Data[i]);
-				if(Data[i]==Delimiter[0] && i+1< Data.Length && Data[i+1]==DelimiterInvlidator)
+				if(Data[i]==Delimiter[0] && i+1< Data.Length && Data[i+1]==DelimiterInvalidator)
 					i++;
 			}
 			return(res.ToArray());
@@ -772,15 +772,15 @@ namespace LorriVio
 		private bool ParseRawPacket(byte[] RawPacket, out MPacket packet)
 		{
 			packet=null;
-			byte[]removedlalz = RemoveDelimiterInvalidators(RawPacket);
-			if(removedlalz.Length<14)
+			byte[]withoutInvalidators = RemoveDelimiterInvalidators(RawPacket);
+			if(withoutInvalidators.Length<14)
 				return(false);
-			long packetid=ByteArrayToLong(CopyByteArray(removedlalz,2,8));
-			int length=ByteArrayToInt(CopyByteArray(removedlalz,10,4));
-			if(length<0 || length>removedlalz.Length-(2+8+4))
+			long packetid=ByteArrayToLong(CopyByteArray(withoutInvalidators,2,8));
+			int length=ByteArrayToInt(CopyByteArray(withoutInvalidators,10,4));
+			if(length<0 || length>withoutInvalidators.Length-(2+8+4))
 				return(false);
 
-			byte[] pkt=CopyByteArray(removedlalz,14,length);
+			byte[] pkt=CopyByteArray(withoutInvalidators,14,length);
 			packet=new MPacket(pkt,true,packetid);
 
 			if(packet.Length==0)
