@@ -24,7 +24,7 @@ namespace SolvoTra.Network.Forms
 		private System.Windows.Forms.ImageList imageList;
 		private System.Windows.Forms.TreeView NetSupportTV;
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.TreeNode m_ChatrooomsTN;
+		private System.Windows.Forms.TreeNode m_ChatroomsTN;
 		private System.Windows.Forms.ContextMenu NetSupportCM;
 		private System.Windows.Forms.TabControl NetworkTabControl;
 		private System.Windows.Forms.TabPage NetworkTabPage;
@@ -240,9 +240,9 @@ namespace SolvoTra.Network.Forms
 			if( !IsAdmin )
 				NetworkTabControl.Controls.Remove( ServerLogsPage );
 
-			m_ChatrooomsTN = new TreeNode( "Chat rooms", 0, 0 );
+			m_ChatroomsTN = new TreeNode( "Chat rooms", 0, 0 );
 			m_SharedSessionsTN = new TreeNode( "Shared sessions", 1, 1 );
-			NetSupportTV.Nodes.Add( m_ChatrooomsTN );
+			NetSupportTV.Nodes.Add( m_ChatroomsTN );
             NetSupportTV.Nodes.Add(m_SharedSessionsTN);
 		}
 
@@ -312,10 +312,10 @@ namespace SolvoTra.Network.Forms
 		}
 		private void PopulateChatrooms_Unsafe( ArrayList ChatRooms )
 		{
-			m_ChatrooomsTN.Nodes.Clear();
+			m_ChatroomsTN.Nodes.Clear();
 			foreach( ChatRoomData e in ChatRooms )
 				AddChatroom(e );
-			m_ChatrooomsTN.Expand();
+			m_ChatroomsTN.Expand();
 		}
 
 		private delegate void ArrayListDlg( ArrayList list );
@@ -393,7 +393,7 @@ namespace SolvoTra.Network.Forms
 		{
 			TreeNode ChatRoomNode = new TreeNode( Room.ToString(), 0, 0 );
 			ChatRoomNode.Tag = Room;
-			Invoke( new AddRemoveNodeDlg( AddNode ), new object[]{ m_ChatrooomsTN, ChatRoomNode } );
+			Invoke( new AddRemoveNodeDlg( AddNode ), new object[]{ m_ChatroomsTN, ChatRoomNode } );
 		}
 
 		public void RemoveChatroom( ChatRoomData Room )
@@ -406,14 +406,14 @@ namespace SolvoTra.Network.Forms
 		private void RemoveChatroom_UnSafe( ChatRoomData Room )
 		{
 			TreeNode RemovedNode = null;
-			foreach( TreeNode TN in m_ChatrooomsTN.Nodes )
+			foreach( TreeNode TN in m_ChatroomsTN.Nodes )
 				if( TN.Tag == Room )
 				{
 					RemovedNode = TN;
 					break;
 				}
 			if( RemovedNode != null )
-			Invoke( new AddRemoveNodeDlg( RemoveNode ), new object[]{	m_ChatrooomsTN, RemovedNode } );
+			Invoke( new AddRemoveNodeDlg( RemoveNode ), new object[]{	m_ChatroomsTN, RemovedNode } );
 		}
 
 		public void UpdateRoom( ChatRoomData Room )
@@ -426,7 +426,7 @@ namespace SolvoTra.Network.Forms
 		private void UpdateRoom_UnSafe( ChatRoomData Room )
 		{
 			TreeNode ChatRoomNode = null;
-			foreach( TreeNode TN in m_ChatrooomsTN.Nodes )
+			foreach( TreeNode TN in m_ChatroomsTN.Nodes )
 				if( TN.Tag is ChatRoomData && ((ChatRoomData)TN.Tag).RoomID == Room.RoomID )
 				{
 					ChatRoomNode = TN;
@@ -1175,7 +1175,7 @@ private void InitializeComponent()
 				NetSupportCM.MenuItems.Add(new MenuItem("Refresh rooms list", new EventHandler(this.RefreshRoomsListMI_Click)));
 				NetSupportCM.MenuItems.Add(new MenuItem("Refresh sessions list", new EventHandler(this.RefreshSessionsListMI_Click)));
 			}
-			else if (NetSupportTV.SelectedNode == m_ChatrooomsTN || NetSupportTV.SelectedNode.Parent == m_ChatrooomsTN)
+			else if (NetSupportTV.SelectedNode == m_ChatroomsTN || NetSupportTV.SelectedNode.Parent == m_ChatroomsTN)
 			{
 				NetSupportCM.MenuItems.Clear();
 				NetSupportCM.MenuItems.Add(new MenuItem("Create a chat room", new EventHandler(this.CreateRoomMI_Click)));
@@ -1197,7 +1197,7 @@ private void InitializeComponent()
 		{
 			if (NetSupportTV.SelectedNode == null)
 				return;
-			if (NetSupportTV.SelectedNode.Parent == m_ChatrooomsTN)
+			if (NetSupportTV.SelectedNode.Parent == m_ChatroomsTN)
 			{
 				ChatroomSelected(NetSupportTV.SelectedNode.Tag);
 			}
