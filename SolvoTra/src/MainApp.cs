@@ -222,7 +222,7 @@ namespace SolvoTra
                 newSF.OnCam += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnCam);
                 newSF.OnDeviceChanged += new SolvoTra.Network.Forms.SharedSessionForm.StimDevicesAction(newSF_OnDeviceChanged);
                 newSF.OnWired += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnWired);
-                newSF.OnStateChaned += new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
+                newSF.OnStateChanged += new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
                 newSF.OnPeaked += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnPeaked);
                 newSF.OnHandOverControl += new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnHandOverControl);
                 newSF.OnKick += new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnKick);
@@ -347,7 +347,7 @@ namespace SolvoTra
             ssf.OnEmergencyStop -= new SolvoTra.Network.Forms.SharedSessionForm.SharedSessionFormAction(newSF_OnEmergencyStop);
             ssf.OnTakeControls -= new SolvoTra.Network.Forms.SharedSessionForm.SharedSessionFormAction(newSF_OnTakeControls);
             ssf.OnEdging -= new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnEdging);
-            ssf.OnStateChaned -= new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
+            ssf.OnStateChanged -= new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
             ssf.OnPeaked -= new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnPeaked);
             ssf.OnHandOverControl -= new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnHandOverControl);
             ssf.OnKick -= new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnKick);

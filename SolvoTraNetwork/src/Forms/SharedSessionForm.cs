@@ -54,7 +54,7 @@ namespace SolvoTra.Network.Forms
 		}
 
 		private StateAction StateAction_Hnd;
-		public event StateAction OnStateChaned
+		public event StateAction OnStateChanged
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
@@ -266,7 +266,7 @@ namespace SolvoTra.Network.Forms
 			if (SharedSessionFormAction_Hnd != null) SharedSessionFormAction_Hnd(this);
 		}
 
-		protected void StateChaned(byte Status)
+		protected void StateChanged(byte Status)
 		{
 			if (!m_ConveyEvents) return;
 
@@ -1498,13 +1498,13 @@ namespace SolvoTra.Network.Forms
 
 		/// <summary>
 		/// Setting StatusTrackBar.Value here does not raise MouseUp, so state 0 is reported only
-		/// once, by StateChaned above.
+		/// once, by StateChanged above.
 		/// </summary>
 		private void ClearStatusBtn_Click(object sender, System.EventArgs e)
 		{
 			Edging(false);
 			Peaked(false);
-			StateChaned(0);
+			StateChanged(0);
 			EdgingCB.Checked = false;
 			StatusTrackBar.Value = 0;
 		}
@@ -1551,7 +1551,7 @@ namespace SolvoTra.Network.Forms
 		private void StatusTrackBar_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			byte value = (byte)((System.Windows.Forms.TrackBar)sender).Value;
-			StateChaned(value);
+			StateChanged(value);
 		}
 
 		/// <summary>
