@@ -1072,7 +1072,7 @@ namespace SolvoTra.Network.Forms
 			MessageTB.Name = "MessageTB";
 			MessageTB.Size = new System.Drawing.Size(307, 24);
 			MessageTB.TabIndex = 2;
-			MessageTB.TextChanged += new System.EventHandler(textBox1_TextChanged);
+			MessageTB.TextChanged += new System.EventHandler(MessageTB_TextChanged);
 			// 
 			// ChatlogRTB
 			// 
@@ -1434,7 +1434,7 @@ namespace SolvoTra.Network.Forms
 		/// and the rest is sent as one message. Clearing the box raises this handler again, but the
 		/// empty text has no line break and returns at once.
 		/// </summary>
-		private void textBox1_TextChanged(object sender, System.EventArgs e)
+		private void MessageTB_TextChanged(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TextBox textbox = (System.Windows.Forms.TextBox)sender;
 
