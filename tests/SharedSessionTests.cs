@@ -231,7 +231,7 @@ namespace SolvoTra.Tests
 				max.UserMenu("smax", "OnTakeControls_Click");
 				Program.Until(() => max.Serving && !lou.Serving && lou.Sessions.Contains("controls - (2) - Served by smax"));
 				Assert.False(max.Run(p => Program.Field<bool>(p.Manual, "m_ControlsLocked")));
-				max.UserMenu("slou", "Onhandoverthecontrols_Click");
+				max.UserMenu("slou", "OnHandOverControls_Click");
 				Program.Until(() => lou.Serving && !max.Serving && max.Sessions.Contains("controls - (2) - Served by slou"));
 				lou.UserMenu("smax", "OnKick_Click");
 				Program.Until(() => max.Session == null && !max.InSession && lou.Users.Count == 1);

@@ -1513,7 +1513,7 @@ namespace SolvoTra.Network.Forms
 		/// Reached only from the user menu, which is offered only when the selected node holds a
 		/// UserInfo.
 		/// </summary>
-		private void Onhandoverthecontrols_Click(object sender, System.EventArgs e)
+		private void OnHandOverControls_Click(object sender, System.EventArgs e)
 		{
 			if (UsersTV.SelectedNode.Tag is UserInfo)
 			{
@@ -1867,7 +1867,7 @@ namespace SolvoTra.Network.Forms
 				if (UsersTV.SelectedNode.Tag is UserInfo)
 				{
 					UserTreeCM.Items.Clear();
-					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Hand over the controls", null, new System.EventHandler(Onhandoverthecontrols_Click)));
+					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Hand over the controls", null, new System.EventHandler(OnHandOverControls_Click)));
 					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripSeparator());
 					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Kick User", null, new System.EventHandler(OnKick_Click)));
 					e.Cancel = false;
