@@ -1569,12 +1569,12 @@ namespace SolvoTra.Network.Forms
 				lock (ChatlogRTB)
 				{
 					ChatlogRTB.Clear();
-					foreach (ChatMessage ex in m_Messages)
+					foreach (ChatMessage msg in m_Messages)
 					{
-						if (ex.CreatingUser != null)
-							Unsafe_AddMessage(ex);
+						if (msg.CreatingUser != null)
+							Unsafe_AddMessage(msg);
 						else
-							Unsafe_AddNotification(ex);
+							Unsafe_AddNotification(msg);
 					}
 				}
 			}
