@@ -1550,8 +1550,7 @@ namespace SolvoTra.Network.Forms
 		/// </summary>
 		private void StatusTrackBar_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			byte value = (byte)((System.Windows.Forms.TrackBar)sender).Value;
-			StateChanged(value);
+			StateChanged((byte)((System.Windows.Forms.TrackBar)sender).Value);
 		}
 
 		/// <summary>
@@ -1660,15 +1659,15 @@ namespace SolvoTra.Network.Forms
 			{
 				return;
 			}
-			if ((System.Windows.Forms.RadioButton)sender == ET312RB)
+			if (sender == ET312RB)
 			{
 				DeviceChanged(StimDevices.ET312);
 			}
-			if ((System.Windows.Forms.RadioButton)sender == StereoStimRB)
+			if (sender == StereoStimRB)
 			{
 				DeviceChanged(StimDevices.StereoStim);
 			}
-			if ((System.Windows.Forms.RadioButton)sender == OtherRB)
+			if (sender == OtherRB)
 			{
 				DeviceChanged(StimDevices.Other);
 			}
