@@ -64,9 +64,8 @@ namespace SolvoTra.Network.Forms {
 
 		private void m_ChatModule_OnKicked(CommunicationManager sender, ulong Identifier, long RoomID)
 		{
-			CommunicationManager.ChatRoomModuleRoomAction cp = new CommunicationManager.ChatRoomModuleRoomAction(this.Safe_m_ChatModule_OnKicked);
 			object[] Params = { sender, Identifier, RoomID };
-			this.Invoke(cp, Params);
+			this.Invoke(new CommunicationManager.ChatRoomModuleRoomAction(this.Safe_m_ChatModule_OnKicked), Params);
 		}
 
 		#endregion
@@ -321,9 +320,7 @@ namespace SolvoTra.Network.Forms {
 
 		private TreeNode GetUserNode(ulong OnlineUserID)
 		{
-			TreeNode tn;
-			foreach (object tmptn_loopVariable in UsersTV.Nodes) {
-				tn = (TreeNode)tmptn_loopVariable;
+			foreach (TreeNode tn in UsersTV.Nodes) {
 				if ((tn.Tag is UserInfo) && (((UserInfo)tn.Tag).OnlineUserID == OnlineUserID)) {
 					// Only direct children of UsersTV are searched, and a user with no node gives
 					// null, so callers that dereference the result assume the user is listed.
@@ -408,14 +405,12 @@ namespace SolvoTra.Network.Forms {
 
 		private Control GetFocused(Control root)
 		{
-			Control ctl;
 			// Walks down only the branch that contains focus, returning the innermost control that
 			// is focused; null when focus is outside this tree.
 			if (!root.ContainsFocus) {
 				return null;
 			}
-			foreach (object tmpctl_loopVariable in root.Controls) {
-				ctl = (Control)tmpctl_loopVariable;
+			foreach (Control ctl in root.Controls) {
 				if (ctl.ContainsFocus) {
 					if (ctl.Focused) {
 						return ctl;
