@@ -1133,8 +1133,7 @@ private void InitializeComponent()
 		/// </summary>
 		private void UnSafe_AddToNetworkLog( string LogStr )
 		{
-			TextBox OutTB = this.LogTB;
-			OutTB.Text  = OutTB.Text + DateTime.Now + " - " +  LogStr + "\r\n";
+			this.LogTB.Text  = this.LogTB.Text + DateTime.Now + " - " +  LogStr + "\r\n";
 		}
 		private delegate void AddToNetworkLogDlg( string LogStr );
 
@@ -1606,7 +1605,7 @@ private void InitializeComponent()
             }
             else {
                 if (((SDBDirectory)TN.Tag).DirectoryID != -1 || IncludeRoot)
-                    col.Add((SDBDirectory)TN.Tag);
+                    col.Add(TN.Tag);
             }
             foreach (TreeNode ctn in TN.Nodes)
                 this.LoadObjectCollection(col, ctn, DiscludeDir, DiscludeSubdirs, IncludeRoot);
