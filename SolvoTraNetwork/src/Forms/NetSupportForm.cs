@@ -2005,9 +2005,9 @@ private void InitializeComponent()
             if (DirTV.SelectedNode == null || !(DirTV.SelectedNode.Tag is SDBFile))
                 return;
             // Each file is fully deserialized here, and again on drop.
-            String[] value = (String[])e.Data.GetData("FileNameW");
+            String[] FileNames = (String[])e.Data.GetData("FileNameW");
             // Now check all Files:
-            foreach (String Filename in value) {
+            foreach (String Filename in FileNames) {
                 if (!File.Exists(Filename) || Path.GetExtension(Filename).ToLower() != ".smrtstm2")
                     return;
                 SolvoTra.SignalGenerator.Session s;
@@ -2032,8 +2032,8 @@ private void InitializeComponent()
                 return;
             if (DirTV.SelectedNode == null || !(DirTV.SelectedNode.Tag is SDBFile))
                 return;
-            String[] value = (String[])e.Data.GetData("FileNameW");
-             foreach (String Filename in value) {
+            String[] FileNames = (String[])e.Data.GetData("FileNameW");
+             foreach (String Filename in FileNames) {
                 if (!File.Exists(Filename) || Path.GetExtension(Filename).ToLower() != ".smrtstm2")
                     return;
                 SolvoTra.SignalGenerator.Session s;
