@@ -54,7 +54,7 @@ namespace SolvoTra.Network.Forms
 		}
 
 		private StateAction StateAction_Hnd;
-		public event StateAction OnStateChaned
+		public event StateAction OnStateChanged
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
@@ -266,7 +266,7 @@ namespace SolvoTra.Network.Forms
 			if (SharedSessionFormAction_Hnd != null) SharedSessionFormAction_Hnd(this);
 		}
 
-		protected void StateChaned(byte Status)
+		protected void StateChanged(byte Status)
 		{
 			if (!m_ConveyEvents) return;
 
@@ -1072,7 +1072,7 @@ namespace SolvoTra.Network.Forms
 			MessageTB.Name = "MessageTB";
 			MessageTB.Size = new System.Drawing.Size(307, 24);
 			MessageTB.TabIndex = 2;
-			MessageTB.TextChanged += new System.EventHandler(textBox1_TextChanged);
+			MessageTB.TextChanged += new System.EventHandler(MessageTB_TextChanged);
 			// 
 			// ChatlogRTB
 			// 
@@ -1434,7 +1434,7 @@ namespace SolvoTra.Network.Forms
 		/// and the rest is sent as one message. Clearing the box raises this handler again, but the
 		/// empty text has no line break and returns at once.
 		/// </summary>
-		private void textBox1_TextChanged(object sender, System.EventArgs e)
+		private void MessageTB_TextChanged(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TextBox textbox = (System.Windows.Forms.TextBox)sender;
 
@@ -1498,13 +1498,13 @@ namespace SolvoTra.Network.Forms
 
 		/// <summary>
 		/// Setting StatusTrackBar.Value here does not raise MouseUp, so state 0 is reported only
-		/// once, by StateChaned above.
+		/// once, by StateChanged above.
 		/// </summary>
 		private void ClearStatusBtn_Click(object sender, System.EventArgs e)
 		{
 			Edging(false);
 			Peaked(false);
-			StateChaned(0);
+			StateChanged(0);
 			EdgingCB.Checked = false;
 			StatusTrackBar.Value = 0;
 		}
@@ -1513,7 +1513,7 @@ namespace SolvoTra.Network.Forms
 		/// Reached only from the user menu, which is offered only when the selected node holds a
 		/// UserInfo.
 		/// </summary>
-		private void Onhandoverthecontrols_Click(object sender, System.EventArgs e)
+		private void OnHandOverControls_Click(object sender, System.EventArgs e)
 		{
 			if (UsersTV.SelectedNode.Tag is UserInfo)
 			{
@@ -1550,8 +1550,7 @@ namespace SolvoTra.Network.Forms
 		/// </summary>
 		private void StatusTrackBar_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			byte value = (byte)((System.Windows.Forms.TrackBar)sender).Value;
-			StateChaned(value);
+			StateChanged((byte)((System.Windows.Forms.TrackBar)sender).Value);
 		}
 
 		/// <summary>
@@ -1569,12 +1568,12 @@ namespace SolvoTra.Network.Forms
 				lock (ChatlogRTB)
 				{
 					ChatlogRTB.Clear();
-					foreach (ChatMessage ex in m_Messages)
+					foreach (ChatMessage msg in m_Messages)
 					{
-						if (ex.CreatingUser != null)
-							Unsafe_AddMessage(ex);
+						if (msg.CreatingUser != null)
+							Unsafe_AddMessage(msg);
 						else
-							Unsafe_AddNotification(ex);
+							Unsafe_AddNotification(msg);
 					}
 				}
 			}
@@ -1660,15 +1659,15 @@ namespace SolvoTra.Network.Forms
 			{
 				return;
 			}
-			if ((System.Windows.Forms.RadioButton)sender == ET312RB)
+			if (sender == ET312RB)
 			{
 				DeviceChanged(StimDevices.ET312);
 			}
-			if ((System.Windows.Forms.RadioButton)sender == StereoStimRB)
+			if (sender == StereoStimRB)
 			{
 				DeviceChanged(StimDevices.StereoStim);
 			}
-			if ((System.Windows.Forms.RadioButton)sender == OtherRB)
+			if (sender == OtherRB)
 			{
 				DeviceChanged(StimDevices.Other);
 			}
@@ -1867,7 +1866,7 @@ namespace SolvoTra.Network.Forms
 				if (UsersTV.SelectedNode.Tag is UserInfo)
 				{
 					UserTreeCM.Items.Clear();
-					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Hand over the controls", null, new System.EventHandler(Onhandoverthecontrols_Click)));
+					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Hand over the controls", null, new System.EventHandler(OnHandOverControls_Click)));
 					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripSeparator());
 					UserTreeCM.Items.Add(new System.Windows.Forms.ToolStripMenuItem("Kick User", null, new System.EventHandler(OnKick_Click)));
 					e.Cancel = false;
