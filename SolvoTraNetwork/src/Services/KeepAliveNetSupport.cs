@@ -10,23 +10,23 @@ namespace SolvoTra.Network.Services
 	/// A second connection with its own socket and authentication module but no chat module. Only
 	/// the service login state is tracked here.
 	/// </summary>
-	internal class KeepAliveNetSupprot : ModuleOwner
+	internal class KeepAliveNetSupport : ModuleOwner
 	{
 		private MSocket m_Socket;
 		private bool m_LoggedIn = false;
 		
 		private UserManager m_AuthenticationModule = null;
 
-		public delegate void KAnsAction(KeepAliveNetSupprot sender);
-		public delegate void KAnsDisconnection(KeepAliveNetSupprot sender, string Reason);
-		public delegate void KAnsExplainedAction(KeepAliveNetSupprot sender, string Message);
+		public delegate void KAnsAction(KeepAliveNetSupport sender);
+		public delegate void KAnsDisconnection(KeepAliveNetSupport sender, string Reason);
+		public delegate void KAnsExplainedAction(KeepAliveNetSupport sender, string Message);
 
 		private KAnsAction m_Connected = null;
 		private KAnsDisconnection m_Disconnected = null;
 		private KAnsExplainedAction m_Error = null;
 		private GenericModule.HandlePacketDelegate m_HandlePacket = null;
 
-		public KeepAliveNetSupprot()
+		public KeepAliveNetSupport()
 		{
 			m_Socket = new MSocket();
 			m_Socket.OnConnected += new LorriVio.MSocket.SocketActionDlg(m_Socket_OnConnected);
