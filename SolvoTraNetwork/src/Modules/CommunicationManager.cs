@@ -647,7 +647,7 @@ namespace SolvoTra.Network.Modules
 					// EndSyncOperations carries identifier 0 and Undefined, so it falls through to
 					// Undefined here. A nonzero Identifier is needed for the join response to
 					// signal this wait at all.
-					if( SyncJoinEvent.Tag is Communication.JoinResult && Identifier == SyncJoinEvent.Identifire )
+					if( SyncJoinEvent.Tag is Communication.JoinResult && Identifier == SyncJoinEvent.Identifier )
 					{
 						return ( Communication.JoinResult ) SyncJoinEvent.Tag;
 					}

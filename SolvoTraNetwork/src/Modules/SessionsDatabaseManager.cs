@@ -489,12 +489,12 @@ namespace SolvoTra.Network
 		{
 			AutoResetEvent m_Event;
 			Object m_Tag;
-			UInt64 m_Identifire;
+			UInt64 m_Identifier;
 
 			public TaggedAutoResetEvent(Boolean initialState)
 			{
 				m_Tag = null;
-				m_Identifire = 0;
+				m_Identifier = 0;
 				m_Event = new AutoResetEvent(initialState);
 			}
 
@@ -503,12 +503,12 @@ namespace SolvoTra.Network
 			/// take, so a waiter released by this call reads the values set with it. A second Set
 			/// before the waiter reads them overwrites them.
 			/// </summary>
-			public Boolean Set(UInt64 p_Identifire, Object p_Tag)
+			public Boolean Set(UInt64 p_Identifier, Object p_Tag)
 			{
 				lock(m_Event) 
 				{
 					m_Tag = p_Tag;
-					m_Identifire = p_Identifire;
+					m_Identifier = p_Identifier;
 					return m_Event.Set();
 				}
 			}
@@ -526,9 +526,9 @@ namespace SolvoTra.Network
 				get {lock(m_Event) {return m_Tag;}}
 			}
 
-			public UInt64 Identifire
+			public UInt64 Identifier
 			{
-				get {lock(m_Event) {return m_Identifire;}}
+				get {lock(m_Event) {return m_Identifier;}}
 			}
 
 			/// <summary>
@@ -540,7 +540,7 @@ namespace SolvoTra.Network
 				lock(m_Event) 
 				{
 					m_Tag = null;
-					m_Identifire = 0;
+					m_Identifier = 0;
 					m_Event.Reset();
 				}
 			}

@@ -276,7 +276,7 @@ namespace SolvoTra.Network.Modules
                         // The event is shared by all identifiers, so a reply tagged for another
                         // identifier, or a tag that isn't a LoginResult, is reported as
                         // Undefined rather than as this caller's result.
-                        if (!(SyncUserLoginEvent.Tag is LoginResult) || Identifier != SyncUserLoginEvent.Identifire)
+                        if (!(SyncUserLoginEvent.Tag is LoginResult) || Identifier != SyncUserLoginEvent.Identifier)
                             return LoginResult.Undefined;
 
                         return (LoginResult)SyncUserLoginEvent.Tag;
@@ -320,7 +320,7 @@ namespace SolvoTra.Network.Modules
                         return CreateNewAccountResult.TimedOut;
                     else
                     {
-                        if (!(SyncRegisterEvent.Tag is CreateNewAccountResult) || Identifier != SyncRegisterEvent.Identifire)
+                        if (!(SyncRegisterEvent.Tag is CreateNewAccountResult) || Identifier != SyncRegisterEvent.Identifier)
                             return CreateNewAccountResult.Undefined;
 
                         return (CreateNewAccountResult)SyncRegisterEvent.Tag;
@@ -371,7 +371,7 @@ namespace SolvoTra.Network.Modules
                         return ResetPasswordResult.TimedOut;
                     else
                     {
-                        if (!(SyncResetPasswordEvent.Tag is ResetPasswordResult) || Identifier != SyncResetPasswordEvent.Identifire)
+                        if (!(SyncResetPasswordEvent.Tag is ResetPasswordResult) || Identifier != SyncResetPasswordEvent.Identifier)
                             return ResetPasswordResult.Undefined;
 
                         return (ResetPasswordResult)SyncResetPasswordEvent.Tag;
@@ -429,7 +429,7 @@ namespace SolvoTra.Network.Modules
                         return SetPasswordResult.TimedOut;
                     else
                     {
-                        if (!(SyncSetPasswordEvent.Tag is SetPasswordResult) || Identifier != SyncSetPasswordEvent.Identifire)
+                        if (!(SyncSetPasswordEvent.Tag is SetPasswordResult) || Identifier != SyncSetPasswordEvent.Identifier)
                             return SetPasswordResult.Undefined;
 
                         return (SetPasswordResult)SyncSetPasswordEvent.Tag;
