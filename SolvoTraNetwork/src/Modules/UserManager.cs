@@ -465,12 +465,12 @@ namespace SolvoTra.Network.Modules
         /// Logins the the service
         /// </summary>
         /// <param name="Identifier">Unique manager identifier</param>
-        /// <param name="ServicenName">Service Username</param>
+        /// <param name="ServiceName">Service Username</param>
         /// <param name="Password">Service Password</param>
-        public void ServiceLogin(ulong Identifier, string ServicenName, string Password)
+        public void ServiceLogin(ulong Identifier, string ServiceName, string Password)
         {
             MPacket packet = GeneratePacket(ServiceMessages.Login, Identifier);
-            packet.Write(ServicenName);
+            packet.Write(ServiceName);
             packet.Write(Password);
             Owner.SendPacket(packet);
         }
@@ -479,9 +479,9 @@ namespace SolvoTra.Network.Modules
         /// Logins the the service
         /// </summary>
         /// <param name="Identifier">Unique manager identifier</param>
-        /// <param name="ServicenName">Service Name</param>
+        /// <param name="ServiceName">Service Name</param>
         /// <param name="Password">Service Password</param>
-        public bool SyncServiceLogin(ulong Identifier, string ServicenName, string Password, int Timeout)
+        public bool SyncServiceLogin(ulong Identifier, string ServiceName, string Password, int Timeout)
         {
             // Reset before sending, so a signal left by an earlier reply or by EndSyncOperations
             // (an error, a disconnect) can't end this wait at once. The waiter returns true only
@@ -491,7 +491,7 @@ namespace SolvoTra.Network.Modules
                 {
                     SyncServiceLoginEvent.Reset();
 
-                    ServiceLogin(Identifier, ServicenName, Password);
+                    ServiceLogin(Identifier, ServiceName, Password);
 
                     if (SyncServiceLoginEvent.WaitOne(Timeout, false) == false)
                         return false;
