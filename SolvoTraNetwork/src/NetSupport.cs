@@ -261,7 +261,7 @@ namespace SolvoTra.Network
 				// The server is reached on the fixed port 17581 at the last address DNS returns
 				// for the configured host. If the list is empty, or the lookup or connect throws,
 				// the exception is caught and only its message reaches OnError.
-				m_Socket.Connect(serverhostname.AddressList[serverhostname.AddressList.Length - 1], 17581);
+				m_Socket.Connect(serverhostname.AddressList[serverhostname.AddressList.Length - 1], SolvoTra.Protocol.Protocol.DefaultPort);
 			}
 			catch (Exception e)
 			{

@@ -202,7 +202,7 @@ namespace SolvoTra.Network {
 		{
 			System.Net.IPHostEntry l_Host;
 			l_Host = System.Net.Dns.GetHostEntry(server);
-			this.m_Socket.Connect(l_Host.AddressList[0], 17582);
+			this.m_Socket.Connect(l_Host.AddressList[0], SolvoTra.Protocol.Protocol.DefaultServicesPort);
 		}
 
 		public void Disconnect(string Reason)
