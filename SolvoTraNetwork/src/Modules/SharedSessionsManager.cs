@@ -484,11 +484,11 @@ namespace SolvoTra.Network.Modules
             {
                 // The flag tells the server whether a password string follows, so the reader knows
                 // whether to read one.
-                msg.Write((bool)true);
+                msg.Write(true);
                 msg.Write(Password);
             }
             else
-                msg.Write((bool)false);
+                msg.Write(false);
 
             Owner.SendPacket(msg);
         }
@@ -551,11 +551,11 @@ namespace SolvoTra.Network.Modules
             // This is the same password scheme Join uses.
             if ((Password != null) && (Password != ""))
             {
-                msg.Write((bool)true);
+                msg.Write(true);
                 msg.Write(Password);
             }
             else
-                msg.Write((bool)false);
+                msg.Write(false);
 
             Owner.SendPacket(msg);
         }
@@ -574,11 +574,11 @@ namespace SolvoTra.Network.Modules
 
             if ((Password != null) && (Password != ""))
             {
-                msg.Write((bool)true);
+                msg.Write(true);
                 msg.Write(Password);
             }
             else
-                msg.Write((bool)false);
+                msg.Write(false);
 
             Owner.SendPacket(msg);
         }
@@ -615,12 +615,12 @@ namespace SolvoTra.Network.Modules
             // The order is session, component, channel, then value, which matches the read order
             // in HandleTrackChanged.
             msg.Write(TC);
-            msg.Write((int)Channel);
+            msg.Write(Channel);
 
             // Arrays are prefixed with their element count so the receiver knows how many values
             // to read. Scalar values are written with no prefix.
             if (Val is Array)
-                msg.Write((int)((Array)Val).Length);
+                msg.Write(((Array)Val).Length);
 
             msg.Write(Val);
 
