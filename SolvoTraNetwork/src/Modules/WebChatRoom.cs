@@ -269,7 +269,7 @@ namespace SolvoTra.Network.Modules
 			if(TimesOut)
 			{
 				TimeOutTimer = new System.Timers.Timer();
-				TimeOutTimer.Interval = (double)(TimeoutInterval * 60 * 1000);
+				TimeOutTimer.Interval = TimeoutInterval * 60 * 1000;
 				TimeOutTimer.Elapsed += new System.Timers.ElapsedEventHandler(TimeOutTimer_Elapsed);
 				TimeOutTimer.AutoReset = false;
 				TimeOutTimer.Enabled = true;
@@ -287,7 +287,7 @@ namespace SolvoTra.Network.Modules
 			if(TimeOutTimer == null)
 			{
 				TimeOutTimer = new System.Timers.Timer();
-				TimeOutTimer.Interval = (double)(TimeoutInterval * 60 * 1000);
+				TimeOutTimer.Interval = TimeoutInterval * 60 * 1000;
 				TimeOutTimer.Elapsed += new System.Timers.ElapsedEventHandler(TimeOutTimer_Elapsed);
 				TimeOutTimer.AutoReset = false;
 				TimeOutTimer.Enabled = true;
