@@ -195,7 +195,7 @@ namespace SolvoTra.Network
 			{
 				try 
 				{
-					String errmsg = (String)packet.ReadString();
+					String errmsg = packet.ReadString();
 					Error(Identifier, "HandleError", errmsg);
 				}
 				catch (Exception)
