@@ -1088,7 +1088,7 @@ namespace SolvoTra.Network
 			m_AssociatedForm.LoadSession(SessionFile);
             // ParentDirectoryID is read through SDBFile, so the folder that holds the new session
             // is selected.
-            m_AssociatedForm.SelectDir(((SDBFile)SessionFile).ParentDirectoryID);
+            m_AssociatedForm.SelectDir(SessionFile.ParentDirectoryID);
 		}
 
 		private void m_SessionsDBModule_OnDirectoryMoved(SessionsDatabaseManager sender, long DirectoryID, long OldParentDirectoryID, long NewParentDirectoryID)
