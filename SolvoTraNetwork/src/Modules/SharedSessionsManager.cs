@@ -943,9 +943,7 @@ namespace SolvoTra.Network.Modules
                 Sessions = new ArrayList(count);
                 for (int i = 0; i < count; i++)
                 {
-                    SharedSessionData item =
-                        (SharedSessionData)packet.Read(typeof(SharedSessionData));
-                    Sessions.Add(item);
+                    Sessions.Add((SharedSessionData)packet.Read(typeof(SharedSessionData)));
                 }
             }
             catch (Exception)
@@ -984,9 +982,7 @@ namespace SolvoTra.Network.Modules
                 Users = new ArrayList(count);
                 for (int i = 0; i < count; i++)
                 {
-                    UserInfo item =
-                        (UserInfo)packet.Read(typeof(UserInfo));
-                    Users.Add(item);
+                    Users.Add((UserInfo)packet.Read(typeof(UserInfo)));
                 }
 
                 Trk = Track.CreateFromPacket(packet);
