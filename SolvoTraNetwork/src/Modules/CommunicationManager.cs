@@ -785,9 +785,7 @@ namespace SolvoTra.Network.Modules
 
 				for( int i=0; i<nRooms; i++ )
 				{
-					ChatRoomData Data = (ChatRoomData) packet.Read( typeof( ChatRoomData ) );
-
-					Rooms.Add( Data );
+					Rooms.Add( (ChatRoomData) packet.Read( typeof( ChatRoomData ) ) );
 				}
 			}
 			catch( Exception )
