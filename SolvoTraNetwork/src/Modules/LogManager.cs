@@ -19,7 +19,7 @@ namespace SolvoTra.Network.Modules
 		public delegate void LogItemAction (LogManager sender, UInt64 Identifier, LogItem[] LoggedItems);
 		public delegate void LogAdvancedItemAction (LogManager sender, UInt64 Identifier, LogAdvancedItem[] LoggedSessions);
 		public delegate void LogModuleUsersAction (LogManager sender, UInt64 Identifier, UserInfo[] Users);
-		public delegate void LogModuleUserAction (LogManager sender, UInt64 Identifier, UserInfo Users);
+		public delegate void LogModuleUserAction (LogManager sender, UInt64 Identifier, UserInfo User);
 
 		public event LogItemAction OnSessionLog;
 		public event LogAdvancedItemAction OnSessions;
