@@ -733,9 +733,9 @@ namespace SolvoTra.Network
 			}
 		}
 
-		private void m_AssociatedForm_OnSessionSelected(NetSupportForm sender, object SelectedCSession)
+		private void m_AssociatedForm_OnSessionSelected(NetSupportForm sender, object SelectedSession)
 		{
-			SharedSessionData session = (SharedSessionData)SelectedCSession;
+			SharedSessionData session = (SharedSessionData)SelectedSession;
 
 			// Shared sessions are joined by ID, not by name. Chat rooms are joined by name.
 			if (session.PasswordNeeded)
