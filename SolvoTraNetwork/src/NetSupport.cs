@@ -261,7 +261,7 @@ namespace SolvoTra.Network
 				// The server is reached on the fixed port 17581 at the last address DNS returns
 				// for the configured host. If the list is empty, or the lookup or connect throws,
 				// the exception is caught and only its message reaches OnError.
-				m_Socket.Connect(serverhostname.AddressList[serverhostname.AddressList.Length - 1], 17581);
+				m_Socket.Connect(serverhostname.AddressList[serverhostname.AddressList.Length - 1], SolvoTra.Protocol.Protocol.DefaultPort);
 			}
 			catch (Exception e)
 			{
@@ -733,9 +733,9 @@ namespace SolvoTra.Network
 			}
 		}
 
-		private void m_AssociatedForm_OnSessionSelected(NetSupportForm sender, object SelectedCSession)
+		private void m_AssociatedForm_OnSessionSelected(NetSupportForm sender, object SelectedSession)
 		{
-			SharedSessionData session = (SharedSessionData)SelectedCSession;
+			SharedSessionData session = (SharedSessionData)SelectedSession;
 
 			// Shared sessions are joined by ID, not by name. Chat rooms are joined by name.
 			if (session.PasswordNeeded)
@@ -1088,7 +1088,7 @@ namespace SolvoTra.Network
 			m_AssociatedForm.LoadSession(SessionFile);
             // ParentDirectoryID is read through SDBFile, so the folder that holds the new session
             // is selected.
-            m_AssociatedForm.SelectDir(((SDBFile)SessionFile).ParentDirectoryID);
+            m_AssociatedForm.SelectDir(SessionFile.ParentDirectoryID);
 		}
 
 		private void m_SessionsDBModule_OnDirectoryMoved(SessionsDatabaseManager sender, long DirectoryID, long OldParentDirectoryID, long NewParentDirectoryID)

@@ -647,7 +647,7 @@ namespace SolvoTra.Network.Modules
 					// EndSyncOperations carries identifier 0 and Undefined, so it falls through to
 					// Undefined here. A nonzero Identifier is needed for the join response to
 					// signal this wait at all.
-					if( SyncJoinEvent.Tag is Communication.JoinResult && Identifier == SyncJoinEvent.Identifire )
+					if( SyncJoinEvent.Tag is Communication.JoinResult && Identifier == SyncJoinEvent.Identifier )
 					{
 						return ( Communication.JoinResult ) SyncJoinEvent.Tag;
 					}
@@ -785,9 +785,7 @@ namespace SolvoTra.Network.Modules
 
 				for( int i=0; i<nRooms; i++ )
 				{
-					ChatRoomData Data = (ChatRoomData) packet.Read( typeof( ChatRoomData ) );
-
-					Rooms.Add( Data );
+					Rooms.Add( (ChatRoomData) packet.Read( typeof( ChatRoomData ) ) );
 				}
 			}
 			catch( Exception )
