@@ -125,8 +125,8 @@ namespace SolvoTra
         {
             m_MainForm.SoundStreamActive = m_SigGen.IsStreaming;
             
-            SetManualControlFrom();
-            SetSessionManagerFrom();
+            SetManualControlForm();
+            SetSessionManagerForm();
         }
 
         private void SetMainForm()
@@ -138,7 +138,7 @@ namespace SolvoTra
 
         }
 
-        private void SetManualControlFrom()
+        private void SetManualControlForm()
         {
             if (m_MainForm == null || !m_MainForm.Created)
                 return;
@@ -154,7 +154,7 @@ namespace SolvoTra
             m_MainForm.AddForm(m_ManualControlForm);
         }
 
-        private void SetSessionManagerFrom()
+        private void SetSessionManagerForm()
         {
             if (m_MainForm == null || !m_MainForm.Created)
                 return;
@@ -628,10 +628,10 @@ namespace SolvoTra
                     m_SessionManager.ExportToMp3();
                     break;
                 case MainForm.MenuOptions.ManualControl:
-                    SetManualControlFrom();
+                    SetManualControlForm();
                     break;
                 case MainForm.MenuOptions.SessionManager:
-                    SetSessionManagerFrom();
+                    SetSessionManagerForm();
                     break;
                 case MainForm.MenuOptions.Connect:
                     m_NetSupport.Connect();
