@@ -85,8 +85,8 @@ namespace SolvoTra
             WaveFormat fmt = new WaveFormat(m_Configuration.SampleRate,(int)m_Configuration.BitPerSample,(int)m_Configuration.Channels);
 
             m_SigGen = new SignalGenerator.SignalGenerator(fmt, m_Configuration.Device);
-            m_SigGen.SoundStreamStarted += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStoped);
-            m_SigGen.SoundStreamStopped += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStoped);
+            m_SigGen.SoundStreamStarted += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+            m_SigGen.SoundStreamStopped += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
             m_SigGen.OnTrackLoaded += new SolvoTra.SignalGenerator.SignalGenerator.TrackLoadedDlg(SigGen_OnTrackLoaded);
             m_SigGen.OnNewExporter += new SolvoTra.SignalGenerator.SignalGenerator.NewExporterDlg(SigGen_OnNewExporter);
             m_SigGen.ResetToDefault();
@@ -569,7 +569,7 @@ namespace SolvoTra
             }
         }
 
-        private void SigGen_SoundStreamStartedStoped(SignalGenerator.SignalGenerator Sender)
+        private void SigGen_SoundStreamStartedStopped(SignalGenerator.SignalGenerator Sender)
         {
 
             if (m_MainForm != null && m_MainForm.Created)
