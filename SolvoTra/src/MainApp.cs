@@ -82,7 +82,7 @@ namespace SolvoTra
 
         private void SetSigGen()
         {
-            WaveFormat fmt = new WaveFormat(m_Configuration.SampleRate,(int)m_Configuration.BitPerSample,(int)m_Configuration.Channels);
+            WaveFormat fmt = new WaveFormat(m_Configuration.SampleRate,m_Configuration.BitPerSample,m_Configuration.Channels);
 
             m_SigGen = new SignalGenerator.SignalGenerator(fmt, m_Configuration.Device);
             m_SigGen.SoundStreamStarted += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);

@@ -46,7 +46,7 @@ namespace SolvoTra.Settings.Forms
 
 			SelectValue(SampleRateComboBox, new int[] { 11025, 22050, 44100, 48000 }, m_Configuration.SampleRate);
 			// The generator renders 8, 16 and 32 bits per sample only.
-			SelectValue(BitPerSampleComboBox, new int[] { 8, 16, 32 }, (int)m_Configuration.BitPerSample);
+			SelectValue(BitPerSampleComboBox, new int[] { 8, 16, 32 }, m_Configuration.BitPerSample);
 
 			// -1 is the system's default device; the others are the waveOut device numbers.
 			int[] l_Devices = new int[WaveOut.DeviceCount + 1];
