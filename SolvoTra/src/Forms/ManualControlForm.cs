@@ -2012,7 +2012,7 @@ namespace SolvoTra.Forms
 				this.Right_SAM_MD_UD.Value = m_SigGen.GeneratorInfo[1].Secondary_Amplitude.Depth;
 				this.Right_SAM_MD_UD.AutoUpdate = false;
 				
-				((Stepable)m_SigGen).OnReset += new Stepable.StepableActionDlg(m_SigGen_OnReset);
+				m_SigGen.OnReset += new Stepable.StepableActionDlg(m_SigGen_OnReset);
 
 				// Stream start and stop turn the display timer on and off, so live indicators are
 				// polled only while sound is playing.
@@ -2054,7 +2054,7 @@ namespace SolvoTra.Forms
 			//Unbind events
 			if (m_SigGen != null)
 			{
-				((Stepable)m_SigGen).OnReset -= new Stepable.StepableActionDlg(m_SigGen_OnReset);
+				m_SigGen.OnReset -= new Stepable.StepableActionDlg(m_SigGen_OnReset);
 
 				m_SigGen.SoundStreamStarted -= new StreamEvent(m_SigGen_SoundStreamStarted);
 				m_SigGen.SoundStreamStopped -= new StreamEvent(m_SigGen_SoundStreamStopped);
