@@ -2659,9 +2659,9 @@ namespace SolvoTra.Forms
 		/// <summary>
 		/// This delegate lets LockControls_Unsafe be run through Invoke with its bool argument.
 		/// </summary>
-		private delegate void LockControls(bool Lock);
+		private delegate void LockControlsDlg(bool Lock);
 		/// <summary>
-		/// Disable / Enable all controls (called through LockControls)
+		/// Disable / Enable all controls (called through LockControlsDlg)
 		/// </summary>
 		/// <param name="Lock">True to disable the controls</param>
 		private void LockControls_Unsafe(bool Lock)
@@ -2694,7 +2694,7 @@ namespace SolvoTra.Forms
 			{
 				if (Created)
 				{
-					LockControls f = new LockControls(LockControls_Unsafe);
+					LockControlsDlg f = new LockControlsDlg(LockControls_Unsafe);
 					Invoke(f, new object[] { value });
 				}
 			}
