@@ -2694,8 +2694,7 @@ namespace SolvoTra.Forms
 			{
 				if (Created)
 				{
-					LockControlsDlg f = new LockControlsDlg(LockControls_Unsafe);
-					Invoke(f, new object[] { value });
+					Invoke(new LockControlsDlg(LockControls_Unsafe), new object[] { value });
 				}
 			}
 		}
