@@ -2610,42 +2610,42 @@ namespace SolvoTra.Forms
 			// The bar position is divided by its Maximum to get a fraction from 0 to 1. With the
 			// default Maximum of 100, position 25 gives 0.25, which is the inverse of the ×100
 			// scaling in UpdateAll_Unsafe.
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 0);
 		}
 
 		private void Left_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Primary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Left_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Secondary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Right_Base_Frequency_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Frequency_Modulation.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 1);
 		}
 
 		private void Right_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Primary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 1);
 		}
 
 		private void Right_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Secondary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 1);
 		}
