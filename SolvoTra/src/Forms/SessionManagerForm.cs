@@ -832,7 +832,7 @@ namespace SolvoTra.Forms
 			m_SessionMgr.ImportPhaser();
 		}
 
-		private void WxportBTN_Click(object sender, System.EventArgs e)
+		private void ExportBTN_Click(object sender, System.EventArgs e)
 		{
 			m_SessionMgr.ExportToWave();
 		}
