@@ -82,11 +82,11 @@ namespace SolvoTra
 
         private void SetSigGen()
         {
-            WaveFormat fmt = new WaveFormat(m_Configuration.SampleRate,(int)m_Configuration.BitPerSample,(int)m_Configuration.Channels);
+            WaveFormat fmt = new WaveFormat(m_Configuration.SampleRate,m_Configuration.BitPerSample,m_Configuration.Channels);
 
             m_SigGen = new SignalGenerator.SignalGenerator(fmt, m_Configuration.Device);
-            m_SigGen.SoundStreamStarted += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStoped);
-            m_SigGen.SoundStreamStopped += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStoped);
+            m_SigGen.SoundStreamStarted += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
+            m_SigGen.SoundStreamStopped += new SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
             m_SigGen.OnTrackLoaded += new SolvoTra.SignalGenerator.SignalGenerator.TrackLoadedDlg(SigGen_OnTrackLoaded);
             m_SigGen.OnNewExporter += new SolvoTra.SignalGenerator.SignalGenerator.NewExporterDlg(SigGen_OnNewExporter);
             m_SigGen.ResetToDefault();
@@ -125,8 +125,8 @@ namespace SolvoTra
         {
             m_MainForm.SoundStreamActive = m_SigGen.IsStreaming;
             
-            SetManualControlFrom();
-            SetSessionManagerFrom();
+            SetManualControlForm();
+            SetSessionManagerForm();
         }
 
         private void SetMainForm()
@@ -138,7 +138,7 @@ namespace SolvoTra
 
         }
 
-        private void SetManualControlFrom()
+        private void SetManualControlForm()
         {
             if (m_MainForm == null || !m_MainForm.Created)
                 return;
@@ -154,7 +154,7 @@ namespace SolvoTra
             m_MainForm.AddForm(m_ManualControlForm);
         }
 
-        private void SetSessionManagerFrom()
+        private void SetSessionManagerForm()
         {
             if (m_MainForm == null || !m_MainForm.Created)
                 return;
@@ -569,7 +569,7 @@ namespace SolvoTra
             }
         }
 
-        private void SigGen_SoundStreamStartedStoped(SignalGenerator.SignalGenerator Sender)
+        private void SigGen_SoundStreamStartedStopped(SignalGenerator.SignalGenerator Sender)
         {
 
             if (m_MainForm != null && m_MainForm.Created)
@@ -628,10 +628,10 @@ namespace SolvoTra
                     m_SessionManager.ExportToMp3();
                     break;
                 case MainForm.MenuOptions.ManualControl:
-                    SetManualControlFrom();
+                    SetManualControlForm();
                     break;
                 case MainForm.MenuOptions.SessionManager:
-                    SetSessionManagerFrom();
+                    SetSessionManagerForm();
                     break;
                 case MainForm.MenuOptions.Connect:
                     m_NetSupport.Connect();

@@ -2012,7 +2012,7 @@ namespace SolvoTra.Forms
 				this.Right_SAM_MD_UD.Value = m_SigGen.GeneratorInfo[1].Secondary_Amplitude.Depth;
 				this.Right_SAM_MD_UD.AutoUpdate = false;
 				
-				((Stepable)m_SigGen).OnReset += new Stepable.StepableActionDlg(m_SigGen_OnReset);
+				m_SigGen.OnReset += new Stepable.StepableActionDlg(m_SigGen_OnReset);
 
 				// Stream start and stop turn the display timer on and off, so live indicators are
 				// polled only while sound is playing.
@@ -2054,7 +2054,7 @@ namespace SolvoTra.Forms
 			//Unbind events
 			if (m_SigGen != null)
 			{
-				((Stepable)m_SigGen).OnReset -= new Stepable.StepableActionDlg(m_SigGen_OnReset);
+				m_SigGen.OnReset -= new Stepable.StepableActionDlg(m_SigGen_OnReset);
 
 				m_SigGen.SoundStreamStarted -= new StreamEvent(m_SigGen_SoundStreamStarted);
 				m_SigGen.SoundStreamStopped -= new StreamEvent(m_SigGen_SoundStreamStopped);
@@ -2610,42 +2610,42 @@ namespace SolvoTra.Forms
 			// The bar position is divided by its Maximum to get a fraction from 0 to 1. With the
 			// default Maximum of 100, position 25 gives 0.25, which is the inverse of the ×100
 			// scaling in UpdateAll_Unsafe.
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Frequency_Modulation.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 0);
 		}
 
 		private void Left_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Primary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Left_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[0].Secondary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 0);
 		}
 
 		private void Right_Base_Frequency_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Frequency_Modulation.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.BaseFrequencyModulation_PhaseShift, 1);
 		}
 
 		private void Right_Primary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Primary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.PrimaryAmplitudeModulation_PhaseShift, 1);
 		}
 
 		private void Right_Secondary_Amplitude_Modulation_ScrollBar_ValueChanged(object sender, System.EventArgs e)
 		{
-			double PhaseShift = (double)(((HScrollBar)sender).Value) / (double)((HScrollBar)sender).Maximum;
+			double PhaseShift = (double)(((HScrollBar)sender).Value) / ((HScrollBar)sender).Maximum;
 			m_SigGen.GeneratorInfo[1].Secondary_Amplitude.PhaseShift = PhaseShift;
 			UpdateStimConnectionServer(PhaseShift, TrackComponent.SecondaryAmplitudeModulation_PhaseShift, 1);
 		}
@@ -2659,9 +2659,9 @@ namespace SolvoTra.Forms
 		/// <summary>
 		/// This delegate lets LockControls_Unsafe be run through Invoke with its bool argument.
 		/// </summary>
-		private delegate void LockControls(bool Lock);
+		private delegate void LockControlsDlg(bool Lock);
 		/// <summary>
-		/// Disable / Enable all controls (called through LockControls)
+		/// Disable / Enable all controls (called through LockControlsDlg)
 		/// </summary>
 		/// <param name="Lock">True to disable the controls</param>
 		private void LockControls_Unsafe(bool Lock)
@@ -2694,8 +2694,7 @@ namespace SolvoTra.Forms
 			{
 				if (Created)
 				{
-					LockControls f = new LockControls(LockControls_Unsafe);
-					Invoke(f, new object[] { value });
+					Invoke(new LockControlsDlg(LockControls_Unsafe), new object[] { value });
 				}
 			}
 		}
