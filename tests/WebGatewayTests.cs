@@ -91,6 +91,8 @@ namespace SolvoTra.Tests
 				// an add that gave up at once, whose reply comes afterwards, and the next add
 				web.AuthMod.SyncAddServiceUser(0, User.ServiceUserTypes.TempWebUser, "10.1.2.3", 0);
 				Assert.True(added.WaitOne(Timeout));
+				// the reply's subscribers run before it signals the blocking add: wait for that signal
+				Program.Until(() => Equals(Program.Field<object>(Program.Field<object>(web.AuthMod, "SyncServiceUserAddedEvent"), "m_Tag"), late));
 				ulong next = web.AuthMod.SyncAddServiceUser(0, User.ServiceUserTypes.TempWebUser, "10.1.2.4", Timeout);
 				Assert.NotEqual(0UL, next);
 				Assert.NotEqual(late, next);
