@@ -167,7 +167,7 @@ namespace SolvoTra.Tests
 			l_Mgr.CurrentSession[1].TrackTime = 0.4;
 			l_Mgr.LoadTrack(0);
 			List<int> l_Tracks = new List<int>();
-			l_Mgr.OnTrackChaned += (s, i) => l_Tracks.Add(i);
+			l_Mgr.OnTrackChanged += (s, i) => l_Tracks.Add(i);
 			Assert.Equal(0.4, l_Mgr.TimeUntilEnd);
 			Assert.Equal(0.7, l_Mgr.TotalTime, 9);
 

@@ -20,7 +20,7 @@ namespace SolvoTra.SignalGenerator
 		public delegate void SessionManagerEvent_Delegate(SessionManager sender);
 
 		public event TimerTick_Delegate OnTimerTick;
-		public event TrackChanged_Delegate OnTrackChaned;
+		public event TrackChanged_Delegate OnTrackChanged;
 		public event SessionChanged_Delegate OnSessionChanged;
 		/// <summary>
 		/// Raised when the generator is replaced. The generator given to the constructor is kept
@@ -115,8 +115,8 @@ namespace SolvoTra.SignalGenerator
 
 		private void TrackChanged(int Index)
 		{
-			if (OnTrackChaned != null)
-				OnTrackChaned(this, Index);
+			if (OnTrackChanged != null)
+				OnTrackChanged(this, Index);
 		}
 
 		private void SessionChanged(int Index)

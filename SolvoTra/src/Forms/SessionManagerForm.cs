@@ -80,7 +80,7 @@ namespace SolvoTra.Forms
 			UpdatePlaylist(m_SessionMgr.CurrentTrackIndex);
 
 			m_SessionMgr.OnTimerTick += new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
-			m_SessionMgr.OnTrackChaned += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+			m_SessionMgr.OnTrackChanged += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
 			m_SessionMgr.OnSessionChanged += new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
 			m_SigGen = m_SessionMgr.SigGen;
 			m_SessionMgr.SigGen.SoundStreamStarted +=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
@@ -190,7 +190,7 @@ namespace SolvoTra.Forms
 				// Removing a newly created delegate works because delegate equality compares
 				// target and method. The network subscriptions are not removed here.
 				m_SessionMgr.OnTimerTick -= new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
-				m_SessionMgr.OnTrackChaned -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+				m_SessionMgr.OnTrackChanged -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
 				m_SessionMgr.OnSessionChanged -= new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
 				m_SessionMgr.OnSignalGeneratorChanged -= new SessionManager.SessionManagerEvent_Delegate(m_SessionMgr_OnSignalGeneratorChanged);
 				m_SessionMgr.SigGen.SoundStreamStarted -=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
