@@ -227,7 +227,7 @@ namespace SolvoTra.SignalGenerator
             }
         }
 
-        public bool FromPacket(MPacket Packet, string ForceedName)
+        public bool FromPacket(MPacket Packet, string ForcedName)
         {
             try
             {
@@ -236,8 +236,8 @@ namespace SolvoTra.SignalGenerator
                     return false;
 
                 m_TrackName = Packet.ReadString();
-                if ((ForceedName != null) && (ForceedName != ""))
-                    m_TrackName = ForceedName;
+                if ((ForcedName != null) && (ForcedName != ""))
+                    m_TrackName = ForcedName;
 
                 m_TrackTime = (double)Packet.Read(typeof(double));
                 for (int i = 0; i < SubTracksCount; i++)
