@@ -200,7 +200,7 @@ namespace SolvoTra.SignalGenerator
 		/// <summary>
 		/// Saves the track properties.
 		/// </summary>
-		/// <param name="m_Track">A <see cref="SignalGenerator.Track"/> to save.</param>
+		/// <param name="Trk">A <see cref="SignalGenerator.Track"/> to save.</param>
 		/// <returns>
 		/// This returns <b>true</b> if the track were successefully saved.
 		/// </returns>
@@ -208,43 +208,43 @@ namespace SolvoTra.SignalGenerator
 		/// The number of STracks in the Track must be equal to the number of
 		/// GenerationInformation's that the Generator have.
 		/// </remarks>		
-		public bool Save(Track m_Track)
+		public bool Save(Track Trk)
 		{
 			// A channel-count mismatch returns false before anything is written to the track.
-			if(m_Track.SubTracks != m_GeneratorInfo.Length)
+			if(Trk.SubTracks != m_GeneratorInfo.Length)
 				return false;
-			m_Track.TrackTime = m_TrackTime;
+			Trk.TrackTime = m_TrackTime;
 			for(int i=0; i<m_GeneratorInfo.Length; ++i)
 			{
-				m_Track[i].BF = m_GeneratorInfo[i].Base_Pattern.Frequency;
-				m_Track[i].BFC = m_GeneratorInfo[i].Base_Pattern.Frequency.ChangePerSecond;
-				m_Track[i].Vol = m_GeneratorInfo[i].Volume;
-				m_Track[i].VolC = m_GeneratorInfo[i].Volume.ChangePerSecond;
-				m_Track[i].TOn = m_GeneratorInfo[i].TState.TOn;
-				m_Track[i].TOff =m_GeneratorInfo[i].TState.TOff;
-				m_Track[i].TAtt = m_GeneratorInfo[i].TState.TAtt;
-				m_Track[i].BF_Pattern = m_GeneratorInfo[i].Base_Pattern.Pattern;
-				m_Track[i].BFM_Pattern = m_GeneratorInfo[i].Frequency_Modulation.Pattern;
-				m_Track[i].BFM_PS = m_GeneratorInfo[i].Frequency_Modulation.PhaseShift;
-				m_Track[i].BFM_Act = m_GeneratorInfo[i].Frequency_Modulation.Active;
-				m_Track[i].BFM_MF = m_GeneratorInfo[i].Frequency_Modulation.Frequency;
-				m_Track[i].BFM_MFC = m_GeneratorInfo[i].Frequency_Modulation.Frequency.ChangePerSecond;
-				m_Track[i].BFM_MD = m_GeneratorInfo[i].Frequency_Modulation.Depth;
-				m_Track[i].BFM_MDC = m_GeneratorInfo[i].Frequency_Modulation.Depth.ChangePerSecond;
-				m_Track[i].PAM_Pattern = m_GeneratorInfo[i].Primary_Amplitude.Pattern;
-				m_Track[i].PAM_PS = m_GeneratorInfo[i].Primary_Amplitude.PhaseShift;
-				m_Track[i].PAM_Act = m_GeneratorInfo[i].Primary_Amplitude.Active;
-				m_Track[i].PAM_MF = m_GeneratorInfo[i].Primary_Amplitude.Frequency;
-				m_Track[i].PAM_MFC = m_GeneratorInfo[i].Primary_Amplitude.Frequency.ChangePerSecond;
-				m_Track[i].PAM_MD = m_GeneratorInfo[i].Primary_Amplitude.Depth;
-				m_Track[i].PAM_MDC = m_GeneratorInfo[i].Primary_Amplitude.Depth.ChangePerSecond;
-				m_Track[i].SAM_Pattern = m_GeneratorInfo[i].Secondary_Amplitude.Pattern;
-				m_Track[i].SAM_PS = m_GeneratorInfo[i].Secondary_Amplitude.PhaseShift;
-				m_Track[i].SAM_Act = m_GeneratorInfo[i].Secondary_Amplitude.Active;
-				m_Track[i].SAM_MF = m_GeneratorInfo[i].Secondary_Amplitude.Frequency;
-				m_Track[i].SAM_MFC = m_GeneratorInfo[i].Secondary_Amplitude.Frequency.ChangePerSecond;
-				m_Track[i].SAM_MD = m_GeneratorInfo[i].Secondary_Amplitude.Depth;
-				m_Track[i].SAM_MDC = m_GeneratorInfo[i].Secondary_Amplitude.Depth.ChangePerSecond;
+				Trk[i].BF = m_GeneratorInfo[i].Base_Pattern.Frequency;
+				Trk[i].BFC = m_GeneratorInfo[i].Base_Pattern.Frequency.ChangePerSecond;
+				Trk[i].Vol = m_GeneratorInfo[i].Volume;
+				Trk[i].VolC = m_GeneratorInfo[i].Volume.ChangePerSecond;
+				Trk[i].TOn = m_GeneratorInfo[i].TState.TOn;
+				Trk[i].TOff =m_GeneratorInfo[i].TState.TOff;
+				Trk[i].TAtt = m_GeneratorInfo[i].TState.TAtt;
+				Trk[i].BF_Pattern = m_GeneratorInfo[i].Base_Pattern.Pattern;
+				Trk[i].BFM_Pattern = m_GeneratorInfo[i].Frequency_Modulation.Pattern;
+				Trk[i].BFM_PS = m_GeneratorInfo[i].Frequency_Modulation.PhaseShift;
+				Trk[i].BFM_Act = m_GeneratorInfo[i].Frequency_Modulation.Active;
+				Trk[i].BFM_MF = m_GeneratorInfo[i].Frequency_Modulation.Frequency;
+				Trk[i].BFM_MFC = m_GeneratorInfo[i].Frequency_Modulation.Frequency.ChangePerSecond;
+				Trk[i].BFM_MD = m_GeneratorInfo[i].Frequency_Modulation.Depth;
+				Trk[i].BFM_MDC = m_GeneratorInfo[i].Frequency_Modulation.Depth.ChangePerSecond;
+				Trk[i].PAM_Pattern = m_GeneratorInfo[i].Primary_Amplitude.Pattern;
+				Trk[i].PAM_PS = m_GeneratorInfo[i].Primary_Amplitude.PhaseShift;
+				Trk[i].PAM_Act = m_GeneratorInfo[i].Primary_Amplitude.Active;
+				Trk[i].PAM_MF = m_GeneratorInfo[i].Primary_Amplitude.Frequency;
+				Trk[i].PAM_MFC = m_GeneratorInfo[i].Primary_Amplitude.Frequency.ChangePerSecond;
+				Trk[i].PAM_MD = m_GeneratorInfo[i].Primary_Amplitude.Depth;
+				Trk[i].PAM_MDC = m_GeneratorInfo[i].Primary_Amplitude.Depth.ChangePerSecond;
+				Trk[i].SAM_Pattern = m_GeneratorInfo[i].Secondary_Amplitude.Pattern;
+				Trk[i].SAM_PS = m_GeneratorInfo[i].Secondary_Amplitude.PhaseShift;
+				Trk[i].SAM_Act = m_GeneratorInfo[i].Secondary_Amplitude.Active;
+				Trk[i].SAM_MF = m_GeneratorInfo[i].Secondary_Amplitude.Frequency;
+				Trk[i].SAM_MFC = m_GeneratorInfo[i].Secondary_Amplitude.Frequency.ChangePerSecond;
+				Trk[i].SAM_MD = m_GeneratorInfo[i].Secondary_Amplitude.Depth;
+				Trk[i].SAM_MDC = m_GeneratorInfo[i].Secondary_Amplitude.Depth.ChangePerSecond;
 			}
 			return true;
 		}
@@ -252,7 +252,7 @@ namespace SolvoTra.SignalGenerator
 		/// <summary>
 		/// Loads a track's properties.
 		/// </summary>
-		/// <param name="m_Track">A <see cref="SignalGenerator.Track"/> to load.</param>
+		/// <param name="Trk">A <see cref="SignalGenerator.Track"/> to load.</param>
 		/// <returns>
 		/// This returns <b>true</b> if the track were successefully loaded.
 		/// </returns>
@@ -260,13 +260,13 @@ namespace SolvoTra.SignalGenerator
 		/// The number of STracks in the Track must be equal to the number of
 		/// GenerationInformation's that the Generator have.
 		/// </remarks>		
-		public bool Load(Track m_Track)
+		public bool Load(Track Trk)
 		{
 			LoadingTrack();
 			// OnLoadingTrack has already fired by this point, even when this check returns false.
-			if(m_Track.SubTracks != m_GeneratorInfo.Length)
+			if(Trk.SubTracks != m_GeneratorInfo.Length)
 				return false;
-			m_TrackTime = m_Track.TrackTime;
+			m_TrackTime = Trk.TrackTime;
 			// Loading holds the same lock as the buffer fill, so the device callback never renders
 			// a half-loaded track.
 			lock(m_GeneratorInfo)
@@ -279,77 +279,77 @@ namespace SolvoTra.SignalGenerator
 					// Each pattern is built against a reference value: 6000 for the base, the
 					// track's base frequency for frequency modulation, and 100 for both amplitude
 					// modulations.
-					m_GeneratorInfo[i].Base_Pattern.UpdatePattern(m_Track[i].BF_Pattern, 6000);
+					m_GeneratorInfo[i].Base_Pattern.UpdatePattern(Trk[i].BF_Pattern, 6000);
 					// Change limits are reset before Value is assigned, so the stored value is
 					// applied without being rate-limited by the previous settings.
 					m_GeneratorInfo[i].Base_Pattern.Frequency.ResetMinMaxChange();
-					m_GeneratorInfo[i].Base_Pattern.Frequency.Value = m_Track[i].BF;
-					m_GeneratorInfo[i].Base_Pattern.Frequency.ChangePerSecond = m_Track[i].BFC;
+					m_GeneratorInfo[i].Base_Pattern.Frequency.Value = Trk[i].BF;
+					m_GeneratorInfo[i].Base_Pattern.Frequency.ChangePerSecond = Trk[i].BFC;
 					//Volume
 					m_GeneratorInfo[i].Volume.ResetMinMaxChange();
 					// ForcedValue is used for Volume, while the other parameters use Value.
-					m_GeneratorInfo[i].Volume.ForcedValue = m_Track[i].Vol;
-					m_GeneratorInfo[i].Volume.ChangePerSecond = m_Track[i].VolC;
+					m_GeneratorInfo[i].Volume.ForcedValue = Trk[i].Vol;
+					m_GeneratorInfo[i].Volume.ChangePerSecond = Trk[i].VolC;
 					//TState
 					m_GeneratorInfo[i].TState.TOff.ResetMinMaxChange();
-					m_GeneratorInfo[i].TState.TOff.Value = m_Track[i].TOff;
+					m_GeneratorInfo[i].TState.TOff.Value = Trk[i].TOff;
 					m_GeneratorInfo[i].TState.TOn.ResetMinMaxChange();
-					m_GeneratorInfo[i].TState.TOn.Value = m_Track[i].TOn;
+					m_GeneratorInfo[i].TState.TOn.Value = Trk[i].TOn;
 					m_GeneratorInfo[i].TState.TAtt.ResetMinMaxChange();
-					m_GeneratorInfo[i].TState.TAtt.Value = m_Track[i].TAtt;
+					m_GeneratorInfo[i].TState.TAtt.Value = Trk[i].TAtt;
 					// Setting MaxChange to Max lets TOffset jump straight back to 0.
 					m_GeneratorInfo[i].TState.TOffset.MaxChange = m_GeneratorInfo[i].TState.TOffset.Max;
 					m_GeneratorInfo[i].TState.TOffset.Value = 0;
 
 					//Frequency_Modulation
 					m_GeneratorInfo[i].Frequency_Modulation.Active =
-						m_Track[i].BFM_Act;
+						Trk[i].BFM_Act;
 					m_GeneratorInfo[i].Frequency_Modulation.UpdatePattern(
-						m_Track[i].BFM_Pattern, m_Track[i].BF);
+						Trk[i].BFM_Pattern, Trk[i].BF);
 					m_GeneratorInfo[i].Frequency_Modulation.Frequency.ResetMinMaxChange();
 					m_GeneratorInfo[i].Frequency_Modulation.Frequency.Value = 
-						m_Track[i].BFM_MF;
+						Trk[i].BFM_MF;
 					m_GeneratorInfo[i].Frequency_Modulation.Frequency.ChangePerSecond =
-						m_Track[i].BFM_MFC;
+						Trk[i].BFM_MFC;
 					m_GeneratorInfo[i].Frequency_Modulation.Depth.ResetMinMaxChange();
 					m_GeneratorInfo[i].Frequency_Modulation.Depth.Value = 
-						m_Track[i].BFM_MD;
+						Trk[i].BFM_MD;
 					m_GeneratorInfo[i].Frequency_Modulation.Depth.ChangePerSecond = 
-						m_Track[i].BFM_MDC;
-					m_GeneratorInfo[i].Frequency_Modulation.PhaseShift = m_Track[i].BFM_PS;
+						Trk[i].BFM_MDC;
+					m_GeneratorInfo[i].Frequency_Modulation.PhaseShift = Trk[i].BFM_PS;
 					//Primary_Amplitude
 					m_GeneratorInfo[i].Primary_Amplitude.Active = 
-						m_Track[i].PAM_Act;
+						Trk[i].PAM_Act;
 					m_GeneratorInfo[i].Primary_Amplitude.UpdatePattern(
-						m_Track[i].PAM_Pattern, 100);
+						Trk[i].PAM_Pattern, 100);
 					m_GeneratorInfo[i].Primary_Amplitude.Frequency.ResetMinMaxChange();
 					m_GeneratorInfo[i].Primary_Amplitude.Frequency.Value = 
-						m_Track[i].PAM_MF;
+						Trk[i].PAM_MF;
 					m_GeneratorInfo[i].Primary_Amplitude.Frequency.ChangePerSecond = 
-						m_Track[i].PAM_MFC;
+						Trk[i].PAM_MFC;
 					m_GeneratorInfo[i].Primary_Amplitude.Depth.ResetMinMaxChange();
 					m_GeneratorInfo[i].Primary_Amplitude.Depth.Value = 
-						m_Track[i].PAM_MD;
+						Trk[i].PAM_MD;
 					m_GeneratorInfo[i].Primary_Amplitude.Depth.ChangePerSecond = 
-						m_Track[i].PAM_MDC;
-					m_GeneratorInfo[i].Primary_Amplitude.PhaseShift = m_Track[i].PAM_PS;
+						Trk[i].PAM_MDC;
+					m_GeneratorInfo[i].Primary_Amplitude.PhaseShift = Trk[i].PAM_PS;
 					//Secondary_Amplitude
-					m_GeneratorInfo[i].Secondary_Amplitude.Active = m_Track[i].SAM_Act;
+					m_GeneratorInfo[i].Secondary_Amplitude.Active = Trk[i].SAM_Act;
 					m_GeneratorInfo[i].Secondary_Amplitude.UpdatePattern(
-						m_Track[i].SAM_Pattern, 100);
+						Trk[i].SAM_Pattern, 100);
 					m_GeneratorInfo[i].Secondary_Amplitude.Frequency.ResetMinMaxChange();
 					m_GeneratorInfo[i].Secondary_Amplitude.Frequency.Value =
-						m_Track[i].SAM_MF;
+						Trk[i].SAM_MF;
 					m_GeneratorInfo[i].Secondary_Amplitude.Frequency.ChangePerSecond =
-						m_Track[i].SAM_MFC;
+						Trk[i].SAM_MFC;
 					m_GeneratorInfo[i].Secondary_Amplitude.Depth.ResetMinMaxChange();
-					m_GeneratorInfo[i].Secondary_Amplitude.Depth.Value = m_Track[i].SAM_MD;
+					m_GeneratorInfo[i].Secondary_Amplitude.Depth.Value = Trk[i].SAM_MD;
 					m_GeneratorInfo[i].Secondary_Amplitude.Depth.ChangePerSecond =
-						m_Track[i].SAM_MDC;
-					m_GeneratorInfo[i].Secondary_Amplitude.PhaseShift = m_Track[i].SAM_PS;
+						Trk[i].SAM_MDC;
+					m_GeneratorInfo[i].Secondary_Amplitude.PhaseShift = Trk[i].SAM_PS;
 				}
 			}
-			TrackLoaded(m_Track);
+			TrackLoaded(Trk);
 			return true;
 		}
 
