@@ -518,9 +518,9 @@ namespace SolvoTra.SignalGenerator
 		{
 			// Buffer.Size is split into frames of one sample per channel. Each frame takes exactly
 			// one Step().
-			int BufferSize = Buffer.Size / this.Channels;
+			int Frames = Buffer.Size / this.Channels;
 
-			for(uint i = 0; i < BufferSize; ++i)
+			for(uint i = 0; i < Frames; ++i)
 			{
 				Step();
 				for(int j=0; j < this.Channels; ++j)
@@ -533,9 +533,9 @@ namespace SolvoTra.SignalGenerator
 			// Samples are rendered into a short array and then block-copied into the pinned byte
 			// buffer. The element count is the byte length divided by 2.
 			short[] buffer = new short[Buffer.DataBuffer.Length / System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int16))];
-			int BufferSize = buffer.Length / this.Channels;
+			int Frames = buffer.Length / this.Channels;
 
-			for(uint i = 0; i < BufferSize; ++i)
+			for(uint i = 0; i < Frames; ++i)
 			{
 				Step();
 				for(int j=0; j < this.Channels; ++j)
@@ -549,9 +549,9 @@ namespace SolvoTra.SignalGenerator
 		{
 			// Same scheme as the 16-bit path, with 4 bytes per sample.
 			int[] buffer = new int[Buffer.DataBuffer.Length / System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32))];
-			int BufferSize = buffer.Length / this.Channels;
+			int Frames = buffer.Length / this.Channels;
 
-			for(uint i = 0; i < BufferSize; ++i)
+			for(uint i = 0; i < Frames; ++i)
 			{
 				Step();
 				for(int j=0; j < this.Channels; ++j)
