@@ -69,18 +69,18 @@ namespace SolvoTra.SignalGenerator.Exporters
 				m_Parent.Load(m_Session[t]);
 				// Number of sample frames, truncated; for example 2.5 s at 44100 Hz gives 110250
 				// frames.
-				int bufSize = (int)(m_Session[t].TrackTime * m_WF.nSamplesPerSec);
-				for (int cnt = 0; cnt < bufSize; cnt++)
+				int frames = (int)(m_Session[t].TrackTime * m_WF.nSamplesPerSec);
+				for (int cnt = 0; cnt < frames; cnt++)
 				{
 					// Advances the generator so GeneratorInfo holds the values for the next frame.
 					this.Step();
 
 					// Do all channels
-					for (int byt = 0; byt < m_WF.nChannels; byt++)
+					for (int channel = 0; channel < m_WF.nChannels; channel++)
 					{
 						// One value per channel; the cast to short runs unchecked, so values
 						// outside the short range wrap.
-						short s = (short)m_Parent.GeneratorInfo[byt];
+						short s = (short)m_Parent.GeneratorInfo[channel];
 
 						m_Writer.Write(s);
 						// Adds 2 bytes per channel sample at 16 bits.
@@ -88,7 +88,7 @@ namespace SolvoTra.SignalGenerator.Exporters
 					}
 
 					// Compute completion percentage
-					ExportComplete((byte)((long)cnt*100/bufSize),"Exporting: " + fname );
+					ExportComplete((byte)((long)cnt*100/frames),"Exporting: " + fname );
 				}
 
 				// Fill in remaining header
