@@ -136,7 +136,7 @@ namespace SolvoTra.SignalGenerator.Exporters
 
 			// data chunk tag
 			char[] data = new char[] { 'd', 'a', 't', 'a' };
-			short wFormatTag = 1;
+			short wFormatTag = (short)WaveLib.WaveFormats.Pcm;
 			int mmioFMTSize = 16;
 			int mmioDATASize = 0;
 			short blockAlign = 0;
