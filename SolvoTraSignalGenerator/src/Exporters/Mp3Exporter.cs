@@ -150,14 +150,14 @@ namespace SolvoTra.SignalGenerator.Exporters
 
             for (int t = 0; t < m_Session.Tracks; t++)
             {
-				string SubTrackName = m_Session[t].TrackName;
-				if (SubTrackName.ToLower().EndsWith(".wav"))
-					SubTrackName = SubTrackName.Remove(SubTrackName.Length - 4, 4);
-				SubTrackName = ToFileNamePart(SubTrackName);
+				string TrackName = m_Session[t].TrackName;
+				if (TrackName.ToLower().EndsWith(".wav"))
+					TrackName = TrackName.Remove(TrackName.Length - 4, 4);
+				TrackName = ToFileNamePart(TrackName);
 				string NewFileName = 
 					Path.GetDirectoryName(m_Filename) + "\\" +
 					Path.GetFileNameWithoutExtension(m_Filename) +
-					"." + SubTrackName + Path.GetExtension(m_Filename);
+					"." + TrackName + Path.GetExtension(m_Filename);
 
 				InitMp3();
                 m_Mp3File = new FileStream(NewFileName, FileMode.Create);
@@ -171,9 +171,9 @@ namespace SolvoTra.SignalGenerator.Exporters
                     Step();
                     for (int c = 0; c < m_WF.nChannels; c++)
                     {
-                        short SetVal = (short)m_Parent.GeneratorInfo[c];
+                        short Sample = (short)m_Parent.GeneratorInfo[c];
 
-                        byte[] tmp = BitConverter.GetBytes(SetVal);
+                        byte[] tmp = BitConverter.GetBytes(Sample);
                         
 						Write(tmp, 0, 2);
 					}
