@@ -173,9 +173,7 @@ namespace SolvoTra.SignalGenerator.Exporters
                     {
                         short Sample = (short)m_Parent.GeneratorInfo[c];
 
-                        byte[] tmp = BitConverter.GetBytes(Sample);
-                        
-						Write(tmp, 0, 2);
+						Write(BitConverter.GetBytes(Sample), 0, 2);
 					}
                     ExportComplete((byte)((s * 100) / Samples), "Exporting: " + NewFileName);
                 }
