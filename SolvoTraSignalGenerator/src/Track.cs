@@ -47,7 +47,7 @@ namespace SolvoTra.SignalGenerator
 		public Track(int SubTracks)
 		{
 			m_SubTracks = new SubTrack[SubTracks];
-			SoundPattern Sine = new SoundPattern(null, (ushort)360, (double)0, 0);
+			SoundPattern Sine = new SoundPattern(null, 360, 0, 0);
 			Sine.SetAsSine();
 			for (int i = 0; i < SubTracks; i++)
 			{

@@ -204,19 +204,19 @@ namespace SolvoTra.SignalGenerator.Importers
 									switch (val)
 									{
 										case "Sine":
-											SoundPattern Sine = new SoundPattern(null, (ushort)360, (double)0, .1);
+											SoundPattern Sine = new SoundPattern(null, 360, 0, .1);
 											Sine.SetAsSine();
 											RetVal[Track][0].BF_Pattern = Sine.Pattern;
 											RetVal[Track][1].BF_Pattern = Sine.Pattern;
 											break;
 										case "bPulse":
-											SoundPattern BiPolar = new SoundPattern(null, (ushort)360, (double)0, .1);
+											SoundPattern BiPolar = new SoundPattern(null, 360, 0, .1);
 											BiPolar.SetAsBiPolar();
 											RetVal[Track][0].BF_Pattern = BiPolar.Pattern;
 											RetVal[Track][1].BF_Pattern = BiPolar.Pattern;
 											break;
 										case "uPulse":
-											SoundPattern UniPolar = new SoundPattern(null, (ushort)360, (double)0, .1);
+											SoundPattern UniPolar = new SoundPattern(null, 360, 0, .1);
 											UniPolar.SetAsUniPolar();
 											RetVal[Track][0].BF_Pattern = UniPolar.Pattern;
 											RetVal[Track][1].BF_Pattern = UniPolar.Pattern;
@@ -227,11 +227,11 @@ namespace SolvoTra.SignalGenerator.Importers
 									break;
 								case "Left":
 									if (val == "0")
-										RetVal[Track][0].TOff = (double)0;
+										RetVal[Track][0].TOff = 0;
 									break;
 								case "Right":
 									if (val == "0")
-										RetVal[Track][1].TOff = (double)0;
+										RetVal[Track][1].TOff = 0;
 									break;
 								case "SampleRate":
 									break;
@@ -258,7 +258,7 @@ namespace SolvoTra.SignalGenerator.Importers
 				RetVal[x][0].VolC = (OLs[x] - RetVal[x][0].Vol) / RetVal[x].TrackTime;
 				RetVal[x][1].VolC = (OLs[x] - RetVal[x][1].Vol) / RetVal[x].TrackTime;
 
-				SoundPattern Sine = new SoundPattern(null, (ushort)360, (double)0, .1);
+				SoundPattern Sine = new SoundPattern(null, 360, 0, .1);
 				Sine.SetAsSine();
 				RetVal[x][0].BFM_Pattern = Sine.Pattern;
 				RetVal[x][1].BFM_Pattern = Sine.Pattern;
