@@ -33,7 +33,7 @@ namespace SolvoTra.SignalGenerator.Exporters
 			m_Filename = Filename;
 			// Initialize the MP3 exporter with a 128kbit/s CBR rate
 			m_Mp3Config = new BE_CONFIG(new WaveLib.WaveFormat(WF.nSamplesPerSec,
-									16, (int)WF.nChannels), 128);
+									16, WF.nChannels), 128);
 		}
 
 		private void Write(byte[] buffer, int index, int count)
