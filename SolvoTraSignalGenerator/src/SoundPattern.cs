@@ -36,10 +36,10 @@ namespace SolvoTra.SignalGenerator
 			get
 
 			{
-				double result=(double)Frequency;
+				double result=Frequency;
 				if (m_ExternalModulation!=null)
 					if (m_ExternalModulation.Active)
-						result +=(double)m_ExternalModulation.Depth*(double)m_ExternalModulation;
+						result +=m_ExternalModulation.Depth*(double)m_ExternalModulation;
 				return result;
 			}
 		}
@@ -61,7 +61,7 @@ namespace SolvoTra.SignalGenerator
 				double result;
 				lock (this)
 				{
-					result=(double)m_LastIndexRequested/(double)m_SoundPattern.Length;
+					result=(double)m_LastIndexRequested/m_SoundPattern.Length;
 				}
 				return result;
 			}
@@ -109,7 +109,7 @@ namespace SolvoTra.SignalGenerator
 			}
 		}
 		public SoundPattern ExternalModulation{set{m_ExternalModulation=value;}}
-		private double StepSize{get{return m_SoundPattern.Length/(SamplesPerSecond/(double)ActualFrequency);}}
+		private double StepSize{get{return m_SoundPattern.Length/(SamplesPerSecond/ActualFrequency);}}
 		private double Value
 		{
 			get
