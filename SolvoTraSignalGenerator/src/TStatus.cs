@@ -90,7 +90,7 @@ namespace SolvoTra.SignalGenerator
 
             //Attack period
             if (StepInDefinition < TAttSteps)
-                return 1.0 - ((double)(TAttSteps - StepInDefinition) / Math.Round(TAtt * SamplesPerSecond));
+                return 1.0 - ((TAttSteps - StepInDefinition) / Math.Round(TAtt * SamplesPerSecond));
             StepInDefinition -= TAttSteps;
 
             //On period
@@ -100,7 +100,7 @@ namespace SolvoTra.SignalGenerator
 
             //Pre-off period
             if (StepInDefinition < TPreOffSteps)
-                return (double)(TPreOffSteps - StepInDefinition) / Math.Round(ChangeTime * SamplesPerSecond);
+                return (TPreOffSteps - StepInDefinition) / Math.Round(ChangeTime * SamplesPerSecond);
 
             return 1.0;
         }
