@@ -101,8 +101,7 @@ namespace SolvoTra.SignalGenerator
 		/// <returns>A session from a byte stream</returns>
 		public static Session Deserialize(byte[] ByteStream)
 		{
-			Stream s=new MemoryStream(ByteStream);
-			return Deserialize(s);
+			return Deserialize(new MemoryStream(ByteStream));
 		}
 
 		/// <summary>
@@ -117,8 +116,7 @@ namespace SolvoTra.SignalGenerator
 			{
 				BinaryFormatter bf=new BinaryFormatter();
 				bf.Binder=new LorriVio.MPacketBinder();
-				Session o=(Session)bf.Deserialize(str);
-				return o;
+				return (Session)bf.Deserialize(str);
 			}
 			finally
 			{

@@ -80,8 +80,7 @@ namespace SolvoTra.SignalGenerator
 
         public static Track Deserialize(byte[] ByteStream)
         {
-            Stream str = new MemoryStream(ByteStream);
-            return Deserialize(str);
+            return Deserialize(new MemoryStream(ByteStream));
         }
 
         public static Track Deserialize(Stream s)
@@ -92,10 +91,7 @@ namespace SolvoTra.SignalGenerator
             {
                 BinaryFormatter b = new BinaryFormatter();
                 b.Binder = new TrackBinder();
-                Track retTrack = 
-                    (Track)b.Deserialize(iis);
-
-                return retTrack;
+                return (Track)b.Deserialize(iis);
             }
             finally
             {
