@@ -213,13 +213,13 @@ namespace SolvoTra.SignalGenerator
 			else
 			{
 				// Process a specialized pattern
-				double[] p1 = new double[len];
+				double[] pattern = new double[len];
 				for(ushort q=0; q<node.ChildNodes.Count; q++)
 				{
-					p1[int.Parse(node.ChildNodes[q].Attributes["I"].InnerText)] = 
+					pattern[int.Parse(node.ChildNodes[q].Attributes["I"].InnerText)] = 
 						double.Parse(node.ChildNodes[q].Attributes["V"].InnerText, CultureInfo.InvariantCulture);
 				}
-				return p1;
+				return pattern;
 			}
 		}
 
@@ -345,12 +345,12 @@ namespace SolvoTra.SignalGenerator
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
 				attr.InnerText = BFC.ToString(CultureInfo.InvariantCulture);
 			}
-			XmlNode p1node = PatternNode("BF_Pattern", BF_Pattern);
-			if(null != p1node)
+			XmlNode patternNode = PatternNode("BF_Pattern", BF_Pattern);
+			if(null != patternNode)
 			{
 				// ImportNode is needed because PatternNode builds its node in a separate
 				// XmlDocument.
-				nd.AppendChild(doc.ImportNode(p1node, true));
+				nd.AppendChild(doc.ImportNode(patternNode, true));
 			}
 			if(Vol != 0.5)
 			{
@@ -371,10 +371,10 @@ namespace SolvoTra.SignalGenerator
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
 				attr.InnerText = BFM_Act.ToString();
 			}
-			p1node = PatternNode("BFM_Pattern", BFM_Pattern);
-			if(null != p1node)
+			patternNode = PatternNode("BFM_Pattern", BFM_Pattern);
+			if(null != patternNode)
 			{
-				nd.AppendChild(doc.ImportNode(p1node, true));
+				nd.AppendChild(doc.ImportNode(patternNode, true));
 			}
 			if(BFM_MF != 0.0)
 			{
@@ -412,10 +412,10 @@ namespace SolvoTra.SignalGenerator
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
 				attr.InnerText = PAM_Act.ToString();
 			}
-			p1node = PatternNode("PAM_Pattern", this.PAM_Pattern);
-			if(null != p1node)
+			patternNode = PatternNode("PAM_Pattern", this.PAM_Pattern);
+			if(null != patternNode)
 			{
-				nd.AppendChild(doc.ImportNode(p1node, true));
+				nd.AppendChild(doc.ImportNode(patternNode, true));
 			}
 			if(PAM_MF != 0.0)
 			{
@@ -453,10 +453,10 @@ namespace SolvoTra.SignalGenerator
 				attr = node.Attributes.Append(doc.CreateAttribute("V"));
 				attr.InnerText = SAM_Act.ToString();
 			}
-			p1node = PatternNode("SAM_Pattern", this.SAM_Pattern);
-			if(null != p1node)
+			patternNode = PatternNode("SAM_Pattern", this.SAM_Pattern);
+			if(null != patternNode)
 			{
-				nd.AppendChild(doc.ImportNode(p1node, true));
+				nd.AppendChild(doc.ImportNode(patternNode, true));
 			}
 			if(SAM_MF != 0.0)
 			{
