@@ -24,7 +24,7 @@ namespace SolvoTra.SignalGenerator
             {
                 Result[channel] = 0;
                 m_Parent.Load(Trk);
-                for (int SamplePerSec = 0; SamplePerSec < WaveLength / m_Parent.Format.nChannels; SamplePerSec++)
+                for (int Sample = 0; Sample < WaveLength / m_Parent.Format.nChannels; Sample++)
                 {
                     m_Parent.StepOnce();
                     Result[channel] += Math.Abs((double)m_Parent.GeneratorInfo[channel]);
