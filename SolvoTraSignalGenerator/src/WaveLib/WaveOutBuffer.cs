@@ -39,7 +39,7 @@ namespace SolvoTra.SignalGenerator.WaveLib
 				}
 				// Counts as playing only when waveOutWrite returned 0; otherwise WaitFor does not
 				// block.
-				m_Playing = (res == 0);
+				m_Playing = (res == WaveNative.MMSYSERR_NOERROR);
 				return m_Playing;
 			}
 		}
@@ -112,7 +112,7 @@ namespace SolvoTra.SignalGenerator.WaveLib
 		public bool PrepareHeader()
 		{
 			int hr = WaveNative.waveOutPrepareHeader(m_AssociatedDevice, ref m_Header, Marshal.SizeOf(m_Header));
-			return hr == 0;
+			return hr == WaveNative.MMSYSERR_NOERROR;
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace SolvoTra.SignalGenerator.WaveLib
 		public bool UnprepareHeader()
 		{
 			int hr = WaveNative.waveOutUnprepareHeader(m_AssociatedDevice, ref m_Header, Marshal.SizeOf(m_Header));
-			return hr == 0;
+			return hr == WaveNative.MMSYSERR_NOERROR;
 		}
 
 		/// <summary>
