@@ -47,7 +47,7 @@ namespace SolvoTra.SignalGenerator
 		public Track(int SubTracks)
 		{
 			m_SubTracks = new SubTrack[SubTracks];
-			SoundPattern Sine = new SoundPattern(null, (ushort)360, (double)0, 0);
+			SoundPattern Sine = new SoundPattern(null, 360, 0, 0);
 			Sine.SetAsSine();
 			for (int i = 0; i < SubTracks; i++)
 			{
@@ -80,8 +80,7 @@ namespace SolvoTra.SignalGenerator
 
         public static Track Deserialize(byte[] ByteStream)
         {
-            Stream str = new MemoryStream(ByteStream);
-            return Deserialize(str);
+            return Deserialize(new MemoryStream(ByteStream));
         }
 
         public static Track Deserialize(Stream s)
@@ -92,10 +91,7 @@ namespace SolvoTra.SignalGenerator
             {
                 BinaryFormatter b = new BinaryFormatter();
                 b.Binder = new TrackBinder();
-                Track retTrack = 
-                    (Track)b.Deserialize(iis);
-
-                return retTrack;
+                return (Track)b.Deserialize(iis);
             }
             finally
             {
@@ -227,7 +223,7 @@ namespace SolvoTra.SignalGenerator
             }
         }
 
-        public bool FromPacket(MPacket Packet, string ForceedName)
+        public bool FromPacket(MPacket Packet, string ForcedName)
         {
             try
             {
@@ -236,8 +232,8 @@ namespace SolvoTra.SignalGenerator
                     return false;
 
                 m_TrackName = Packet.ReadString();
-                if ((ForceedName != null) && (ForceedName != ""))
-                    m_TrackName = ForceedName;
+                if ((ForcedName != null) && (ForcedName != ""))
+                    m_TrackName = ForcedName;
 
                 m_TrackTime = (double)Packet.Read(typeof(double));
                 for (int i = 0; i < SubTracksCount; i++)
