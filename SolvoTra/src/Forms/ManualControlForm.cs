@@ -2101,7 +2101,7 @@ namespace SolvoTra.Forms
 			// nothing, because ControlsLocked and UpdateAll check Created.
 			m_SigGen = p_Owner.SigGen;
 			m_SessionMgr = p_Owner.SessionMgr;
-			m_SessionMgr.OnTrackChanged += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+			m_SessionMgr.OnTrackChanged += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChanged);
 			p_Owner.NetSup.SessionMod.OnControlsTaken += new Network.Modules.SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnControlsTaken);
 			p_Owner.NetSup.SessionMod.OnControlsLost += new Network.Modules.SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnControlsLost);
 			p_Owner.NetSup.SessionMod.OnAcquiredControl += new Network.Modules.SharedSessionsManager.SharedSessionModuleSessionAction(SessionMod_OnAcquiredControl);
@@ -2199,7 +2199,7 @@ namespace SolvoTra.Forms
 				}
 				// The session manager handler added in the constructor is removed here, together
 				// with the generator handlers.
-				m_SessionMgr.OnTrackChanged -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+				m_SessionMgr.OnTrackChanged -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChanged);
 				UnsetSigGenEvents();
 			}
 			base.Dispose( disposing );
@@ -2600,7 +2600,7 @@ namespace SolvoTra.Forms
 		/// <summary>
 		/// A track change in the local session manager redraws every control from the generator.
 		/// </summary>
-		private void m_SessionMgr_OnTrackChaned(SessionManager sender, int Index)
+		private void m_SessionMgr_OnTrackChanged(SessionManager sender, int Index)
 		{
 			UpdateAll();
 		}

@@ -80,7 +80,7 @@ namespace SolvoTra.Forms
 			UpdatePlaylist(m_SessionMgr.CurrentTrackIndex);
 
 			m_SessionMgr.OnTimerTick += new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
-			m_SessionMgr.OnTrackChanged += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+			m_SessionMgr.OnTrackChanged += new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChanged);
 			m_SessionMgr.OnSessionChanged += new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
 			m_SigGen = m_SessionMgr.SigGen;
 			m_SessionMgr.SigGen.SoundStreamStarted +=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
@@ -190,7 +190,7 @@ namespace SolvoTra.Forms
 				// Removing a newly created delegate works because delegate equality compares
 				// target and method. The network subscriptions are not removed here.
 				m_SessionMgr.OnTimerTick -= new SessionManager.TimerTick_Delegate(m_SessionMgr_OnTimerTick);
-				m_SessionMgr.OnTrackChanged -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned);
+				m_SessionMgr.OnTrackChanged -= new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChanged);
 				m_SessionMgr.OnSessionChanged -= new SessionManager.SessionChanged_Delegate(m_SessionMgr_OnSessionChanged);
 				m_SessionMgr.OnSignalGeneratorChanged -= new SessionManager.SessionManagerEvent_Delegate(m_SessionMgr_OnSignalGeneratorChanged);
 				m_SessionMgr.SigGen.SoundStreamStarted -=new  SolvoTra.SignalGenerator.StreamEvent(SigGen_SoundStreamStartedStopped);
@@ -686,14 +686,14 @@ namespace SolvoTra.Forms
 			UpdateTimes(TimeLeft);
 		}
 
-		private void m_SessionMgr_OnTrackChaned(SessionManager sender, int Index)
+		private void m_SessionMgr_OnTrackChanged(SessionManager sender, int Index)
 		{
 			if (!Created)
 				return;
-			Invoke(new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChaned_Unsafe),new object[]{sender,Index});
+			Invoke(new SessionManager.TrackChanged_Delegate(m_SessionMgr_OnTrackChanged_Unsafe),new object[]{sender,Index});
 		}
 
-		private void m_SessionMgr_OnTrackChaned_Unsafe(SessionManager sender, int Index)
+		private void m_SessionMgr_OnTrackChanged_Unsafe(SessionManager sender, int Index)
 		{
 			SelectTrack(Index);
 			// Setting the value raises TrackTimeUD_ValueChanged, which resets the generator track
