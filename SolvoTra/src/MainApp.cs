@@ -222,7 +222,7 @@ namespace SolvoTra
                 newSF.OnCam += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnCam);
                 newSF.OnDeviceChanged += new SolvoTra.Network.Forms.SharedSessionForm.StimDevicesAction(newSF_OnDeviceChanged);
                 newSF.OnWired += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnWired);
-                newSF.OnStateChanged += new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
+                newSF.OnStateChanged += new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChanged);
                 newSF.OnPeaked += new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnPeaked);
                 newSF.OnHandOverControl += new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnHandOverControl);
                 newSF.OnKick += new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnKick);
@@ -334,7 +334,7 @@ namespace SolvoTra
              m_NetSupport.SessionMod.SendChangeAttribute(0, sender.SharedSessionID, SolvoTra.Protocol.UserData.UserAttribute.Edging,null, Edging);
         }
 
-        void newSF_OnStateChaned(SharedSessionForm sender, byte State)
+        void newSF_OnStateChanged(SharedSessionForm sender, byte State)
         {
              m_NetSupport.SessionMod.SendState(0, sender.SharedSessionID, State);
         }
@@ -347,7 +347,7 @@ namespace SolvoTra
             ssf.OnEmergencyStop -= new SolvoTra.Network.Forms.SharedSessionForm.SharedSessionFormAction(newSF_OnEmergencyStop);
             ssf.OnTakeControls -= new SolvoTra.Network.Forms.SharedSessionForm.SharedSessionFormAction(newSF_OnTakeControls);
             ssf.OnEdging -= new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnEdging);
-            ssf.OnStateChanged -= new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChaned);
+            ssf.OnStateChanged -= new SolvoTra.Network.Forms.SharedSessionForm.StateAction(newSF_OnStateChanged);
             ssf.OnPeaked -= new SolvoTra.Network.Forms.SharedSessionForm.TagAction(newSF_OnPeaked);
             ssf.OnHandOverControl -= new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnHandOverControl);
             ssf.OnKick -= new SolvoTra.Network.Forms.SharedSessionForm.UserInfoAction(newSF_OnKick);
