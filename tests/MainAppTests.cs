@@ -156,7 +156,7 @@ namespace SolvoTra.Tests
 		[Fact]
 		public void ExitStopsTheSoundAndDisposesTheProgram()
 		{
-			AppDomain domain = AppDomain.CreateDomain("exit", null, AppDomain.CurrentDomain.SetupInformation);
+			AppDomain domain = Program.Domain("exit");
 			try
 			{
 				domain.DoCallBack(Exit);

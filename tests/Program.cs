@@ -137,10 +137,21 @@ namespace SolvoTra.Tests
 			return Owner.GetType().GetMethod(Name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Owner, Args);
 		}
 
+		/// <summary>
+		/// A new application domain, set up as the tests' own. libgdiplus hands a token only to the first domain that
+		/// starts it, and Image.Dispose frees nothing in a domain without one: so the tests' domain, alone as the
+		/// program's is, starts it before any other.
+		/// </summary>
+		public static AppDomain Domain(string Name)
+		{
+			new System.Drawing.Bitmap(1, 1).Dispose();
+			return AppDomain.CreateDomain(Name, null, AppDomain.CurrentDomain.SetupInformation);
+		}
+
 		/// <summary>A copy of type T made in an application domain of its own, with the constructor's arguments.</summary>
 		public static T Start<T>(params object[] Args) where T : Program
 		{
-			AppDomain domain = AppDomain.CreateDomain(typeof(T).Name, null, AppDomain.CurrentDomain.SetupInformation);
+			AppDomain domain = Domain(typeof(T).Name);
 			return (T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName, false, BindingFlags.Default, null, Args, null, null);
 		}
 
