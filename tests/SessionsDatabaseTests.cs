@@ -97,7 +97,10 @@ namespace SolvoTra.Tests
 			}, path);
 		}
 
-		/// <summary>A new directory under the root (parent -1) or under another, as Create in the directory menu.</summary>
+		/// <summary>
+		/// A new directory under the root (parent -1) or under another, as Create in the directory menu. The program
+		/// shows it, then selects it and asks for its sessions: the caller waits for both before it goes on.
+		/// </summary>
 		private static void CreateDir(OnlineProgram p, string parent, string name)
 		{
 			p.Do((x, a) =>
@@ -182,7 +185,7 @@ namespace SolvoTra.Tests
 			using (OnlineProgram dan = WithDir("dbdan", "gone"))
 			{
 				CreateDir(dan, "Root/gone", "sub");
-				Program.Until(() => Dirs(dan).Contains("Root/gone/sub"));
+				Program.Until(() => Dirs(dan).Contains("Root/gone/sub") && Selected(dan) == "sub");
 				// Delete in the directory menu, confirmed
 				dan.Do(x => Program.Call(x.Network, "DeleteDir", ID(x, "Root/gone")));
 				Program.Until(() => !Dirs(dan).Any(d => d.StartsWith("Root/gone")));
@@ -200,7 +203,7 @@ namespace SolvoTra.Tests
 			using (OnlineProgram fay = WithDir("dbfay", "outer"))
 			{
 				CreateDir(fay, "Root", "moved");
-				Program.Until(() => Dirs(fay).Contains("Root/moved"));
+				Program.Until(() => Dirs(fay).Contains("Root/moved") && Selected(fay) == "moved");
 				// Move To... in the directory menu, then Commit
 				fay.Do(x =>
 				{
@@ -299,7 +302,7 @@ namespace SolvoTra.Tests
 			using (OnlineProgram jon = WithDir("dbjon", "from"))
 			{
 				CreateDir(jon, "Root", "to");
-				Program.Until(() => Dirs(jon).Contains("Root/to"));
+				Program.Until(() => Dirs(jon).Contains("Root/to") && Selected(jon) == "to");
 				Open(jon, "Root/from");
 				Drop(jon, "Kept", 30);
 				Drop(jon, "Dropped2", 30);
